@@ -1,0 +1,16 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using CYNOTIA.Mgr.Dom.Data.Contexts;
+
+#nullable disable
+
+namespace CYNOTIA.Mgr.Dom.Migrations
+{
+    [DbContext(typeof(ManagerContext))]
+    [Migration("20260630223057_AddIntegrationProvisioningStatus")]
+    public partial class AddIntegrationProvisioningStatus : Migration
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#pragma warning disable CA1814 // Prefer jagged arrays over multidimensional
+
+namespace CYNOTIA.Mgr.Dom.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(ManagerContext))]
+    [Migration("20250922181347_AddedAmrDefinitions")]
+    public partial class AddedAmrDefinitions : Migration
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace CYNOTIA.Mgr.Dom.Migrations
+{
+    /// <inheritdoc />
+    public partial class AppSettingsShortLinesRename : Migration
+    {
+    }
+}

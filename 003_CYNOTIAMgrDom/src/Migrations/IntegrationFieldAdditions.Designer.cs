@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using CYNOTIA.Mgr.Dom;
+
+#nullable disable
+
+namespace CYNOTIA.Mgr.Dom.Migrations;
+public partial class IntegrationFieldAdditions : Migration {
+    public IntegrationFieldAdditions() {
+        
+    }
+}

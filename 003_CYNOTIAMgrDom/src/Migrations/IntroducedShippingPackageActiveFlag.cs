@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using CYNOTIA.Mgr.Dom;
+
+#nullable disable
+
+namespace CYNOTIA.Mgr.Dom.Migrations
+{
+    [DbContext(typeof(ManagerContext))]
+    [Migration("20260508172313_IntroducedShippingPackageActiveFlag")]
+    public partial class IntroducedShippingPackageActiveFlag : Migration
+    {
+    }
+}

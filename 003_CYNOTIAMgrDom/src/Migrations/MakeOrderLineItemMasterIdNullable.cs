@@ -1,0 +1,7 @@
+#nullable disable
+
+namespace CYNOTIA.Mgr.Dom.Migrations {
+    /// <inheritdoc />
+    public partial class MakeOrderLineItemMasterIdNullable : Microsoft.EntityFrameworkCore.Migrations.Migration {
+    }
+}

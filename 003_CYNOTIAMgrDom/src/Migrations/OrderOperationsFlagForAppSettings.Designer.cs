@@ -1,0 +1,15 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using CYNOTIA.Mgr.Dom;
+
+#nullable disable
+
+namespace CYNOTIA.Mgr.Dom.Migrations
+{
+    [DbContext(typeof(ManagerContext))]
+    [Migration("20250321214351_OrderOperationsFlagForAppSettings")]
+    partial class OrderOperationsFlagForAppSettings
+    {
+    }
+}

@@ -1,0 +1,25 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace CYNOTIA.Mgr.Dom.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(ManagerContext))]
+    [Migration("20260522170012_PickTicketBatchBuildUseConsolidations")]
+    public class PickTicketBatchBuildUseConsolidations : Migration
+    {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+
+        }
+    }
+}

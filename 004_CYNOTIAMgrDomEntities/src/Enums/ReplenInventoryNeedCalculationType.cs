@@ -1,0 +1,9 @@
+namespace CYNOTIA.Mgr.Dom.Entities.Enums;
+
+public enum ReplenInventoryNeedCalculationType
+{
+    //available . . . minus allocated
+    Area,
+    Zone,
+    HomeLocation
+}

@@ -1,0 +1,23 @@
+namespace CYNOTIA.Mgr.Services.Orders.Lookup.Models;
+
+/// <summary>
+/// None is zero, the default for a result with no match, and the other values follow the tier order
+/// in the lookup.
+/// </summary>
+public enum OrderLookupTier
+{
+    None = 0,
+    Exact = 1,
+    Prefix = 2,
+    Fuzzy = 3,
+}
+
+public enum OrderLookupMatchField
+{
+    OrderNumber = 0,
+    ClientOrderNumber = 1,
+    TrackingNumber = 2,
+    Barcode = 3,
+    ExternalId = 4,
+    ShipToName = 5,
+}

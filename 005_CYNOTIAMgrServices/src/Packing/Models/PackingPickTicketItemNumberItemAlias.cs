@@ -1,0 +1,23 @@
+namespace CYNOTIA.Mgr.Services.Packing.Models;
+
+/// <summary>
+/// Item number and aliases for pick tickets.
+/// Used for fast barcode matching in mobile packing workflows.
+/// </summary>
+public class PackingPickTicketItemNumberItemAlias()
+{
+    /// <summary>
+    /// The pick ticket's number.
+    /// </summary>
+    public string PickTicketNumber { get; set; } = string.Empty;
+
+    /// <summary>
+    /// The item's number.
+    /// </summary>
+    public string ItemNumber { get; set; } = string.Empty;
+
+    /// <summary>
+    /// The collection of the item's aliases.
+    /// </summary>
+    public List<string> ItemAliases { get; set; } = [];
+}
