@@ -20,7 +20,7 @@ internal class AllocationProcessConfiguration : IEntityTypeConfiguration<Allocat
             .HasDiscriminator(x => x.Type)
             .HasValue<AllocationInventoryAutoProcess>(AllocationProcessType.InventoryAuto)
             .HasValue<AllocationInventoryManualProcess>(AllocationProcessType.InventoryManual)
-            .HasValue<AllocationHomeProcess>(AllocationProcessType.AMRHomeConfig)
+            .HasValue<AllocationHomeProcess>(AllocationProcessType.Home)
             .HasValue<AllocationPassthroughProcess>(AllocationProcessType.Passthrough);
 
         builder.Property(x => x.Name)

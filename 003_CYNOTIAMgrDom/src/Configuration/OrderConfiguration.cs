@@ -13,9 +13,9 @@ internal class OrderConfiguration : IEntityTypeConfiguration<Order>
         // Sales, transfer and work orders share the Orders table, told apart by Type.
         builder.ToTable("Orders")
             .HasDiscriminator(x => x.Type)
-            .HasValue<SalesOrder>(OrderType.Sales)
-            .HasValue<TransferOrder>(OrderType.Transfer)
-            .HasValue<WorkOrder>(OrderType.Work);
+            .HasValue<SalesOrder>(OrderType.SalesOrder)
+            .HasValue<TransferOrder>(OrderType.TransferOrder)
+            .HasValue<WorkOrder>(OrderType.WorkOrder);
             
         builder.Property(x => x.OrderNumber).HasMaxLength(450);
         // Order numbers are unique across all order types; 450 keeps the indexed column within the

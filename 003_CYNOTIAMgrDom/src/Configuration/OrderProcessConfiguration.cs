@@ -13,7 +13,7 @@ internal class OrderProcessConfiguration : IEntityTypeConfiguration<OrderProcess
         // Both process kinds share OrderProcesses, told apart by Type.
         builder.ToTable("OrderProcesses")
             .HasDiscriminator(x => x.Type)
-            .HasValue<FulfillableOrderProcess>(OrderProcessType.FulfillableOrder)
+            .HasValue<FulfillableOrderProcess>(OrderProcessType.Fulfillable)
             .HasValue<WorkOrderProcess>(OrderProcessType.WorkOrder);
         builder.Property(x => x.Name).HasMaxLength(100);
         builder.Property(x => x.BgColor).HasMaxLength(7);

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Entities.SqlViews;
+using CYNOTIA.Mgr.Dom.Models.SqlViews;
 
 namespace CYNOTIA.Mgr.Dom.Models.SqlViews
 {

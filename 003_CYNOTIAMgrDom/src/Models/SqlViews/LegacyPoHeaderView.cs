@@ -1,6 +1,6 @@
 using System;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Entities.SqlViews;
+using CYNOTIA.Mgr.Dom.Models.SqlViews;
 
 namespace CYNOTIA.Mgr.Dom.Models.SqlViews
 {

@@ -1,0 +1,16 @@
+namespace CYNOTIA.Cmn.Dom.Entities;
+
+/// <summary>
+/// Root of every stored entity: when the row was created and last updated, and by whom.
+/// </summary>
+public abstract class BaseEntity
+{
+    protected BaseEntity()
+    {
+        UpdatedBy = string.Empty;
+    }
+
+    public DateTime CreatedDateTime { get; set; }
+    public DateTime UpdatedDateTime { get; set; }
+    public string UpdatedBy { get; set; }
+}

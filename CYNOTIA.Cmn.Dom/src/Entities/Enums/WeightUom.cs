@@ -1,0 +1,6 @@
+namespace CYNOTIA.Cmn.Dom.Entities.Enums;
+
+public enum WeightUom
+{
+    Ounce, Pound, Gram, Kilogram
+}
