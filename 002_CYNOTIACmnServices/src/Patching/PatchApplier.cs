@@ -63,7 +63,7 @@ public static class PatchApplier
                     }
                     catch
                     {
-                        string errorMessage = $"Field '{fieldName}' expects value type {mapping.SourceProperty.PropertyType.Name}. Instead, got '{sourceValue}'.";
+                        string errorMessage = $"Field '{fieldName}' expects value type {mapping.EntityProperty.PropertyType.Name}. Instead, got '{sourceValue}'.";
                         return Error.Validation("General.Validation", errorMessage);
                     }
                 }
