@@ -45,7 +45,7 @@ public partial class InventoryManagementService : IInventoryManagementService
     private async Task<bool> IsNewOrderManagementAsync()
     {
         var settings = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
-        return settings?.PerformOrderOperationsFrom == TabletAppType.SeedWmsd;
+        return settings?.PerformOrderOperationsFrom == TabletAppType.CynotiaFulfillment;
     }
 
     // -------------------------------------------------------------------
@@ -645,7 +645,7 @@ public partial class InventoryManagementService : IInventoryManagementService
         // with no ordering, so which five come back is up to the database.
         var results = await ApplyRestriction(
                 _db.Locations.AsNoTracking()
-                    .Where(l => l.Inventories.Count == 0 && l.LocType == LocationType.General &&
+                    .Where(l => l.Inventories.Count == 0 && l.LocType == LocationType.Pick &&
                                 l.Id != unknownLocationId),
                 restriction)
             .Select(l => new EmptyLocationResponse
@@ -761,7 +761,7 @@ public partial class InventoryManagementService : IInventoryManagementService
             Device = device?.Name,
             RecordDateTime = DateTime.UtcNow,
             Lot = putCompleteInventory.Lot?.LotNumber ?? string.Empty,
-            Type = HistoryLogRecordType.Put,
+            Type = HistoryLogRecordType.PutComplete,
             Area1 = isNewOrderManagement
                 ? putCompleteInventory.Location.Facility?.Name ?? string.Empty
                 : putCompleteInventory.Location.Area?.Name ?? string.Empty,
@@ -841,7 +841,7 @@ public partial class InventoryManagementService : IInventoryManagementService
             Device = device?.Name,
             RecordDateTime = DateTime.UtcNow,
             Lot = data.LotNumber,
-            Type = HistoryLogRecordType.Pull,
+            Type = HistoryLogRecordType.PullComplete,
             Area1 = isNewOrderManagement
                 ? location?.Facility?.Name ?? string.Empty
                 : location?.Area?.Name ?? string.Empty,
@@ -945,7 +945,7 @@ public partial class InventoryManagementService : IInventoryManagementService
                 {
                     // A move carries both ends: fields ending in 1 describe the source and fields
                     // ending in 2 the destination.
-                    Type = HistoryLogRecordType.Move,
+                    Type = HistoryLogRecordType.MoveComplete,
                     Location1 = sourceLocation.Name ?? string.Empty,
                     Location2 = destinationLocation.Name ?? string.Empty,
                     ItemNumber = item?.ItemNumber ?? string.Empty,
@@ -1148,7 +1148,7 @@ public partial class InventoryManagementService : IInventoryManagementService
         InventoryOperationType operation)
     {
         // No operation, no zone to restrict by.
-        if (operation == InventoryOperationType.None) return InventoryRestriction.None;
+        if (operation == InventoryOperationType.Unknown) return InventoryRestriction.None;
 
         var userGroup = await _db.Users.AsNoTracking()
             .Where(u => u.Id == userId)
@@ -1400,7 +1400,7 @@ public partial class InventoryManagementService : IInventoryManagementService
             ItemCustomField4 = item?.CustomField4 ?? string.Empty,
             Area = location?.Area?.Name ?? string.Empty,
             ItemExternalId = item?.ExternalId ?? string.Empty,
-            LocationType = location?.LocType ?? LocationType.General,
+            LocationType = location?.LocType ?? LocationType.Pick,
             ReasonCode = data.ReasonCode ?? string.Empty,
             Notes = data.Notes ?? string.Empty,
             ClientCode = item?.Client?.Prefix ?? string.Empty
@@ -1515,7 +1515,7 @@ public partial class InventoryManagementService : IInventoryManagementService
         // A null result list or an inventory that has no matching entry gives 0. When several
         // results share an inventory, only the first result's quantity is used.
         var match = moveResults?.FirstOrDefault(mr => mr.DestInventoryId == inventory.Id);
-        return match?.Quantity ?? 0;
+        return match?.MovedQty ?? 0;
     }
 
     /// <summary>

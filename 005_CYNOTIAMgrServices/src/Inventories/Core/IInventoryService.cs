@@ -8,7 +8,7 @@ namespace CYNOTIA.Mgr.Services.Inventories.Core;
 /// <summary>
 /// Stock operations keyed by location, item and optional lot.
 /// </summary>
-public interface IInventoryService
+public partial interface IInventoryService
 {
     /// <summary>
     /// A null lotId is passed through as it is; the result is a plain int, not an ErrorOr value.

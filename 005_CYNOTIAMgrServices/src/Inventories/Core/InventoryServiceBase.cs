@@ -15,7 +15,7 @@ namespace CYNOTIA.Mgr.Services.Inventories.Core {
     /// item and lot, and a null lot id stands for stock that is not lot-tracked. Every path that
     /// writes returns an ErrorOr value instead of throwing.
     /// </summary>
-    public abstract class InventoryServiceBase : IInventoryService
+    public abstract partial class InventoryServiceBase : IInventoryService
     {
         protected readonly ManagerContext _db;
         protected readonly AppSetting.IAppSettingsService _appSettingsService;
@@ -335,7 +335,7 @@ namespace CYNOTIA.Mgr.Services.Inventories.Core {
             // total and Qty2 the prior one. For an existing 10 plus 5, that is "15" and "10". This
             // second save is outside the try, so a failure here throws instead of returning an
             // error.
-            _db.HistoryLogs.Add(new HistoryLog { Type = Dom.Entities.Enums.HistoryLogRecordType.SystemReceived, RecordDateTime = DateTime.UtcNow, ItemNumber = item.ItemNumber, ItemDescription = item.ItemDescription, Lot = lot?.LotNumber ?? string.Empty, Location1 = location.Name, Qty1 = inventory.Quantity.ToString(), Qty2 = inventory.OldQuantity.ToString(), Notes = data.Notes });
+            _db.HistoryLogs.Add(new HistoryLog { Type = Dom.Entities.Enums.HistoryLogRecordType.InventoryAdd, RecordDateTime = DateTime.UtcNow, ItemNumber = item.ItemNumber, ItemDescription = item.ItemDescription, Lot = lot?.LotNumber ?? string.Empty, Location1 = location.Name, Qty1 = inventory.Quantity.ToString(), Qty2 = inventory.OldQuantity.ToString(), Notes = data.Notes });
             await _db.SaveChangesAsync().ConfigureAwait(false);
 
             return inventory.Id;

@@ -3,7 +3,7 @@ namespace CYNOTIA.Mgr.Services.InventoryManagement.Models
   /// <summary>
   /// Moves stock from one location to another; it names no item, quantity or lot.
   /// </summary>
-  public class CommitInventoryBulkMoveRequest
+  public partial class CommitInventoryBulkMoveRequest
   {
     public int SourceLocationId { get; set; }
     public int DestinationLocationId { get; set; }

@@ -56,7 +56,7 @@ public partial class ItemBundleConversionService : IItemBundleConversionService
         }
 
         // Only Standard items convert; this also rejects an item that is already a bundle.
-        if (item.FulfillmentType != FulfillmentType.Standard)
+        if (item.FulfillmentType != FulfillmentType.Item)
         {
             return ItemBundleConversionErrors.NotAPlainItem(item.ItemNumber, item.FulfillmentType);
         }
@@ -110,7 +110,7 @@ public partial class ItemBundleConversionService : IItemBundleConversionService
             .Where(i => i.Id == item.Id)
             .ExecuteUpdateAsync(
                 x => x.SetProperty(i => i.FulfillmentType, FulfillmentType.Bundle)
-                    .SetProperty(i => i.MakeBuyPolicy, MakeBuyPolicy.MakeAvailableBasedOnBom)
+                    .SetProperty(i => i.MakeBuyPolicy, MakeBuyPolicy.BuyOnly)
                     .SetProperty(i => i.UpdatedBy, updatedBy)
                     .SetProperty(i => i.UpdatedDateTime, DateTime.UtcNow),
                 cancellationToken)
@@ -332,7 +332,7 @@ public partial class ItemBundleConversionService : IItemBundleConversionService
     {
         // Checks run in a fixed order and the first match is reported, so a line with several
         // problems shows only the earliest.
-        if (line.PickStatus != PickStatus.None)
+        if (line.PickStatus != PickStatus.NotPicked)
         {
             return $"order line pick status is {line.PickStatus}.";
         }

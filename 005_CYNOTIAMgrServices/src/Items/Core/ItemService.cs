@@ -5,7 +5,6 @@ using CYNOTIA.Cmn.Services;
 using CYNOTIA.Cmn.Services.Merging;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.AppSetting;
 using CYNOTIA.Mgr.Services.ItemAliases;
 using CYNOTIA.Mgr.Services.Locations;
@@ -670,7 +669,7 @@ public partial class ItemService(
         {
             // If allocation method is by Home Location
             // then update the item's existing order lines
-            if (settings.AllocationMethod == AllocationMethod.ByHomeLocation)
+            if (settings.AllocationMethod == AllocationMethod.HomeLocation)
             {
                 // Order lines are moved only when the item already had a home location. An item
                 // getting its first home location keeps its existing lines as they are.

@@ -6,7 +6,6 @@ using CYNOTIA.Cmn.Extensions;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Clients;
 using CYNOTIA.Mgr.Services.Items.Core;
 using CYNOTIA.Mgr.Services.Items.Core.Models;
@@ -377,7 +376,7 @@ public class ItemCreateService : ItemServiceBase, IItemCreateService
         MasterItemNumber = string.Empty,
         ClientItemNumber = parsed.ItemNumber(i),
         ItemDescription = item.ItemDescription,
-        CreatedSource = ItemCreatedSource.Direct,
+        CreatedSource = ItemCreatedSource.Web,
         Category = item.Category,
         SubCategory = item.SubCategory,
         ItemWeight = item.ItemWeight,
@@ -757,7 +756,7 @@ public class ItemCreateService : ItemServiceBase, IItemCreateService
       // One query per kind; pull (Id, Name) only — both fields the lookup needs.
       var putawayById = distinctPutaway.Length == 0
         ? new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase)
-        : await _db.PutawayZones
+        : await _db.Zones
             .AsNoTracking()
             .Where(z => distinctPutaway.Contains(z.Name))
             .Select(z => new { z.Id, z.Name })
@@ -769,7 +768,7 @@ public class ItemCreateService : ItemServiceBase, IItemCreateService
 
       var replenishmentById = distinctReplenishment.Length == 0
         ? new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase)
-        : await _db.ReplenishmentZones
+        : await _db.Zones
             .AsNoTracking()
             .Where(z => distinctReplenishment.Contains(z.Name))
             .Select(z => new { z.Id, z.Name })
@@ -812,7 +811,7 @@ public class ItemCreateService : ItemServiceBase, IItemCreateService
 
       if (distinctPutawayIds.Length > 0)
       {
-        var foundIds = await _db.PutawayZones
+        var foundIds = await _db.Zones
           .AsNoTracking()
           .Where(z => distinctPutawayIds.Contains(z.Id))
           .Select(z => z.Id)
@@ -827,7 +826,7 @@ public class ItemCreateService : ItemServiceBase, IItemCreateService
       }
       if (distinctReplenIds.Length > 0)
       {
-        var foundIds = await _db.ReplenishmentZones
+        var foundIds = await _db.Zones
           .AsNoTracking()
           .Where(z => distinctReplenIds.Contains(z.Id))
           .Select(z => z.Id)

@@ -1,4 +1,4 @@
-using CYNOTIA.Cmn.JsonCommon;
+using CYNOTIA.Cmn.Converters;
 
 namespace CYNOTIA.Mgr.Services.Inventories.Core.Models;
 
