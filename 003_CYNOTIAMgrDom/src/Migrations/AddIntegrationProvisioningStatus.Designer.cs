@@ -2,7 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
-using CYNOTIA.Mgr.Dom.Data.Contexts;
+using CYNOTIA.Mgr.Dom;
 
 #nullable disable
 

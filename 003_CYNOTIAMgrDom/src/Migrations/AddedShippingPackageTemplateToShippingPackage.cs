@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace CYNOTIA.Mgr.Dom.Migrations {
 
-    [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(CYNOTIA.Mgr.Dom.Data.ManagerContext))]
+    [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(CYNOTIA.Mgr.Dom.ManagerContext))]
     [Microsoft.EntityFrameworkCore.Migrations.Migration("20260701215523_AddedShippingPackageTemplateToShippingPackage")]
     /// <inheritdoc />
     public partial class AddedShippingPackageTemplateToShippingPackage : Migration

@@ -11,8 +11,6 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace CYNOTIA.Mgr.Dom.Migrations
 {
-    [DbContext(typeof(ManagerContext))]
-    [Migration("20240531155839_IntegrationStatusFixForSqlViews")]
     public partial class IntegrationStatusFixForSqlViews : Migration
     {
         public IntegrationStatusFixForSqlViews()

@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace CYNOTIA.Mgr.Dom.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ManagerContext))]
-    [Migration("20260522174526_ItemMastersIdChange")]
     public partial class ItemMastersIdChange : Migration
     {
         /// <summary>

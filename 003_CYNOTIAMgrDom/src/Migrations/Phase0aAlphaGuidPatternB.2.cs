@@ -14,8 +14,6 @@ namespace CYNOTIA.Mgr.Dom.Migrations;
 /// ItemMasterStats, ItemMetadata, Locations, Lots, ReasonCodes, Serials, UserGroups,
 /// Users, UserZones, Zones.
 /// </summary>
-[DbContext(typeof(ManagerContext))]
-[Migration("20260513005325_Phase0aAlphaGuidPatternB")]
 public partial class Phase0aAlphaGuidPatternB : Migration
 {
     /// <summary>

@@ -15,8 +15,6 @@ namespace CYNOTIA.Mgr.Dom.Migrations;
 [Migration("20260513005325_Phase0aAlphaGuidPatternB")]
 public partial class Phase0aAlphaGuidPatternB : Migration
 {
-    private static readonly string[] _tables = { "EquipClasses", "FurnaceClasses", "Options" };
-
     protected override void Up(MigrationBuilder migrationBuilder)
     {
         foreach (var t in _tables)

@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace CYNOTIA.Mgr.Dom.Migrations
 {
     /// <inheritdoc />
-    [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(CYNOTIA.Mgr.Dom.Entities.ManagerContext))]
+    [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(CYNOTIA.Mgr.Dom.ManagerContext))]
     [Migration("20260513221918_Phase0bWorkOrderItemBomSchema")]
     public partial class Phase0bWorkOrderItemBomSchema : Migration
     {

@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace CYNOTIA.Mgr.Dom.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(ManagerContext))]
-    [Migration("20260507221717_SqlViewUpdatesForStatusUpdates")]
     public partial class SqlViewUpdatesForStatusUpdates : Migration
     {
         /// <inheritdoc />

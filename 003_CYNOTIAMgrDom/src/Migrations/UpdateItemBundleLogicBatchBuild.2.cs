@@ -2,9 +2,7 @@ using System;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using CYNOTIA.Cmn.Dom.Entities;
-using CYNOTIA.Cmn.Dom.Entities.Settings;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Settings;
 
 #nullable disable
 
