@@ -1,17 +1,104 @@
 using CYNOTIA.Mgr.Dom;
-using Microsoft.Data.Sqlite;
+using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Abstract;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
+using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 
 namespace CYNOTIA.Tests.Domain;
 
+// J6: the schema built from the configurations, on SQLite in memory (TestDb). The sets mapped with ToView
+// (Configuration/SqlViews) are not created by EnsureCreated - their views are T-SQL in the SQL Server migrations -
+// so querying them on SQLite fails with "no such table"; they are not tested here.
+// J7: ManagerContextDesignTimeFactory's argument parsing. ManagerContextMigrator.Migrate needs SQL Server: not tested.
 public class ManagerContextTests
 {
-    [Fact]
-    public void Schema_is_created_on_sqlite()
+    // Orders map every string column NOT NULL (non-nullable reference types).
+    private static T NewOrder<T>(string number) where T : Order, new() => new()
     {
-        using var conn = new SqliteConnection("DataSource=:memory:");
-        conn.Open();
-        using var ctx = new ManagerContext(new DbContextOptionsBuilder<ManagerContext>().UseSqlite(conn).Options);
-        ctx.Database.EnsureCreated();
+        OrderNumber = number, ClientOrderNumber = "", Notes = "", ExternalId = "", ExternalSystem = "",
+        Barcode = "", CustomField1 = "", CustomField2 = "", CustomField3 = "", CustomField4 = "",
+    };
+
+    [Fact]
+    public void Graph_saves_and_reloads_through_configured_relations()
+    {
+        using var ctx = TestDb.Create();
+        var facility = new Facility { Name = "F1" };
+        var zone = new Zone { Name = "Z1", Facility = facility };
+        var location = new Location { Name = "L1", DisplayName = "L1", Zone = zone, Facility = facility };
+        var item = new ItemMaster { ItemNumber = "SKU1", UnitCost = 1.25m, HomeLocation = location };
+        ctx.Inventories.Add(new Inventory { ItemMaster = item, Location = location, Quantity = 7 });
+
+        var category = new ZoneCategory { Name = "Fast", Description = "", Zones = { zone } };
+        var allocation = new AllocationInventoryAutoProcess { Name = "Auto", Description = "", OrderAge = new(0.4, 2) };
+        allocation.ZonePreferences.Add(new() { ZoneCategory = category, Score = new(0.5, 1.5), Mode = ZoneInclusionMode.Preferred });
+        var process = new WorkOrderProcess
+        {
+            Name = "WO", Description = "", BgColor = "#000000", FgColor = "#ffffff",
+            PickingProcess = new PickingProcess { Name = "Pick" }, AllocationProcess = allocation,
+        };
+        var workOrder = NewOrder<WorkOrder>("WO-1");
+        workOrder.Facility = facility;
+        workOrder.OrderProcess = process;
+        ctx.Orders.AddRange(workOrder, NewOrder<SalesOrder>("SO-1"));
+        ctx.SaveChanges();
+
+        using var fresh = TestDb.Second(ctx);
+        var inv = fresh.Inventories.Include(i => i.ItemMaster).ThenInclude(i => i.HomeLocation)
+            .Include(i => i.Location).ThenInclude(l => l!.Zone).ThenInclude(z => z!.Facility).Single();
+        Assert.Equal((7, "SKU1", 1.25m), (inv.Quantity, inv.ItemMaster.ItemNumber, inv.ItemMaster.UnitCost));
+        Assert.Same(inv.Location, inv.ItemMaster.HomeLocation);
+        Assert.Equal(("Z1", "F1"), (inv.Location!.Zone!.Name, inv.Location.Zone.Facility.Name));
+        Assert.Equal(inv.Location.Zone.FacilityId, inv.Location.FacilityId);
+
+        var orders = fresh.Orders.Include(o => o.OrderProcess).ThenInclude(p => p.AllocationProcess)
+            .ThenInclude(a => a.ZonePreferences).ThenInclude(z => z.ZoneCategory).ThenInclude(c => c.Zones)
+            .OrderBy(o => o.OrderNumber).ToList();
+        Assert.IsType<SalesOrder>(orders[0]);
+        var wo = Assert.IsType<WorkOrder>(orders[1]);
+        Assert.Equal(inv.Location.FacilityId, wo.FacilityId);
+        Assert.IsType<WorkOrderProcess>(wo.OrderProcess);
+        var auto = Assert.IsType<AllocationInventoryAutoProcess>(wo.OrderProcess.AllocationProcess);
+        Assert.Equal((0.4, 2.0), (auto.OrderAge.Weight, auto.OrderAge.Multiplier));
+        Assert.Null(auto.ItemValue);
+        var pref = Assert.Single(auto.ZonePreferences);
+        Assert.Equal((0.5, 1.5), (pref.Score!.Weight, pref.Score.Multiplier));
+        Assert.Equal("Z1", Assert.Single(pref.ZoneCategory.Zones).Name);
+    }
+
+    // Unique indexes the configurations declare; the order number is unique across all order types.
+    public static TheoryData<string, Func<object>, Func<object>> Duplicates => new()
+    {
+        { "Facilities.Name", () => new Facility { Name = "dup" }, () => new Facility { Name = "dup" } },
+        { "Locations.Name", () => new Location { Name = "dup", DisplayName = "" }, () => new Location { Name = "dup", DisplayName = "" } },
+        { "ItemMasters.ItemNumber", () => new ItemMaster { ItemNumber = "dup" }, () => new ItemMaster { ItemNumber = "dup" } },
+        { "Orders.OrderNumber", () => NewOrder<SalesOrder>("dup"), () => NewOrder<WorkOrder>("dup") },
+    };
+
+    [Theory]
+    [MemberData(nameof(Duplicates))]
+    public void Duplicate_of_a_unique_index_is_rejected(string column, Func<object> first, Func<object> second)
+    {
+        using var ctx = TestDb.Create();
+        ctx.Add(first());
+        ctx.SaveChanges();
+        using var other = TestDb.Second(ctx);
+        other.Add(second());
+        var ex = Assert.Throws<DbUpdateException>(() => other.SaveChanges());
+        Assert.Contains($"UNIQUE constraint failed: {column}", ex.InnerException!.Message);
+    }
+
+    // The SQL Server provider rewrites the string (Data Source=..., Application Name=...), so the database name is compared.
+    [Theory]
+    [InlineData(new string[0], "CynotiaMgrDesignTime")]
+    [InlineData(new[] { "--connection", "Database=a" }, "a")]
+    [InlineData(new[] { "x", "-c", "Database=b", "--connection", "Database=c" }, "b")]
+    [InlineData(new[] { "-c" }, "CynotiaMgrDesignTime")]
+    [InlineData(new[] { "--Connection", "Database=d" }, "CynotiaMgrDesignTime")]
+    public void Design_time_factory_reads_connection_flag_or_falls_back(string[] args, string database)
+    {
+        using var ctx = new ManagerContextDesignTimeFactory().CreateDbContext(args);
+        Assert.Equal(database, new SqlConnectionStringBuilder(ctx.Database.GetConnectionString()).InitialCatalog);
     }
 }
