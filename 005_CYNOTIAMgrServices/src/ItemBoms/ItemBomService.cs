@@ -96,14 +96,16 @@ public class ItemBomService : IItemBomService
         }
         foreach (var component in wanted.Values)
         {
-            version.Components.Add(new ItemBomComponent
+            var line = new ItemBomComponent
             {
                 Id = Guid.CreateVersion7(),
                 ItemBomVersionId = version.Id,
                 Sequence = component.Sequence,
                 ItemMasterId = component.ItemMasterId,
                 Quantity = component.Quantity
-            });
+            };
+            _db.ItemBomComponents.Add(line);
+            version.Components.Add(line);
         }
         version.UpdatedDateTime = DateTime.UtcNow;
 

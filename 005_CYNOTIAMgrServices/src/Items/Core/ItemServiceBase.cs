@@ -142,12 +142,14 @@ public abstract class ItemServiceBase
             .SelectMany(g => g.Skip(1))
             .ToList();
 
-        var distinct = numbers.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+        // Compared upper-cased on both sides, so the check ignores case whatever the database
+        // collation is.
+        var distinct = numbers.Select(n => n.ToUpper()).Distinct().ToList();
         var existing = new List<string>();
         foreach (var chunk in distinct.Chunk(2000))
         {
             existing.AddRange(await _db.ItemMasters
-                .Where(i => chunk.Contains(i.ItemNumber))
+                .Where(i => chunk.Contains(i.ItemNumber.ToUpper()))
                 .Select(i => i.ItemNumber)
                 .ToListAsync()
                 .ConfigureAwait(false));

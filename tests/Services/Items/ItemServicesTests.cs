@@ -1,0 +1,239 @@
+using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.Bundles;
+using CYNOTIA.Mgr.Services.ItemAliases;
+using CYNOTIA.Mgr.Services.ItemAliases.Models;
+using CYNOTIA.Mgr.Services.ItemBoms;
+using CYNOTIA.Mgr.Services.ItemBoms.Models;
+using CYNOTIA.Mgr.Services.Items.Conversion;
+using CYNOTIA.Mgr.Services.Items.Conversion.Models;
+using CYNOTIA.Mgr.Services.Items.Core;
+using CYNOTIA.Mgr.Services.Items.Core.Models;
+using CYNOTIA.Mgr.Services.Items.Create;
+using CYNOTIA.Mgr.Services.Items.Create.Models;
+using CYNOTIA.Mgr.Services.Items.Update;
+using CYNOTIA.Mgr.Services.Items.Update.Models;
+using CYNOTIA.Mgr.Services.Kits;
+using CYNOTIA.Mgr.Services.Lots;
+using CYNOTIA.Mgr.Services.Lots.Models;
+using ErrorOr;
+using Microsoft.EntityFrameworkCore;
+
+namespace CYNOTIA.Tests.Services.Items;
+
+/// <summary>
+/// J20 items and aliases, J21 BOMs, bundles and kits, J22 lots. ILotService.GetLotGridDataAsync
+/// runs SQL Server text (dbo. tables) through Dapper and needs SQL Server; it is not run here.
+/// </summary>
+public class ItemServicesTests
+{
+    private static readonly AddOrUpdateItemConfig NoStubs = new();
+
+    [Fact]
+    public async Task J20_create_update_patch_and_alias_an_item()
+    {
+        using var host = new ItemsHost();
+        var created = await host.Get<IItemCreateService>().CreateAsync(
+            new CreateItemWithNames { ItemNumber = "SKU-1", ItemDescription = "Widget", HomeLocation = "L1", DedicatedLocations = ["L2"], IsActive = true },
+            NoStubs, "ann");
+        Assert.False(created.IsError);
+        Assert.True((await host.Get<IItemService>().ItemExistsAsync("SKU-1", "")).Value);
+
+        var updated = await host.Get<IItemUpdateService>().UpdateAsync(
+            new UpdateItemWithIds { Id = created.Value, ItemNumber = "SKU-1", ItemDescription = "Widget v2", UnitCost = 2.5m }, NoStubs, "bob");
+        Assert.False(updated.IsError);
+        var patched = await host.Get<IItemUpdateService>().PatchAsync("SKU-1", "", new PatchItem { Category = "Tools", UnitCost = 99m }, ["Category"]);
+        Assert.False(patched.IsError);
+
+        var aliases = host.Get<IItemAliasService>();
+        Assert.False((await aliases.CreateAndLinkToItemAsync("W-ALIAS", created.Value, 6, "six pack")).IsError);
+        var info = Assert.Single((await aliases.GetAliasesForItem(created.Value)).Value);
+        Assert.Equal(("W-ALIAS", 6), (info.Value, info.Quantity));
+
+        var item = await host.Db.ItemMasters.AsNoTracking().Include(i => i.DedicatedLocations).SingleAsync(i => i.Id == created.Value);
+        Assert.Equal(("Widget v2", "Tools", 2.5m, "bob"), (item.ItemDescription, item.Category, item.UnitCost, item.UpdatedBy));
+        Assert.Null(item.HomeLocationId); // a full update replaces the links the request leaves out
+        Assert.Empty(item.DedicatedLocations);
+        Assert.Equal(2, await host.Db.HistoryLogs.CountAsync(h => h.ItemNumber == "SKU-1"));
+    }
+
+    [Fact]
+    public async Task Item_create_and_update_rules()
+    {
+        using var host = new ItemsHost();
+        host.Items("TAKEN");
+        var create = host.Get<IItemCreateService>();
+
+        var existing = await create.CreateAsync(new CreateItemWithIds { ItemNumber = "taken" }, NoStubs, "ann");
+        Assert.Equal(ErrorType.Conflict, existing.FirstError.Type);
+        var twice = await create.CreateAsync([new CreateItemWithIds { ItemNumber = "A" }, new CreateItemWithIds { ItemNumber = "a" }], NoStubs, "ann");
+        Assert.Equal(ErrorType.Conflict, twice.FirstError.Type);
+        var blank = await create.CreateAsync(new CreateItemWithIds { ItemNumber = " " }, NoStubs, "ann");
+        Assert.Equal(ErrorType.Validation, blank.FirstError.Type);
+        var missingLocation = await create.CreateAsync(new CreateItemWithNames { ItemNumber = "B", HomeLocation = "NOWHERE" }, NoStubs, "ann");
+        Assert.Equal(ErrorType.Validation, missingLocation.FirstError.Type);
+        var unknownHome = await create.CreateAsync(new CreateItemWithNames { ItemNumber = "B", HomeLocation = "unknown" }, NoStubs, "ann");
+        Assert.Equal(ErrorType.Conflict, unknownHome.FirstError.Type);
+        var bundle = await create.CreateAsync(new CreateItemWithIds { ItemNumber = "B", FulfillmentType = FulfillmentType.Bundle, MakeBuyPolicy = MakeBuyPolicy.MakeOnly }, NoStubs, "ann");
+        Assert.Equal(ErrorType.Validation, bundle.FirstError.Type);
+
+        var stubbed = await create.CreateAsync(new CreateItemWithNames { ItemNumber = "B", HomeLocation = "NEW-LOC" }, new AddOrUpdateItemConfig { CreateMissingLocations = true }, "ann");
+        Assert.False(stubbed.IsError);
+        Assert.True(await host.Db.Locations.AnyAsync(l => l.Name == "NEW-LOC"));
+
+        var rename = await host.Get<IItemUpdateService>().UpdateAsync(new UpdateItemWithIds { Id = stubbed.Value, ItemNumber = "TAKEN" }, NoStubs, "ann");
+        Assert.Equal(ErrorType.Conflict, rename.FirstError.Type);
+        var missing = await host.Get<IItemUpdateService>().UpdateAsync(new UpdateItemWithIds { Id = 999, ItemNumber = "Z" }, NoStubs, "ann");
+        Assert.Equal(ErrorType.NotFound, missing.FirstError.Type);
+        Assert.Equal(ErrorType.Validation, (await host.Get<IItemService>().SetActiveAsync([], true)).FirstError.Type);
+    }
+
+    [Fact]
+    public async Task Alias_lookups_and_item_merge()
+    {
+        using var host = new ItemsHost();
+        var (src, dst) = (host.Items("SRC")[0], host.Items("DST")[0]);
+        var aliases = host.Get<IItemAliasService>();
+
+        Assert.Equal(ErrorType.Conflict, (await aliases.CreateAsync("dst")).FirstError.Type);
+        Assert.Equal(ErrorType.Validation, (await aliases.CreateAsync(" ")).FirstError.Type);
+        var aliasId = (await aliases.CreateAndLinkToItemsAsync("SHARED", [src.Id], 2)).Value;
+        Assert.Equal(ErrorType.Conflict, (await aliases.LinkAliasToItemAsync(aliasId, src.Id, 1)).FirstError.Type);
+        Assert.False((await aliases.ImportAsync(new ImportItemAlias { Value = "shared", ItemNumber = "DST", Quantity = 4 })).IsError);
+        Assert.Equal(4, (await aliases.GetAliasesForItem(dst.Id)).Value.Single().Quantity);
+
+        host.Db.Inventories.Add(new Inventory { ItemMasterId = src.Id, LocationId = host.L1.Id, Quantity = 5 });
+        await host.Db.SaveChangesAsync();
+        var merged = await host.Get<IItemService>().MergeItemsAsync(
+            new MergeItemsWithNames { SourceItemNumber = "SRC", DestinationItemNumber = "DST", GenerateAliasFromSource = true }, "ann");
+        Assert.False(merged.IsError);
+        host.Db.ChangeTracker.Clear();
+        Assert.False(await host.Db.ItemMasters.AnyAsync(i => i.ItemNumber == "SRC"));
+        Assert.Equal(5, await host.Db.Inventories.Where(i => i.ItemMasterId == dst.Id).SumAsync(i => i.Quantity));
+        Assert.Contains((await aliases.GetAliasesForItem(dst.Id)).Value, a => a.Value == "SRC");
+        Assert.Equal(ErrorType.Validation, (await host.Get<IItemService>().MergeItemsAsync(new MergeItemsWithIds { SourceId = dst.Id, DestinationId = dst.Id }, "ann")).FirstError.Type);
+    }
+
+    [Fact]
+    public async Task J21_bundle_and_kit_lines_expand_with_multiplied_quantities()
+    {
+        using var host = new ItemsHost();
+        var items = host.Items("BUNDLE", "INNER", "A", "C", "KIT");
+        var (bundle, inner, a, c, kit) = (items[0], items[1], items[2], items[3], items[4]);
+        (bundle.FulfillmentType, inner.FulfillmentType, kit.FulfillmentType) = (FulfillmentType.Bundle, FulfillmentType.Bundle, FulfillmentType.Kit);
+        await host.Db.SaveChangesAsync();
+
+        var boms = host.Get<IItemBomService>();
+        await boms.SetActiveAsync(new SetActiveItemBom { ItemMasterId = inner.Id, Components = [new() { Sequence = 1, ItemMasterId = c.Id, Quantity = 0.5m }] });
+        var bundleVersion = await boms.SetActiveAsync(new SetActiveItemBom
+        {
+            ItemMasterId = bundle.Id,
+            Components = [new() { Sequence = 1, ItemMasterId = a.Id, Quantity = 2 }, new() { Sequence = 2, ItemMasterId = inner.Id, Quantity = 3 }]
+        });
+        await boms.SetActiveAsync(new SetActiveItemBom { ItemMasterId = kit.Id, Components = [new() { Sequence = 1, ItemMasterId = a.Id, Quantity = 2 }] });
+
+        var order = new SalesOrder { OrderNumber = "SO-1", ClientOrderNumber = "", Notes = "", ExternalId = "", ExternalSystem = "", Barcode = "", CustomField1 = "", CustomField2 = "", CustomField3 = "", CustomField4 = "" };
+        var bundleLine = new ItemOrderLine { Order = order, LineNumber = 1, Quantity = 5, ItemMasterId = bundle.Id, FulfillmentTypeSnapshot = FulfillmentType.Bundle };
+        var kitLine = new ItemOrderLine { Order = order, LineNumber = 2, Quantity = 3, ItemMasterId = kit.Id, FulfillmentTypeSnapshot = FulfillmentType.Kit };
+        var ticket = new PickTicket { Order = order, PickTicketNumber = "PT-1" };
+        host.Db.AddRange(bundleLine, kitLine, ticket);
+        await host.Db.SaveChangesAsync();
+
+        var bundleLines = (await host.Get<IBundleExpansionService>().ExpandBundleLineAsync(bundleLine, ticket)).Value;
+        Assert.Equal([(a.Id, 10), (c.Id, 8)], bundleLines.Select(l => (l.ItemMasterId, l.Quantity)).OrderBy(x => x.ItemMasterId).ToArray());
+        Assert.All(bundleLines, l => Assert.Equal((true, bundleVersion.Value), (l.IsBundleComponent, l.OriginatingItemBomVersionId!.Value)));
+        var kitLines = (await host.Get<IKitExpansionService>().ExpandKitLineAsync(kitLine, ticket)).Value;
+        Assert.Equal(6, Assert.Single(kitLines).Quantity);
+        Assert.Equal(ErrorType.Validation, (await host.Get<IKitExpansionService>().ExpandKitLineAsync(bundleLine, ticket)).FirstError.Type);
+        Assert.Equal(3, await host.Db.PickTicketLines.CountAsync());
+    }
+
+    [Fact]
+    public async Task Bom_version_rules_and_phantoms()
+    {
+        using var host = new ItemsHost();
+        var items = host.Items("TOP", "LEAF", "PHANTOM", "OTHER");
+        var (top, leaf, phantom, other) = (items[0], items[1], items[2], items[3]);
+        var boms = host.Get<IItemBomService>();
+
+        Assert.Equal("ItemBom.SelfReference", (await boms.CreateBomAsync(new CreateItemBom { ItemMasterId = top.Id, Components = [new() { ItemMasterId = top.Id, Quantity = 1 }] })).FirstError.Code);
+        Assert.Equal("ItemBom.NoComponents", (await boms.CreateBomAsync(new CreateItemBom { ItemMasterId = top.Id })).FirstError.Code);
+        Assert.Equal("ItemBom.BomNotFound", (await boms.AddVersionAsync(new AddItemBomVersion { ItemMasterId = top.Id, Components = [new() { ItemMasterId = leaf.Id, Quantity = 1 }] })).FirstError.Code);
+
+        var first = (await boms.SetActiveAsync(new SetActiveItemBom { ItemMasterId = top.Id, Components = [new() { ItemMasterId = leaf.Id, Quantity = 1 }] })).Value;
+        var draft = (await boms.CreateBomAsync(new CreateItemBom { ItemMasterId = top.Id, Components = [new() { ItemMasterId = leaf.Id, Quantity = 1 }] })).Value;
+        Assert.Equal("ItemBom.ActiveWithWindow", (await boms.AddVersionAsync(new AddItemBomVersion { ItemMasterId = top.Id, Status = ItemBomVersionStatus.Active, EffectiveDatetime = DateTime.UtcNow, Components = [new() { ItemMasterId = leaf.Id, Quantity = 1 }] })).FirstError.Code);
+        Assert.Equal("ItemBom.NotDraft", (await boms.UpdateDraftComponentsAsync(first, [new() { ItemMasterId = other.Id, Quantity = 1 }])).FirstError.Code);
+        Assert.Equal("ItemBom.NotActive", (await boms.RetireVersionAsync(draft)).FirstError.Code);
+
+        // The draft becomes: 2 LEAF and 3 PHANTOM, where PHANTOM's own BOM is 4 OTHER.
+        phantom.IsPhantom = true;
+        await host.Db.SaveChangesAsync();
+        await boms.SetActiveAsync(new SetActiveItemBom { ItemMasterId = phantom.Id, Components = [new() { ItemMasterId = other.Id, Quantity = 4 }] });
+        Assert.False((await boms.UpdateDraftComponentsAsync(draft, [new() { Sequence = 1, ItemMasterId = leaf.Id, Quantity = 2 }, new() { Sequence = 2, ItemMasterId = phantom.Id, Quantity = 3 }])).IsError);
+        await host.Db.ItemBomComponents.Where(c => c.ItemBomVersionId == draft && c.ItemMasterId == phantom.Id).ExecuteUpdateAsync(s => s.SetProperty(c => c.IsPhantom, true));
+        Assert.False((await boms.PublishVersionAsync(draft)).IsError);
+
+        host.Db.ChangeTracker.Clear();
+        Assert.Equal(ItemBomVersionStatus.Superseded, (await host.Db.ItemBomVersions.FindAsync(first))!.Status);
+        Assert.Equal(draft, (await boms.GetActiveAsync(top.Id, null, DateTime.UtcNow)).Value.Id);
+        var resolved = (await host.Get<IResolveBomService>().ResolveAsync(top.Id, null, DateTime.UtcNow)).Value;
+        Assert.Equal([(leaf.Id, 2m), (other.Id, 12m)], resolved.Components.Select(c => (c.ItemMasterId, c.EffectiveQuantity)).OrderBy(x => x.ItemMasterId).ToArray());
+        Assert.False((await boms.RetireVersionAsync(draft)).IsError);
+        Assert.True((await boms.GetActiveAsync(top.Id, null, DateTime.UtcNow)).IsError);
+    }
+
+    [Fact]
+    public async Task Convert_item_to_bundle_sets_an_active_bom()
+    {
+        using var host = new ItemsHost();
+        var items = host.Items("PACK", "PART");
+        // Same case twice: the component lookup leans on SQL Server's case-insensitive collation,
+        // which SQLite's default does not have.
+        var result = await host.Get<IItemBundleConversionService>().ConvertToBundleAsync(
+            new ConvertItemToBundle { ItemMasterId = items[0].Id, Components = [new() { ItemNumber = " PART", Quantity = 2 }, new() { ItemNumber = "PART", Quantity = 1 }] }, "ann");
+        Assert.False(result.IsError);
+        host.Db.ChangeTracker.Clear();
+        Assert.Equal(FulfillmentType.Bundle, (await host.Db.ItemMasters.FindAsync(items[0].Id))!.FulfillmentType);
+        var bom = (await host.Get<IItemBomService>().GetActiveAsync(items[0].Id, null, DateTime.UtcNow)).Value;
+        Assert.Equal(3m, Assert.Single(bom.Components).Quantity);
+        var again = await host.Get<IItemBundleConversionService>().ConvertToBundleAsync(new ConvertItemToBundle { ItemMasterId = items[0].Id, Components = [new() { ItemNumber = "PART", Quantity = 1 }] }, "ann");
+        Assert.Equal("ItemBundleConversion.NotAPlainItem", again.FirstError.Code);
+    }
+
+    [Fact]
+    public async Task J22_lots_create_patch_merge_and_delete()
+    {
+        using var host = new ItemsHost();
+        var lots = host.Get<ILotService>();
+        var item = host.Items("LOTTED")[0];
+        var source = (await lots.CreateAsync(new AddOrUpdateLot { LotNumber = "100", ExpirationDate = new DateTime(2030, 1, 1) }, "ann")).Value;
+        var destination = (await lots.CreateAsync(new AddOrUpdateLot { LotNumber = "200" }, "ann")).Value;
+
+        Assert.Equal(ErrorType.Conflict, (await lots.CreateAsync(new AddOrUpdateLot { LotNumber = "100" }, "ann")).FirstError.Type);
+        Assert.Equal(ErrorType.Conflict, (await lots.UpdateAsync("200", new AddOrUpdateLot { LotNumber = "100" }, "ann")).FirstError.Type);
+        Assert.True((await lots.LotNumberMatchesRegexAsync("123")).Value);
+        Assert.False((await lots.LotNumberMatchesRegexAsync("A-1")).Value);
+        Assert.False((await lots.PatchAsync("200", new AddOrUpdateLot { LotNumber = "ignored", ExpirationDate = new DateTime(2031, 1, 1) }, ["ExpirationDate"], "bob")).IsError);
+        Assert.Equal(destination, (await lots.GetIdAsync("200")).Value);
+
+        host.Db.Inventories.AddRange(
+            new Inventory { ItemMasterId = item.Id, LocationId = host.L1.Id, LotId = source, Quantity = 3 },
+            new Inventory { ItemMasterId = item.Id, LocationId = host.L1.Id, LotId = destination, Quantity = 4 },
+            new Inventory { ItemMasterId = item.Id, LocationId = host.L2.Id, LotId = source, Quantity = 5 });
+        await host.Db.SaveChangesAsync();
+        Assert.Equal(8, (await lots.GetReferenceCountsAsync(source)).Value.OnHandQuantity);
+        Assert.Equal(ErrorType.Conflict, (await lots.DeleteAsync("100")).FirstError.Type);
+
+        var merged = (await lots.MergeAsync(new MergeLotsWithNumbers { SourceLotNumber = "100", DestinationLotNumber = "200", KeepSourceExpirationDate = true }, "ann")).Value;
+        Assert.Equal((1, 1, 8, true), (merged.InventoryCombined, merged.InventoryMoved, merged.QuantityMoved, merged.ExpirationDateTaken));
+        host.Db.ChangeTracker.Clear();
+        Assert.False((await lots.LotExistsAsync("100")).Value);
+        Assert.Equal([7, 5], await host.Db.Inventories.Where(i => i.LotId == destination).OrderBy(i => i.LocationId).Select(i => i.Quantity).ToListAsync());
+        Assert.Equal(new DateTime(2030, 1, 1), (await host.Db.Lots.FindAsync(destination))!.ExpirationDate);
+
+        var spare = (await lots.CreateAsync(new AddOrUpdateLot { LotNumber = "300" }, "ann")).Value;
+        Assert.False((await lots.DeleteAsync(spare)).IsError);
+        Assert.Equal(ErrorType.NotFound, (await lots.DeleteAsync(spare)).FirstError.Type);
+    }
+}
