@@ -204,7 +204,6 @@ public class LotService : ILotService
             {
                 match.OldQuantity = match.Quantity;
                 match.Quantity += inventory.Quantity;
-                match.AllocatedQuantity += inventory.AllocatedQuantity;
                 match.UpdatedBy = updatedBy;
                 match.UpdatedDateTime = now;
                 _db.Inventories.Remove(inventory);

@@ -42,8 +42,7 @@ public class InventoryReportingService : IInventoryReportingService
                 LocationName = inv.Location == null ? null : inv.Location.Name,
                 LotNumber = inv.Lot == null ? null : inv.Lot.LotNumber,
                 LotExpiration = inv.Lot == null ? null : inv.Lot.ExpirationDate,
-                inv.Quantity,
-                inv.AllocatedQuantity
+                inv.Quantity
             })
             .ToListAsync()
             .ConfigureAwait(false);
@@ -59,7 +58,6 @@ public class InventoryReportingService : IInventoryReportingService
             {
                 var first = g.First();
                 var quantity = g.Sum(r => r.Quantity);
-                var allocated = g.Sum(r => r.AllocatedQuantity);
                 return new InventoryDisplay
                 {
                     ItemId = first.ItemMasterId,
@@ -71,8 +69,6 @@ public class InventoryReportingService : IInventoryReportingService
                     Lot = g.Key.Lot,
                     LotExpiration = data.ByLot ? first.LotExpiration : null,
                     Quantity = quantity,
-                    AllocatedQuantity = allocated,
-                    AvailableQuantity = quantity - allocated,
                     InventoryCost = quantity * first.UnitCost
                 };
             })

@@ -15,7 +15,5 @@ public class InventoryDisplay
     public string? Lot { get; set; }
     public DateTime? LotExpiration { get; set; }
     public int Quantity { get; set; }
-    public int AllocatedQuantity { get; set; }
-    public int AvailableQuantity { get; set; }
     public decimal InventoryCost { get; set; }
 }
