@@ -1,0 +1,137 @@
+using CYNOTIA.Mgr.Dom;
+using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Abstract;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.AllocationProcesses;
+using CYNOTIA.Mgr.Services.AllocationProcesses.Models;
+using CYNOTIA.Mgr.Services.FulfillmentRoutePlanning;
+using CYNOTIA.Mgr.Services.FulfillmentRoutingSelectionStrategies;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace CYNOTIA.Tests.Services.Fulfillment;
+
+/// <summary>
+/// J32–J35 on the SQLite stand-in, through the services as a caller builds them.
+/// Needs SQL Server (not run here): nothing in these areas reads a SQL view, stored procedure or
+/// Dapper text on the paths tested.
+/// </summary>
+public class FulfillmentTests
+{
+    private static ServiceProvider Build(ManagerContext ctx)
+    {
+        var services = new ServiceCollection();
+        services.AddSingleton(ctx);
+        services.AddLogging();
+        services.AddMediator();
+        services.AddScoped<IFacilitySelectionStrategy, DefaultFacilitySelectionStrategy>();
+        services.AddScoped<IFacilitySelectionStrategyResolver, FacilitySelectionStrategyResolver>();
+        services.AddScoped<IFulfillmentRoutingPlanService, FulfillmentRoutingPlanService>();
+        services.AddScoped<IAllocationProcessService, AllocationProcessService>();
+        return services.BuildServiceProvider();
+    }
+
+    private static T NewOrder<T>(string number) where T : Order, new() => new()
+    {
+        OrderNumber = number, ClientOrderNumber = "", Notes = "", ExternalId = "", ExternalSystem = "",
+        Barcode = "", CustomField1 = "", CustomField2 = "", CustomField3 = "", CustomField4 = "",
+    };
+
+    /// <summary>A sales order on a routing process ("default" strategy) with the given facilities in priority order.</summary>
+    private static async Task<SalesOrder> SeedRoutedOrderAsync(ManagerContext ctx, IServiceProvider sp,
+        FulfillmentRoutingMode mode, params Facility[] facilities)
+    {
+        await sp.GetRequiredService<IFacilitySelectionStrategyResolver>().SyncFacilitySelectionStrategiesAsync();
+        var routing = new FulfillmentRoutingProcess
+        {
+            Name = "R", RoutingMode = mode,
+            FacilitySelectionStrategy = ctx.FulfillmentRoutingFacilitySelectionStrategies.Single(s => s.TypeKey == "default"),
+        };
+        for (var i = 0; i < facilities.Length; i++)
+        {
+            routing.FacilityPriorities.Add(new() { Facility = facilities[i], Priority = i + 1 });
+        }
+
+        var item = new ItemMaster { ItemNumber = "SKU1" };
+        var order = NewOrder<SalesOrder>("SO-1");
+        order.OrderProcess = new FulfillableOrderProcess
+        {
+            Name = "FP", Description = "", BgColor = "", FgColor = "",
+            PickingProcess = new PickingProcess { Name = "Pick" }, PackingProcess = new PackingProcess { Name = "Pack" }, RoutingProcess = routing,
+        };
+        order.OrderLines.Add(new ItemOrderLine { LineNumber = 1, Quantity = 5, ItemMaster = item });
+        ctx.Orders.Add(order);
+        await ctx.SaveChangesAsync();
+        return order;
+    }
+
+    [Fact]
+    public async Task J34_routes_an_order_to_the_first_capable_facility_by_the_default_strategy()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var closed = new Facility { Name = "Closed", IsActive = false, FulfillmentCapable = true };
+        var main = new Facility { Name = "Main", IsActive = true, FulfillmentCapable = true };
+        var order = await SeedRoutedOrderAsync(ctx, sp, FulfillmentRoutingMode.SingleFacility, closed, main);
+        var plans = sp.GetRequiredService<IFulfillmentRoutingPlanService>();
+
+        var planId = await plans.CreatePlanAsync(order.Id, "tester");
+
+        Assert.False(planId.IsError);
+        var plan = ctx.FulfillmentRoutingPlans.Include(p => p.Entries).Single(p => p.Id == planId.Value);
+        Assert.Equal((FulfillmentRoutingPlanStatus.Active, main.Id), (plan.Status, plan.Entries.Single().FacilityId));
+        Assert.Equal("FulfillmentRoutingPlan.AlreadyExists", (await plans.CreatePlanAsync(order.Id, "tester")).FirstError.Code);
+
+        // remaining quantity: no stock at Main -> none; with stock -> a ticket for the 5 units, then none left
+        Assert.Null((await plans.CreateRemainingQuantityPickTicketAsync(order.Id, "tester")).Value);
+        ctx.Inventories.Add(new Inventory
+        {
+            ItemMasterId = ctx.ItemMasters.Single().Id, Quantity = 9,
+            Location = new Location { Name = "L1", DisplayName = "L1", Facility = main },
+        });
+        await ctx.SaveChangesAsync();
+        var ticketId = (await plans.CreateRemainingQuantityPickTicketAsync(order.Id, "tester")).Value;
+        Assert.Equal(5, ctx.PickTicketLines.Where(l => l.PickTicketId == ticketId).Sum(l => l.Quantity));
+        Assert.Null((await plans.CreateRemainingQuantityPickTicketAsync(order.Id, "tester")).Value);
+    }
+
+    [Theory]
+    [InlineData(FulfillmentRoutingMode.SingleFacility, false, "FulfillmentRoutingPlan.NoEligibleFacilities")]
+    [InlineData(FulfillmentRoutingMode.HubAndSpoke, true, "FulfillmentRoutingPlan.UnsupportedRoutingMode")]
+    public async Task J34_routing_errors(FulfillmentRoutingMode mode, bool capable, string code)
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var order = await SeedRoutedOrderAsync(ctx, sp, mode, new Facility { Name = "F", IsActive = true, FulfillmentCapable = capable });
+        var plans = sp.GetRequiredService<IFulfillmentRoutingPlanService>();
+
+        Assert.Equal(code, (await plans.CreatePlanAsync(order.Id, "tester")).FirstError.Code);
+        Assert.Equal("FulfillmentRoutingPlan.OrderNotFound", (await plans.CreatePlanAsync(Guid.NewGuid(), "tester")).FirstError.Code);
+        Assert.Equal("FacilitySelectionStrategy.NotFound", sp.GetRequiredService<IFacilitySelectionStrategyResolver>().Resolve("cost").FirstError.Code);
+    }
+
+    [Fact]
+    public async Task J35_allocation_process_create_update_delete()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var service = sp.GetRequiredService<IAllocationProcessService>();
+        var data = new AddOrUpdateAllocationProcess
+        {
+            Name = "Auto", Type = AllocationProcessType.InventoryAuto,
+            InventoryAge = new(0.5, 1), LotExpiration = new(0.25, 1), QuantityUsage = new(0.25, 1),
+        };
+
+        var id = (await service.CreateAsync(data, "tester")).Value;
+        Assert.Equal("AllocationProcess.DuplicateName", (await service.CreateAsync(data, "tester")).FirstError.Code);
+        data.Id = id;
+        data.Name = "Auto 2";
+        data.InventoryAge = new(0.6, 2);
+        Assert.False((await service.UpdateAsync(data, "tester")).IsError);
+
+        var read = (AllocationInventoryAutoProcess)(await service.GetAllocationProcessAsync(id)).Value;
+        Assert.Equal(("Auto 2", 0.6, 1.1), (read.Name, read.InventoryAge.Weight, read.InventoryWeightSum()));
+        Assert.False((await service.DeleteAsync(id)).IsError);
+        Assert.Equal("AllocationProcess.NotFound", (await service.GetAllocationProcessAsync(id)).FirstError.Code);
+    }
+}
