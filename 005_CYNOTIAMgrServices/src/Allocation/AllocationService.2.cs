@@ -8,6 +8,7 @@ using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Cmn.Services;
+using CYNOTIA.Mgr.Services.Allocation.Models;
 
 namespace CYNOTIA.Mgr.Services.Allocation;
 
