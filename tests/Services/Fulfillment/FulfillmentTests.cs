@@ -6,6 +6,10 @@ using CYNOTIA.Mgr.Services.AllocationProcesses;
 using CYNOTIA.Mgr.Services.AllocationProcesses.Models;
 using CYNOTIA.Mgr.Services.FulfillmentRoutePlanning;
 using CYNOTIA.Mgr.Services.FulfillmentRoutingSelectionStrategies;
+using CYNOTIA.Mgr.Services.OrderFulfillments.Core;
+using CYNOTIA.Mgr.Services.OrderFulfillments.Core.Models;
+using CYNOTIA.Mgr.Services.Abst.Events.OrderFulfillments;
+using Mediator;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -28,6 +32,7 @@ public class FulfillmentTests
         services.AddScoped<IFacilitySelectionStrategyResolver, FacilitySelectionStrategyResolver>();
         services.AddScoped<IFulfillmentRoutingPlanService, FulfillmentRoutingPlanService>();
         services.AddScoped<IAllocationProcessService, AllocationProcessService>();
+        services.AddScoped<IOrderFulfillmentService, OrderFulfillmentService>();
         return services.BuildServiceProvider();
     }
 
@@ -133,5 +138,49 @@ public class FulfillmentTests
         Assert.Equal(("Auto 2", 0.6, 1.1), (read.Name, read.InventoryAge.Weight, read.InventoryWeightSum()));
         Assert.False((await service.DeleteAsync(id)).IsError);
         Assert.Equal("AllocationProcess.NotFound", (await service.GetAllocationProcessAsync(id)).FirstError.Code);
+    }
+
+    private static OrderFulfillment NewFulfillment(SalesOrder order, int n, string notes) => new()
+    {
+        Order = order, FulfillmentNumber = n, OrderFulfillmentNumber = $"SO-1-OF-{n}", Notes = notes,
+        FulfillableConsolidation = new FulfillableConsolidation
+        {
+            Order = order, ConsolidationNumber = n, PickTicketConsolidationNumber = $"C{n}", Notes = "",
+        },
+    };
+
+    [Fact]
+    public async Task J32_merge_of_fulfillments_and_status_recalculation_through_the_mediator()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var order = NewOrder<SalesOrder>("SO-1");
+        var source = NewFulfillment(order, 1, "fragile");
+        var destination = NewFulfillment(order, 2, "gate 4");
+        ctx.AddRange(source, destination);
+        await ctx.SaveChangesAsync();
+        ctx.Add(new ShippingPackage { OrderFulfillmentId = source.Id });
+        await ctx.SaveChangesAsync();
+        var service = sp.GetRequiredService<IOrderFulfillmentService>();
+
+        Assert.Equal("General.Validation", (await service.MergeFulfillmentsAsync(
+            new MergeFulfillmentsWithIds { SourceId = source.Id, DestinationId = source.Id }, "tester")).FirstError.Code);
+        var merged = await service.MergeFulfillmentsAsync(
+            new MergeFulfillmentsWithNames { SourceFulfillmentNumber = "SO-1-OF-1", DestinationFulfillmentNumber = "SO-1-OF-2" }, "tester");
+
+        // the merge publishes OrderFulfillmentStateChangedEvent; OrderFulfillmentStatusRecalculationHandler
+        // (found by the generated AddMediator) moves the destination, now holding the package, to InProgress
+        Assert.False(merged.IsError);
+        using var fresh = TestDb.Second(ctx);
+        var left = fresh.OrderFulfillments.Include(f => f.ShippingPackages).Single();
+        Assert.Equal((destination.Id, "gate 4; fragile", 1, OrderFulfillmentStatus.InProgress),
+            (left.Id, left.Notes, left.ShippingPackages.Count, left.Status));
+        Assert.False(await service.FulfillmentExistsAsync("SO-1-OF-1").ContinueWith(t => t.Result.Value));
+
+        // hold, then an event published straight through the mediator leaves a held fulfillment alone
+        await service.HoldAsync(destination.Id, "tester");
+        await sp.GetRequiredService<IPublisher>().Publish(new OrderFulfillmentStateChangedEvent(destination.Id, order.Id));
+        Assert.Equal(OrderFulfillmentStatus.OnHold, TestDb.Second(ctx).OrderFulfillments.Single().Status);
+        Assert.Equal("General.NotFound", (await service.DeleteAsync(Guid.NewGuid())).FirstError.Code);
     }
 }
