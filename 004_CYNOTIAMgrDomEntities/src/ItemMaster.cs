@@ -11,6 +11,13 @@ namespace CYNOTIA.Mgr.Dom.Entities;
 public class ItemMaster : KeyedBaseEntity
 {
    /// <summary>
+   /// Length limits that import models check (ImportPoLine named them on a type "Item"); the
+   /// columns themselves are not limited in the model. 100 as the item number of the history log.
+   /// </summary>
+   public const int MaxLengthItemNumber = 100;
+   public const int MaxLengthDescription = 250;
+
+   /// <summary>
    /// All collections start empty so navigation additions never hit null; Uid is version 7 and
    /// CreateDateTime is UTC.
    /// </summary>

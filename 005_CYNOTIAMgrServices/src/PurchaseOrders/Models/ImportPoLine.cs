@@ -43,14 +43,14 @@ public class ImportPoLine
     /// Item number.
     /// </summary>
     [DisplayName("ItemNumber", typeof(GlobalMessages))]
-    [MaxLength(Item.MaxLengthItemNumber)]
+    [MaxLength(ItemMaster.MaxLengthItemNumber)]
     public string? ItemNumber { get; set; }
 
     /// <summary>
     /// Item description.
     /// </summary>
     [DisplayName("ItemDescription", typeof(GlobalMessages))]
-    [MaxLength(Item.MaxLengthDescription)]
+    [MaxLength(ItemMaster.MaxLengthDescription)]
     public string? ItemDescription { get; set; }
 
     /// <summary>
