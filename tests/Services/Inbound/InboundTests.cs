@@ -14,8 +14,10 @@ using Microsoft.Extensions.DependencyInjection;
 namespace CYNOTIA.Tests.Services.Inbound;
 
 #pragma warning disable CS0618 // the PO entities are marked obsolete but are the receiving model in use
-// J26-J28 on SQLite in memory (TestDb). Services are built from a ServiceCollection as a caller builds them.
+// J26 on SQLite in memory (TestDb). Services are built from a ServiceCollection as a caller builds them.
 // Needs SQL Server, not run here: the PO header views (PoHeadersViewNew, LegacyPoHeaderView).
+// J27 (IReceivingService) and J28 (IReplenishmentService) are not built yet: their services need
+// IAppSettingsService, IUserService, IInventoryService and ILocationService from areas still landing.
 public class InboundTests
 {
     private static ServiceProvider Build(ManagerContext db) => new ServiceCollection()
