@@ -76,6 +76,58 @@ public partial class ZoneService(ManagerContext db) : ZoneServiceBase(db), IZone
         return await DeleteAsync([id]).ConfigureAwait(false);
     }
 
+    /// <summary>
+    /// Nothing is deleted unless every id exists and no zone is referenced: missing ids come back
+    /// as one NotFound per input position, referenced zones as a single InUse error. Ids are read
+    /// in chunks of _deleteChunkSize so each query stays within the server's parameter limit.
+    /// </summary>
+    public async Task<ErrorOr<Success>> DeleteAsync(
+        IReadOnlyList<int> zoneIds)
+    {
+        if (zoneIds.Count == 0)
+        {
+            return ZoneErrors.EmptyBatch;
+        }
+
+        var zones = new List<Zone>();
+        var inUseZoneIds = new List<int>();
+
+        foreach (int[] chunk in zoneIds.Distinct().Chunk(_deleteChunkSize))
+        {
+            zones.AddRange(await _db.Zones
+                .Where(z => chunk.Contains(z.Id))
+                .ToListAsync()
+                .ConfigureAwait(false));
+
+            inUseZoneIds.AddRange(await GetInUseZoneIdsAsync(chunk).ConfigureAwait(false));
+        }
+
+        var foundIds = zones.Select(z => z.Id).ToHashSet();
+        var errors = new List<Error>();
+        for (var i = 0; i < zoneIds.Count; i++)
+        {
+            if (!foundIds.Contains(zoneIds[i]))
+            {
+                errors.Add(ZoneErrors.NotFoundById(zoneIds[i], i));
+            }
+        }
+
+        if (errors.Count > 0)
+        {
+            return errors;
+        }
+
+        if (inUseZoneIds.Count > 0)
+        {
+            return ZoneErrors.InUse(inUseZoneIds.Order());
+        }
+
+        _db.Zones.RemoveRange(zones);
+        await _db.SaveChangesAsync().ConfigureAwait(false);
+
+        return Result.Success;
+    }
+
     private async Task<List<int>> GetInUseZoneIdsAsync(IReadOnlyList<int> ids)
     {
         // A set because one zone can be referenced from several tables; each id appears once in
