@@ -1,35 +1,12 @@
-using CYNOTIA.Mgr.Dom.Entities.Enums;
-
 namespace CYNOTIA.Mgr.Services.Locations.Models;
 
 /// <summary>
-/// One row of a location import; the facility, area and zones are given by name, and a row whose
-/// Name already exists updates that location.
+/// One row of a location import; the facility and zones are given by name, and a row whose Name
+/// already exists updates that location.
 /// </summary>
-public class ImportLocation
+public class ImportLocation : AddOrUpdateLocationBase
 {
-    public string Name { get; set; } = string.Empty;
-    public string DisplayName { get; set; } = string.Empty;
-    public LocationType LocationType { get; set; }
-    public int PickSequence { get; set; }
-    public int AllocationSequence { get; set; }
-    public int PutawaySequence { get; set; }
-    public bool MultipleItems { get; set; }
-    public bool PickLast { get; set; }
-    public string? Group { get; set; }
     public string? FacilityName { get; set; }
-    public string? Area { get; set; }
     public string? Zone { get; set; }
     public string? PutawayZone { get; set; }
-    public LocationSize LocationSize { get; set; }
-    public int Aisle { get; set; }
-    public int Row { get; set; }
-    public int Bay { get; set; }
-    public int Tier { get; set; }
-    public int Slot { get; set; }
-    public string? CustomField1 { get; set; }
-    public string? CustomField2 { get; set; }
-    public string? CustomField3 { get; set; }
-    public string? CustomField4 { get; set; }
-    public DateTime? CustomField5 { get; set; }
 }
