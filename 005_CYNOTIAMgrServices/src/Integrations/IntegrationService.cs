@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Services.Abst.Integrations;
 using CYNOTIA.Mgr.Services.Integrations.Models;
 
 namespace CYNOTIA.Mgr.Services.Integrations;

@@ -95,7 +95,7 @@ public class UserUpdateService : IUserUpdateService
             providedFields.Remove(nameof(User.Passkey));
         }
 
-        ErrorOr<Updated> patchResult = PatchApplier.Apply(data, user, providedFields);
+        ErrorOr<bool> patchResult = PatchApplier.Apply(data, user, providedFields);
 
         if (patchResult.IsError)
         {
