@@ -61,10 +61,18 @@ internal sealed class CallerHost : IDisposable
 
     /// <summary>
     /// Saves rows a caller's earlier work would have left, then forgets them so services reload.
+    /// Required text columns the rows leave null are stored empty.
     /// </summary>
     public void Seed(params object[] entities)
     {
         Db.AddRange(entities);
+        foreach (var entry in Db.ChangeTracker.Entries())
+        {
+            foreach (var property in entry.Properties.Where(p => p.Metadata.ClrType == typeof(string) && !p.Metadata.IsNullable && p.CurrentValue == null))
+            {
+                property.CurrentValue = string.Empty;
+            }
+        }
         Db.SaveChanges();
         Db.ChangeTracker.Clear();
     }
