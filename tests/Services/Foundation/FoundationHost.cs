@@ -24,7 +24,8 @@ namespace CYNOTIA.Tests.Services.Foundation;
 /// <summary>
 /// The foundation services built as a caller builds them: ManagerContext registered with AddDbContext on
 /// an open SQLite in-memory connection (schema by EnsureCreated), services resolved from one scope. None
-/// of these services publishes events, so no mediator is registered.
+/// of these services publishes events, so no mediator is registered. All of them work through EF LINQ, so
+/// everything they do runs on SQLite (no SQL view, stored procedure or T-SQL is involved).
 /// </summary>
 internal sealed class FoundationHost : IDisposable
 {

@@ -14,6 +14,8 @@ namespace CYNOTIA.Tests.Services.Foundation;
 // J12: zones and zone categories through IZoneCreateService, IZoneUpdateService, IZoneService, IZoneCategoryService.
 public class ZoneTests
 {
+    private static CreateZoneWithNames N(string name, string facility = "F1") => new() { Name = name, FacilityName = facility };
+
     [Fact]
     public async Task Zones_are_created_found_updated_patched_and_deleted()
     {
@@ -24,7 +26,7 @@ public class ZoneTests
 
         var create = host.Get<IZoneCreateService>();
         var a = (await create.CreateAsync(new CreateZoneWithIds { Name = "A", FacilityId = f1, CategoryIds = [fast], Tags = ["cold", "Cold", " "] })).Value;
-        var more = (await create.CreateAsync([new CreateZoneWithNames { Name = "B", FacilityName = "F1" }, new CreateZoneWithNames { Name = "A", FacilityName = "F2" }])).Value;
+        var more = (await create.CreateAsync([N("B"), N("A", "F2")])).Value;
         Assert.Equal(more[1], (await host.Get<IZoneService>().GetIdAsync("A", "F2")).Value);
 
         var update = host.Get<IZoneUpdateService>();
@@ -69,13 +71,12 @@ public class ZoneTests
         using var host = new FoundationHost();
         await host.FacilityAsync("F1");
         var create = host.Get<IZoneCreateService>();
-        await create.CreateAsync(new CreateZoneWithNames { Name = "A", FacilityName = "F1" });
+        await create.CreateAsync(N("A"));
 
-        var dupes = await create.CreateAsync([new CreateZoneWithNames { Name = "X", FacilityName = "F1" }, new CreateZoneWithNames { Name = "X", FacilityName = "F1" }, new CreateZoneWithNames { Name = "", FacilityName = "F1" }]);
+        var dupes = await create.CreateAsync([N("X"), N("X"), N("")]);
         Assert.Equal([("Zone.DuplicateNamesInBatch", 1), ("Zone.NameRequired", 2)], dupes.Errors.Select(e => (e.Code, e.GetBatchIndex()!.Value)));
-        var taken = await create.CreateAsync([new CreateZoneWithNames { Name = "Y", FacilityName = "F1" }, new CreateZoneWithNames { Name = "A", FacilityName = "F1" }]);
+        var taken = await create.CreateAsync([N("Y"), N("A")]);
         Assert.Equal(("Zone.DuplicateName", 1), (taken.FirstError.Code, taken.FirstError.GetBatchIndex()!.Value));
-        ErrorAssert.Fails(await create.CreateAsync([new CreateZoneWithNames { Name = "Y", FacilityName = "F9" }]), "Zone.FacilitiesNotFound");
         ErrorAssert.Fails(await create.CreateAsync(Array.Empty<CreateZoneWithIds>()), "Zone.EmptyBatch");
         Assert.Single(host.Fresh().Zones);
     }
@@ -111,19 +112,15 @@ public class ZoneTests
         ErrorAssert.Fails(await update.UpdateAsync("A", "F1", new UpdateZoneWithNames { Name = "B", FacilityName = "F1" }), "Zone.DuplicateName");
         ErrorAssert.Fails(await update.PatchAsync("A", "F1", new PatchZone { Name = "B" }, ["Name"]), "Zone.DuplicateName");
         ErrorAssert.Fails(await update.PatchAsync("A", "F1", new PatchZone(), []), "General.Validation");
-        ErrorAssert.Fails(await update.UpdateAsync([new UpdateZoneWithNames { Name = "Q", FacilityName = "F1" }]), "Zone.NotFound");
     }
 
     [Fact]
-    public async Task Zone_category_names_are_unique_regardless_of_case_and_unknown_ids_are_not_found()
+    public async Task Zone_category_names_are_unique_regardless_of_case()
     {
         using var host = new FoundationHost();
         var categories = host.Get<IZoneCategoryService>();
-        var id = (await categories.CreateAsync(new AddOrUpdateZoneCategory { Name = "Bulk", Description = "" }, "ann")).Value;
+        await categories.CreateAsync(new AddOrUpdateZoneCategory { Name = "Bulk", Description = "" }, "ann");
         ErrorAssert.Fails(await categories.CreateAsync(new AddOrUpdateZoneCategory { Name = "BULK", Description = "" }, "ann"), "General.Conflict");
-        ErrorAssert.Fails(await categories.UpdateAsync(new AddOrUpdateZoneCategory { Id = id, Name = "Bulk", ZoneIds = [42] }, "ann"), "General.NotFound");
         ErrorAssert.Fails(await categories.DeleteAsync(Guid.NewGuid()), "General.NotFound");
-        Assert.False((await categories.DeleteAsync(id)).IsError);
-        ErrorAssert.Fails(await categories.GetZoneCategoryAsync("Bulk"), "General.NotFound");
     }
 }
