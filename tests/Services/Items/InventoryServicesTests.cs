@@ -54,7 +54,7 @@ public class InventoryServicesTests
         item.RequireLotNumber = true;
         await host.Db.SaveChangesAsync();
         var inventory = host.Get<IInventoryService>();
-        var unknownId = host.Db.Locations.Single(l => l.Name == "UNKNOWN").Id;
+        var unknownId = host.UnknownLocationId;
 
         Assert.Equal(ErrorType.Validation, (await inventory.AddInventoryAsync(new AddOrUpdateInventory { ItemId = item.Id, LocationId = host.L1.Id, Quantity = 0, UpdatedBy = "ann" })).FirstError.Type);
         Assert.Equal(ErrorType.Validation, (await inventory.AddInventoryAsync(new AddOrUpdateInventory { ItemId = item.Id, LocationId = unknownId, Quantity = 1, UpdatedBy = "ann" })).FirstError.Type);
