@@ -13,6 +13,7 @@ using CYNOTIA.Mgr.Services.PrintJobs.Models;
 using CYNOTIA.Mgr.Services.PrintStations;
 using CYNOTIA.Mgr.Services.PrintStations.Models;
 using ErrorOr;
+using Mediator;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -27,7 +28,7 @@ public class PrintingTests
     private static ServiceProvider Build(ManagerContext db) => new ServiceCollection()
         .AddSingleton(db)
         .AddLogging()
-        .AddMediator()
+        .AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped)
         .AddScoped<IPrinterPurposeService, PrinterPurposeService>()
         .AddScoped<IPrintAgentService, PrintAgentService>()
         .AddScoped<IPrinterService, PrinterService>()
