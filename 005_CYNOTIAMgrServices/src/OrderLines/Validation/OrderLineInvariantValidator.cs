@@ -102,7 +102,7 @@ public class OrderLineInvariantValidator : IOrderLineInvariantValidator
         // gives the same result.
         return snapshot switch
         {
-            FulfillmentType.Standard => ValidatePlainItem(line),
+            FulfillmentType.Item => ValidatePlainItem(line),
             FulfillmentType.Bundle => await ValidateBundleAsync(line, cancellationToken).ConfigureAwait(false),
             FulfillmentType.Kit => await ValidateKitAsync(line, cancellationToken).ConfigureAwait(false),
             FulfillmentType.KitConfigurable => await ValidateKitConfigurableAsync(line, cancellationToken).ConfigureAwait(false),

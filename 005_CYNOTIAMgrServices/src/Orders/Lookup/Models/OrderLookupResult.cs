@@ -21,3 +21,20 @@ public enum OrderLookupMatchField
     ExternalId = 4,
     ShipToName = 5,
 }
+
+/// <summary>
+/// The orders found by the first tier that matched; Tier None and no matches when nothing matched.
+/// </summary>
+public sealed class OrderLookupResult
+{
+    public OrderLookupTier Tier { get; init; }
+
+    public IReadOnlyList<OrderLookupMatch> Matches { get; init; } = [];
+}
+
+public sealed record OrderLookupMatch(
+    Guid OrderId,
+    string OrderNumber,
+    CYNOTIA.Mgr.Dom.Entities.Enums.OrderType OrderType,
+    OrderLookupMatchField MatchField,
+    string MatchedValue);
