@@ -27,7 +27,7 @@ public class FulfillmentTests
         var services = new ServiceCollection();
         services.AddSingleton(ctx);
         services.AddLogging();
-        services.AddMediator();
+        services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
         services.AddScoped<IFacilitySelectionStrategy, DefaultFacilitySelectionStrategy>();
         services.AddScoped<IFacilitySelectionStrategyResolver, FacilitySelectionStrategyResolver>();
         services.AddScoped<IFulfillmentRoutingPlanService, FulfillmentRoutingPlanService>();

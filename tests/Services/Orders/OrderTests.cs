@@ -43,9 +43,9 @@ public class OrderTests
         var services = new ServiceCollection();
         services.AddSingleton(ctx);
         services.AddLogging();
-        services.AddMediator();
+        services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
         services.AddScoped<IOrderFulfillmentService, OrderFulfillmentService>(); // for the built fulfillment status handler
-        services.AddScoped<IAppSettingsService, StoredAppSettings>();
+        services.AddScoped<IAppSettingsService, AppSettingsService>();
         services.AddScoped<IClientService, ClientService>();
         services.AddScoped<IOrderProcessService, OrderProcessService>();
         services.AddScoped<IOrderLineInvariantValidator, OrderLineInvariantValidator>();
@@ -356,20 +356,6 @@ public class OrderTests
         Assert.False((await processes.DeleteAsync(seed.Fp.Id)).IsError);
         Assert.Null(ctx.AppSettings.AsNoTracking().Single().DefaultFulfillableOrderProcessId);
     }
-}
-
-/// <summary>
-/// Reads the stored AppSettings row for the order services. Test double until found-b's
-/// AppSettingsService is on this branch; the tests never update settings through it.
-/// </summary>
-internal sealed class StoredAppSettings(ManagerContext db) : IAppSettingsService
-{
-    public AppSettings GetSettings() => db.AppSettings.AsNoTracking().OrderBy(s => s.Id).First();
-
-    public Task<AppSettings> GetSettingsAsync() => db.AppSettings.AsNoTracking().OrderBy(s => s.Id).FirstAsync();
-
-    public Task<ErrorOr<Success>> UpdateAsync(AppSettings data, bool restricted = true, bool allowTransitionFlags = false) =>
-        throw new NotSupportedException("Not used by the order tests.");
 }
 
 /// <summary>
