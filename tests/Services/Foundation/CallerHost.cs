@@ -7,6 +7,7 @@ using CYNOTIA.Mgr.Services.Integrations;
 using CYNOTIA.Mgr.Services.SystemTriggers;
 using CYNOTIA.Mgr.Services.UserGroups;
 using CYNOTIA.Mgr.Services.Users;
+using ErrorOr;
 using Mediator;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
@@ -14,25 +15,18 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace CYNOTIA.Tests.Services.Foundation;
 
-/// <summary>
-/// Builds the settings, user, device, document, history, trigger and integration services the way
-/// a caller does: ManagerContext on an open SQLite in-memory connection (EnsureCreated), logging,
-/// the generated mediator, the services, the device licence stand-in and a blob store in a
-/// temporary folder.
-/// </summary>
+/// <summary>The services as a caller builds them, on SQLite in memory.</summary>
 internal sealed class CallerHost : IDisposable
 {
-    private readonly SqliteConnection _connection;
+    private readonly SqliteConnection _connection = new("DataSource=:memory:");
     private readonly ServiceProvider _provider;
     private readonly IServiceScope _scope;
 
-    public string BlobFolder { get; } = Path.Combine(Path.GetTempPath(), "cynotia-blobs-" + Guid.NewGuid().ToString("N"));
+    public string BlobFolder { get; } = Path.Combine(Path.GetTempPath(), "blobs-" + Guid.NewGuid());
 
     public CallerHost()
     {
-        _connection = new SqliteConnection("DataSource=:memory:");
         _connection.Open();
-
         var services = new ServiceCollection();
         services.AddDbContext<ManagerContext>(o => o.UseSqlite(_connection));
         services.AddLogging();
@@ -49,42 +43,34 @@ internal sealed class CallerHost : IDisposable
         services.AddScoped<ISystemTriggerService, SystemTriggerService>();
         services.AddScoped<IIntegrationService, IntegrationService>();
         services.AddScoped<IIntegrationProvisioningService, IntegrationProvisioningService>();
-
         _provider = services.BuildServiceProvider();
         _scope = _provider.CreateScope();
         Db.Database.EnsureCreated();
     }
 
     public ManagerContext Db => Get<ManagerContext>();
-
     public T Get<T>() where T : notnull => _scope.ServiceProvider.GetRequiredService<T>();
 
-    /// <summary>
-    /// Saves rows a caller's earlier work would have left, then forgets them so services reload.
-    /// Required text columns the rows leave null are stored empty.
-    /// </summary>
+    /// <summary>Stores rows (required text left null as empty), then untracks them.</summary>
     public void Seed(params object[] entities)
     {
         Db.AddRange(entities);
-        foreach (var entry in Db.ChangeTracker.Entries())
+        foreach (var p in Db.ChangeTracker.Entries().SelectMany(e => e.Properties))
         {
-            foreach (var property in entry.Properties.Where(p => p.Metadata.ClrType == typeof(string) && !p.Metadata.IsNullable && p.CurrentValue == null))
-            {
-                property.CurrentValue = string.Empty;
-            }
+            if (p.Metadata.ClrType == typeof(string) && !p.Metadata.IsNullable && p.CurrentValue == null)
+                p.CurrentValue = string.Empty;
         }
         Db.SaveChanges();
         Db.ChangeTracker.Clear();
     }
+
+    public static ErrorType Err<T>(ErrorOr<T> result) => result.FirstError.Type;
 
     public void Dispose()
     {
         _scope.Dispose();
         _provider.Dispose();
         _connection.Dispose();
-        if (Directory.Exists(BlobFolder))
-        {
-            Directory.Delete(BlobFolder, true);
-        }
+        if (Directory.Exists(BlobFolder)) Directory.Delete(BlobFolder, true);
     }
 }

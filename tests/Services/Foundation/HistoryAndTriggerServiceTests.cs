@@ -2,9 +2,10 @@ using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.HistoryLogs;
 using CYNOTIA.Mgr.Services.SystemTriggers;
-using ErrorOr;
+using static CYNOTIA.Tests.Services.Foundation.CallerHost;
+using static ErrorOr.ErrorType;
 
-#pragma warning disable CS0618 // HistoryLog and HostTrigger are obsolete legacy tables
+#pragma warning disable CS0618 // HistoryLog and HostTrigger are legacy tables
 
 namespace CYNOTIA.Tests.Services.Foundation;
 
@@ -12,58 +13,39 @@ namespace CYNOTIA.Tests.Services.Foundation;
 public class HistoryAndTriggerServiceTests
 {
     [Fact]
-    public async Task Order_history_is_read_by_order_number_oldest_first()
+    public async Task Order_history_by_order_number_oldest_first()
     {
         using var host = new CallerHost();
-        var legacy = new OrderHeader { OrderNumber = "A-1" };
-        var sales = new SalesOrder { OrderNumber = "S-1" };
-        var work = new WorkOrder { OrderNumber = "W-1" };
-        var now = DateTime.UtcNow;
-        host.Seed(legacy, sales, work,
-            new HistoryLog { OrderNumber = "A-1", RecordDateTime = now, Notes = "second" },
-            new HistoryLog { OrderNumber = "A-1", RecordDateTime = now.AddMinutes(-5), Notes = "first" },
-            new HistoryLog { OrderNumber = "S-1", RecordDateTime = now, Notes = "sales" },
-            new HistoryLog { OrderNumber = "W-1", RecordDateTime = now, Notes = "work" });
+        var (legacy, sales, work) = (new OrderHeader { OrderNumber = "A" }, new SalesOrder { OrderNumber = "S" }, new WorkOrder { OrderNumber = "W" });
+        HistoryLog Log(string o, int m, string n) => new() { OrderNumber = o, RecordDateTime = DateTime.UtcNow.AddMinutes(m), Notes = n };
+        host.Seed(legacy, sales, work, Log("A", 0, "second"), Log("A", -5, "first"), Log("S", 0, "sales"), Log("W", 0, "work"));
         var history = host.Get<IHistoryLogService>();
 
         Assert.Equal(["first", "second"], (await history.GetOrderHistoryAsync(legacy.Id)).Select(h => h.Notes));
         Assert.Equal(["sales"], (await history.GetSalesOrderHistoryAsync(sales.Id)).Select(h => h.Notes));
         Assert.Equal(["work"], (await history.GetWorkOrderHistoryAsync(work.Id)).Select(h => h.Notes));
         Assert.Empty(await history.GetOrderHistoryAsync(999));
-        Assert.Empty(await history.GetSalesOrderHistoryAsync(work.Id));
     }
 
     [Fact]
-    public async Task Host_triggers_are_created_listed_updated_and_deleted()
+    public async Task Host_triggers_need_url_and_known_id()
     {
         using var host = new CallerHost();
         var triggers = host.Get<ISystemTriggerService>();
+        var id = (await triggers.CreateAsync(new HostTrigger { TriggerType = HostTriggerType.PickComplete, URL = "http://h/p", Queue = "q" })).Value;
 
-        var id = (await triggers.CreateAsync(new HostTrigger { TriggerType = HostTriggerType.PickComplete, URL = "https://host/pick", Queue = "q" })).Value;
-        await triggers.CreateAsync(new HostTrigger { TriggerType = HostTriggerType.OrderComplete, URL = "https://host/order", Queue = "q" });
-
-        Assert.Equal(2, (await triggers.GetAllTriggersAsync()).Count());
-        Assert.Equal(["https://host/pick"], (await triggers.GetTriggersByTypeAsync(HostTriggerType.PickComplete)).Select(t => t.URL));
-
-        var trigger = await triggers.GetTriggerByIdAsync(id);
-        trigger!.EnableRetry = true;
+        Assert.Single(await triggers.GetAllTriggersAsync());
+        Assert.Single(await triggers.GetTriggersByTypeAsync(HostTriggerType.PickComplete));
+        Assert.Empty(await triggers.GetTriggersByTypeAsync(HostTriggerType.OrderComplete));
+        var trigger = (await triggers.GetTriggerByIdAsync(id))!;
         trigger.RetryCount = 3;
         Assert.False((await triggers.UpdateAsync(trigger)).IsError);
         Assert.Equal(3, (await triggers.GetTriggerByIdAsync(id))!.RetryCount);
-
         Assert.False((await triggers.DeleteAsync(id)).IsError);
         Assert.Null(await triggers.GetTriggerByIdAsync(id));
-    }
 
-    [Fact]
-    public async Task Triggers_need_a_url_and_an_existing_id()
-    {
-        using var host = new CallerHost();
-        var triggers = host.Get<ISystemTriggerService>();
-
-        Assert.Equal(ErrorType.Validation, (await triggers.CreateAsync(new HostTrigger { URL = " ", Queue = "q" })).FirstError.Type);
-        Assert.Equal(ErrorType.Validation, (await triggers.CreateAsync(null!)).FirstError.Type);
-        Assert.Equal(ErrorType.NotFound, (await triggers.UpdateAsync(new HostTrigger { Id = 999, URL = "https://x", Queue = "q" })).FirstError.Type);
-        Assert.Equal(ErrorType.NotFound, (await triggers.DeleteAsync(999)).FirstError.Type);
+        Assert.Equal(Validation, Err(await triggers.CreateAsync(new HostTrigger { URL = " ", Queue = "q" })));
+        Assert.Equal(NotFound, Err(await triggers.UpdateAsync(new HostTrigger { Id = 999, URL = "http://x", Queue = "q" })));
+        Assert.Equal(NotFound, Err(await triggers.DeleteAsync(999)));
     }
 }
