@@ -96,7 +96,7 @@ public class OrderFulfillmentCreateService : IOrderFulfillmentCreateService
 
         // Fulfilled and Cancelled are terminal. Every other status can still take another
         // fulfillment.
-        if (consolidation.Status is PickTicketConsolidationStatus.Fulfilled
+        if (consolidation.Status is PickTicketConsolidationStatus.Completed
                                  or PickTicketConsolidationStatus.Cancelled)
             return Error.Conflict("General.Conflict",
                                   $"Consolidation is in terminal status '{consolidation.Status}' and cannot accept new fulfillments.");
@@ -121,7 +121,7 @@ public class OrderFulfillmentCreateService : IOrderFulfillmentCreateService
             FulfillableConsolidationId = consolidationId,
             FulfillmentNumber = fulfillmentSequence,
             OrderFulfillmentNumber = $"{consolidation.OrderNumber}-OF-{fulfillmentSequence}",
-            Status = OrderFulfillmentStatus.Created,
+            Status = OrderFulfillmentStatus.Available,
             Sequence = consolidation.Sequence,
             Notes = consolidation.Notes,
 
