@@ -71,7 +71,7 @@ public class ShippingPackageUpdateService : IShippingPackageUpdateService
         if (data.Tags is not null)
         {
             var tagResult = await tagService
-                .SetEntityTagsAsync(packageId, TaggableEntityType.Package, data.Tags)
+                .SetEntityTagsAsync(packageId, TaggableEntityType.ShippingPackage, data.Tags)
                 .ConfigureAwait(false);
 
             if (tagResult.IsError)
