@@ -24,7 +24,7 @@ public class BulkCreateCycleCountTasks
         EntityIds = new List<int>();
         // New requests default to priority 10 and the service source unless the caller sets them.
         Priority = 10;
-        CreatedSource = WorkQueueTaskCreatedSource.Service;
+        CreatedSource = WorkQueueTaskCreatedSource.System;
         UpdatedBy = string.Empty;
         Group = string.Empty;
     }

@@ -23,9 +23,9 @@ public class CycleCountReportingService : ICycleCountReportingService
     /// <summary>
     /// Gets the cycle-count rows in a window, one row per history entry and
     /// without aggregation. A row qualifies when it is a completed count
-    /// (<see cref="HistoryLogRecordType.ItemTagStampTransaction"/>) or a
+    /// (<see cref="HistoryLogRecordType.CycleCountComplete"/>) or a
     /// cycle-count quantity revision
-    /// (<see cref="HistoryLogRecordType.CycleCountItemQtyRevisionTransaction"/>).
+    /// (<see cref="HistoryLogRecordType.CycleCountPerformed"/>).
     /// The window is on <see cref="HistoryLog.RecordDateTime"/> and inclusive at both ends.
     /// </summary>
     public async Task<ErrorOr<List<CycleCountCompleteRow>>> GetCycleCountCompleteRowsAsync(
@@ -33,8 +33,8 @@ public class CycleCountReportingService : ICycleCountReportingService
         DateTime? end)
     {
         var logRows = await _db.HistoryLogs.AsNoTracking()
-            .Where(h => (h.Type == HistoryLogRecordType.ItemTagStampTransaction
-                    || h.Type == HistoryLogRecordType.CycleCountItemQtyRevisionTransaction)
+            .Where(h => (h.Type == HistoryLogRecordType.CycleCountComplete
+                    || h.Type == HistoryLogRecordType.CycleCountPerformed)
                 && h.RecordDateTime >= start
                 && (end == null || h.RecordDateTime <= end))
             .Select(h => new
@@ -131,7 +131,7 @@ public class CycleCountReportingService : ICycleCountReportingService
                 UserId = userId,
                 RecordDateTime = l.RecordDateTime,
 
-                RecordType = l.Type == HistoryLogRecordType.ItemTagStampTransaction ? "Completed" : "Performed",
+                RecordType = l.Type == HistoryLogRecordType.CycleCountComplete ? "Completed" : "Performed",
                 CustomField1 = item?.CustomField1,
                 CustomField2 = item?.CustomField2,
                 CustomField3 = item?.CustomField3,
@@ -175,7 +175,7 @@ public class CycleCountReportingService : ICycleCountReportingService
         // location, stamped with the quantity they found. Only the reporting
         // columns are fetched.
         var counts = await _db.HistoryLogs
-            .Where(h => h.Type == HistoryLogRecordType.ItemTagStampTransaction
+            .Where(h => h.Type == HistoryLogRecordType.CycleCountComplete
                 && h.RecordDateTime >= startUtc
                 && h.RecordDateTime < endUtc
                 && h.ItemNumber != null)
