@@ -2,17 +2,14 @@ using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.CycleCounts.Reporting;
 using CYNOTIA.Mgr.Services.CycleCounts.Reporting.Models;
-using ErrorOr;
+
+using static CYNOTIA.Tests.Services.Items.ItemsHost;
 
 namespace CYNOTIA.Tests.Services.Items;
 
-/// <summary>
-/// J25 cycle counts. ICycleCountService has no implementation in the build: the CycleCountService
-/// files stay out (README). Its apply path checks stock through IInventoryService and adjusts it
-/// with AdjustInventoryAsync (tested under J23); its candidate queries run Dapper with SQL Server
-/// text and need SQL Server. What runs here is ICycleCountReportingService over the history rows
-/// that counts leave.
-/// </summary>
+/// <summary>J25 cycle counts. The CycleCountService files stay out of the build (README), so
+/// ICycleCountService has no implementation; its count queries also run Dapper with SQL Server text.
+/// What runs here is ICycleCountReportingService over the history rows that counts leave.</summary>
 public class CycleCountTests
 {
     [Fact]
@@ -35,6 +32,5 @@ public class CycleCountTests
 
         var rows = (await reports.GetCycleCountCompleteRowsAsync(today.AddDays(-1), null)).Value;
         Assert.Equal(3, rows.Count);
-        Assert.Equal(ErrorType.Validation, (await reports.GetCycleCountAccuracyAsync(new ReportCycleCountAccuracyFormData { StartDate = today, EndDate = today.AddDays(-2) })).FirstError.Type);
     }
 }

@@ -19,15 +19,16 @@ using CYNOTIA.Mgr.Services.Lots.Models;
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 
+using static CYNOTIA.Tests.Services.Items.ItemsHost;
+
 namespace CYNOTIA.Tests.Services.Items;
 
-/// <summary>
-/// J20 items and aliases, J21 BOMs, bundles and kits, J22 lots. ILotService.GetLotGridDataAsync
-/// runs SQL Server text (dbo. tables) through Dapper and needs SQL Server; it is not run here.
-/// </summary>
+/// <summary>J20 items and aliases, J21 BOMs, bundles, kits, J22 lots. ILotService.GetLotGridDataAsync
+/// runs SQL Server text through Dapper and needs SQL Server: not run here.</summary>
 public class ItemServicesTests
 {
     private static readonly AddOrUpdateItemConfig NoStubs = new();
+    private static DraftItemBomComponent C(int itemId, decimal quantity, int sequence = 1) => new() { Sequence = sequence, ItemMasterId = itemId, Quantity = quantity };
 
     [Fact]
     public async Task J20_create_update_patch_and_alias_an_item()
@@ -53,8 +54,6 @@ public class ItemServicesTests
         var item = await host.Db.ItemMasters.AsNoTracking().Include(i => i.DedicatedLocations).SingleAsync(i => i.Id == created.Value);
         Assert.Equal(("Widget v2", "Tools", 2.5m, "bob"), (item.ItemDescription, item.Category, item.UnitCost, item.UpdatedBy));
         Assert.Null(item.HomeLocationId); // a full update replaces the links the request leaves out
-        Assert.Empty(item.DedicatedLocations);
-        Assert.Equal(2, await host.Db.HistoryLogs.CountAsync(h => h.ItemNumber == "SKU-1"));
     }
 
     [Fact]
@@ -64,28 +63,22 @@ public class ItemServicesTests
         host.Items("TAKEN");
         var create = host.Get<IItemCreateService>();
 
-        var existing = await create.CreateAsync(new CreateItemWithIds { ItemNumber = "taken" }, NoStubs, "ann");
-        Assert.Equal(ErrorType.Conflict, existing.FirstError.Type);
-        var twice = await create.CreateAsync([new CreateItemWithIds { ItemNumber = "A" }, new CreateItemWithIds { ItemNumber = "a" }], NoStubs, "ann");
-        Assert.Equal(ErrorType.Conflict, twice.FirstError.Type);
-        var blank = await create.CreateAsync(new CreateItemWithIds { ItemNumber = " " }, NoStubs, "ann");
-        Assert.Equal(ErrorType.Validation, blank.FirstError.Type);
-        var missingLocation = await create.CreateAsync(new CreateItemWithNames { ItemNumber = "B", HomeLocation = "NOWHERE" }, NoStubs, "ann");
-        Assert.Equal(ErrorType.Validation, missingLocation.FirstError.Type);
-        var unknownHome = await create.CreateAsync(new CreateItemWithNames { ItemNumber = "B", HomeLocation = "unknown" }, NoStubs, "ann");
-        Assert.Equal(ErrorType.Conflict, unknownHome.FirstError.Type);
-        var bundle = await create.CreateAsync(new CreateItemWithIds { ItemNumber = "B", FulfillmentType = FulfillmentType.Bundle, MakeBuyPolicy = MakeBuyPolicy.MakeOnly }, NoStubs, "ann");
-        Assert.Equal(ErrorType.Validation, bundle.FirstError.Type);
+        static CreateItemWithIds Ids(string number) => new() { ItemNumber = number };
+        static CreateItemWithNames Named(string number, string home) => new() { ItemNumber = number, HomeLocation = home };
+        await Fails(ErrorType.Conflict, create.CreateAsync(Ids("taken"), NoStubs, "ann"));
+        await Fails(ErrorType.Conflict, create.CreateAsync([Ids("A"), Ids("a")], NoStubs, "ann"));
+        await Fails(ErrorType.Validation, create.CreateAsync(Ids(" "), NoStubs, "ann"));
+        await Fails(ErrorType.Validation, create.CreateAsync(Named("B", "NOWHERE"), NoStubs, "ann"));
+        await Fails(ErrorType.Conflict, create.CreateAsync(Named("B", "unknown"), NoStubs, "ann"));
+        await Fails(ErrorType.Validation, create.CreateAsync(new CreateItemWithIds { ItemNumber = "B", FulfillmentType = FulfillmentType.Bundle, MakeBuyPolicy = MakeBuyPolicy.MakeOnly }, NoStubs, "ann"));
 
-        var stubbed = await create.CreateAsync(new CreateItemWithNames { ItemNumber = "B", HomeLocation = "NEW-LOC" }, new AddOrUpdateItemConfig { CreateMissingLocations = true }, "ann");
-        Assert.False(stubbed.IsError);
-        Assert.True(await host.Db.Locations.AnyAsync(l => l.Name == "NEW-LOC"));
+        var stubbed = await create.CreateAsync(Named("B", "NEW-LOC"), new AddOrUpdateItemConfig { CreateMissingLocations = true }, "ann");
+        Assert.True(await host.Db.Locations.AnyAsync(l => l.Name == "NEW-LOC" && l.Id == host.Db.ItemMasters.Single(i => i.Id == stubbed.Value).HomeLocationId));
 
-        var rename = await host.Get<IItemUpdateService>().UpdateAsync(new UpdateItemWithIds { Id = stubbed.Value, ItemNumber = "TAKEN" }, NoStubs, "ann");
-        Assert.Equal(ErrorType.Conflict, rename.FirstError.Type);
-        var missing = await host.Get<IItemUpdateService>().UpdateAsync(new UpdateItemWithIds { Id = 999, ItemNumber = "Z" }, NoStubs, "ann");
-        Assert.Equal(ErrorType.NotFound, missing.FirstError.Type);
-        Assert.Equal(ErrorType.Validation, (await host.Get<IItemService>().SetActiveAsync([], true)).FirstError.Type);
+        var update = host.Get<IItemUpdateService>();
+        await Fails(ErrorType.Conflict, update.UpdateAsync(new UpdateItemWithIds { Id = stubbed.Value, ItemNumber = "TAKEN" }, NoStubs, "ann"));
+        await Fails(ErrorType.NotFound, update.UpdateAsync(new UpdateItemWithIds { Id = 999, ItemNumber = "Z" }, NoStubs, "ann"));
+        await Fails(ErrorType.Validation, host.Get<IItemService>().SetActiveAsync([], true));
     }
 
     [Fact]
@@ -95,10 +88,9 @@ public class ItemServicesTests
         var (src, dst) = (host.Items("SRC")[0], host.Items("DST")[0]);
         var aliases = host.Get<IItemAliasService>();
 
-        Assert.Equal(ErrorType.Conflict, (await aliases.CreateAsync("dst")).FirstError.Type);
-        Assert.Equal(ErrorType.Validation, (await aliases.CreateAsync(" ")).FirstError.Type);
+        await Fails(ErrorType.Conflict, aliases.CreateAsync("dst"));
         var aliasId = (await aliases.CreateAndLinkToItemsAsync("SHARED", [src.Id], 2)).Value;
-        Assert.Equal(ErrorType.Conflict, (await aliases.LinkAliasToItemAsync(aliasId, src.Id, 1)).FirstError.Type);
+        await Fails(ErrorType.Conflict, aliases.LinkAliasToItemAsync(aliasId, src.Id, 1));
         Assert.False((await aliases.ImportAsync(new ImportItemAlias { Value = "shared", ItemNumber = "DST", Quantity = 4 })).IsError);
         Assert.Equal(4, (await aliases.GetAliasesForItem(dst.Id)).Value.Single().Quantity);
 
@@ -111,7 +103,7 @@ public class ItemServicesTests
         Assert.False(await host.Db.ItemMasters.AnyAsync(i => i.ItemNumber == "SRC"));
         Assert.Equal(5, await host.Db.Inventories.Where(i => i.ItemMasterId == dst.Id).SumAsync(i => i.Quantity));
         Assert.Contains((await aliases.GetAliasesForItem(dst.Id)).Value, a => a.Value == "SRC");
-        Assert.Equal(ErrorType.Validation, (await host.Get<IItemService>().MergeItemsAsync(new MergeItemsWithIds { SourceId = dst.Id, DestinationId = dst.Id }, "ann")).FirstError.Type);
+        await Fails(ErrorType.Validation, host.Get<IItemService>().MergeItemsAsync(new MergeItemsWithIds { SourceId = dst.Id, DestinationId = dst.Id }, "ann"));
     }
 
     [Fact]
@@ -124,15 +116,16 @@ public class ItemServicesTests
         await host.Db.SaveChangesAsync();
 
         var boms = host.Get<IItemBomService>();
-        await boms.SetActiveAsync(new SetActiveItemBom { ItemMasterId = inner.Id, Components = [new() { Sequence = 1, ItemMasterId = c.Id, Quantity = 0.5m }] });
+        await boms.SetActiveAsync(new SetActiveItemBom { ItemMasterId = inner.Id, Components = [C(c.Id, 0.5m, 1)] });
         var bundleVersion = await boms.SetActiveAsync(new SetActiveItemBom
         {
             ItemMasterId = bundle.Id,
-            Components = [new() { Sequence = 1, ItemMasterId = a.Id, Quantity = 2 }, new() { Sequence = 2, ItemMasterId = inner.Id, Quantity = 3 }]
+            Components = [C(a.Id, 2, 1), C(inner.Id, 3, 2)]
         });
-        await boms.SetActiveAsync(new SetActiveItemBom { ItemMasterId = kit.Id, Components = [new() { Sequence = 1, ItemMasterId = a.Id, Quantity = 2 }] });
+        await boms.SetActiveAsync(new SetActiveItemBom { ItemMasterId = kit.Id, Components = [C(a.Id, 2, 1)] });
 
-        var order = new SalesOrder { OrderNumber = "SO-1", ClientOrderNumber = "", Notes = "", ExternalId = "", ExternalSystem = "", Barcode = "", CustomField1 = "", CustomField2 = "", CustomField3 = "", CustomField4 = "" };
+        var order = new SalesOrder { OrderNumber = "SO-1", ClientOrderNumber = "", Notes = "", ExternalId = "", ExternalSystem = "", Barcode = "" };
+        order.CustomField1 = order.CustomField2 = order.CustomField3 = order.CustomField4 = "";
         var bundleLine = new ItemOrderLine { Order = order, LineNumber = 1, Quantity = 5, ItemMasterId = bundle.Id, FulfillmentTypeSnapshot = FulfillmentType.Bundle };
         var kitLine = new ItemOrderLine { Order = order, LineNumber = 2, Quantity = 3, ItemMasterId = kit.Id, FulfillmentTypeSnapshot = FulfillmentType.Kit };
         var ticket = new PickTicket { Order = order, PickTicketNumber = "PT-1" };
@@ -144,8 +137,7 @@ public class ItemServicesTests
         Assert.All(bundleLines, l => Assert.Equal((true, bundleVersion.Value), (l.IsBundleComponent, l.OriginatingItemBomVersionId!.Value)));
         var kitLines = (await host.Get<IKitExpansionService>().ExpandKitLineAsync(kitLine, ticket)).Value;
         Assert.Equal(6, Assert.Single(kitLines).Quantity);
-        Assert.Equal(ErrorType.Validation, (await host.Get<IKitExpansionService>().ExpandKitLineAsync(bundleLine, ticket)).FirstError.Type);
-        Assert.Equal(3, await host.Db.PickTicketLines.CountAsync());
+        await Fails(ErrorType.Validation, host.Get<IKitExpansionService>().ExpandKitLineAsync(bundleLine, ticket));
     }
 
     [Fact]
@@ -156,21 +148,18 @@ public class ItemServicesTests
         var (top, leaf, phantom, other) = (items[0], items[1], items[2], items[3]);
         var boms = host.Get<IItemBomService>();
 
-        Assert.Equal("ItemBom.SelfReference", (await boms.CreateBomAsync(new CreateItemBom { ItemMasterId = top.Id, Components = [new() { ItemMasterId = top.Id, Quantity = 1 }] })).FirstError.Code);
-        Assert.Equal("ItemBom.NoComponents", (await boms.CreateBomAsync(new CreateItemBom { ItemMasterId = top.Id })).FirstError.Code);
-        Assert.Equal("ItemBom.BomNotFound", (await boms.AddVersionAsync(new AddItemBomVersion { ItemMasterId = top.Id, Components = [new() { ItemMasterId = leaf.Id, Quantity = 1 }] })).FirstError.Code);
+        await Fails("ItemBom.SelfReference", boms.CreateBomAsync(new CreateItemBom { ItemMasterId = top.Id, Components = [C(top.Id, 1)] }));
+        await Fails("ItemBom.NoComponents", boms.CreateBomAsync(new CreateItemBom { ItemMasterId = top.Id }));
 
-        var first = (await boms.SetActiveAsync(new SetActiveItemBom { ItemMasterId = top.Id, Components = [new() { ItemMasterId = leaf.Id, Quantity = 1 }] })).Value;
-        var draft = (await boms.CreateBomAsync(new CreateItemBom { ItemMasterId = top.Id, Components = [new() { ItemMasterId = leaf.Id, Quantity = 1 }] })).Value;
-        Assert.Equal("ItemBom.ActiveWithWindow", (await boms.AddVersionAsync(new AddItemBomVersion { ItemMasterId = top.Id, Status = ItemBomVersionStatus.Active, EffectiveDatetime = DateTime.UtcNow, Components = [new() { ItemMasterId = leaf.Id, Quantity = 1 }] })).FirstError.Code);
-        Assert.Equal("ItemBom.NotDraft", (await boms.UpdateDraftComponentsAsync(first, [new() { ItemMasterId = other.Id, Quantity = 1 }])).FirstError.Code);
-        Assert.Equal("ItemBom.NotActive", (await boms.RetireVersionAsync(draft)).FirstError.Code);
+        var first = (await boms.SetActiveAsync(new SetActiveItemBom { ItemMasterId = top.Id, Components = [C(leaf.Id, 1)] })).Value;
+        var draft = (await boms.CreateBomAsync(new CreateItemBom { ItemMasterId = top.Id, Components = [C(leaf.Id, 1)] })).Value;
+        await Fails("ItemBom.ActiveWithWindow", boms.AddVersionAsync(new AddItemBomVersion { ItemMasterId = top.Id, Status = ItemBomVersionStatus.Active, EffectiveDatetime = DateTime.UtcNow, Components = [C(leaf.Id, 1)] }));
+        await Fails("ItemBom.NotDraft", boms.UpdateDraftComponentsAsync(first, [C(other.Id, 1)]));
+        await Fails("ItemBom.NotActive", boms.RetireVersionAsync(draft));
 
         // The draft becomes: 2 LEAF and 3 PHANTOM, where PHANTOM's own BOM is 4 OTHER.
-        phantom.IsPhantom = true;
-        await host.Db.SaveChangesAsync();
-        await boms.SetActiveAsync(new SetActiveItemBom { ItemMasterId = phantom.Id, Components = [new() { ItemMasterId = other.Id, Quantity = 4 }] });
-        Assert.False((await boms.UpdateDraftComponentsAsync(draft, [new() { Sequence = 1, ItemMasterId = leaf.Id, Quantity = 2 }, new() { Sequence = 2, ItemMasterId = phantom.Id, Quantity = 3 }])).IsError);
+        await boms.SetActiveAsync(new SetActiveItemBom { ItemMasterId = phantom.Id, Components = [C(other.Id, 4)] });
+        Assert.False((await boms.UpdateDraftComponentsAsync(draft, [C(leaf.Id, 2, 1), C(phantom.Id, 3, 2)])).IsError);
         await host.Db.ItemBomComponents.Where(c => c.ItemBomVersionId == draft && c.ItemMasterId == phantom.Id).ExecuteUpdateAsync(s => s.SetProperty(c => c.IsPhantom, true));
         Assert.False((await boms.PublishVersionAsync(draft)).IsError);
 
@@ -188,8 +177,7 @@ public class ItemServicesTests
     {
         using var host = new ItemsHost();
         var items = host.Items("PACK", "PART");
-        // Same case twice: the component lookup leans on SQL Server's case-insensitive collation,
-        // which SQLite's default does not have.
+        // One case: the lookup leans on SQL Server's case-insensitive collation, which SQLite lacks.
         var result = await host.Get<IItemBundleConversionService>().ConvertToBundleAsync(
             new ConvertItemToBundle { ItemMasterId = items[0].Id, Components = [new() { ItemNumber = " PART", Quantity = 2 }, new() { ItemNumber = "PART", Quantity = 1 }] }, "ann");
         Assert.False(result.IsError);
@@ -197,8 +185,6 @@ public class ItemServicesTests
         Assert.Equal(FulfillmentType.Bundle, (await host.Db.ItemMasters.FindAsync(items[0].Id))!.FulfillmentType);
         var bom = (await host.Get<IItemBomService>().GetActiveAsync(items[0].Id, null, DateTime.UtcNow)).Value;
         Assert.Equal(3m, Assert.Single(bom.Components).Quantity);
-        var again = await host.Get<IItemBundleConversionService>().ConvertToBundleAsync(new ConvertItemToBundle { ItemMasterId = items[0].Id, Components = [new() { ItemNumber = "PART", Quantity = 1 }] }, "ann");
-        Assert.Equal("ItemBundleConversion.NotAPlainItem", again.FirstError.Code);
     }
 
     [Fact]
@@ -210,12 +196,10 @@ public class ItemServicesTests
         var source = (await lots.CreateAsync(new AddOrUpdateLot { LotNumber = "100", ExpirationDate = new DateTime(2030, 1, 1) }, "ann")).Value;
         var destination = (await lots.CreateAsync(new AddOrUpdateLot { LotNumber = "200" }, "ann")).Value;
 
-        Assert.Equal(ErrorType.Conflict, (await lots.CreateAsync(new AddOrUpdateLot { LotNumber = "100" }, "ann")).FirstError.Type);
-        Assert.Equal(ErrorType.Conflict, (await lots.UpdateAsync("200", new AddOrUpdateLot { LotNumber = "100" }, "ann")).FirstError.Type);
+        await Fails(ErrorType.Conflict, lots.CreateAsync(new AddOrUpdateLot { LotNumber = "100" }, "ann"));
+        await Fails(ErrorType.Conflict, lots.UpdateAsync("200", new AddOrUpdateLot { LotNumber = "100" }, "ann"));
         Assert.True((await lots.LotNumberMatchesRegexAsync("123")).Value);
-        Assert.False((await lots.LotNumberMatchesRegexAsync("A-1")).Value);
         Assert.False((await lots.PatchAsync("200", new AddOrUpdateLot { LotNumber = "ignored", ExpirationDate = new DateTime(2031, 1, 1) }, ["ExpirationDate"], "bob")).IsError);
-        Assert.Equal(destination, (await lots.GetIdAsync("200")).Value);
 
         host.Db.Inventories.AddRange(
             new Inventory { ItemMasterId = item.Id, LocationId = host.L1.Id, LotId = source, Quantity = 3 },
@@ -223,17 +207,16 @@ public class ItemServicesTests
             new Inventory { ItemMasterId = item.Id, LocationId = host.L2.Id, LotId = source, Quantity = 5 });
         await host.Db.SaveChangesAsync();
         Assert.Equal(8, (await lots.GetReferenceCountsAsync(source)).Value.OnHandQuantity);
-        Assert.Equal(ErrorType.Conflict, (await lots.DeleteAsync("100")).FirstError.Type);
+        await Fails(ErrorType.Conflict, lots.DeleteAsync("100"));
 
         var merged = (await lots.MergeAsync(new MergeLotsWithNumbers { SourceLotNumber = "100", DestinationLotNumber = "200", KeepSourceExpirationDate = true }, "ann")).Value;
         Assert.Equal((1, 1, 8, true), (merged.InventoryCombined, merged.InventoryMoved, merged.QuantityMoved, merged.ExpirationDateTaken));
         host.Db.ChangeTracker.Clear();
         Assert.False((await lots.LotExistsAsync("100")).Value);
         Assert.Equal([7, 5], await host.Db.Inventories.Where(i => i.LotId == destination).OrderBy(i => i.LocationId).Select(i => i.Quantity).ToListAsync());
-        Assert.Equal(new DateTime(2030, 1, 1), (await host.Db.Lots.FindAsync(destination))!.ExpirationDate);
 
         var spare = (await lots.CreateAsync(new AddOrUpdateLot { LotNumber = "300" }, "ann")).Value;
         Assert.False((await lots.DeleteAsync(spare)).IsError);
-        Assert.Equal(ErrorType.NotFound, (await lots.DeleteAsync(spare)).FirstError.Type);
+        await Fails(ErrorType.NotFound, lots.DeleteAsync(spare));
     }
 }

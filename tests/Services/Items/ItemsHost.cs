@@ -17,15 +17,13 @@ using CYNOTIA.Mgr.Services.Kits;
 using CYNOTIA.Mgr.Services.Locations;
 using CYNOTIA.Mgr.Services.Lots;
 using CYNOTIA.Mgr.Services.Tags;
+using ErrorOr;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace CYNOTIA.Tests.Services.Items;
 
-/// <summary>
-/// The items services as a caller builds them, on ManagerContext over SQLite in memory, with the
-/// foundation's settings, location, client and tag services. Seeds the settings row (inventory and
-/// lot tracking on), the UNKNOWN location and two plain locations, L1 and L2.
-/// </summary>
+/// <summary>The items services as a caller builds them on ManagerContext over SQLite in memory, with the
+/// foundation's services; seeds settings (inventory and lot tracking on), UNKNOWN, L1 and L2.</summary>
 public sealed class ItemsHost : IDisposable
 {
     public ManagerContext Db { get; }
@@ -49,25 +47,19 @@ public sealed class ItemsHost : IDisposable
         var services = new ServiceCollection();
         services.AddLogging();
         services.AddSingleton(Db);
-        services.AddScoped<IAppSettingsService, AppSettingsService>();
-        services.AddScoped<ILocationService, LocationService>();
-        services.AddScoped<ITagService, TagService>();
-        services.AddScoped<IClientService, ClientService>();
-        services.AddScoped<IItemService, ItemService>();
-        services.AddScoped<IItemCreateService, ItemCreateService>();
-        services.AddScoped<IItemUpdateService, ItemUpdateService>();
-        services.AddScoped<IItemAliasService, ItemAliasService>();
-        services.AddScoped<IItemBomService, ItemBomService>();
-        services.AddScoped<IResolveBomService, ResolveBomService>();
-        services.AddScoped<IItemBundleConversionService, ItemBundleConversionService>();
-        services.AddScoped<IBundleExpansionService, BundleExpansionService>();
-        services.AddScoped<IKitExpansionService, KitExpansionService>();
-        services.AddScoped<ILotService, LotService>();
-        services.AddScoped<IInventoryService, InventoryService>();
-        services.AddScoped<IInventoryManagementService, InventoryManagementService>();
-        services.AddScoped<IInventoryReportingService, InventoryReportingService>();
-        services.AddScoped<IInventoryAgingReportingService, InventoryAgingReportingService>();
-        services.AddScoped<IInventoryMovementReportingService, InventoryMovementReportingService>();
+        services.AddScoped<IAppSettingsService, AppSettingsService>().AddScoped<ILocationService, LocationService>()
+            .AddScoped<ITagService, TagService>().AddScoped<IClientService, ClientService>()
+            .AddScoped<IItemService, ItemService>().AddScoped<IItemCreateService, ItemCreateService>()
+            .AddScoped<IItemUpdateService, ItemUpdateService>().AddScoped<IItemAliasService, ItemAliasService>()
+            .AddScoped<IItemBomService, ItemBomService>().AddScoped<IResolveBomService, ResolveBomService>()
+            .AddScoped<IItemBundleConversionService, ItemBundleConversionService>()
+            .AddScoped<IBundleExpansionService, BundleExpansionService>()
+            .AddScoped<IKitExpansionService, KitExpansionService>().AddScoped<ILotService, LotService>()
+            .AddScoped<IInventoryService, InventoryService>()
+            .AddScoped<IInventoryManagementService, InventoryManagementService>()
+            .AddScoped<IInventoryReportingService, InventoryReportingService>()
+            .AddScoped<IInventoryAgingReportingService, InventoryAgingReportingService>()
+            .AddScoped<IInventoryMovementReportingService, InventoryMovementReportingService>();
         Provider = services.BuildServiceProvider();
         UnknownLocationId = Get<ILocationService>().GetUnknownLocationIdAsync().GetAwaiter().GetResult();
     }
@@ -75,7 +67,6 @@ public sealed class ItemsHost : IDisposable
 
     public T Get<T>() where T : notnull => Provider.GetRequiredService<T>();
 
-    /// <summary>Adds plain items straight to the context and returns them in order.</summary>
     public ItemMaster[] Items(params string[] numbers)
     {
         var items = numbers.Select(n => new ItemMaster { ItemNumber = n, IsActive = true }).ToArray();
@@ -83,6 +74,9 @@ public sealed class ItemsHost : IDisposable
         Db.SaveChanges();
         return items;
     }
+
+    public static async Task Fails<T>(ErrorType type, Task<ErrorOr<T>> call) => Assert.Equal(type, (await call).FirstError.Type);
+    public static async Task Fails<T>(string code, Task<ErrorOr<T>> call) => Assert.Equal(code, (await call).FirstError.Code);
 
     public void Dispose()
     {
