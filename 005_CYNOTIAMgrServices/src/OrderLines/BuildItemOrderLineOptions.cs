@@ -2,7 +2,8 @@ namespace CYNOTIA.Mgr.Services.OrderLines;
 
 /// <summary>
 /// Options for IItemOrderLineFactory.BuildAsync. SourceItemBomVersionId pins a BOM version for
-/// bundle and kit items; when null the item's active version is used.
+/// bundle and kit items; when null the item's active version is used (a version local to FacilityId
+/// wins over a tenant-wide one).
 /// </summary>
 public class BuildItemOrderLineOptions
 {
@@ -13,5 +14,6 @@ public class BuildItemOrderLineOptions
     public int? LotId { get; set; }
     public Guid? KitConfigurationId { get; set; }
     public Guid? SourceItemBomVersionId { get; set; }
+    public Guid? FacilityId { get; set; }
     public string? CreatedBy { get; set; }
 }

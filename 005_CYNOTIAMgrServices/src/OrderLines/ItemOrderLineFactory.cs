@@ -1,8 +1,8 @@
 using ErrorOr;
-using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.ItemBoms;
 using CYNOTIA.Mgr.Services.OrderLines.Validation;
 
 namespace CYNOTIA.Mgr.Services.OrderLines;
@@ -10,17 +10,17 @@ namespace CYNOTIA.Mgr.Services.OrderLines;
 /// <summary>
 /// Default implementation of IItemOrderLineFactory. The line takes its fulfillment type snapshot
 /// from the parent item; bundle and kit lines are pinned to a BOM version (the one in the options,
-/// else the item's active version). The built line is checked by IOrderLineInvariantValidator
+/// else the item's active version for the options' facility, from IItemBomService). The built line is checked by IOrderLineInvariantValidator
 /// before it is returned; it is not added to the context.
 /// </summary>
 public class ItemOrderLineFactory : IItemOrderLineFactory
 {
-    private readonly ManagerContext _db;
+    private readonly IItemBomService _itemBomService;
     private readonly IOrderLineInvariantValidator _validator;
 
-    public ItemOrderLineFactory(ManagerContext db, IOrderLineInvariantValidator validator)
+    public ItemOrderLineFactory(IItemBomService itemBomService, IOrderLineInvariantValidator validator)
     {
-        _db = db;
+        _itemBomService = itemBomService;
         _validator = validator;
     }
 
@@ -53,8 +53,14 @@ public class ItemOrderLineFactory : IItemOrderLineFactory
         Guid? sourceVersionId = null;
         if (parent.FulfillmentType is FulfillmentType.Bundle or FulfillmentType.Kit or FulfillmentType.KitConfigurable)
         {
-            sourceVersionId = options.SourceItemBomVersionId
-                ?? await GetActiveVersionIdAsync(parent.Id, cancellationToken).ConfigureAwait(false);
+            sourceVersionId = options.SourceItemBomVersionId;
+            if (sourceVersionId is null)
+            {
+                // Without an active version the line keeps no version and fails the invariant
+                // check below with the bundle or kit "requires source version" error.
+                var active = await _itemBomService.GetActiveAsync(parent.Id, options.FacilityId, DateTime.UtcNow, cancellationToken).ConfigureAwait(false);
+                sourceVersionId = active.IsError ? null : active.Value.Id;
+            }
         }
 
         var now = DateTime.UtcNow;
@@ -87,25 +93,5 @@ public class ItemOrderLineFactory : IItemOrderLineFactory
         }
 
         return line;
-    }
-
-    /// <summary>
-    /// The active version of the item's active BOM that is in effect now; the highest version
-    /// number wins when several are.
-    /// </summary>
-    private async Task<Guid?> GetActiveVersionIdAsync(int itemMasterId, CancellationToken cancellationToken)
-    {
-        var now = DateTime.UtcNow;
-        return await _db.ItemBomVersions
-            .AsNoTracking()
-            .Where(v => v.ItemBom.ItemMasterId == itemMasterId
-                        && v.ItemBom.IsActive
-                        && v.Status == ItemBomVersionStatus.Active
-                        && v.EffectiveFromUtc <= now
-                        && (v.EffectiveThroughUtc == null || v.EffectiveThroughUtc > now))
-            .OrderByDescending(v => v.VersionNumber)
-            .Select(v => (Guid?)v.Id)
-            .FirstOrDefaultAsync(cancellationToken)
-            .ConfigureAwait(false);
     }
 }

@@ -10,6 +10,8 @@ using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
 using CYNOTIA.Mgr.Services.Abst.Events.SalesOrders;
 using CYNOTIA.Mgr.Services.Abst.Events.WorkOrders;
 using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.Bundles;
+using CYNOTIA.Mgr.Services.Kits;
 using CYNOTIA.Mgr.Services.Clients;
 using CYNOTIA.Mgr.Services.OrderLines;
 using CYNOTIA.Mgr.Services.OrderLines.Validation;
@@ -225,6 +227,7 @@ public abstract class OrderCommandServiceBase : OrderServiceBase
         Guid orderId,
         IReadOnlyList<OrderLineRequest> requests,
         bool autoGenerateLineNumbers,
+        Guid? facilityId,
         IItemOrderLineFactory factory,
         string createdBy)
     {
@@ -268,7 +271,7 @@ public abstract class OrderCommandServiceBase : OrderServiceBase
             var request = requests[i];
             var line = await BuildLineAsync(orderId, numbers.Value[i], request,
                 request.Kind == OrderLineKind.Item ? (request.ItemNumber is null ? byId[request.ItemId ?? 0] : byNumber[request.ItemNumber]) : null,
-                factory, createdBy).ConfigureAwait(false);
+                facilityId, factory, createdBy).ConfigureAwait(false);
             if (line.IsError)
             {
                 return line.Errors;
@@ -288,6 +291,7 @@ public abstract class OrderCommandServiceBase : OrderServiceBase
         int lineNumber,
         OrderLineRequest request,
         ItemMaster? item,
+        Guid? facilityId,
         IItemOrderLineFactory factory,
         string createdBy)
     {
@@ -310,6 +314,7 @@ public abstract class OrderCommandServiceBase : OrderServiceBase
             BgColor = request.BgColor,
             FgColor = request.FgColor,
             KitConfigurationId = request.KitConfigurationId,
+            FacilityId = facilityId,
             CreatedBy = createdBy,
         }).ConfigureAwait(false);
 
@@ -572,35 +577,28 @@ public abstract class OrderCommandServiceBase : OrderServiceBase
     #region Pick tickets
 
     /// <summary>
-    /// Adds (without saving) a pick ticket for the order's item lines: numbered after the order's
-    /// existing tickets, its processes taken from the order process, on hold when asked. A bundle or
-    /// kit line is picked as the components of its BOM version (quantity per unit rounded up).
+    /// Adds a pick ticket for the order's item lines: numbered after the order's existing tickets,
+    /// its processes taken from the order process, on hold when asked. A plain line becomes one
+    /// pick ticket line for its full quantity; a bundle line is expanded into its components by
+    /// IBundleExpansionService, and a kit line by IKitExpansionService when explodeKits is set (as
+    /// the pick ticket create service does for outbound orders only). The expansion services save
+    /// as they go, so callers run this inside their transaction.
     /// </summary>
-    protected async Task<PickTicket?> AddPickTicketAsync(
+    protected async Task<ErrorOr<PickTicket?>> AddPickTicketAsync(
         Order order,
         IReadOnlyList<ItemOrderLine> lines,
         OrderProcess? orderProcess,
         Guid? facilityId,
         bool onHold,
+        bool explodeKits,
+        IBundleExpansionService bundleExpansionService,
+        IKitExpansionService kitExpansionService,
         string createdBy)
     {
         if (lines.Count == 0)
         {
-            return null;
+            return (PickTicket?)null;
         }
-
-        var versionIds = lines
-            .Where(l => l.FulfillmentTypeSnapshot != FulfillmentType.Item && l.SourceItemBomVersionId.HasValue)
-            .Select(l => l.SourceItemBomVersionId!.Value)
-            .Distinct()
-            .ToList();
-
-        var components = await _db.ItemBomComponents
-            .AsNoTracking()
-            .Where(c => versionIds.Contains(c.ItemBomVersionId) && !c.IsOptional)
-            .OrderBy(c => c.Sequence)
-            .ToListAsync()
-            .ConfigureAwait(false);
 
         var existingMax = await _db.PickTickets
             .Where(pt => pt.OrderId == order.Id)
@@ -631,24 +629,42 @@ public abstract class OrderCommandServiceBase : OrderServiceBase
         };
         _db.PickTickets.Add(pickTicket);
 
-        var ptlNumber = 0;
         foreach (var line in lines.OrderBy(l => l.LineNumber))
         {
-            var lineComponents = line.FulfillmentTypeSnapshot == FulfillmentType.Item || line.SourceItemBomVersionId is null
-                ? []
-                : components.Where(c => c.ItemBomVersionId == line.SourceItemBomVersionId).ToList();
-
-            if (lineComponents.Count == 0)
+            ErrorOr<IReadOnlyList<PickTicketLine>>? expanded = null;
+            if (line.FulfillmentTypeSnapshot == FulfillmentType.Bundle)
             {
-                _db.PickTicketLines.Add(NewPickTicketLine(pickTicket, line, ++ptlNumber, line.ItemMasterId!.Value, line.Quantity, false, createdBy, now));
-                continue;
+                expanded = await bundleExpansionService.ExpandBundleLineAsync(line, pickTicket).ConfigureAwait(false);
+            }
+            else if (explodeKits && line.FulfillmentTypeSnapshot is FulfillmentType.Kit or FulfillmentType.KitConfigurable)
+            {
+                expanded = await kitExpansionService.ExpandKitLineAsync(line, pickTicket).ConfigureAwait(false);
             }
 
-            foreach (var component in lineComponents)
+            if (expanded is { IsError: true } failed)
             {
-                var quantity = (int)Math.Ceiling(component.Quantity * line.Quantity);
-                _db.PickTicketLines.Add(NewPickTicketLine(pickTicket, line, ++ptlNumber, component.ItemMasterId, quantity,
-                    line.FulfillmentTypeSnapshot == FulfillmentType.Bundle, createdBy, now));
+                return failed.Errors;
+            }
+
+            if (expanded is null)
+            {
+                _db.PickTicketLines.Add(new PickTicketLine
+                {
+                    LineNumber = line.LineNumber,
+                    Quantity = line.Quantity,
+                    PickStatus = line.PickStatus,
+                    Notes = line.Notes,
+                    BgColor = line.BgColor,
+                    FgColor = line.FgColor,
+                    LotId = line.LotId,
+                    SerialId = line.SerialId,
+                    ItemMasterId = line.ItemMasterId!.Value,
+                    PickTicketId = pickTicket.Id,
+                    OrderLineId = line.Id,
+                    UpdatedBy = createdBy,
+                    CreatedDateTime = now,
+                    UpdatedDateTime = now,
+                });
             }
         }
 
@@ -657,25 +673,33 @@ public abstract class OrderCommandServiceBase : OrderServiceBase
         return pickTicket;
     }
 
-    private static PickTicketLine NewPickTicketLine(PickTicket pickTicket, ItemOrderLine line, int lineNumber, int itemMasterId,
-        int quantity, bool isBundleComponent, string createdBy, DateTime now) => new()
+    /// <summary>
+    /// Forgets the entities a failed create added for the order, so a later save of the same
+    /// context doesn't store them.
+    /// </summary>
+    protected void DetachOrderGraph(Guid orderId)
     {
-        LineNumber = lineNumber,
-        Quantity = quantity,
-        PickStatus = PickStatus.NotPicked,
-        Notes = line.Notes,
-        BgColor = line.BgColor,
-        FgColor = line.FgColor,
-        LotId = line.LotId,
-        ItemMasterId = itemMasterId,
-        PickTicketId = pickTicket.Id,
-        OrderLineId = line.Id,
-        OriginatingItemBomVersionId = line.SourceItemBomVersionId,
-        IsBundleComponent = isBundleComponent,
-        UpdatedBy = createdBy,
-        CreatedDateTime = now,
-        UpdatedDateTime = now,
-    };
+        var pickTicketIds = _db.ChangeTracker.Entries<PickTicket>().Where(e => e.Entity.OrderId == orderId).Select(e => e.Entity.Id).ToHashSet();
+        foreach (var entry in _db.ChangeTracker.Entries().ToList())
+        {
+            var ours = entry.Entity switch
+            {
+                Order o => o.Id == orderId,
+                OrderLine l => l.OrderId == orderId,
+                PickTicket pt => pt.OrderId == orderId,
+                PickTicketLine ptl => pickTicketIds.Contains(ptl.PickTicketId),
+                ProductionRunLine prl => entry.State == EntityState.Added,
+                ProductionRun run => entry.State == EntityState.Added,
+                HistoryLog => entry.State == EntityState.Added,
+                _ => false,
+            };
+
+            if (ours)
+            {
+                entry.State = EntityState.Detached;
+            }
+        }
+    }
 
     /// <summary>
     /// Deletes pick tickets of one order with their lines and picks. Refused when a ticket is being

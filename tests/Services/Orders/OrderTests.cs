@@ -6,7 +6,10 @@ using CYNOTIA.Mgr.Dom.Entities.ItemBoms;
 using CYNOTIA.Mgr.Services.Abst.Events.SalesOrders;
 using CYNOTIA.Mgr.Services.Abst.Events.WorkOrders;
 using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.Bundles;
 using CYNOTIA.Mgr.Services.Clients;
+using CYNOTIA.Mgr.Services.ItemBoms;
+using CYNOTIA.Mgr.Services.Kits;
 using CYNOTIA.Mgr.Services.OrderFulfillments.Core;
 using CYNOTIA.Mgr.Services.OrderLines;
 using CYNOTIA.Mgr.Services.OrderLines.Validation;
@@ -48,6 +51,10 @@ public class OrderTests
         services.AddScoped<IAppSettingsService, AppSettingsService>();
         services.AddScoped<IClientService, ClientService>();
         services.AddScoped<IOrderProcessService, OrderProcessService>();
+        services.AddScoped<IItemBomService, ItemBomService>();
+        services.AddScoped<IResolveBomService, ResolveBomService>();
+        services.AddScoped<IBundleExpansionService, BundleExpansionService>();
+        services.AddScoped<IKitExpansionService, KitExpansionService>();
         services.AddScoped<IOrderLineInvariantValidator, OrderLineInvariantValidator>();
         services.AddScoped<IItemOrderLineFactory, ItemOrderLineFactory>();
         services.AddScoped<ISalesOrderService, SalesOrderService>();
@@ -99,8 +106,8 @@ public class OrderTests
         var seed = await SeedAsync(ctx);
         var create = sp.GetRequiredService<ISalesOrderCreateService>();
 
-        // by ids: a numbered line, one numbered after it, and a custom charge line; a pick ticket on create
-        var byIds = SalesOrder("SO-1", Line(seed.Sku1.Id, 2, 1), Line(seed.Sku2.Id, 3),
+        // by ids: a numbered line, lines numbered after it (a kit, a custom charge); a pick ticket on create
+        var byIds = SalesOrder("SO-1", Line(seed.Sku1.Id, 2, 1), Line(seed.Sku2.Id, 3), Line(seed.Kit.Id, 1),
             new CreateSalesOrderLineWithIds { Kind = OrderLineKind.Custom, Description = "Fee", Amount = 1.5m, Currency = "USD", Quantity = 1 });
         var id1 = (await create.CreateAsync(byIds, Config(pickTicket: true), "tester")).Value;
         // by names, with the process named
@@ -108,11 +115,12 @@ public class OrderTests
         var id2 = (await create.CreateAsync(byNames, Config(), "tester")).Value;
 
         var so1 = ctx.SalesOrders.Include(o => o.OrderLines).Include(o => o.PickTickets).ThenInclude(pt => pt.PickTicketLines).AsNoTracking().Single(o => o.Id == id1);
-        Assert.Equal([1, 2, 3], so1.OrderLines.Select(l => l.LineNumber).Order());
+        Assert.Equal([1, 2, 3, 4], so1.OrderLines.Select(l => l.LineNumber).Order());
         Assert.Equal(150, so1.OrderLines.OfType<CustomOrderLine>().Single().AmountDelta.MinorUnits);
         Assert.Equal((seed.Fp.Id, OrderStatus.Available), (so1.OrderProcessId!.Value, so1.Status));
         Assert.Equal("SO-1-PT-1", so1.PickTickets.Single().PickTicketNumber);
-        Assert.Equal(5, so1.PickTickets.Single().PickTicketLines.Sum(l => l.Quantity));
+        // the kit line is picked as its components: 2 + 1 per kit
+        Assert.Equal(8, so1.PickTickets.Single().PickTicketLines.Sum(l => l.Quantity));
         Assert.Equal(seed.Sku2.Id, ctx.ItemOrderLines.Single(l => l.OrderId == id2).ItemMasterId);
         Assert.Contains(OrderEventLog.Seen, e => e is SalesOrderCreateEvent c && c.OrderId == id2);
 
@@ -137,7 +145,7 @@ public class OrderTests
         var orders = sp.GetRequiredService<ISalesOrderService>();
         Assert.False((await orders.DeleteAsync([id1], SalesOrderArchiveReason.Cancelled)).IsError);
         var deleting = OrderEventLog.Seen.OfType<SalesOrdersDeletingEvent>().Single(e => e.Snapshots.Any(s => s.OrderId == id1));
-        Assert.Equal((SalesOrderArchiveReason.Cancelled, true, 3, 6), (deleting.Reason, deleting.Archive, deleting.Snapshots[0].TotalLines, deleting.Snapshots[0].TotalQuantity));
+        Assert.Equal((SalesOrderArchiveReason.Cancelled, true, 4, 7), (deleting.Reason, deleting.Archive, deleting.Snapshots[0].TotalLines, deleting.Snapshots[0].TotalQuantity));
         Assert.False(ctx.Orders.Any(o => o.Id == id1) || ctx.OrderLines.Any(l => l.OrderId == id1) || ctx.PickTickets.Any(pt => pt.OrderId == id1));
         Assert.True((await orders.OrderExistsAsync("SO-2", "")).Value);
     }
@@ -262,7 +270,7 @@ public class OrderTests
         var create = sp.GetRequiredService<IWorkOrderCreateService>();
         var workOrders = sp.GetRequiredService<IWorkOrderService>();
 
-        // by ids: a kit line goes on a new production run; its pick ticket picks the kit's components
+        // by ids: a kit line goes on a new production run; kits are not exploded on a work order's pick ticket
         var byIds = new CreateWorkOrderWithIds
         {
             OrderNumber = "WO-1", FacilityId = seed.Plant.Id, OrderProcessId = seed.Wp.Id,
@@ -273,7 +281,7 @@ public class OrderTests
         var kitLine = ctx.ItemOrderLines.AsNoTracking().Single(l => l.OrderId == id1);
         Assert.NotNull(kitLine.SourceItemBomVersionId);
         Assert.Equal(3, ctx.ProductionRunLines.Single(l => l.OrderLineId == kitLine.Id).Quantity);
-        Assert.Equal([(seed.Sku1.Id, 6), (seed.Sku2.Id, 3)], ctx.PickTicketLines.OrderBy(l => l.LineNumber).Select(l => new { l.ItemMasterId, l.Quantity }).AsEnumerable().Select(l => (l.ItemMasterId, l.Quantity)));
+        Assert.Equal((seed.Kit.Id, 3), ctx.PickTicketLines.Select(l => new { l.ItemMasterId, l.Quantity }).AsEnumerable().Select(l => (l.ItemMasterId, l.Quantity)).Single());
         Assert.Contains(OrderEventLog.Seen, e => e is WorkOrderCreatedEvent c && c.OrderId == id1);
 
         // by names, without a run: its kit line is open for a production run

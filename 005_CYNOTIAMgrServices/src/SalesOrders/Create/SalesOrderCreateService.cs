@@ -8,7 +8,9 @@ using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
 using CYNOTIA.Mgr.Services.Abst.Events.SalesOrders;
 using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.Bundles;
 using CYNOTIA.Mgr.Services.Clients;
+using CYNOTIA.Mgr.Services.Kits;
 using CYNOTIA.Mgr.Services.OrderLines;
 using CYNOTIA.Mgr.Services.OrderProcesses;
 using CYNOTIA.Mgr.Services.Orders;
@@ -19,12 +21,14 @@ namespace CYNOTIA.Mgr.Services.SalesOrders.Create;
 
 /// <summary>
 /// Default implementation of ISalesOrderCreateService. Both create overloads resolve their client,
-/// order process and items and end in one save of the order, its lines, the optional pick ticket
-/// and a history entry; SalesOrderCreateEvent goes out after that save.
+/// order process and items and save the order, its lines, the optional pick ticket and a history
+/// entry in one transaction; SalesOrderCreateEvent goes out after that save.
 /// </summary>
 public class SalesOrderCreateService : OrderCommandServiceBase, ISalesOrderCreateService
 {
     private readonly IItemOrderLineFactory _itemOrderLineFactory;
+    private readonly IBundleExpansionService _bundleExpansionService;
+    private readonly IKitExpansionService _kitExpansionService;
 
     public SalesOrderCreateService(
         ManagerContext db,
@@ -32,10 +36,14 @@ public class SalesOrderCreateService : OrderCommandServiceBase, ISalesOrderCreat
         IOrderProcessService orderProcessService,
         IClientService clientService,
         IPublisher publisher,
-        IItemOrderLineFactory itemOrderLineFactory)
+        IItemOrderLineFactory itemOrderLineFactory,
+        IBundleExpansionService bundleExpansionService,
+        IKitExpansionService kitExpansionService)
         : base(db, appSettingsService, orderProcessService, clientService, publisher)
     {
         _itemOrderLineFactory = itemOrderLineFactory;
+        _bundleExpansionService = bundleExpansionService;
+        _kitExpansionService = kitExpansionService;
     }
 
     /// <inheritdoc />
@@ -204,25 +212,51 @@ public class SalesOrderCreateService : OrderCommandServiceBase, ISalesOrderCreat
             UpdatedDateTime = now,
         };
 
-        var lines = await BuildLinesAsync(order.Id, lineRequests, config.AutoGenerateLineNumbersOnNull, _itemOrderLineFactory, createdBy).ConfigureAwait(false);
+        var lines = await BuildLinesAsync(order.Id, lineRequests, config.AutoGenerateLineNumbersOnNull, null, _itemOrderLineFactory, createdBy).ConfigureAwait(false);
         if (lines.IsError)
         {
             return lines.Errors;
         }
 
-        _db.SalesOrders.Add(order);
-        _db.OrderLines.AddRange(lines.Value);
-
+        // The expansion services save as they go, so the order, its lines and its pick ticket are
+        // written in one transaction (unless the caller already has one open).
+        var transaction = _db.Database.CurrentTransaction is null
+            ? await _db.Database.BeginTransactionAsync().ConfigureAwait(false)
+            : null;
         PickTicket? pickTicket = null;
-        if (config.AutoGeneratePickTicketOnCreate)
+        try
         {
-            pickTicket = await AddPickTicketAsync(order, lines.Value.OfType<ItemOrderLine>().ToList(), orderProcess, null,
-                config.HoldPickTicketsOnCreate, createdBy).ConfigureAwait(false);
+            _db.SalesOrders.Add(order);
+            _db.OrderLines.AddRange(lines.Value);
+
+            if (config.AutoGeneratePickTicketOnCreate)
+            {
+                var added = await AddPickTicketAsync(order, lines.Value.OfType<ItemOrderLine>().ToList(), orderProcess, null,
+                    config.HoldPickTicketsOnCreate, true, _bundleExpansionService, _kitExpansionService, createdBy).ConfigureAwait(false);
+                if (added.IsError)
+                {
+                    DetachOrderGraph(order.Id);
+                    return added.Errors;
+                }
+
+                pickTicket = added.Value;
+            }
+
+            AddHistoryLog(order.OrderNumber, HistoryLogRecordType.OrderCreated, createdBy, order);
+
+            await _db.SaveChangesAsync().ConfigureAwait(false);
+            if (transaction is not null)
+            {
+                await transaction.CommitAsync().ConfigureAwait(false);
+            }
         }
-
-        AddHistoryLog(order.OrderNumber, HistoryLogRecordType.OrderCreated, createdBy, order);
-
-        await _db.SaveChangesAsync().ConfigureAwait(false);
+        finally
+        {
+            if (transaction is not null)
+            {
+                await transaction.DisposeAsync().ConfigureAwait(false);
+            }
+        }
 
         await _publisher.Publish(new SalesOrderCreateEvent(order.Id)).ConfigureAwait(false);
         if (pickTicket is not null)
@@ -289,7 +323,7 @@ public class SalesOrderCreateService : OrderCommandServiceBase, ISalesOrderCreat
             }
         }
 
-        var line = await BuildLineAsync(order.Id, lineNumber.Value, request, item, _itemOrderLineFactory, createdBy).ConfigureAwait(false);
+        var line = await BuildLineAsync(order.Id, lineNumber.Value, request, item, null, _itemOrderLineFactory, createdBy).ConfigureAwait(false);
         if (line.IsError)
         {
             return line.Errors;

@@ -9,7 +9,9 @@ using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
 using CYNOTIA.Mgr.Services.Abst.Events.ProductionRuns;
 using CYNOTIA.Mgr.Services.Abst.Events.WorkOrders;
 using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.Bundles;
 using CYNOTIA.Mgr.Services.Clients;
+using CYNOTIA.Mgr.Services.Kits;
 using CYNOTIA.Mgr.Services.OrderLines;
 using CYNOTIA.Mgr.Services.OrderProcesses;
 using CYNOTIA.Mgr.Services.Orders;
@@ -21,13 +23,15 @@ namespace CYNOTIA.Mgr.Services.WorkOrders.Create;
 /// <summary>
 /// Default implementation of IWorkOrderCreateService. Both create overloads resolve their client,
 /// facility, order process, production run and items, then save the order, its lines, the optional
-/// pick ticket and production run lines and a history entry in one save; WorkOrderCreatedEvent goes
+/// pick ticket and production run lines and a history entry in one transaction; WorkOrderCreatedEvent goes
 /// out after it. The kit lines go on the named production run, or on a new one when the config
 /// asks for it; the run must be in the work order's facility.
 /// </summary>
 public class WorkOrderCreateService : OrderCommandServiceBase, IWorkOrderCreateService
 {
     private readonly IItemOrderLineFactory _itemOrderLineFactory;
+    private readonly IBundleExpansionService _bundleExpansionService;
+    private readonly IKitExpansionService _kitExpansionService;
 
     public WorkOrderCreateService(
         ManagerContext db,
@@ -35,10 +39,14 @@ public class WorkOrderCreateService : OrderCommandServiceBase, IWorkOrderCreateS
         IOrderProcessService orderProcessService,
         IClientService clientService,
         IPublisher publisher,
-        IItemOrderLineFactory itemOrderLineFactory)
+        IItemOrderLineFactory itemOrderLineFactory,
+        IBundleExpansionService bundleExpansionService,
+        IKitExpansionService kitExpansionService)
         : base(db, appSettingsService, orderProcessService, clientService, publisher)
     {
         _itemOrderLineFactory = itemOrderLineFactory;
+        _bundleExpansionService = bundleExpansionService;
+        _kitExpansionService = kitExpansionService;
     }
 
     /// <inheritdoc />
@@ -247,41 +255,70 @@ public class WorkOrderCreateService : OrderCommandServiceBase, IWorkOrderCreateS
             UpdatedDateTime = now,
         };
 
-        var lines = await BuildLinesAsync(order.Id, lineRequests, config.AutoGenerateLineNumbersOnNull, _itemOrderLineFactory, createdBy).ConfigureAwait(false);
+        var lines = await BuildLinesAsync(order.Id, lineRequests, config.AutoGenerateLineNumbersOnNull, facilityId, _itemOrderLineFactory, createdBy).ConfigureAwait(false);
         if (lines.IsError)
         {
             return lines.Errors;
         }
 
-        _db.WorkOrders.Add(order);
-        _db.OrderLines.AddRange(lines.Value);
-
-        var itemLines = lines.Value.OfType<ItemOrderLine>().ToList();
-
+        // The bundle expansion saves as it goes, so the order, its lines, its pick ticket and run
+        // lines are written in one transaction (unless the caller already has one open).
+        var transaction = _db.Database.CurrentTransaction is null
+            ? await _db.Database.BeginTransactionAsync().ConfigureAwait(false)
+            : null;
         PickTicket? pickTicket = null;
-        if (config.AutoGeneratePickTicketOnCreate)
+        try
         {
-            pickTicket = await AddPickTicketAsync(order, itemLines, orderProcess, facilityId, config.HoldPickTicketsOnCreate, createdBy).ConfigureAwait(false);
+            _db.WorkOrders.Add(order);
+            _db.OrderLines.AddRange(lines.Value);
+
+            var itemLines = lines.Value.OfType<ItemOrderLine>().ToList();
+
+            // Kit lines are not exploded here: as on pick tickets, kits are expanded for outbound
+            // orders only, and a work order's kits are built on its production run.
+            if (config.AutoGeneratePickTicketOnCreate)
+            {
+                var added = await AddPickTicketAsync(order, itemLines, orderProcess, facilityId, config.HoldPickTicketsOnCreate, false,
+                    _bundleExpansionService, _kitExpansionService, createdBy).ConfigureAwait(false);
+                if (added.IsError)
+                {
+                    DetachOrderGraph(order.Id);
+                    return added.Errors;
+                }
+
+                pickTicket = added.Value;
+            }
+
+            var kitLines = itemLines
+                .Where(l => l.FulfillmentTypeSnapshot is FulfillmentType.Kit or FulfillmentType.KitConfigurable)
+                .OrderBy(l => l.LineNumber)
+                .ToList();
+
+            if (kitLines.Count > 0 && (productionRun is not null || config.AutoGenerateProductionRunOnCreate))
+            {
+                productionRun ??= await AddProductionRunAsync(facilityId, createdBy, now).ConfigureAwait(false);
+                await AddProductionRunLinesAsync(productionRun, kitLines, createdBy, now).ConfigureAwait(false);
+            }
+            else
+            {
+                productionRun = null;
+            }
+
+            AddHistoryLog(order.OrderNumber, HistoryLogRecordType.OrderCreated, createdBy, order);
+
+            await _db.SaveChangesAsync().ConfigureAwait(false);
+            if (transaction is not null)
+            {
+                await transaction.CommitAsync().ConfigureAwait(false);
+            }
         }
-
-        var kitLines = itemLines
-            .Where(l => l.FulfillmentTypeSnapshot is FulfillmentType.Kit or FulfillmentType.KitConfigurable)
-            .OrderBy(l => l.LineNumber)
-            .ToList();
-
-        if (kitLines.Count > 0 && (productionRun is not null || config.AutoGenerateProductionRunOnCreate))
+        finally
         {
-            productionRun ??= await AddProductionRunAsync(facilityId, createdBy, now).ConfigureAwait(false);
-            await AddProductionRunLinesAsync(productionRun, kitLines, createdBy, now).ConfigureAwait(false);
+            if (transaction is not null)
+            {
+                await transaction.DisposeAsync().ConfigureAwait(false);
+            }
         }
-        else
-        {
-            productionRun = null;
-        }
-
-        AddHistoryLog(order.OrderNumber, HistoryLogRecordType.OrderCreated, createdBy, order);
-
-        await _db.SaveChangesAsync().ConfigureAwait(false);
 
         await _publisher.Publish(new WorkOrderCreatedEvent(order.Id)).ConfigureAwait(false);
         if (pickTicket is not null)
@@ -416,7 +453,7 @@ public class WorkOrderCreateService : OrderCommandServiceBase, IWorkOrderCreateS
             }
         }
 
-        var line = await BuildLineAsync(order.Id, lineNumber.Value, request, item, _itemOrderLineFactory, createdBy).ConfigureAwait(false);
+        var line = await BuildLineAsync(order.Id, lineNumber.Value, request, item, order.FacilityId, _itemOrderLineFactory, createdBy).ConfigureAwait(false);
         if (line.IsError)
         {
             return line.Errors;
