@@ -239,6 +239,12 @@ public partial class SalesOrderService
     /// <inheritdoc />
     public async Task<ErrorOr<Success>> UnpickPickTicketsToLocationAsync(Guid orderId, bool removeFromBatch, int locationId, bool allocateOrder, string? updatedBy)
     {
+        // The stock goes back through the inventory service, which needs the user.
+        if (string.IsNullOrWhiteSpace(updatedBy))
+        {
+            return Error.Validation("General.Validation", "User associated with the operation can't be blank.");
+        }
+
         var location = await _db.Locations.AsNoTracking().FirstOrDefaultAsync(l => l.Id == locationId).ConfigureAwait(false);
         if (location is null)
         {
@@ -261,7 +267,7 @@ public partial class SalesOrderService
         var picks = await _db.Picks
             .AsNoTracking()
             .Where(p => lineIds.Contains(p.PickTicketLineId) && p.Quantity > 0)
-            .Select(p => new { p.PickTicketLineId, p.LotId, p.Quantity, ItemNumber = p.PickTicketLine.ItemMaster!.ItemNumber })
+            .Select(p => new { p.PickTicketLineId, LotNumber = p.Lot == null ? null : p.Lot.LotNumber, p.Quantity, ItemNumber = p.PickTicketLine.ItemMaster!.ItemNumber })
             .ToListAsync()
             .ConfigureAwait(false);
 
@@ -282,7 +288,8 @@ public partial class SalesOrderService
             }
         }
 
-        // The picked quantity goes back to stock at the location, per item and lot.
+        // The picked quantity goes back to stock at the location, per item and lot, through the
+        // inventory service.
         foreach (var line in unpicked.SelectMany(pt => pt.PickTicketLines))
         {
             var linePicks = picks.Where(p => p.PickTicketLineId == line.Id).ToList();
@@ -291,30 +298,22 @@ public partial class SalesOrderService
                 continue;
             }
 
-            foreach (var byLot in linePicks.GroupBy(p => p.LotId))
+            // Lines whose stock was added before a failure stay in stock, and the picks are not
+            // reset, as when unpicking a single pick ticket.
+            foreach (var byLot in linePicks.GroupBy(p => p.LotNumber))
             {
-                var quantity = byLot.Sum(p => p.Quantity);
-                var inventory = _db.Inventories.Local.FirstOrDefault(i => i.ItemMasterId == line.ItemMasterId && i.LocationId == location.Id && i.LotId == byLot.Key && i.LpnId == null)
-                    ?? await _db.Inventories
-                        .FirstOrDefaultAsync(i => i.ItemMasterId == line.ItemMasterId && i.LocationId == location.Id && i.LotId == byLot.Key && i.LpnId == null)
-                        .ConfigureAwait(false);
-
-                if (inventory is null)
+                var added = await _inventoryService.AddInventoryAsync(new()
                 {
-                    inventory = new Inventory
-                    {
-                        ItemMasterId = line.ItemMasterId,
-                        LocationId = location.Id,
-                        LotId = byLot.Key,
-                        CreatedDateTime = DateTime.UtcNow,
-                    };
-                    _db.Inventories.Add(inventory);
+                    ItemId = line.ItemMasterId,
+                    LocationId = location.Id,
+                    Quantity = byLot.Sum(p => p.Quantity),
+                    LotNumber = byLot.Key,
+                    UpdatedBy = updatedBy,
+                }).ConfigureAwait(false);
+                if (added.IsError)
+                {
+                    return added.Errors;
                 }
-
-                inventory.OldQuantity = inventory.Quantity;
-                inventory.Quantity += quantity;
-                inventory.UpdatedBy = updatedBy ?? inventory.UpdatedBy;
-                inventory.UpdatedDateTime = DateTime.UtcNow;
             }
 
             if (allocateOrder)
@@ -334,8 +333,8 @@ public partial class SalesOrderService
             });
         }
 
-        // The stock and the reset go out in the reset's save, so the goods are never both back in
-        // stock and still picked.
+        // The picks are reset only after every line's stock is back, so by the end of a successful
+        // run the goods are never both in stock and still picked.
         var reset = await ResetPicksCoreAsync(unpicked, updatedBy, false).ConfigureAwait(false);
         if (reset.IsError)
         {

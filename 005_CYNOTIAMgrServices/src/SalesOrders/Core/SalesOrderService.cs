@@ -8,6 +8,7 @@ using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.Events.SalesOrders;
 using CYNOTIA.Mgr.Services.AppSetting;
 using CYNOTIA.Mgr.Services.Clients;
+using CYNOTIA.Mgr.Services.Inventories.Core;
 using CYNOTIA.Mgr.Services.OrderLines.Validation;
 using CYNOTIA.Mgr.Services.OrderProcesses;
 using CYNOTIA.Mgr.Services.Orders;
@@ -24,14 +25,18 @@ namespace CYNOTIA.Mgr.Services.SalesOrders.Core;
 /// </summary>
 public partial class SalesOrderService : OrderCommandServiceBase, ISalesOrderService
 {
+    private readonly IInventoryService _inventoryService;
+
     public SalesOrderService(
         ManagerContext db,
         IAppSettingsService appSettingsService,
         IOrderProcessService orderProcessService,
         IClientService clientService,
-        IPublisher publisher)
+        IPublisher publisher,
+        IInventoryService inventoryService)
         : base(db, appSettingsService, orderProcessService, clientService, publisher)
     {
+        _inventoryService = inventoryService;
     }
 
     /// <inheritdoc />
