@@ -86,7 +86,7 @@ public class FulfillableConsolidationLineService: IFulfillableConsolidationLineS
         await _publisher
             .Publish(new PickTicketConsolidationStateChangedEvent(
                 line.ConsolidationId,
-                PickTicketConsolidationType.FulfillableConsolidation))
+                PickTicketConsolidationType.Fulfillable))
             .ConfigureAwait(false);
 
         return Result.Success;
@@ -102,7 +102,7 @@ public class FulfillableConsolidationLineService: IFulfillableConsolidationLineS
             {
                 l.ItemMasterId,
                 Quantity = l.Quantity,
-                Packed = l.Packs.Sum(p => p.Quantity) ?? 0
+                Packed = l.Packs.Sum(p => (int?)p.Quantity) ?? 0
             })
             .ToListAsync().ConfigureAwait(false);
 
@@ -128,7 +128,7 @@ public class FulfillableConsolidationLineService: IFulfillableConsolidationLineS
             {
                 l.ItemMasterId,
                 Quantity = l.Quantity,
-                Packed = l.Packs.Sum(p => p.Quantity) ?? 0
+                Packed = l.Packs.Sum(p => (int?)p.Quantity) ?? 0
             })
             .ToListAsync().ConfigureAwait(false);
 
@@ -217,7 +217,7 @@ public class FulfillableConsolidationLineService: IFulfillableConsolidationLineS
 
         // Publish on the parent consolidation once the row has been deleted.
         await _publisher.Publish(new PickTicketConsolidationStateChangedEvent(
-            consolidationId, PickTicketConsolidationType.FulfillableConsolidation)).ConfigureAwait(false);
+            consolidationId, PickTicketConsolidationType.Fulfillable)).ConfigureAwait(false);
 
         return Result.Success;
     }
@@ -234,11 +234,11 @@ public class FulfillableConsolidationLineService: IFulfillableConsolidationLineS
             .AsNoTracking()
             .Where(l =>
                  itemIds.Contains(l.ItemMasterId)
-                 && l.PackStatus != PackingStatus.Complete
-                 && l.PackStatus != PackingStatus.ShortPick
-                 && l.PackStatus != PackingStatus.Confirmed
-                 && l.Consolidation.Status != PickTicketConsolidationStatus.Complete
-                 && l.Consolidation.Status != PickTicketConsolidationStatus.ShortPick);
+                 && l.PackStatus != PackStatus.Packed
+                 && l.PackStatus != PackStatus.PackedWithShortPacks
+                 && l.PackStatus != PackStatus.Skipped
+                 && l.Consolidation.Status != PickTicketConsolidationStatus.Completed
+                 && l.Consolidation.Status != PickTicketConsolidationStatus.Cancelled);
 
     #endregion
 }

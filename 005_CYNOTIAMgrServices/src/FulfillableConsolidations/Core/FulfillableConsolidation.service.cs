@@ -45,7 +45,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
 
 			// Nothing is written or published when there are no packs and no line is in progress,
 			// but success is still returned.
-			if (lines.Any(l => l.Packs.Count > 0) || lines.Any(l => l.PackStatus == PackStatus.InProgress))
+			if (lines.Any(l => l.Packs.Count > 0) || lines.Any(l => l.PackStatus == PackStatus.PartiallyPacked))
 			{
 				var lineIds = lines.Select(l => l.Id).ToList();
 				var allPacks = lines.SelectMany(l => l.Packs);
@@ -72,7 +72,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
 						.SetProperty(sp => sp.IsActive, false))
 					.ConfigureAwait(false);
 
-				consolidation.Status = PickTicketConsolidationStatus.Open;
+				consolidation.Status = PickTicketConsolidationStatus.Available;
 				consolidation.CompletedUtc = null;
 				consolidation.InProgressUtc = null;
 				consolidation.UpdatedBy = updatedBy;
@@ -108,7 +108,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
 
 				_db.HistoryLogs.Add(new HistoryLog
 				{
-					Type = HistoryLogRecordType.ReturnPack,
+					Type = HistoryLogRecordType.ResetPacks,
 					OrderNumber = consolidation.PickTicketConsolidationNumber,
 					Qty1 = retPacks.ToString(),
 					DateTime1 = timestamp,
@@ -127,7 +127,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
 				if (consolidation.OrderFulfillments.Count > 0)
 				{
 					await _publisher.Publish(new Abst.Events.OrderFulfillments.OrderFulfillmentStateChangedEvent(
-						consolidation.OrderFulfillments.Select(of => new Abst.Events.OrderFulfillments.OrderFulfillmentStateChange(of.Id, of.OrderFulfillmentNumber, of.Type, of.Status)).ToArray()))
+						consolidation.OrderFulfillments.Select(of => new Abst.Events.OrderFulfillments.OrderFulfillmentStateChange(of.Id, of.OrderId)).ToArray()))
 						.ConfigureAwait(false);
 				}
 

@@ -1,17 +1,11 @@
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn;
-using CYNOTIA.Cmn.Dom.Data.Seedwork;
-using CYNOTIA.Cmn.Dom.Extensions;
-using CYNOTIA.Cmn.Services.Seedwork;
 using CYNOTIA.Mgr.Dom;
-using CYNOTIA.Mgr.Dom.Data.Seedwork;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.Events.OrderFulfillments;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Models;
-using CYNOTIA.Mgr.Services.FulfillableConsolidations.Errors;
-using CYNOTIA.Mgr.Services.Seedwork;
 
 namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
 
@@ -27,14 +21,14 @@ public partial class FulfillableConsolidationService : FulfillableConsolidationS
         // Loads each line's packed and shorted quantities in one query for all requested
         // consolidations, with no change tracking because the rows are only read. An empty id
         // collection yields an empty lookup.
-        var lines = await DataContext.FulfillableConsolidationLines
+        var lines = await _db.FulfillableConsolidationLines
             .AsNoTracking()
             .Where(l => consolidationIds.Contains(l.ConsolidationId))
             .Select(l => new LineRollup
             {
                 ConsolidationId = l.ConsolidationId,
                 LineId = l.Id,
-                ExpectedQuantity = l.ExpectedQuantity,
+                ExpectedQuantity = l.Quantity,
                 PackedQuantity = l.PackActive ? l.Packs.Sum(p => p.Quantity) : 0,
                 ShortId = l.ShortId,
                 ShortedQuantity = l.ShortId == null ? 0 : l.Short!.ShortedQuantity,
@@ -53,7 +47,7 @@ public partial class FulfillableConsolidationService : FulfillableConsolidationS
     /// Per-line snapshot kept separate for each line, so expected, packed and shorted quantities
     /// are never pooled across lines.
     /// </summary>
-    private sealed class LineRollup
+    public sealed class LineRollup
     {
         public Guid ConsolidationId { get; set; }
         public Guid LineId { get; set; }
@@ -117,7 +111,7 @@ public partial class FulfillableConsolidationService : FulfillableConsolidationS
     /// it reflects the lines and packs as they are when it is enumerated.
     /// </summary>
     private IEnumerable<OrderFulfillmentStateChange> CollectOrderFulfillmentStateChanges(FulfillableConsolidation dstConsolidation) => dstConsolidation
-        .Lines.Where(l => l.PackActive && l.Packs.Count > 0)
+        .Lines.OfType<FulfillableConsolidationLine>().Where(l => l.PackActive && l.Packs.Count > 0)
         .SelectMany(l => l.Packs)
         .OfType<OrderFulfillment>()
         .Select(f => new OrderFulfillmentStateChange(f.Id, dstConsolidation.OrderId));

@@ -26,7 +26,7 @@ public partial class FulfillableConsolidationService : FulfillableConsolidationS
         if (consolidation.Type != PickTicketConsolidationType.Fulfillable)
             return FulfillableConsolidationErrors.WrongConsolidationType;
 
-        if (consolidation.Status is PickTicketConsolidationStatus.Closed or PickTicketConsolidationStatus.Cancelled)
+        if (consolidation.Status is PickTicketConsolidationStatus.Completed or PickTicketConsolidationStatus.Cancelled)
             return FulfillableConsolidationErrors.ConsolidationTerminal(consolidationId, consolidation.Status);
 
         // The ticket is loaded with tracking because it is modified and saved below. The
@@ -82,7 +82,7 @@ public partial class FulfillableConsolidationService : FulfillableConsolidationS
 
         // Completed counts as terminal here but not in the attach check, so a completed
         // consolidation can take tickets yet never gets a new open fulfillment.
-        if (consolidation.Status is PickTicketConsolidationStatus.Closed or PickTicketConsolidationStatus.Cancelled or PickTicketConsolidationStatus.Completed)
+        if (consolidation.Status is PickTicketConsolidationStatus.Cancelled or PickTicketConsolidationStatus.Completed)
             return FulfillableConsolidationErrors.ConsolidationTerminal(consolidationId, consolidation.Status);
 
         var result = await EnsureOpenFulfillmentInternalAsync(

@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using CYNOTIA.Cmn.Services.Abstract;
 using CYNOTIA.Mgr.Dom.Entities;
 namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
 public partial class FulfillableConsolidationService : FulfillableConsolidationServiceBase, IFulfillableConsolidationService

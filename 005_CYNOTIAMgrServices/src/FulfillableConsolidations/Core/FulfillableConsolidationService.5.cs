@@ -4,12 +4,10 @@ using Mediator;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using System.Runtime.CompilerServices;
-using CYNOTIA.Cmn.Services.Cancellation;
 using CYNOTIA.Mgr.Services.Abst.Events.OrderFulfillments;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTicketConsolidations;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Models;
 using System.Linq.Expressions;
 using System.Text.Json;
@@ -51,9 +49,9 @@ public partial class FulfillableConsolidationService : FulfillableConsolidationS
 
         // Shipped or closed consolidations are refused on both sides. The error names whichever
         // side failed first, source before destination.
-        if (src.Status is PickTicketConsolidationStatus.Shipped or PickTicketConsolidationStatus.Closed)
+        if (src.Status is PickTicketConsolidationStatus.Completed or PickTicketConsolidationStatus.Cancelled)
             return FulfillableConsolidationErrors.TerminalCannotMerge(src.Id, src.Status);
-        if (dst.Status is PickTicketConsolidationStatus.Shipped or PickTicketConsolidationStatus.Closed)
+        if (dst.Status is PickTicketConsolidationStatus.Completed or PickTicketConsolidationStatus.Cancelled)
             return FulfillableConsolidationErrors.TerminalCannotMerge(dst.Id, dst.Status);
 
         var srcLines = src.Lines.OfType<FulfillableConsolidationLine>().ToList();
@@ -154,13 +152,13 @@ public partial class FulfillableConsolidationService : FulfillableConsolidationS
         if (dst.OrderFulfillments.Count > 0)
         {
             await base._publisher.Publish(new OrderFulfillmentStateChangedEvent(
-                dst.OrderFulfillments.Select(of => new OrderFulfillmentStateChange(of.Id, of.ConsolidationStatus)).ToArray()),
+                dst.OrderFulfillments.Select(of => new OrderFulfillmentStateChange(of.Id, of.OrderId)).ToArray()),
                 cancellationToken).ConfigureAwait(false);
         }
 
         _db.HistoryLogs.Add(new HistoryLog
         {
-            Type = HistoryLogRecordType.PickTicketAudit,
+            Type = HistoryLogRecordType.PickTicketConsolidationMerged,
             OrderNumber = src.PickTicketConsolidationNumber,
             RecordDateTime = DateTime.UtcNow,
             Notes = $"Merged into {dst.PickTicketConsolidationNumber}",

@@ -6,12 +6,9 @@ using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst.Events.FulfillableConsolidations;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTicketConsolidations;
-using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Abstractions;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Models;
-using CYNOTIA.Mgr.Services.ItemMasters.Core.Models;
 
 namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
 
@@ -56,7 +53,7 @@ public partial class FulfillableConsolidationService : FulfillableConsolidationS
             return FulfillableConsolidationErrors.WrongConsolidationType;
 
         // A closed or cancelled consolidation takes no new lines.
-        if (pt.ConsolidationStatus is PickTicketConsolidationStatus.Closed or PickTicketConsolidationStatus.Cancelled)
+        if (pt.ConsolidationStatus is PickTicketConsolidationStatus.Completed or PickTicketConsolidationStatus.Cancelled)
             return FulfillableConsolidationErrors.ConsolidationTerminal(consolidationId, pt.ConsolidationStatus.Value);
 
         // Build lines directly from PickTicketLines + Pick picked quantities
@@ -130,8 +127,11 @@ public partial class FulfillableConsolidationService : FulfillableConsolidationS
                     ItemMasterId = pl.ItemMasterId,
                     LotId = pl.LotId,
                     SerialId = pl.SerialId,
-                    BgColor = pl.BgColor,
-                    FgColor = pl.FgColor,
+                    // Notes and the colours are required columns; a ticket line without colours
+                    // gives empty ones.
+                    Notes = string.Empty,
+                    BgColor = pl.BgColor ?? string.Empty,
+                    FgColor = pl.FgColor ?? string.Empty,
                     CurrentCartId = pl.CurrentCartId,
                     PreviousCartId = pl.PreviousCartId,
                     UpdatedBy = "SYSTEM",
@@ -160,7 +160,7 @@ public partial class FulfillableConsolidationService : FulfillableConsolidationS
                 pt.ConsolidationSequence.GetValueOrDefault(),
                 cancellationToken
             ).ConfigureAwait(false);
-            fulfillmentCreated = ensured.fulfillmentCreated;
+            fulfillmentCreated = ensured.Created;
 
             // Raised only when lines were added or changed, after the save and the fulfillment
             // step, so listeners see the committed state.

@@ -4,9 +4,6 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Services.Abst.FulfillableConsolidations.Core;
-using CYNOTIA.Mgr.Services.Abst.FulfillableConsolidations.Core.Models;
-using CYNOTIA.Mgr.Services.Abst.PickTicketConsolidations.Core.Models;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Models;
 using CYNOTIA.Mgr.Services.PickTicketConsolidations.Core;
 

@@ -9,9 +9,7 @@ using CYNOTIA.Cmn.Services.Merging.Builders;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
-using CYNOTIA.Mgr.Dom.Entities.Config;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst.Events;
 using CYNOTIA.Mgr.Services.Abst.Events.OrderFulfillments;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Models;
@@ -28,93 +26,8 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
             _logger = logger;
         }
 
-        public async Task<ErrorOr<Success>> AttachPickTicketAsync(Guid consolidationId, Guid pickTicketId, CancellationToken cancellationToken = default)
-        {
-
-
-            // The lookup only checks that the pick ticket exists, so a clear not-found error comes
-            // back before the batch attach runs.
-            var ptc = await _db.PickTickets.Where(o => o.Id == pickTicketId).Select(o => o).FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
-            if (ptc == null) return ErrorOr.Error.NotFound("General.NotFound", "Cannot find pick ticket.");
-
-            return await AttachPickTicketsAsync(consolidationId, new[] { pickTicketId }, cancellationToken: cancellationToken).ConfigureAwait(false);
-
-        }
-
-        /// <summary>
-        /// Creates a new FulfillableConsolidation from a PickTicket and copies its lines.
-        /// </summary>
-        public async Task<ErrorOr<ProjectFromPickTicketResult>> ProjectFromPickTicketAsync(Guid pickTicketId, CancellationToken cancellationToken = default)
-        {
-            var ptc = await _db.PickTickets.Where(o => o.Id == pickTicketId).Select(o => o).FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
-            if (ptc == null) return ErrorOr.Error.NotFound("General.NotFound", "Cannot find pick ticket.");
-
-            // Create new FulfillableConsolidation
-            var fulfillableConsolidation = new FulfillableConsolidation
-            {
-                PickTicketConsolidationNumber = ptc.PickTicketConsolidationNumber,
-                OrderId = ptc.OrderId,
-                Status = PickTicketConsolidationStatus.Draft,
-                Notes = ptc.Notes,
-                OrderingChannelRefId = ptc.OrderingChannelRefId,
-                IsIntegrationTransfer = ptc.IsIntegrationTransfer
-            };
-
-            // Project lines
-            foreach (var ptcLine in ptc.Lines)
-            {
-                // Each line starts unpacked and not active on a device, whatever pick state the
-                // source line had.
-                var fcLine = new FulfillableConsolidationLine(
-                    quantity: ptcLine.Quantity,
-                    sku: ptcLine.SKU,
-                    description: ptcLine.Description,
-                    itemId: ptcLine.ItemId,
-                    lotNumber: ptcLine.LotNumber,
-                    isBlocked: ptcLine.IsBlocked
-                )
-                {
-                    Notes = ptcLine.Notes,
-                    PackStatus = PackStatus.None,
-                    PackActive = false
-                };
-
-                fulfillableConsolidation.Lines.Add(fcLine);
-            }
-
-            // Lines are added through the consolidation, so one save inserts the header and all of
-            // its lines.
-            _db.FulfillableConsolidations.Add(fulfillableConsolidation);
-            await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
-
-            return new ProjectFromPickTicketResult(
-                ConsolidationId: fulfillableConsolidation.Id,
-                ConsolidationNumber: fulfillableConsolidation.PickTicketConsolidationNumber,
-                PickTicketId: pickTicketId,
-                LinesProjected: fulfillableConsolidation.Lines.Count);
-        }
-
-        /// <summary>
-        /// Ensures an open (non-terminal) OrderFulfillment exists for the consolidation.
-        /// If the consolidation already has a non-terminal fulfillment, returns its id. Otherwise computes a
-        /// FulfillmentNumber = MAX(existing on order) + 1 and creates one, publishing
-        /// OrderFulfillmentCreateEvent only on that create path.
-        /// </summary>
-        public async Task<ErrorOr<Guid>> EnsureOpenFulfillmentAsync(Guid consolidationId, CancellationToken cancellationToken = default)
-        {
-            // AsNoTracking is used because only OrderId and Sequence are read from the
-            // consolidation.
-            var fc = await _db.FulfillableConsolidations.AsNoTracking()
-                .FirstOrDefaultAsync(c => c.Id == consolidationId, cancellationToken).ConfigureAwait(false);
-
-            if (fc == null)
-                return ErrorOr.Error.NotFound("General.NotFound", "Could not find consolidation.");
-
-            var (fulfillmentId, _) = await EnsureOpenFulfillmentInternalAsync(
-                consolidationId, fc.OrderId, fc.Sequence, cancellationToken).ConfigureAwait(false);
-
-            return fulfillmentId;
-        }
+        // AttachPickTicketAsync, ProjectFromPickTicketAsync and EnsureOpenFulfillmentAsync: the fuller copies
+        // are built, in FulfillableConsolidationService.3.cs and FulfillableConsolidationService.5.cs.
 
         public async Task<ErrorOr<Success>> SetPackingProcessAsync(Guid consolidationId, Guid packingProcessId, string updatedBy, CancellationToken cancellationToken = default)
         {
@@ -174,38 +87,54 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
             return Result.Success;
         }
 
-        public async Task<ErrorOr<Success>> ResetPacksAsync(Guid consolidationId, string updatedBy)
+        // ResetPacksAsync: the fuller copy is built, in FulfillableConsolidationService.6.cs.
+
+
+
+        public async Task<ErrorOr<Success>> CompleteAsync(Guid consolidationId, CancellationToken cancellationToken = default)
         {
-            var c = await _db.FulfillableConsolidations
-                .Include(fc => fc.Lines).ThenInclude(pp => pp.Packs)
-                .Include(fc => fc.Lines).ThenInclude(pp => pp.ShippingPackageItems)
-                .FirstOrDefaultAsync(fc => fc.Id == consolidationId).ConfigureAwait(false);
+            var consolidation = await _db.FulfillableConsolidations
+                .FirstOrDefaultAsync(c => c.Id == consolidationId, cancellationToken).ConfigureAwait(false);
+            if (consolidation == null)
+                return FulfillableConsolidationErrors.NotFound;
 
-            if (c == null)
-                return Error.NotFound("General.NotFound", "Cannot find fulfillable consolidation.");
+            if (consolidation.Status is PickTicketConsolidationStatus.Completed or PickTicketConsolidationStatus.Cancelled)
+                return FulfillableConsolidationErrors.ConsolidationTerminal(consolidationId, consolidation.Status);
 
-            // Unlike removal from a device, this clears DeviceId on every line, including
-            // completed ones, and resets pack command values. Packs and shipping items are
-            // included, so the reset can reach them.
-            foreach (var line in c.Lines.OfType<FulfillableConsolidationLine>())
-            {
-                line.DeviceId = null;
-                line.PackActive = false;
-                line.ResetPackCommandValues();
-            }
+            // Only work that was released (Available) or started (InProgress) can be completed.
+            if (consolidation.Status is not (PickTicketConsolidationStatus.Available or PickTicketConsolidationStatus.InProgress))
+                return FulfillableConsolidationErrors.InvalidTransition(consolidation.Status, PickTicketConsolidationStatus.Completed);
 
-            await _db.SaveChangesAsync().ConfigureAwait(false);
+            var now = DateTime.UtcNow;
+            consolidation.Status = PickTicketConsolidationStatus.Completed;
+            consolidation.CompletedUtc = now;
+            consolidation.UpdatedDateTime = now;
+            await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
 
             return Result.Success;
         }
 
+        public async Task<ErrorOr<Success>> CancelAsync(Guid consolidationId, string? reason = null, CancellationToken cancellationToken = default)
+        {
+            var consolidation = await _db.FulfillableConsolidations
+                .FirstOrDefaultAsync(c => c.Id == consolidationId, cancellationToken).ConfigureAwait(false);
+            if (consolidation == null)
+                return FulfillableConsolidationErrors.NotFound;
 
+            if (consolidation.Status is PickTicketConsolidationStatus.Completed or PickTicketConsolidationStatus.Cancelled)
+                return FulfillableConsolidationErrors.ConsolidationTerminal(consolidationId, consolidation.Status);
 
-        public Task<ErrorOr<Success>> CompleteAsync(Guid consolidationId, CancellationToken cancellationToken = default)
-            => Task.FromResult<ErrorOr<Success>>(FulfillableConsolidationErrors.NotImplemented(nameof(CompleteAsync)));
+            var now = DateTime.UtcNow;
+            consolidation.Status = PickTicketConsolidationStatus.Cancelled;
+            consolidation.CancelledUtc = now;
+            consolidation.UpdatedDateTime = now;
+            // The reason is kept with the notes, joined like the merge joins notes.
+            if (!string.IsNullOrWhiteSpace(reason))
+                consolidation.Notes = string.Join("; ", new[] { consolidation.Notes, reason }.Where(s => !string.IsNullOrWhiteSpace(s)));
+            await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
 
-        public Task<ErrorOr<Success>> CancelAsync(Guid consolidationId, string? reason = null, CancellationToken cancellationToken = default)
-            => Task.FromResult<ErrorOr<Success>>(FulfillableConsolidationErrors.NotImplemented(nameof(CancelAsync)));
+            return Result.Success;
+        }
 
         /// <summary>
         /// Merges two consolidations by their human-readable keys (order number +
@@ -254,101 +183,8 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
         /// </summary>
         public async Task<ErrorOr<Success>> MergeAsync(MergeFulfillableConsolidationsWithIds data, string updatedBy, CancellationToken cancellationToken = default)
         {
-            if (string.IsNullOrWhiteSpace(updatedBy))
-                return FulfillableConsolidationErrors.AssignedToNotSpecified;
-
-            if (data.SourceId == data.DestinationId)
-                return FulfillableConsolidationErrors.CannotBeTheSameConsolidation;
-
-            var sourceConsolidation = await LoadForMergeAsync(data.SourceId, cancellationToken).ConfigureAwait(false);
-            if (sourceConsolidation == null)
-                return FulfillableConsolidationErrors.SourceNotFound;
-
-            var destinationConsolidation = await LoadForMergeAsync(data.DestinationId, cancellationToken).ConfigureAwait(false);
-            if (destinationConsolidation == null)
-                return FulfillableConsolidationErrors.DestinationNotFound;
-
-            // Both orders must belong to the same customer account. Otherwise lines would cross
-            // accounts.
-            if (sourceConsolidation.Order.CustomerAccountId != destinationConsolidation.Order.CustomerAccountId)
-                return FulfillableConsolidationErrors.DifferentCustomerAccountOnOrders;
-
-
-            // The source must be Available or OnHold. The destination may also be Released, so
-            // work can be merged into a consolidation already released.
-            var validStartingStatuses = new[] { PickTicketConsolidationStatus.Available, PickTicketConsolidationStatus.OnHold };
-            var validHeaderStatuses = new[] { PickTicketConsolidationStatus.Available, PickTicketConsolidationStatus.OnHold, PickTicketConsolidationStatus.Released };
-
-            if (!sourceConsolidation.IsValidConsolidationStatus(validStartingStatuses))
-                return FulfillableConsolidationErrors.CanNotBeMergedSrc;
-
-            if (!destinationConsolidation.IsValidConsolidationStatus(validHeaderStatuses))
-                return FulfillableConsolidationErrors.CanNotBeMergedDst;
-
-
-            // Empty or whitespace notes are skipped, so no stray "; " is left. Example: "A" and
-            // null gives "A"; "A" and "B" gives "A; B".
-            if (data.Config.CombineNotes)
-                destinationConsolidation.Notes = string.Join("; ",
-                    new[] { destinationConsolidation.Notes, sourceConsolidation.Notes }
-                        .Where(s => !string.IsNullOrWhiteSpace(s)));
-
-            // Line merging always keeps existing destination values and ignores empty source
-            // values, whatever the caller's Config says. The line Id and parent consolidation id
-            // are never copied.
-            var lineMergeConfig = new MergeConfiguration<PickTicketConsolidationLine>()
-                .WithOnConflict(MergeConflictStrategy.SkipIfExists)
-                .WithOnEmpty(MergeNullOrEmptyResolution.IgnoreSource)
-                .NeverMerge(l => l.Id)
-                .NeverMerge(l => l.PickTicketConsolidationId);
-
-            // Matched pairs fold the source into the destination line. Unmatched source lines are
-            // moved whole under the destination.
-            var mapping = MergeLinesBySkuLotAndStatusContext.Apply(
-                sourceConsolidation.Lines.OfType<FulfillableConsolidationLine>().ToList(),
-                destinationConsolidation.Lines.OfType<FulfillableConsolidationLine>().ToList());
-
-            foreach (var (srcLine, dstLine) in mapping.Matches)
-            {
-                var lineResult = MergeConsolidationLines(
-                    srcLine, dstLine, data, lineMergeConfig);
-
-                if (lineResult.IsError)
-                    return lineResult;
-            }
-
-            foreach (var srcLine in mapping.UnmatchedSources)
-            {
-                srcLine.PickTicketConsolidationId = destinationConsolidation.Id;
-                srcLine.UpdatedBy = updatedBy;
-                srcLine.UpdatedDateTime = DateTime.UtcNow;
-            }
-
-            // Header merging follows the caller's conflict and empty rules. Identity fields and
-            // the order link are never copied, so the destination keeps its own number and order.
-            var headerConfig = new MergeConfiguration<FulfillableConsolidation>()
-                .WithOnConflict(data.Config.ConflictStrategy)
-                .WithOnEmpty(data.Config.NullResolution)
-                .NeverMerge(m => m.Id)
-                .NeverMerge(m => m.OrderId)
-                .NeverMerge(m => m.Order)
-                .NeverMerge(m => m.PickTicketConsolidationNumber);
-
-            MergeApplier.Apply(sourceConsolidation, destinationConsolidation, data.OverrideFields, headerConfig);
-
-            // The source is cancelled, not deleted, so it stays on record once its lines have
-            // moved.
-            sourceConsolidation.Status = PickTicketConsolidationStatus.Cancelled;
-            sourceConsolidation.UpdatedBy = updatedBy;
-            sourceConsolidation.UpdatedDateTime = DateTime.UtcNow;
-
-            destinationConsolidation.UpdatedBy = updatedBy;
-            destinationConsolidation.UpdatedDateTime = DateTime.UtcNow;
-
-            // All line moves, removals and header changes are saved together in this one call.
-            await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
-
-            return Result.Success;
+            // The fuller copy of this merge is MergeConsolidationsAsync (FulfillableConsolidationService.5.cs).
+            return await MergeConsolidationsAsync(data, updatedBy, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -359,9 +195,11 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
         private async Task<FulfillableConsolidation?> LoadForMergeAsync(Guid consolidationId, CancellationToken cancellationToken)
         {
             var consolidation = await _db.FulfillableConsolidations
-                .Include(fc => fc.Order).ThenInclude(o => o.CustomerAccount)
-                .Include(fc => fc.Lines).ThenInclude(l => l.Packs)
-                .Include(fc => fc.Lines).ThenInclude(l => l.ShippingPackageItems)
+                .Include(fc => fc.Order)
+                .Include(fc => fc.Lines).ThenInclude(l => ((FulfillableConsolidationLine)l).Packs)
+                .Include(fc => fc.Lines).ThenInclude(l => ((FulfillableConsolidationLine)l).ShippingPackageItems)
+                .Include(fc => fc.PickTickets)
+                .Include(fc => fc.OrderFulfillments).ThenInclude(of => of.ShippingPackages)
                 .FirstOrDefaultAsync(fc => fc.Id == consolidationId, cancellationToken).ConfigureAwait(false);
 
             return consolidation;
@@ -416,8 +254,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
             // returned as it stands, so nothing is created and no event is published.
             var existingId = await _db.OrderFulfillments.AsNoTracking()
                 .Where(of => of.FulfillableConsolidationId == consolidationId
-                             && of.Status != OrderFulfillmentStatus.Completed
-                             && of.Status != OrderFulfillmentStatus.Cancelled)
+                             && of.Status != OrderFulfillmentStatus.Complete)
                 .Select(of => (Guid?)of.Id)
                 .FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
 
@@ -448,7 +285,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
                 FulfillableConsolidationId = consolidationId,
                 FulfillmentNumber = fulfillmentNumber,
                 OrderFulfillmentNumber = $"{orderNumber}-OF-{fulfillmentNumber}",
-                Status = OrderFulfillmentStatus.Open,
+                Status = OrderFulfillmentStatus.Available,
                 Sequence = sequence,
                 UpdatedBy = "SYSTEM",
                 UpdatedDateTime = now,
@@ -474,8 +311,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
         private static bool LinePackedComplete(FulfillableConsolidationLine line)
         {
             return line.PackStatus == PackStatus.Packed
-                   || line.PackStatus == PackStatus.Shipped
-                   || line.PackStatus == PackStatus.Completed;
+                   || line.PackStatus == PackStatus.PackedWithShortPacks;
         }
 
 
@@ -523,8 +359,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
             // Packs that do pertain to packages won't be removed and are considered to be part of the package data that should be recorded as shipped,
 
             var orphanPackageItems = (from item in _db.ShippingPackageItems
-                                      where item.FulfillableConsolidationLineId != null
-                                            && lineIds.Contains(item.FulfillableConsolidationLineId!.Value)
+                                      where lineIds.Contains(item.FulfillableConsolidationLineId)
                                       select item).ToList();
 
             // Children are removed before parents: package items, then lines, then consolidations.
@@ -622,8 +457,8 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
                     .ExecuteUpdateAsync(s => s
                             .SetProperty(fc => fc.Status,
                                 fc =>
-                                    fc.Lines.BlockedLinesExistAny() ||
-                                    fc.Lines.Count(l => l.IsRequired == true) != fc.Lines.Count(l => l.IsRequired == true && l.QuantityPicked > 0)
+                                    fc.Lines.Any(l => l.ShortId != null) ||
+                                    fc.Lines.Count() != fc.Lines.Count(l => l.Quantity > 0)
                                     ? PickTicketConsolidationStatus.Draft : PickTicketConsolidationStatus.Available)
                             .SetProperty(fc => fc.UpdatedDateTime, DateTime.UtcNow),
                         cancellationToken).ConfigureAwait(false);

@@ -8,11 +8,8 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Repos.Entities;
-using CYNOTIA.Mgr.Dom.Repos.Entities.Abstract;
 using CYNOTIA.Mgr.Services.Abst.Events.FulfillableConsolidations;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
-using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Assets;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Models;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Create.Models;
 using CYNOTIA.Mgr.Services.PickTicketConsolidations.Core;
@@ -125,13 +122,13 @@ public class FulfillableConsolidationCreateService : FulfillableConsolidationSer
             {
                 o.Type,
                 o.OrderNumber,
-                OrderProcessPackingProcessId = _db.FulfillableOrderProcesses.Where(fop => fop.Id == o.OrderProcessId).Select(fop => fop.PackingProcessId).FirstOrDefault()
+                OrderProcessPackingProcessId = _db.FulfillableOrderProcesses.Where(fop => fop.Id == o.OrderProcessId).Select(fop => (Guid?)fop.PackingProcessId).FirstOrDefault()
             })
             .FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
 
         if (orderLookup is null) return FulfillableConsolidationErrors.OrderNotFound;
         // Only fulfillment and wholesale orders may be consolidated.
-        if (orderLookup.Type is not (OrderType.Fulfillment or OrderType.Wholesale)) return FulfillableConsolidationErrors.OrderTypeMismatch(orderLookup.Type);
+        if (orderLookup.Type is not (OrderType.SalesOrder or OrderType.TransferOrder)) return FulfillableConsolidationErrors.OrderTypeMismatch(orderLookup.Type);
 
         // The facility comes from whichever input form was given; its value may be null, which
         // leaves FacilityId unset.
@@ -173,7 +170,7 @@ public class FulfillableConsolidationCreateService : FulfillableConsolidationSer
                 PackingProcessId = packingProcessId.Value,
                 ConsolidationNumber = nextSequence,
                 PickTicketConsolidationNumber = formattedNumber,
-                Status = PickTicketConsolidationStatus.ReadyToStage,
+                Status = PickTicketConsolidationStatus.Draft,
                 Sequence = data.Sequence,
                 Notes = string.IsNullOrWhiteSpace(notes) ? null : notes,
                 UpdatedBy = createdBy,
@@ -184,7 +181,7 @@ public class FulfillableConsolidationCreateService : FulfillableConsolidationSer
 
             _db.HistoryLogs.Add(new HistoryLog
             {
-                Type = HistoryLogRecordType.CYNOTIAFulfillableConsolidationEntityCreate,
+                Type = HistoryLogRecordType.PickTicketConsolidationCreated,
                 OrderNumber = formattedNumber,
                 Qty1 = pickTicketIds.Count.ToString(),
                 DateTime1 = updateDate,
