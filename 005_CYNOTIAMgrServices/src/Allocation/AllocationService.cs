@@ -70,9 +70,9 @@ namespace CYNOTIA.Mgr.Services.Allocation
             // so an empty set yields an empty dictionary.
             var allocatedQtysByLoc = await this._db.PickTicketLines.AsNoTracking()
                                                                                     .Where(ptl => ptl.Id != allocatingLineId
-                                                                                               && ptl.PickStatus != AllocationStatus.Allocated
-                                                                                               && ptl.PickStatus != AllocationStatus.Picked
-                                                                                               && ptl.PickStatus != AllocationStatus.Wrapped
+                                                                                               && ptl.PickStatus != PickStatus.Skipped
+                                                                                               && ptl.PickStatus != PickStatus.Picked
+                                                                                               && ptl.PickStatus != PickStatus.PickedWithShortPicks
                                                                                                && ptl.ItemMasterId == line.ItemMasterId
                                                                                                && ptl.PickLocationId != null
                                                                                                && locationIds.Contains(ptl.PickLocationId.Value))

@@ -1,6 +1,7 @@
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.Allocation;
 using CYNOTIA.Mgr.Services.FulfillableConsolidationLines;
 using CYNOTIA.Mgr.Services.FulfillableConsolidationLines.Models;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
@@ -30,6 +31,7 @@ public class ConsolidationAllocationTests
         services.AddScoped<IFulfillableConsolidationService, FulfillableConsolidationService>();
         services.AddScoped<IFulfillableConsolidationCreateService, FulfillableConsolidationCreateService>();
         services.AddScoped<IFulfillableConsolidationLineService, FulfillableConsolidationLineService>();
+        services.AddScoped<IAllocationService, AllocationService>();
         return services.BuildServiceProvider();
     }
 
@@ -69,5 +71,47 @@ public class ConsolidationAllocationTests
         Assert.Equal(3, c.Lines.Single().Quantity);
         Assert.Equal(("SO-1-OF-1", OrderFulfillmentStatus.Available), (c.OrderFulfillments.Single().OrderFulfillmentNumber, c.OrderFulfillments.Single().Status));
         Assert.Equal(3, await sp.GetRequiredService<IFulfillableConsolidationLineService>().GetTotalOpenLineQtyForItemAsync(c.Lines.Single().ItemMasterId));
+    }
+
+    [Fact]
+    public async Task J35_allocates_inventory_to_an_order_line_splitting_what_one_location_cannot_cover()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (order, ticket) = await SeedPickedOrderAsync(ctx, picked: 0);
+        var facility = new Facility { Name = "Main", IsActive = true, FulfillmentCapable = true };
+        var location = new Location { Name = "L1", DisplayName = "L1", Facility = facility, LocType = LocationType.Pick };
+        ticket.Facility = facility;
+        ticket.AllocationProcess = new AllocationInventoryAutoProcess
+        {
+            Name = "Auto", Description = "", OrderAge = new(1, 1), OrderShipByDeadline = new(1, 1), ItemValue = new(1, 1),
+            OrderCompletion = new(1, 1), InventoryAge = new(1, 1), LotExpiration = new(1, 1), QuantityUsage = new(1, 1),
+        };
+        ctx.Inventories.Add(new Inventory { ItemMasterId = ctx.ItemMasters.Single().Id, Quantity = 3, Location = location });
+        await ctx.SaveChangesAsync();
+        var allocation = sp.GetRequiredService<IAllocationService>();
+
+        // partial allocation: 3 of the 5 at L1, the other 2 split onto a new open line
+        var first = (await allocation.AllocatePickTicketAsync(ticket.Id, false, "tester")).Value;
+        Assert.Equal((1, 1), (first.SuccessfulInventoryAllocationCount, first.SplitLineCount));
+        var lines = ctx.PickTicketLines.AsNoTracking().OrderBy(l => l.LineNumber).Select(l => new { l.Quantity, l.PickLocationId }).ToList();
+        Assert.Equal([(3, (int?)location.Id), (2, null)], lines.Select(l => (l.Quantity, l.PickLocationId)));
+
+        // nothing to allocate: L1's 3 are reserved by the first line
+        var second = (await allocation.AllocatePickTicketAsync(ticket.Id, false, "tester")).Value;
+        Assert.Equal((0, 1), (second.SuccessfulInventoryAllocationCount, second.UnknownInventoryAllocationCount));
+
+        // a held ticket is refused unless released; deallocation clears the resolved location
+        ticket.Status = PickTicketStatus.OnHold;
+        await ctx.SaveChangesAsync();
+        Assert.Equal("Allocation.PickTicketHeld", (await allocation.AllocatePickTicketAsync(ticket.Id, false, "tester")).FirstError.Code);
+        Assert.Equal((1, 1), ((await allocation.DeallocatePickTicketAsync(ticket.Id, false, true, "tester")).Value is var d ? (d.DeallocationCount, d.HeldPickTicketCount) : default));
+        var released = (await allocation.AllocateOrderAsync(order.Id, true, "tester")).Value;
+        Assert.Equal((1, PickTicketStatus.Available), (released.ReleasedPickTicketCount, ticket.Status));
+        // never more than L1 holds: the open lines take its 3 between them, 2 stay open
+        Assert.Equal((3, 2), (ctx.PickTicketLines.Where(l => l.PickLocationId == location.Id).Sum(l => l.Quantity),
+            ctx.PickTicketLines.Where(l => l.PickLocationId == null).Sum(l => l.Quantity)));
+        Assert.Equal("Allocation.PickTicketLineNotFound", (await allocation.ReallocatePickTicketLinesAsync([Guid.NewGuid()], false)).FirstError.Code);
+        Assert.Equal("Allocation.OrderNotFound", (await allocation.ReallocateOrderAsync(Guid.NewGuid())).FirstError.Code);
     }
 }
