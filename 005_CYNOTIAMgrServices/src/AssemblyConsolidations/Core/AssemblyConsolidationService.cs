@@ -8,8 +8,8 @@ using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.Events;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTicketConsolidations;
-using CYNOTIA.Mgr.Services.AssemblyConsolidations.Abst;
 using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core.Models;
+using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Models;
 using CYNOTIA.Mgr.Services.PickTicketConsolidations.Core;
 
 namespace CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
@@ -41,7 +41,7 @@ public class AssemblyConsolidationService : AssemblyConsolidationServiceBase, IA
             .ConfigureAwait(false);
 
         if (target == null) return AssemblyConsolidationErrors.NotFound;
-        if (target.Type != PickTicketConsolidationType.AssemblyTicket) return AssemblyConsolidationErrors.WrongConsolidationType;
+        if (target.Type != PickTicketConsolidationType.Assembly) return AssemblyConsolidationErrors.WrongConsolidationType;
         // Completed and Cancelled consolidations accept no new tickets.
         if (target.Status is PickTicketConsolidationStatus.Completed or PickTicketConsolidationStatus.Cancelled)
             return AssemblyConsolidationErrors.ConsolidationTerminal(consolidationId, target.Status);
@@ -98,7 +98,7 @@ public class AssemblyConsolidationService : AssemblyConsolidationServiceBase, IA
             // with no consolidation id.
             return new ProjectFromPickTicketResult { Skipped = true };
         }
-        if (pickTicket.ConsolidationType != PickTicketConsolidationType.AssemblyTicket)
+        if (pickTicket.ConsolidationType != PickTicketConsolidationType.Assembly)
         {
             return AssemblyConsolidationErrors.WrongConsolidationType;
         }
@@ -266,7 +266,7 @@ public class AssemblyConsolidationService : AssemblyConsolidationServiceBase, IA
 
             var projectedEvent = new PickTicketConsolidationStateChangedEvent(
                 consolidationId,
-                PickTicketConsolidationType.AssemblyTicket);
+                PickTicketConsolidationType.Assembly);
 
             await _publisher.Publish(projectedEvent, cancellationToken).ConfigureAwait(false);
         }
@@ -349,17 +349,17 @@ public class AssemblyConsolidationService : AssemblyConsolidationServiceBase, IA
             if (!ConsolidationStatuses.IsActive(consolidation.Status)) continue;
 
             // A consolidation with no lines has no entry in the totals, so it defaults to (0, 0)
-            // and resolves to New.
+            // and resolves to Draft.
             var totals = consumedTotals.GetValueOrDefault(consolidation.Id, (Expected: 0, Consumed: 0));
             // Status comes from summed line quantities versus summed consumptions. Nothing
-            // consumed gives New. Consumed at or above expected gives ReadyToComplete, for example
+            // consumed gives Draft. Consumed at or above expected gives Completed, for example
             // 10 expected and 10 or 12 consumed. Anything in between gives InProgress, for example
             // 10 expected and 4 consumed.
             var newStatus = totals switch
             {
-                { Consumed: 0 } => PickTicketConsolidationStatus.New,
-                not { Consumed: > 0 } => PickTicketConsolidationStatus.New,
-                { Expected: var expected, Consumed: var consumed } when expected - consumed <= 0 => PickTicketConsolidationStatus.ReadyToComplete,
+                { Consumed: 0 } => PickTicketConsolidationStatus.Draft,
+                not { Consumed: > 0 } => PickTicketConsolidationStatus.Draft,
+                { Expected: var expected, Consumed: var consumed } when expected - consumed <= 0 => PickTicketConsolidationStatus.Completed,
                 _ => PickTicketConsolidationStatus.InProgress
             };
 
@@ -374,7 +374,7 @@ public class AssemblyConsolidationService : AssemblyConsolidationServiceBase, IA
                 .Where(c => c.Id == consolidation.Id)
                 .ExecuteUpdateAsync(x => x
                     .SetProperty(c => c.Status, newStatus)
-                    .SetProperty(c => c.UpdatedBy, BaseService.SYSTEM_USER)
+                    .SetProperty(c => c.UpdatedBy, "SYSTEM")
                     .SetProperty(c => c.UpdatedDateTime, now), cancellationToken)
                 .ConfigureAwait(false);
         }

@@ -1,5 +1,5 @@
 using ErrorOr;
-using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core.Models;
+using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Models;
 
 namespace CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
 

@@ -10,7 +10,6 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.AssemblyConsolidations.Create.Models;
 using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
 using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core.Models;
@@ -125,7 +124,7 @@ public class AssemblyConsolidationCreateService : AssemblyConsolidationServiceBa
         {
             return (ErrorOr<Guid>)AssemblyConsolidationErrors.OrderNotFound;
         }
-        if (order.Type != OrderType.Assembly)
+        if (order.Type != OrderType.WorkOrder)
         {
             return (ErrorOr<Guid>)AssemblyConsolidationErrors.OrderTypeMismatch(order.Type);
         }
@@ -190,7 +189,7 @@ public class AssemblyConsolidationCreateService : AssemblyConsolidationServiceBa
                     FacilityId = facility.Value?.Id,
                     ConsolidationNumber = consolidationNumber,
                     PickTicketConsolidationNumber = formattedNumber,
-                    Status = PickTicketConsolidationStatus.New,
+                    Status = PickTicketConsolidationStatus.Draft,
                     Sequence = data.Sequence,
                     Notes = string.IsNullOrWhiteSpace(notes) ? null : notes,
                     UpdatedBy = createdBy,
@@ -204,7 +203,7 @@ public class AssemblyConsolidationCreateService : AssemblyConsolidationServiceBa
 
                 _db.HistoryLogs.Add(new HistoryLog
                 {
-                    Type = HistoryLogRecordType.AssemblyConsolidationCreated,
+                    Type = HistoryLogRecordType.PickTicketConsolidationCreated,
                     OrderNumber = formattedNumber,
                     Qty1 = pickTicketIds.Count.ToString(),
                     DateTime1 = now,

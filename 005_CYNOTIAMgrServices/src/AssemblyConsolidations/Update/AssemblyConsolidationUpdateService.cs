@@ -5,10 +5,10 @@ using Microsoft.Extensions.Logging;
 using Mediator;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
 using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core.Models;
 using CYNOTIA.Mgr.Services.AssemblyConsolidations.Update.Models;
-using CYNOTIA.Mgr.Services.Shared;
 
 namespace CYNOTIA.Mgr.Services.AssemblyConsolidations.Update;
 
@@ -76,7 +76,7 @@ public class AssemblyConsolidationUpdateService : AssemblyConsolidationServiceBa
         if (parsedData.IsNamedData)
         {
             // Resolve pick ticket numbers to IDs
-            ErrorOr<IReadOnlyList<Guid>> resolveResult = await ResolvePickTicketNumbersAsync(parsedData.DataWithNames.PickTicketNumbers)
+            ErrorOr<IReadOnlyList<Guid>> resolveResult = await ResolvePickTicketIdsByNumberAsync(parsedData.DataWithNames.PickTicketNumbers, cancellationToken)
                 .ConfigureAwait(false);
             if (resolveResult.IsError)
                 return resolveResult.Errors;
@@ -85,7 +85,7 @@ public class AssemblyConsolidationUpdateService : AssemblyConsolidationServiceBa
             // Resolve facility number to ID if provided
             if (!string.IsNullOrWhiteSpace(parsedData.DataWithNames.Facility))
             {
-                ErrorOr<Facility> facilityResult = await ResolveFacilityAsync(parsedData.DataWithNames.Facility).ConfigureAwait(false);
+                ErrorOr<Facility> facilityResult = await ResolveFacilityAsync(new NameOrIdData<Guid>(parsedData.DataWithNames.Facility), cancellationToken).ConfigureAwait(false);
                 if (facilityResult.IsError)
                     return facilityResult.Errors;
                 facilityId = facilityResult.Value.Id;
@@ -100,11 +100,10 @@ public class AssemblyConsolidationUpdateService : AssemblyConsolidationServiceBa
         // Load consolidation for OrderId lookup and update
         AssemblyConsolidation? consolidation = await _db
             .AssemblyConsolidations
-            .Where(c => c.Id == consolidationId && c.IsDeleted == false)
+            .Where(c => c.Id == consolidationId)
             .FirstOrDefaultAsync(cancellationToken)
             .ConfigureAwait(false);
 
-        // Soft-deleted consolidations are treated the same as missing ones.
         if (consolidation is null)
         {
             _logger.LogWarning("Assembly consolidation {ConsolidationId} not found", consolidationId);
@@ -117,7 +116,7 @@ public class AssemblyConsolidationUpdateService : AssemblyConsolidationServiceBa
 
         // A completed consolidation can only be updated when the request also marks it as
         // completed; a request with Completed set to false is refused.
-        if (consolidation.Completed && data.Completed == false)
+        if (consolidation.Status == PickTicketConsolidationStatus.Completed && data.Completed == false)
         {
             return Error.Conflict(
                 code: "AssemblyConsolidation.AlreadyCompleted",
@@ -159,13 +158,8 @@ public class AssemblyConsolidationUpdateService : AssemblyConsolidationServiceBa
                 .ConfigureAwait(false);
 
             consolidation.FacilityId = facilityId ?? consolidation.FacilityId;
-            consolidation.Note = data.Note ?? consolidation.Note;
-            // Unlike the other fields, AssignedToUserId is always overwritten, so a null in the
-            // request clears the assignment.
-            consolidation.AssignedToUserId = data.AssignedToUserId;
-            consolidation.AssignedDateTime = data.AssignedDateTime ?? consolidation.AssignedDateTime;
-            consolidation.CancelledDateTime = data.CancelledDateTime ?? consolidation.CancelledDateTime;
-            consolidation.CancelledReason = data.CancelledReason ?? consolidation.CancelledReason;
+            consolidation.Notes = data.Notes ?? consolidation.Notes;
+            consolidation.CancelledUtc = data.CancelledDateTime ?? consolidation.CancelledUtc;
             consolidation.UpdatedBy = updatedBy;
             consolidation.UpdatedDateTime = DateTime.UtcNow;
 
@@ -275,11 +269,8 @@ public class AssemblyConsolidationUpdateService : AssemblyConsolidationServiceBa
         // These field updates are saved after the commit, outside the transaction. If this save
         // fails, the ticket link changes are already stored.
         consolidation.FacilityId = facilityId ?? consolidation.FacilityId;
-        consolidation.Note = data.Note ?? consolidation.Note;
-        consolidation.AssignedToUserId = data.AssignedToUserId;
-        consolidation.AssignedDateTime = data.AssignedDateTime ?? consolidation.AssignedDateTime;
-        consolidation.CancelledDateTime = data.CancelledDateTime ?? consolidation.CancelledDateTime;
-        consolidation.CancelledReason = data.CancelledReason ?? consolidation.CancelledReason;
+        consolidation.Notes = data.Notes ?? consolidation.Notes;
+        consolidation.CancelledUtc = data.CancelledDateTime ?? consolidation.CancelledUtc;
         consolidation.UpdatedBy = updatedBy;
         consolidation.UpdatedDateTime = now;
 

@@ -1,6 +1,5 @@
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.Abst.Events.ProductionRuns;
-using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core.Snapshot;
 using CYNOTIA.Mgr.Services.ItemBoms;
 using CYNOTIA.Mgr.Services.ProductionRuns.Core.Models;
 using ErrorOr;
@@ -9,9 +8,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
 using CYNOTIA.Cmn.Services;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.Abst.Base;
-using CYNOTIA.Mgr.Services.Abst.Models;
 
 namespace CYNOTIA.Mgr.Services.ProductionRuns.Core
 {
@@ -48,7 +44,7 @@ namespace CYNOTIA.Mgr.Services.ProductionRuns.Core
 			await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
 			// Deleting a line mutates component availability: re-project immediately.
 			await _publisher.Publish(
-				new ProductionRunStateChangedEvent(runId, StationRun: null), cancellationToken).ConfigureAwait(false);
+				new ProductionRunStateChangedEvent(runId, orderId: null), cancellationToken).ConfigureAwait(false);
 			return Result.Success;
 		}
 
@@ -68,7 +64,7 @@ namespace CYNOTIA.Mgr.Services.ProductionRuns.Core
 			}
 
 			var resolved = await _resolveBomService.ResolveFromVersionAsync(
-				versionId, pinDate: null, DateTime.UtcNow, cancellationToken).ConfigureAwait(false);
+				versionId, facilityId: null, DateTime.UtcNow, cancellationToken).ConfigureAwait(false);
 			if (resolved.IsError)
 			{
 				return resolved.Errors;

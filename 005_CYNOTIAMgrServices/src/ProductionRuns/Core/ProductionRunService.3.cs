@@ -8,8 +8,7 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.AssemblyConsolidations.Create.Models;
-using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core.Interfaces;
-using CYNOTIA.Mgr.Services.ProductionRuns.Core.Interfaces;
+using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
 using CYNOTIA.Mgr.Services.ProductionRuns.Core.Models;
 
 namespace CYNOTIA.Mgr.Services.ProductionRuns.Core

@@ -5,14 +5,9 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Services.Assemblies.Core.Models;
-using CYNOTIA.Mgr.Services.Assemblies.Core.Specifications;
 using CYNOTIA.Mgr.Services.Inventories.Core.Models;
 using CYNOTIA.Mgr.Services.ItemBoms.Models;
-using CYNOTIA.Mgr.Services.ProductionRuns.Abst;
 using CYNOTIA.Mgr.Services.ProductionRuns.Core.Models;
-using CYNOTIA.Mgr.Services.ProductionRuns.Core.Models.Projections;
-using CYNOTIA.Mgr.Services.ProductionRuns.Core.Specifications;
 
 namespace CYNOTIA.Mgr.Services.ProductionRuns.Core;
 

@@ -7,21 +7,8 @@ using Mediator;
 using CYNOTIA.Cmn.Services;
 
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.ItemBoms.Requests;
 using CYNOTIA.Mgr.Services.ItemBoms.Models;
-using CYNOTIA.Mgr.Services.ProductionRuns.Consumptions.Queries;
-using CYNOTIA.Mgr.Services.ProductionRuns.Costing.Models;
-using CYNOTIA.Mgr.Services.ProductionRuns.Costing.Requests;
-using CYNOTIA.Mgr.Dom.Entities.Ledger;
 using CYNOTIA.Mgr.Services.ProductionRuns.Core.Models;
-using CYNOTIA.Mgr.Services.ProductionRuns.Costing;
-using CYNOTIA.Mgr.Services.ProductionRuns.Generation.Requests;
-using CYNOTIA.Mgr.Services.ProductionRuns.Core.Queries;
-using CYNOTIA.Mgr.Services.ProductionRuns.Document.Requests;
-using CYNOTIA.Mgr.Services.ProductionRuns.Lots.Requests;
-using CYNOTIA.Mgr.Services.ProductionRuns.Consumptions.Requests;
 
 namespace CYNOTIA.Mgr.Services.ProductionRuns.Core;
 
@@ -48,7 +35,8 @@ public partial class ProductionRunService : ProductionRunServiceBase, IProductio
         var resolved = await _resolveBomService
             .ResolveFromVersionAsync(
                 runLine.SourceItemBomVersionId.Value,
-                asOf: DateTime.UtcNow,
+                facilityId: null,
+                asOfUtc: DateTime.UtcNow,
                 cancellationToken: cancellationToken)
             .ConfigureAwait(false);
 

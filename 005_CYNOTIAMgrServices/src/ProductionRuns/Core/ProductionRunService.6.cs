@@ -4,10 +4,8 @@ using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.ItemBoms;
 using CYNOTIA.Mgr.Services.ItemBoms.Models;
-using CYNOTIA.Mgr.Services.ProductionRuns.Abst;
 using CYNOTIA.Mgr.Services.ProductionRuns.Core.Models;
 
 namespace CYNOTIA.Mgr.Services.ProductionRuns.Core;

@@ -221,7 +221,7 @@ public partial class ProductionRunService : ProductionRunServiceBase, IProductio
 
         // The check uses the cumulative total after this production, not just the new quantity, so
         // the recorded consumptions must cover every unit produced so far.
-        var consumptionCheck = await EnsureConsumptionsCoverProductionAsync(
+        var consumptionCheck = await ValidateCanReachCreatableLineTargetAsync(
             runLine, alreadyProduced + request.Quantity, cancellationToken);
 
         if (consumptionCheck.IsError)

@@ -5,7 +5,6 @@ using Mediator;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.ProductionRuns.Core;
 using CYNOTIA.Mgr.Services.ProductionRuns.Core.Models;
 using CYNOTIA.Mgr.Services.Abst.Events.ProductionRuns;
@@ -17,7 +16,7 @@ namespace CYNOTIA.Mgr.Services.ProductionRuns.Create;
 /// <para>Purpose: the production-run command methods — create a run from explicit order lines,
 /// auto-create a run for a work-order's kit lines, attach a work-order to an existing run and append a
 /// single line. Reads/writes via <c>_db</c> (inherited from <see cref="ProductionRunServiceBase"/>).</para>
-/// <para>In auto-create the kit check is a fulfillment-type <c>2 OR 3</c> predicate and a run counts as
+/// <para>In auto-create the kit check is a fulfillment-type <c>Kit OR KitConfigurable</c> predicate and a run counts as
 /// covering when <c>SUM(Qty) &gt;= Quantity</c> for every kit line; in explicit create <c>Lines</c> is
 /// required, each line must be a kit line of the run's facility and may not exceed its open quantity.</para>
 /// </summary>
@@ -93,7 +92,7 @@ public class ProductionRunCreateService : ProductionRunServiceBase, IProductionR
                 return ProductionRunErrors.OrderLineNotFound(orderLineId);
             if (!ol.IsWorkOrder
                 || ol.ItemMasterId is null
-                || ol.FulfillmentTypeSnapshot is not (FulfillmentType.INSTALL or FulfillmentType.PROCESS))
+                || ol.FulfillmentTypeSnapshot is not (FulfillmentType.Kit or FulfillmentType.KitConfigurable))
                 return ProductionRunErrors.OrderLineNotKit(orderLineId);
             if (ol.WorkOrderFacilityId != facilityId)
                 return ProductionRunErrors.LinesFacilityMismatch;
@@ -127,7 +126,7 @@ public class ProductionRunCreateService : ProductionRunServiceBase, IProductionR
         {
             RunNumber = nextNumber,
             ProductionRunNumber = $"PRODUCTION{nextNumber:000}",
-            Status = ProductionRunStatus.NEW,
+            Status = ProductionRunStatus.Draft,
             Sequence = data.Sequence,
             Notes = data.Notes,
             CustomField1 = data.CustomField1,
@@ -158,7 +157,7 @@ public class ProductionRunCreateService : ProductionRunServiceBase, IProductionR
                 ProductionRunId = job.Id,
                 WorkStationId = null,
                 SourceItemBomVersionId = projection.SourceItemBomVersionId,
-                AssemblyStatus = AssemblyStatus.OPEN,
+                AssemblyStatus = AssemblyStatus.NotAssembled,
                 Notes = projection.Notes,
                 BgColor = projection.BgColor,
                 FgColor = projection.FgColor,
@@ -211,7 +210,7 @@ public class ProductionRunCreateService : ProductionRunServiceBase, IProductionR
         {
             RunNumber = nextNumber,
             ProductionRunNumber = $"PRODUCTION{nextNumber:000}",
-            Status = ProductionRunStatus.NEW,
+            Status = ProductionRunStatus.Draft,
             FacilityId = workOrder.FacilityId,
             UpdatedBy = createdBy,
             UpdatedDateTime = now,
@@ -315,7 +314,7 @@ public class ProductionRunCreateService : ProductionRunServiceBase, IProductionR
             return ProductionRunErrors.OrderLineNotFound(orderLineId);
         if (!orderLine.IsWorkOrder
             || orderLine.ItemMasterId is null
-            || orderLine.FulfillmentTypeSnapshot is not (FulfillmentType.INSTALL or FulfillmentType.PROCESS))
+            || orderLine.FulfillmentTypeSnapshot is not (FulfillmentType.Kit or FulfillmentType.KitConfigurable))
             return ProductionRunErrors.OrderLineNotKit(orderLineId);
         // The order line's work order must belong to the same facility as the run. If there is no
         // work order, the projected facility is its default value, but that case was already
@@ -346,7 +345,7 @@ public class ProductionRunCreateService : ProductionRunServiceBase, IProductionR
             ProductionRunId = runId,
             WorkStationId = null,
             SourceItemBomVersionId = orderLine.SourceItemBomVersionId,
-            AssemblyStatus = AssemblyStatus.OPEN,
+            AssemblyStatus = AssemblyStatus.NotAssembled,
             Notes = orderLine.Notes,
             BgColor = orderLine.BgColor,
             FgColor = orderLine.FgColor,
@@ -387,14 +386,14 @@ public class ProductionRunCreateService : ProductionRunServiceBase, IProductionR
     /// </summary>
     private async Task<List<KitLineProjection>> GetKitLinesAsync(Guid workOrderId, CancellationToken cancellationToken)
     {
-        // A kit line is one that has an item master and a fulfillment snapshot of INSTALL or
-        // PROCESS. These are the same rules that CreateAsync and AddLineAsync check one line at a
+        // A kit line is one that has an item master and a fulfillment snapshot of Kit or
+        // KitConfigurable. These are the same rules that CreateAsync and AddLineAsync check one line at a
         // time.
         return await _db.ItemOrderLines.AsNoTracking()
             .Where(ol => ol.OrderId == workOrderId
                          && ol.ItemMasterId != null
-                         && (ol.FulfillmentTypeSnapshot == FulfillmentType.INSTALL
-                             || ol.FulfillmentTypeSnapshot == FulfillmentType.PROCESS))
+                         && (ol.FulfillmentTypeSnapshot == FulfillmentType.Kit
+                             || ol.FulfillmentTypeSnapshot == FulfillmentType.KitConfigurable))
             .OrderBy(ol => ol.LineNumber)
             .Select(ol => new KitLineProjection
             {
@@ -459,7 +458,7 @@ public class ProductionRunCreateService : ProductionRunServiceBase, IProductionR
                 ProductionRunId = productionRunId,
                 WorkStationId = null,
                 SourceItemBomVersionId = kit.SourceItemBomVersionId,
-                AssemblyStatus = AssemblyStatus.OPEN,
+                AssemblyStatus = AssemblyStatus.NotAssembled,
                 Notes = kit.Notes,
                 BgColor = kit.BgColor,
                 FgColor = kit.FgColor,

@@ -127,7 +127,7 @@ namespace CYNOTIA.Mgr.Services.ProductionRuns.Update
             await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
 
             // The line quantity can change the run's status, so its run is recalculated.
-            await _publisher.Publish(new ProductionRunStateChangedEvent(runLine.ProductionRunId), cancellationToken).ConfigureAwait(false);
+            await _publisher.Publish(new ProductionRunStateChangedEvent(runLine.ProductionRunId, null), cancellationToken).ConfigureAwait(false);
 
             return Result.Success;
         }
@@ -140,8 +140,8 @@ namespace CYNOTIA.Mgr.Services.ProductionRuns.Update
                 return ProductionRunErrors.NotFound;
             }
 
-            // Only Unplanned or Planned runs can be held; any other status returns CannotHold.
-            if (run.Status is not (ProductionRunStatus.Unplanned or ProductionRunStatus.Planned))
+            // Only Draft or Available runs can be held; any other status returns CannotHold.
+            if (run.Status is not (ProductionRunStatus.Draft or ProductionRunStatus.Available))
             {
                 return ProductionRunErrors.CannotHold;
             }
@@ -170,15 +170,15 @@ namespace CYNOTIA.Mgr.Services.ProductionRuns.Update
                 return ProductionRunErrors.CannotRelease;
             }
 
-            // Release always goes back to Unplanned, whatever status the run held before, and the
+            // Release always goes back to Draft, whatever status the run held before, and the
             // event that follows lets the recalculation move it on.
-            run.Status = ProductionRunStatus.Unplanned;
+            run.Status = ProductionRunStatus.Draft;
             run.UpdatedBy = updatedBy;
             run.UpdatedDateTime = DateTime.UtcNow;
 
             await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
 
-            await _publisher.Publish(new ProductionRunStateChangedEvent(id), cancellationToken).ConfigureAwait(false);
+            await _publisher.Publish(new ProductionRunStateChangedEvent(id, null), cancellationToken).ConfigureAwait(false);
 
             _logger.LogInformation("Production run {ProductionRunId} released from hold.", id);
 
