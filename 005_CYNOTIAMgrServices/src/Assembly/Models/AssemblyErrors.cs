@@ -16,6 +16,13 @@ namespace CYNOTIA.Mgr.Services.Assembly.Models
             description: "Could not find the production run.");
 
         /// <summary>
+        /// The scanned serial number is placed in the message as received.
+        /// </summary>
+        public static Error SerialNotFound(string serialNumber) => Error.NotFound(
+            code: "Assembly.SerialNotFound",
+            description: $"No serial matches '{serialNumber}'.");
+
+        /// <summary>
         /// Validation errors, used when a serial or lot number is required for an item but missing.
         /// </summary>
         public static Error SerialScanRequired => Error.Validation(
