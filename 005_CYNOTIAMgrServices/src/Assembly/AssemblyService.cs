@@ -513,19 +513,27 @@ public class AssemblyService : IAssemblyService
             return [];
         }
 
-        var aliases = await _db.ItemMasters.AsNoTracking()
+        var items = await _db.ItemMasters.AsNoTracking()
             .Where(im => itemMasterIds.Contains(im.Id))
-            .SelectMany(im => im.ItemAliases.Select(a => new FlatItemAlias
-            {
-                Id = a.Id,
-                ItemId = im.Id,
-                ItemMasterId = im.Id,
-                Value = a.Value,
-                Quantity = im.ItemMetadataList.Where(m => m.ItemAliasId == a.Id).Select(m => m.Quantity).FirstOrDefault(),
-            }))
+            .Select(im => new { im.Id, Aliases = im.ItemAliases.Select(a => new { a.Id, a.Value }).ToList() })
             .ToListAsync(cancellationToken)
             .ConfigureAwait(false);
 
-        return aliases.GroupBy(a => a.ItemMasterId).ToDictionary(g => g.Key, g => g.ToList());
+        // Read apart and matched here: a per-alias lookup inside the query needs an APPLY, which
+        // SQLite lacks.
+        var quantities = await _db.ItemMetadata.AsNoTracking()
+            .Where(m => itemMasterIds.Contains(m.ItemMasterId) && m.ItemAliasId != null)
+            .Select(m => new { m.ItemMasterId, ItemAliasId = m.ItemAliasId!.Value, m.Quantity })
+            .ToListAsync(cancellationToken)
+            .ConfigureAwait(false);
+
+        return items.ToDictionary(im => im.Id, im => im.Aliases.Select(a => new FlatItemAlias
+        {
+            Id = a.Id,
+            ItemId = im.Id,
+            ItemMasterId = im.Id,
+            Value = a.Value,
+            Quantity = quantities.FirstOrDefault(m => m.ItemMasterId == im.Id && m.ItemAliasId == a.Id)?.Quantity ?? 0,
+        }).ToList());
     }
 }

@@ -226,8 +226,11 @@ public class AssemblyConsolidationService : AssemblyConsolidationServiceBase, IA
                     ItemMasterId = projected.ItemMasterId,
                     LotId = projected.LotId,
                     SerialId = projected.SerialId,
-                    BgColor = projected.BgColor,
-                    FgColor = projected.FgColor,
+                    // Notes and the colours are required columns; a ticket line without colours
+                    // gives empty ones.
+                    Notes = string.Empty,
+                    BgColor = projected.BgColor ?? string.Empty,
+                    FgColor = projected.FgColor ?? string.Empty,
                     CurrentCartId = projected.CurrentCartId,
                     PreviousCartId = projected.PreviousCartId,
                     UpdatedBy = "SYSTEM",

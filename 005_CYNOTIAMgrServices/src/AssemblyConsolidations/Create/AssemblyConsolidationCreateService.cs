@@ -172,7 +172,7 @@ public class AssemblyConsolidationCreateService : AssemblyConsolidationServiceBa
             {
                 // Merges the request notes with each ticket's notes, dropping blank and repeated
                 // entries; for example "Rush", "Rush" and "Fragile" become "Rush; Fragile", and an
-                // all-blank set stores null.
+                // all-blank set stores an empty string (Notes is a required column).
                 var notes = string.Join("; ",
                     new[] { data.Notes }
                         .Concat(pickTickets.Select(pt => pt.Notes))
@@ -191,7 +191,7 @@ public class AssemblyConsolidationCreateService : AssemblyConsolidationServiceBa
                     PickTicketConsolidationNumber = formattedNumber,
                     Status = PickTicketConsolidationStatus.Draft,
                     Sequence = data.Sequence,
-                    Notes = string.IsNullOrWhiteSpace(notes) ? null : notes,
+                    Notes = notes,
                     UpdatedBy = createdBy,
                     UpdatedDateTime = now,
                     CreatedDateTime = now
