@@ -6,12 +6,18 @@ using CYNOTIA.Mgr.Dom.Entities.ItemBoms;
 using CYNOTIA.Mgr.Services.Abst.Events.SalesOrders;
 using CYNOTIA.Mgr.Services.Abst.Events.WorkOrders;
 using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
+using CYNOTIA.Mgr.Services.AssemblyConsolidations.Create;
+using CYNOTIA.Mgr.Services.Inventories.Core;
+using CYNOTIA.Mgr.Services.ItemBoms;
+using CYNOTIA.Mgr.Services.Locations;
 using CYNOTIA.Mgr.Services.Clients;
 using CYNOTIA.Mgr.Services.OrderFulfillments.Core;
 using CYNOTIA.Mgr.Services.OrderLines;
 using CYNOTIA.Mgr.Services.OrderLines.Validation;
 using CYNOTIA.Mgr.Services.OrderProcesses;
 using CYNOTIA.Mgr.Services.OrderProcesses.Models;
+using CYNOTIA.Mgr.Services.ProductionRuns.Core;
 using CYNOTIA.Mgr.Services.Orders.Lookup;
 using CYNOTIA.Mgr.Services.Orders.Lookup.Models;
 using CYNOTIA.Mgr.Services.SalesOrders.Core;
@@ -45,6 +51,14 @@ public class OrderTests
         services.AddLogging();
         services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
         services.AddScoped<IOrderFulfillmentService, OrderFulfillmentService>(); // for the built fulfillment status handler
+        // for the built production run status handler, which the work order's run event reaches
+        services.AddScoped<IProductionRunService, ProductionRunService>();
+        services.AddScoped<IAssemblyConsolidationService, AssemblyConsolidationService>();
+        services.AddScoped<IAssemblyConsolidationCreateService, AssemblyConsolidationCreateService>();
+        services.AddScoped<IInventoryService, InventoryService>();
+        services.AddScoped<ILocationService, LocationService>();
+        services.AddScoped<IResolveBomService, ResolveBomService>();
+        services.AddScoped<IItemBomService, ItemBomService>();
         services.AddScoped<IAppSettingsService, AppSettingsService>();
         services.AddScoped<IClientService, ClientService>();
         services.AddScoped<IOrderProcessService, OrderProcessService>();
