@@ -7,12 +7,11 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
 using CYNOTIA.Mgr.Services.Inventories.Core.Models;
-using CYNOTIA.Mgr.Services.Inventories.Core.Services;
+using CYNOTIA.Mgr.Services.Inventories.Core;
 using CYNOTIA.Mgr.Services.Receiving.Models;
 
 namespace CYNOTIA.Mgr.Services.Receiving;
@@ -75,7 +74,7 @@ public partial class ReceivingService : IReceivingService
             // An empty location accepts any item. A location that holds stock and disallows
             // multiple items only accepts an item it already holds.
             if (location.Inventories.Any() && location.MultipleItems is false &&
-                location.Inventories.Where(i => i.ItemId == commit.ItemId).FirstOrDefault() is null)
+                location.Inventories.Where(i => i.ItemMasterId == commit.ItemId).FirstOrDefault() is null)
                 return Error.Conflict("General.Conflict",
                     "The selected Location does not allow multiple items.");
 

@@ -4,7 +4,8 @@ using CYNOTIA.Cmn.DataStructures;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
-using CYNOTIA.Mgr.Services.Inventories.Core.Abstractions;
+using CYNOTIA.Mgr.Services.Abst.SystemTriggers;
+using CYNOTIA.Mgr.Services.Inventories.Core;
 using CYNOTIA.Mgr.Services.Inventories.Core.Models;
 using CYNOTIA.Mgr.Services.Receiving.Models;
 
@@ -16,7 +17,10 @@ public partial class ReceivingService : IReceivingService
 	/// Commits handheld receipts against PO lines. Each receipt is saved on its own, so an error
 	/// returned partway leaves the earlier receipts, lots and history rows already persisted.
 	/// </summary>
-	public async Task<ErrorOr<ReceivingCommitResponse>> CommitAsync(int userId, int deviceId, ReceivingCommitRequest data)
+	public async Task<ErrorOr<ReceivingCommitResponse>> CommitReceiptsAsync(int userId, int deviceId, ReceivingCommitReceiptsRequest data,
+		Action<PoReceive>? legacyReceivedHostTrigger, Action<PurchaseOrderReceive>? newReceivedHostTrigger,
+		Action<PoPutaway>? legacyPutawayHostTrigger, Action<PurchaseOrderPutaway>? newPutawayHostTrigger,
+		Action<PoComplete>? legacyCompleteHostTrigger, Action<PurchaseOrderComplete>? newCompleteHostTrigger)
 	{
 		// A null request or one with no receipts is rejected before any lookup or write.
 		if (data == null || !data.Receipts.Any())
@@ -256,12 +260,9 @@ public partial class ReceivingService : IReceivingService
 
 							// Only these location types take stock directly. A missing location or
 							// any other type leaves the receipt as received, without a putaway.
-							if (loc != null && (
-								loc.LocType == LocationType.Standard ||
-								loc.LocType == LocationType.Stage ||
-								loc.LocType == LocationType.Inspection ||
-								loc.LocType == LocationType.Parking ||
-								loc.LocType == LocationType.Transit))
+							// (the shipped LocationType has none of Standard, Stage, Inspection, Parking,
+							// Transit: the storable types of PoReceiveService stand for them)
+							if (loc != null && StorableTypes.Contains(loc.LocType))
 							{
 								// Single-item locations reject the receipt if stock of another
 								// item is already there, or if another receipt in this request put
@@ -272,7 +273,7 @@ public partial class ReceivingService : IReceivingService
 										i.LocationId == loc.Id && i.ItemMasterId != poDetail.ItemMasterId).ConfigureAwait(false);
 
 									bool selectedItemIsNotEmpty = poDetailReceipts.Any(src =>
-										src.LocationId == loc.Id && src.ReceivedItemMasterId != poDetail.ItemMasterId);
+										src.Putaways.First().PutawayLocationId == loc.Id && src.PoDetail.ItemMasterId != poDetail.ItemMasterId);
 
 									if (locationIsEmpty || selectedItemIsNotEmpty)
 									{

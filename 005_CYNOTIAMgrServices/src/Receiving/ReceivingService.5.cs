@@ -1,13 +1,13 @@
 using System.Text;
 using ErrorOr;
-using CYNOTIA.Cmn.Services.Shared.Models;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.Receiving.Models;
 using CYNOTIA.Mgr.Services.Shared.Models;
+using PoStatus = CYNOTIA.Mgr.Dom.Entities.Enums.PoHeaderStatus;
+using ApprovalStatus = CYNOTIA.Mgr.Dom.Entities.Enums.PoReceiptApprovalStatus;
 using Microsoft.EntityFrameworkCore;
 using LinqKit;
-using CYNOTIA.Mgr.Services.Abst.Receiving;
 
 namespace CYNOTIA.Mgr.Services.Receiving;
 
@@ -31,14 +31,14 @@ public partial class ReceivingService : IReceivingService
         {
             // Keep only receipts on open orders that are approved and still have quantity left
             // after putaways, and only for the requested cart.
-            query = query.Where(pdr => pdr.PoDetail.PoHeader.Status != PoStatus.Closed && pdr.ApprovalStatus == ApprovalStatus.Approved &&
+            query = query.Where(pdr => pdr.PoDetail.PoHeader.Status != PoStatus.Complete && pdr.ApprovalStatus == ApprovalStatus.Approved &&
                 pdr.ReceivedQuantity > pdr.Putaways.Sum(p => p.Quantity) && pdr.ReceivedCartId == cartId);
         }
         else
         {
             // With no cart given, keep only receipts that sit on some cart. Receipts without a
             // cart never appear.
-            query = query.Where(pdr => pdr.PoDetail.PoHeader.Status != PoStatus.Closed && pdr.ApprovalStatus == ApprovalStatus.Approved &&
+            query = query.Where(pdr => pdr.PoDetail.PoHeader.Status != PoStatus.Complete && pdr.ApprovalStatus == ApprovalStatus.Approved &&
                 pdr.ReceivedQuantity > pdr.Putaways.Sum(p => p.Quantity) && pdr.ReceivedCartId != null);
         }
 

@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using CYNOTIA.Cmn.DataStructures;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
