@@ -133,6 +133,7 @@ public class ReceivingTests
     public async Task J27_receive_to_a_cart_then_put_away_at_a_suggested_location()
     {
         using var h = new Host();
+        Assert.Equal("CART-1", Assert.Single((await h.Svc.GetAllAvailableCartsAsync(h.UserId)).Value).Name);
         Assert.False((await h.Receive(3, null, h.Cart.Id)).IsError);
         Assert.Equal(0, h.OnHand(h.Loc.Id));
 
@@ -191,6 +192,7 @@ public class ReceivingTests
         Assert.Equal(ErrorType.NotFound, (await svc.CartVerifyAsync(h.UserId, "NO-CART")).FirstError.Type);
         Assert.Equal(ErrorType.NotFound, (await svc.CommitPutawayAsync(h.UserId, 0,
             [new PutawayCommit { PoIds = [h.PoId], ItemId = h.Item.Id, LocationId = 999, Qty = 1 }], null, null)).FirstError.Type);
+        Assert.Equal(ErrorType.NotFound, (await svc.RecordPutawayProblemReceiptAsync(h.UserId, 0, new() { ReceiptId = 999, Qty = 1, Reason = "damaged" })).FirstError.Type);
         Assert.Equal(ErrorType.Validation, (await h.Svc.CommitReceiptsAsync(h.UserId, 0, new(), null, null, null, null, null, null)).FirstError.Type);
 
         // The user's putaways are limited to zone Z1: B-01 (Z2) is refused, A-01 accepted.
