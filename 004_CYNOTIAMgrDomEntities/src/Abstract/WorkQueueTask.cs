@@ -26,7 +26,7 @@ public abstract class WorkQueueTask : KeyedBaseEntity
     /// </summary>
     public int Priority { get; set; }
     public int RequestCount { get; set; }
-    public string Group { get; set; }
+    public string? Group { get; set; }
     public int? DeviceId { get; set; }
     public Device Device { get; set; }
 }

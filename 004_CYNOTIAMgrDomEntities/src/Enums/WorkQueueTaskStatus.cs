@@ -21,5 +21,10 @@ public enum WorkQueueTaskStatus
     /// <summary>
     /// Work cannot proceed until something external is resolved.
     /// </summary>
-    Hold
+    Hold,
+
+    /// <summary>
+    /// Work could not be completed. The work queue neither holds, reassigns nor deletes it.
+    /// </summary>
+    Failed
 }

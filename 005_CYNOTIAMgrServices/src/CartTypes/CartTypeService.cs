@@ -11,7 +11,7 @@ namespace CYNOTIA.Mgr.Services.CartTypes;
 /// Creates cart types with a lettered compartment grid, and deletes them once every order linked to
 /// them is complete.
 /// </summary>
-public class CartTypeService : ICartTypeService
+public partial class CartTypeService : ICartTypeService
 {
     private readonly ManagerContext _db;
 

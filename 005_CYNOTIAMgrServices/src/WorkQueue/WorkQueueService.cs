@@ -73,10 +73,10 @@ public class WorkQueueService : IWorkQueueService
         // This is a single set-based UPDATE that bypasses the change tracker. Tasks that are
         // already ON_HOLD or FAILED are excluded, so the returned count can be lower than the
         // number of ids passed in.
-        return await _db.WorkQueueTasks.Where(t => taskIds.Contains(t.Id) && t.Status != WorkQueueTaskStatus.ON_HOLD
-                                                                          && t.Status != WorkQueueTaskStatus.FAILED)
+        return await _db.WorkQueueTasks.Where(t => taskIds.Contains(t.Id) && t.Status != WorkQueueTaskStatus.Hold
+                                                                          && t.Status != WorkQueueTaskStatus.Failed)
             .ExecuteUpdateAsync(x =>
-                    x.SetProperty(t => t.Status, t => WorkQueueTaskStatus.ON_HOLD)
+                    x.SetProperty(t => t.Status, t => WorkQueueTaskStatus.Hold)
                         .SetProperty(t => t.UpdatedBy, t => updatedBy)
                         .SetProperty(t => t.UpdatedDateTime, t => now))
             .ConfigureAwait(false);
@@ -99,7 +99,7 @@ public class WorkQueueService : IWorkQueueService
         // Rows are loaded rather than updated in bulk because the new status depends on each row's
         // DeviceId. Only ON_HOLD tasks are released, and other ids are skipped silently.
         var rows = await _db.WorkQueueTasks.Where(t => taskIds.Contains(t.Id)
-                                                       && t.Status == WorkQueueTaskStatus.ON_HOLD).ToListAsync()
+                                                       && t.Status == WorkQueueTaskStatus.Hold).ToListAsync()
             .ConfigureAwait(false);
         var now = DateTime.UtcNow;
 
@@ -110,12 +110,12 @@ public class WorkQueueService : IWorkQueueService
             // one with a null DeviceId becomes PENDING.
             if (row.DeviceId is null)
             {
-                row.Status = WorkQueueTaskStatus.PENDING;
+                row.Status = WorkQueueTaskStatus.Available;
 
             }
             else
             {
-                row.Status = WorkQueueTaskStatus.ASSIGNED;
+                row.Status = WorkQueueTaskStatus.Assigned;
             }
 
             row.UpdatedBy = updatedBy;
@@ -233,10 +233,10 @@ public class WorkQueueService : IWorkQueueService
         // FAILED tasks are left untouched. Every other matching task, including one that is
         // ON_HOLD, gets the device and becomes ASSIGNED.
         return await _db.WorkQueueTasks.Where(t => taskIds.Contains(t.Id)
-                                                   && t.Status != WorkQueueTaskStatus.FAILED)
+                                                   && t.Status != WorkQueueTaskStatus.Failed)
             .ExecuteUpdateAsync(x =>
                 x.SetProperty(t => t.DeviceId, t => deviceId)
-                    .SetProperty(t => t.Status, t => WorkQueueTaskStatus.ASSIGNED)
+                    .SetProperty(t => t.Status, t => WorkQueueTaskStatus.Assigned)
                     .SetProperty(t => t.UpdatedBy, t => updatedBy)
                     .SetProperty(t => t.UpdatedDateTime, t => now)).ConfigureAwait(false);
     }
@@ -264,7 +264,7 @@ public class WorkQueueService : IWorkQueueService
         return await _db.WorkQueueTasks.Where(t => taskIds.Contains(t.Id))
             .ExecuteUpdateAsync(x =>
                 x.SetProperty(t => t.DeviceId, t => null as int?)
-                    .SetProperty(t => t.Status, t => WorkQueueTaskStatus.PENDING)
+                    .SetProperty(t => t.Status, t => WorkQueueTaskStatus.Available)
                     .SetProperty(t => t.UpdatedBy, t => updatedBy)
                     .SetProperty(t => t.UpdatedDateTime, t => now)).ConfigureAwait(false);
     }
@@ -281,7 +281,7 @@ public class WorkQueueService : IWorkQueueService
         }
 
         // FAILED tasks are never loaded, so they are never removed.
-        var rows = await _db.WorkQueueTasks.Where(t => taskIds.Contains(t.Id) && t.Status != WorkQueueTaskStatus.FAILED).ToListAsync()
+        var rows = await _db.WorkQueueTasks.Where(t => taskIds.Contains(t.Id) && t.Status != WorkQueueTaskStatus.Failed).ToListAsync()
             .ConfigureAwait(false);
 
         _db.WorkQueueTasks.RemoveRange(rows);
