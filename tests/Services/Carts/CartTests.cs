@@ -93,4 +93,50 @@ public class CartTests
         Assert.Equal(c3, host.Db.PickTicketBatches.AsNoTracking().Single().CartId);
         Assert.Equal(ErrorType.NotFound, (await cartOrders.MoveAllToCartAsync("C1", "C3", false)).FirstError.Type);
     }
+
+    [Theory]
+    [InlineData("all", 2, 1)]
+    [InlineData("lines", 2, 0)]
+    [InlineData("receipts", 0, 1)]
+    public async Task Clear_takes_off_only_what_it_names(string what, int lines, int receipts)
+    {
+        using var host = new CartsHost();
+        var cartId = (await host.Get<ICartService>().CreateStubAsync("C1", null)).Value;
+        host.PickTicket("SO-1", 2, cartId);
+        host.Seed(new PoDetailReceipt { ReceivedCartId = cartId, PoDetail = new PoDetail { PoHeader = new PoHeader { PoNumber = "PO-1" }, ItemMaster = new ItemMaster { ItemNumber = "RCV" } } });
+        var cartOrders = host.Get<ICartOrderService>();
+        var result = (what switch
+        {
+            "all" => await cartOrders.ClearAsync(cartId),
+            "lines" => await cartOrders.ClearOrderLinesAsync(cartId),
+            _ => await cartOrders.ClearPoReceiptsAsync(cartId),
+        }).Value;
+        Assert.Equal((lines, receipts), (result.ClearedOrderLineCount, result.ClearedPoReceiptCount));
+        Assert.Equal(2 - lines, host.Db.PickTicketLines.Count(l => l.CurrentCartId == cartId));
+        Assert.Equal(ErrorType.NotFound, (await cartOrders.ClearAsync(999)).FirstError.Type);
+    }
+
+    [Fact]
+    public async Task Move_pick_ticket_rules_and_taking_it_off_its_cart()
+    {
+        using var host = new CartsHost();
+        var carts = host.Get<ICartService>();
+        var c1 = (await carts.CreateStubAsync("C1", null)).Value;
+        await carts.CreateStubAsync("C2", null);
+        var ticket = host.PickTicket("SO-1", 2, c1);
+        var cartOrders = host.Get<ICartOrderService>();
+
+        Assert.Equal(ErrorType.Validation, (await cartOrders.MovePickTicketToCartAsync(ticket.Id, null, " ", false)).FirstError.Type);
+        Assert.Equal(ErrorType.NotFound, (await cartOrders.MovePickTicketToCartAsync(Guid.NewGuid(), "C1", "C2", false)).FirstError.Type);
+        Assert.Equal(ErrorType.NotFound, (await cartOrders.MovePickTicketToCartAsync(ticket.Id, "C2", "C1", false)).FirstError.Type); // no lines on C2
+
+        // no destination: the lines leave C1 and remember it
+        var off = (await cartOrders.MovePickTicketToCartAsync(ticket.Id, "C1", null, false)).Value;
+        Assert.Equal((MoveOrderToCartStatus.Moved, 2, (string?)null), (off.Status, off.MovedLineCount, off.ToCartLabel));
+        Assert.All(host.Db.PickTicketLines.AsNoTracking(), l => Assert.Equal(((int?)null, (int?)c1), (l.CurrentCartId, l.PreviousCartId)));
+
+        // no source: every line of the ticket goes onto C2, keeping C1 as previous
+        Assert.Equal(2, (await cartOrders.MovePickTicketToCartAsync(ticket.Id, null, "c2", false)).Value.MovedLineCount);
+        Assert.All(host.Db.PickTicketLines.AsNoTracking(), l => Assert.Equal(c1, l.PreviousCartId));
+    }
 }
