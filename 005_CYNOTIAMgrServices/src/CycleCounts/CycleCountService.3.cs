@@ -11,16 +11,14 @@ using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers;
 using CYNOTIA.Mgr.Services.CycleCounts.Models;
-using CYNOTIA.Mgr.Services.Data;
 using CYNOTIA.Mgr.Services.Inventories.Core;
 using CYNOTIA.Mgr.Services.Inventories.Core.Models;
-using CYNOTIA.Mgr.Dom.Extensions;
 
 namespace CYNOTIA.Mgr.Services.CycleCounts;
 
 public partial class CycleCountService : ICycleCountService
 {
-    public async Task<ErrorOr<Success>> PerformCountAsync(int userId, int deviceId, PerformCycleCountModel data, Action<InventoryCycleCountComplete>? newHostTrigger = null, Action<CycleCountComplete>? legacyHostTrigger = null)
+    public async Task<ErrorOr<Success>> CompleteCycleCountAsync(int userId, int deviceId, PerformCycleCountModel data, Action<CycleCountComplete> legacyHostTrigger, Action<InventoryCycleCountComplete> newHostTrigger)
     {
         AppSettings? appSettings = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
         if (appSettings == null)
@@ -28,7 +26,7 @@ public partial class CycleCountService : ICycleCountService
 
         // Host mode switches the area shown in history to the facility name and enables the lot
         // and event rules below.
-        bool completeWithFacility = appSettings.PerformOrderOperationsFrom == TabletAppType.Host;
+        bool completeWithFacility = appSettings.PerformOrderOperationsFrom == TabletAppType.CynotiaFulfillment;
         User? user = (await _userService.GetUserByIdAsync(userId).ConfigureAwait(false));
 
         if (user == null)
@@ -53,10 +51,8 @@ public partial class CycleCountService : ICycleCountService
         // Load Location and Inventory
         IIncludableQueryable<Location, Facility?> passLocation = _db.Locations
             .Include(l => l.Inventories)
-                .ThenInclude(l => l.Inventories)
                     .ThenInclude(i => i.ItemMaster)
             .Include(l => l.Inventories)
-                .ThenInclude(l => l.Inventories)
                     .ThenInclude(i => i.Lot)
             .Include(l => l.Area)
             .Include(l => l.Zone)
@@ -125,18 +121,18 @@ public partial class CycleCountService : ICycleCountService
 
             CycleCountTarget countTarget = data.ItemId.HasValue ? CycleCountTarget.Item : CycleCountTarget.Location;
             // A count started from a task is NonByScan; one without a task is ByScan.
-            CycleCountMethod countMethod = data.TaskId.HasValue ? CycleCountMethod.NonByScan : CycleCountMethod.ByScan;
+            CycleCountMethod countMethod = data.TaskId.HasValue ? CycleCountMethod.Standard : CycleCountMethod.SpotCount;
 
             // This will be null unless it is part of Field counting where there are multiple count entries per item (CCF_FIELDCOUNTS)
             int? parentId = null;
-            CycleCountType countType = CycleCountType.CycleCount;
+            CycleCountType countType = CycleCountType.FirstCount;
             string group = string.Empty;
             if (task != null)
             {
                 parentId = task.ParentCountId;
                 // A task with a parent count belongs to field counting, and its entries link back
                 // to that parent.
-                countType = task.ParentCountId != null ? CycleCountType.Field : CycleCountType.CycleCount;
+                countType = task.ParentCountId != null ? CycleCountType.Recount : CycleCountType.FirstCount;
                 group = task.Group;
 
                 try
@@ -171,7 +167,7 @@ public partial class CycleCountService : ICycleCountService
             {
                 // An item count adds a zero entry for each inventory row matching a submitted
                 // item. A blank submitted lot matches every lot of that item.
-                filteredLocationInventory = location.Inventories.Where(i => itemLotKVPs.Any(k => k.Key == i.ItemId && (string.IsNullOrWhiteSpace(k.Value) || i.Lot?.LotNumber == k.Value))).ToList();
+                filteredLocationInventory = location.Inventories.Where(i => itemLotKVPs.Any(k => k.Key == i.ItemMasterId && (string.IsNullOrWhiteSpace(k.Value) || i.Lot?.LotNumber == k.Value))).ToList();
             }
             else
             {
@@ -179,14 +175,14 @@ public partial class CycleCountService : ICycleCountService
                 // Every inventory row whose item and lot were not submitted gets a zero count. For
                 // example, if the location holds items 3 and 4 and only item 3 is counted at 5,
                 // the counts become 3→5 and 4→0.
-                filteredLocationInventory = location.Inventories.Where(i => !itemLotKVPs.Any(k => k.Key == i.ItemId && (string.IsNullOrWhiteSpace(k.Value) || i.Lot?.LotNumber == k.Value))).ToList();
+                filteredLocationInventory = location.Inventories.Where(i => !itemLotKVPs.Any(k => k.Key == i.ItemMasterId && (string.IsNullOrWhiteSpace(k.Value) || i.Lot?.LotNumber == k.Value))).ToList();
             }
 
             if (filteredLocationInventory.Count > 0)
             {
                 counts.AddRange(filteredLocationInventory.Select(i => new CycleCountItemCount()
                 {
-                    ItemId = i.ItemId,
+                    ItemId = i.ItemMasterId,
                     QtyCounted = 0,
                     LotId = i.LotId
                 }));
@@ -314,7 +310,7 @@ public partial class CycleCountService : ICycleCountService
                         }
                         // Sums every inventory row for the item and lot. A null lotId matches only
                         // rows that have no lot.
-                        originalQty = location.Inventories.Where(i => i.ItemId == c.ItemId && lotId == i.LotId).Sum(i => i.Quantity);
+                        originalQty = location.Inventories.Where(i => i.ItemMasterId == c.ItemId && lotId == i.LotId).Sum(i => i.Quantity);
 
                         _db.CycleCountsPerformed.Add(new CycleCountPerformed()
                         {
@@ -335,7 +331,7 @@ public partial class CycleCountService : ICycleCountService
                         // History Mobile adjustment recording
                         _db.HistoryLogs.Add(new HistoryLog()
                         {
-                            Type = HistoryLogRecordType.MobileCycleCountAdjustment,
+                            Type = HistoryLogRecordType.CycleCountPerformed,
                             User = user.UserName,
                             Device = device?.Name ?? string.Empty,
                             Qty1 = originalQty.ToString(),
@@ -375,7 +371,7 @@ public partial class CycleCountService : ICycleCountService
                     }
 
                     // Add View Inventory
-                    Inventory? inventory = location.Inventories.FirstOrDefault(i => i.ItemId == c.ItemId && lotId == i.LotId);
+                    Inventory? inventory = location.Inventories.FirstOrDefault(i => i.ItemMasterId == c.ItemId && lotId == i.LotId);
                     if (inventory != null)
                     {
                         originalQty = inventory.Quantity;
@@ -414,7 +410,7 @@ public partial class CycleCountService : ICycleCountService
                     // History Mobile adjustment recording
                     _db.HistoryLogs.Add(new HistoryLog()
                     {
-                        Type = HistoryLogRecordType.MobileCycleCountAdjustment,
+                        Type = HistoryLogRecordType.CycleCountPerformed,
                         User = user?.UserName ?? string.Empty,
                         Device = device?.Name ?? string.Empty,
                         Qty1 = originalQty.ToString(),
@@ -431,7 +427,7 @@ public partial class CycleCountService : ICycleCountService
                     // HistoryLog regular cycle count adjustment record
                     _db.HistoryLogs.Add(new HistoryLog()
                     {
-                        Type = HistoryLogRecordType.CycleCountAdjustment,
+                        Type = HistoryLogRecordType.CycleCountComplete,
                         User = user?.UserName ?? string.Empty,
                         Device = device?.Name ?? string.Empty,
                         Qty1 = originalQty.ToString(),
@@ -496,7 +492,7 @@ public partial class CycleCountService : ICycleCountService
             location.LastCycleCountDateTime = countedDateTime;
             location.LastCycleCountUserId = user?.Id;
             // After a count the location goes back to ReadyToCount for the next cycle.
-            location.CycleCountStatus = CycleCountStatus.ReadyToCount;
+            location.CycleCountStatus = CycleCountStatus.None;
             await _db.SaveChangesAsync().ConfigureAwait(false);
         }
         else

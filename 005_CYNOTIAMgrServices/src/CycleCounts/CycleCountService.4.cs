@@ -13,7 +13,7 @@ namespace CYNOTIA.Mgr.Services.CycleCounts
         /// Returns the open counting tasks assigned to one device as a flat list, or a NotFound
         /// error when the settings, the user or the user's group cannot be resolved.
         /// </summary>
-        public async Task<ErrorOr<IEnumerable<AssignedCycleCountTask>>> GetAssignedCycleCountTasksAsync(int deviceId, int userId)
+        public async Task<ErrorOr<IEnumerable<AssignedCycleCountTask>>> GetAssignedTasksAsync(int userId, int deviceId)
         {
             var appSettings = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
             if (appSettings is null)
@@ -40,7 +40,7 @@ namespace CYNOTIA.Mgr.Services.CycleCounts
                     PickSequence = c.Location.PickSequence,
                     ItemCount = c.ItemMaster!.Inventories.Where(i => i.LocationId == c.LocationId).Sum(i => i.Quantity),
                     TotalCount = c.Location.Inventories.Sum(i => i.Quantity),
-                    ItemId = c.ItemMasterId,
+                    ItemId = c.ItemMasterId ?? 0,
                     ItemNumber = c.ItemMaster != null ? c.ItemMaster.ItemNumber : String.Empty,
                     ImageUrl = c.ItemMaster != null ? (c.ItemMaster.ImageUrl ?? String.Empty) : String.Empty,
                     ItemDescription = c.ItemMaster != null ? (c.ItemMaster.ItemDescription ?? String.Empty) : String.Empty,

@@ -17,7 +17,7 @@ public partial class CycleCountService : ICycleCountService
     /// Each missing prerequisite (app settings, user, user group) returns a NotFound error rather
     /// than an empty list.
     /// </summary>
-    public async Task<ErrorOr<IEnumerable<AssignedCycleCountTask>>> GetAssignedTasksAsync(int userId)
+    public async Task<ErrorOr<IEnumerable<AssignedCycleCountTask>>> GetAvailableTasksAsync(int userId)
     {
         var appSettings = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
         if (appSettings is null)
@@ -86,7 +86,7 @@ public partial class CycleCountService : ICycleCountService
                 ItemCount = c.ItemMaster.Inventories.Where(i => i.LocationId == c.LocationId)
                     .Sum(i => i.Quantity),
                 TotalCount = c.Location.Inventories.Sum(i => i.Quantity),
-                ItemId = c.ItemMasterId,
+                ItemId = c.ItemMasterId ?? 0,
                 ItemNumber = c.ItemMaster != null ? c.ItemMaster.ItemNumber : string.Empty,
                 ImageUrl = c.ItemMaster != null ? c.ItemMaster.ImageUrl ?? string.Empty : string.Empty,
                 ItemDescription = c.ItemMaster != null ? c.ItemMaster.ItemDescription ?? string.Empty : string.Empty,

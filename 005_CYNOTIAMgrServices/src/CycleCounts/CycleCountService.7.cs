@@ -5,14 +5,13 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.DataStructures;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.Abst;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 
 namespace CYNOTIA.Mgr.Services.CycleCounts;
 
 public partial class CycleCountService : ICycleCountService
 {
-    public async Task<ErrorOr<int>> AssignTaskAsync(string locationName, string deviceId, string userId)
+    public async Task<ErrorOr<int>> QuickAssignNearbyTasksAsync(int userId, int deviceId, string locationName)
     {
         // The scan is normalized first so the case-insensitive name match below compares like with
         // like.
@@ -185,7 +184,7 @@ public partial class CycleCountService : ICycleCountService
             // ExecuteUpdateAsync writes straight to the database, bypassing change tracking. Its
             // result is the number of rows updated, and that number is what gets returned.
             var res = await _db.CycleCountTasks.Where(q => toAssignTaskIds.Contains(q.Id))
-                .ExecuteUpdateAsync(u => u.SetProperty(q => q.Device, deviceId)).ConfigureAwait(false);
+                .ExecuteUpdateAsync(u => u.SetProperty(q => q.DeviceId, deviceId).SetProperty(q => q.Status, WorkQueueTaskStatus.Assigned)).ConfigureAwait(false);
 
             return res;
         }

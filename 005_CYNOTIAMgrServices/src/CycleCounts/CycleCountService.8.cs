@@ -1,7 +1,6 @@
 using ErrorOr;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.CycleCounts.Models;
 using CYNOTIA.Cmn.DataStructures;
 using Microsoft.EntityFrameworkCore;
@@ -17,7 +16,7 @@ public partial class CycleCountService : ICycleCountService
     /// Resolves a scanned location name for a spot count, refusing it when the user is limited to
     /// zones and the location is outside them.
     /// </summary>
-    public async Task<ErrorOr<SpotCountLocation>> GetSpotCountLocationAsync(string locationName, int userId)
+    public async Task<ErrorOr<SpotCountLocation>> SpotCountLocationVerifyAsync(int userId, string locationName)
     {
         if (string.IsNullOrWhiteSpace(locationName))
         {
@@ -45,7 +44,7 @@ public partial class CycleCountService : ICycleCountService
             return Error.NotFound("General.NotFound", "User not assigned to a user group.");
         }
 
-        bool useWorkOrder = appSettings.PerformOrderOperationsFrom == TabletAppType.WorkOrder;
+        bool useWorkOrder = appSettings.PerformOrderOperationsFrom == TabletAppType.CynotiaFulfillment;
 
         // An empty array means no zone limit applies to this user.
         int[] restrictedZoneIds = await GetCountRestrictedZoneIdsAsync(user, useWorkOrder).ConfigureAwait(false);

@@ -3,22 +3,14 @@ using LinqKit;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using CYNOTIA.Mgr.Dom.Context;
+using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.Abst.SystemLists;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
-using CYNOTIA.Mgr.Services.Abst.Transactions;
 using CYNOTIA.Mgr.Services.CycleCounts.Models;
 using Dapper;
 using System.Data.SqlTypes;
-using CYNOTIA.Mgr.Services.Abst.Logging;
-using CYNOTIA.Mgr.Services.Abst.TabletWorkFlow;
-using CYNOTIA.Mgr.Services.ModelExt;
-using Abst = CYNOTIA.Mgr.Services.Abst.ApplicationSettings;
-using SortOrder = CYNOTIA.Cmn.Services.Models.SortOrder;
 
 namespace CYNOTIA.Mgr.Services.CycleCounts
 {
@@ -30,7 +22,7 @@ namespace CYNOTIA.Mgr.Services.CycleCounts
         /// are not rolled back here. Mismatches are collected and returned as conflicts rather than
         /// treated as errors.
         /// </summary>
-        public async Task<ErrorOr<CycleCountApplyResult>> ApplyAsync(IEnumerable<int> ids, string updatedBy,
+        public async Task<ErrorOr<CycleCountApplyResult>> ApplyCountsAsync(IEnumerable<int> ids, string updatedBy,
             Action<CycleCountComplete> legacyHostTrigger,
             Action<InventoryCycleCountComplete> newHostTrigger)
         {
@@ -43,7 +35,7 @@ namespace CYNOTIA.Mgr.Services.CycleCounts
             var appSettingsService = _appSettingsService;
             var legacySettings = await appSettingsService.GetSettingsAsync().ConfigureAwait(false);
             // Missing settings count as not being a tablet setup.
-            var isTablet = legacySettings != null && legacySettings.PerformOrderOperationsFrom == TabletAppType.Tablet;
+            var isTablet = legacySettings != null && legacySettings.PerformOrderOperationsFrom == TabletAppType.CynotiaFulfillment;
             var ccc = new CycleCountApplyContext(isTablet, updatedBy, legacyHostTrigger, newHostTrigger);
 
             // Loaded without tracking, so the entities are snapshots. Ids that match no record are
