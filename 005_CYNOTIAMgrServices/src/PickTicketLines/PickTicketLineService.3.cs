@@ -2,7 +2,6 @@ using ErrorOr;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Core.Requests;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.Inventories.Core.Models;
 
@@ -81,7 +80,7 @@ public partial class PickTicketLineService : IPickTicketLineService
 
             _db.HistoryLogs.Add(new HistoryLog
             {
-                Type = Dom.Entities.Enums.HistoryLogRecordType.InventoryReset,
+                Type = Dom.Entities.Enums.HistoryLogRecordType.UnpickOrder,
                 OrderNumber = pickTicketLine.PickTicket.PickTicketNumber,
                 Batch = pickTicketLine.PickTicket.Batch?.Name,
                 ItemNumber = pickTicketLine.ItemMaster.ItemNumber,

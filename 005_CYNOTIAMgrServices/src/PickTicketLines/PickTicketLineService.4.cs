@@ -2,14 +2,12 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Linq.Expressions;
-using CYNOTIA.Cmn.Dom.Extensions;
 using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
 using CYNOTIA.Mgr.Services.PickTicketLines.Models;

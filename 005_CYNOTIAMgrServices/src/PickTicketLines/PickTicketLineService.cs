@@ -80,7 +80,7 @@ public partial class PickTicketLineService : IPickTicketLineService
 
         // The status is checked only after the ticket and order line are found, so a missing
         // record reports not found rather than a status error.
-        if (pickTicket.Status != PickTicketStatus.Pending)
+        if (pickTicket.Status != PickTicketStatus.Available)
             return Error.Validation(
                 "General.Validation",
                 "Can't add line to a pick ticket that is not pending."
@@ -138,7 +138,7 @@ public partial class PickTicketLineService : IPickTicketLineService
         var availableQty = orderLineCap.RemainingFor(
             itemMasterId,
             existingLines,
-            currentPickTicketId: null
+            excludingPickTicketLineId: null
         );
 
         // A quantity equal to availableQty is allowed, and it uses up everything that remains.
@@ -172,7 +172,7 @@ public partial class PickTicketLineService : IPickTicketLineService
         // 5. Re-establish the commitment after this insert, counting the new
         // line's quantity as committed.
         var committedAfter =
-            orderLineCap.CommittedFor(itemMasterId, existingLines, currentPickTicketId: null)
+            orderLineCap.CommittedFor(itemMasterId, existingLines, excludingPickTicketLineId: null)
             + dataLine.Quantity;
         // This runs before SaveChangesAsync so any changes it stages are saved in the same call as
         // the new line.

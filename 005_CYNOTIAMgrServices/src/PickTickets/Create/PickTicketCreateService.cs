@@ -118,7 +118,7 @@ public class PickTicketCreateService : PickTicketServiceBase, IPickTicketCreateS
 
         _db.HistoryLogs.Add(new HistoryLog
         {
-            Type = HistoryLogRecordType.OrderCreate,
+            Type = HistoryLogRecordType.PickTicketCreated,
             OrderNumber = pickTicket.PickTicketNumber,
             RecordDateTime = DateTime.UtcNow,
             CustomField1 = pickTicket.CustomField1,
@@ -248,7 +248,7 @@ public class PickTicketCreateService : PickTicketServiceBase, IPickTicketCreateS
         {
             TicketNumber = ticketNumber,
             PickTicketNumber = $"{order.OrderNumber}-PT-{ticketNumber}",
-            Status = config.OnHold ? PickTicketStatus.OnHold : PickTicketStatus.Processing,
+            Status = config.OnHold ? PickTicketStatus.OnHold : PickTicketStatus.Available,
             Sequence = order.Sequence,
             Notes = order.Notes,
             CustomField1 = order.CustomField1,
@@ -285,7 +285,7 @@ public class PickTicketCreateService : PickTicketServiceBase, IPickTicketCreateS
         // The history entry is saved by the SaveChangesAsync inside line creation, not here.
         _db.HistoryLogs.Add(new HistoryLog
         {
-            Type = HistoryLogRecordType.OrderCreate,
+            Type = HistoryLogRecordType.PickTicketCreated,
             OrderNumber = pickTicket.PickTicketNumber,
             RecordDateTime = now,
             CustomField1 = pickTicket.CustomField1,
@@ -297,7 +297,7 @@ public class PickTicketCreateService : PickTicketServiceBase, IPickTicketCreateS
         });
 
         // kits are only expanded for outbound orders
-        bool explodeKits = order.Type == OrderType.OutboundOrder;
+        bool explodeKits = order.Type == OrderType.SalesOrder;
 
         ErrorOr<Success> pickTicketLineCreateResult;
         if (createData.Value.IsNamedData)
@@ -490,7 +490,7 @@ public class PickTicketCreateService : PickTicketServiceBase, IPickTicketCreateS
 
                 // Kit lines are expanded only when explodeKits is set; otherwise they fall through
                 // and become an ordinary pick ticket line with the quantity check applied.
-                if (explodeKits && itemOrderLine.FulfillmentTypeSnapshot is FulfillmentType.ParentKit or FulfillmentType.ComponentKit)
+                if (explodeKits && itemOrderLine.FulfillmentTypeSnapshot is FulfillmentType.Kit or FulfillmentType.KitConfigurable)
                 {
                     var expandResult = await _kitExpansionService
                         .ExpandKitLineAsync(itemOrderLine, new PickTicket { Id = pickTicketId })
@@ -576,7 +576,7 @@ public class PickTicketCreateService : PickTicketServiceBase, IPickTicketCreateS
         // type resolves to nothing.
         var pickLocationMap = await _db.Locations
             .AsNoTracking()
-            .Where(l => l.LocType == LocationType.PickLocation && pickLocationNames.Contains(l.Name))
+            .Where(l => l.LocType == LocationType.Pick && pickLocationNames.Contains(l.Name))
             .ToDictionaryAsync(x => x.Name, x => x.Id)
             .ConfigureAwait(false);
 
@@ -632,7 +632,7 @@ public class PickTicketCreateService : PickTicketServiceBase, IPickTicketCreateS
 
                 // Kit lines are expanded only when explodeKits is set; otherwise they fall through
                 // and become an ordinary pick ticket line.
-                if (explodeKits && itemOrderLine.FulfillmentTypeSnapshot is FulfillmentType.ParentKit or FulfillmentType.ComponentKit)
+                if (explodeKits && itemOrderLine.FulfillmentTypeSnapshot is FulfillmentType.Kit or FulfillmentType.KitConfigurable)
                 {
                     var expandResult = await _kitExpansionService
                         .ExpandKitLineAsync(itemOrderLine, new PickTicket { Id = pickTicketId })

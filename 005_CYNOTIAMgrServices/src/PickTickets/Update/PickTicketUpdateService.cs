@@ -10,7 +10,6 @@ using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Services.AppSetting;
 using CYNOTIA.Mgr.Services.Inventories.Core;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
-using CYNOTIA.Mgr.Services.Abst.Models.AppSetting;
 using CYNOTIA.Mgr.Services.PickTicketLines;
 using CYNOTIA.Mgr.Services.PickTickets.Core;
 using CYNOTIA.Mgr.Services.PickTickets.Update.Models;

@@ -1,0 +1,24 @@
+using CYNOTIA.Cmn.Services.Patching.Builders;
+using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Services.PickTickets.Update.Models;
+
+namespace CYNOTIA.Mgr.Services.PickTickets.Configuration;
+
+/// <summary>
+/// Allow-list of the PickTicket fields PatchAsync may change. Tags are not mapped here:
+/// PickTicketUpdateService hands them to the tag service.
+/// </summary>
+internal class PickTicketPatchConfiguration : IPatchConfiguration<PatchPickTicket, PickTicket>
+{
+    public void Configure(PatchConfigurationBuilder<PatchPickTicket, PickTicket> builder)
+    {
+        builder
+            .AllowPatch(s => s.Sequence,     e => e.Sequence)
+            .AllowPatch(s => s.Notes,        e => e.Notes)
+            .AllowPatch(s => s.CustomField1, e => e.CustomField1)
+            .AllowPatch(s => s.CustomField2, e => e.CustomField2)
+            .AllowPatch(s => s.CustomField3, e => e.CustomField3)
+            .AllowPatch(s => s.CustomField4, e => e.CustomField4)
+            .AllowPatch(s => s.CustomField5, e => e.CustomField5);
+    }
+}
