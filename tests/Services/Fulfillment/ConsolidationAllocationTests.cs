@@ -2,6 +2,7 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Allocation;
+using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
 using CYNOTIA.Mgr.Services.FulfillableConsolidationLines;
 using CYNOTIA.Mgr.Services.FulfillableConsolidationLines.Models;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
@@ -29,6 +30,7 @@ public class ConsolidationAllocationTests
         services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
         services.AddScoped<IOrderFulfillmentService, OrderFulfillmentService>();
         services.AddScoped<IFulfillableConsolidationService, FulfillableConsolidationService>();
+        services.AddScoped<IAssemblyConsolidationService, AssemblyConsolidationService>();
         services.AddScoped<IFulfillableConsolidationCreateService, FulfillableConsolidationCreateService>();
         services.AddScoped<IFulfillableConsolidationLineService, FulfillableConsolidationLineService>();
         services.AddScoped<IAllocationService, AllocationService>();

@@ -6,6 +6,8 @@ using CYNOTIA.Mgr.Dom.Entities.ItemBoms;
 using CYNOTIA.Mgr.Services.Abst.Events.SalesOrders;
 using CYNOTIA.Mgr.Services.Abst.Events.WorkOrders;
 using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
+using CYNOTIA.Mgr.Services.AssemblyConsolidations.Create;
 using CYNOTIA.Mgr.Services.Bundles;
 using CYNOTIA.Mgr.Services.Clients;
 using CYNOTIA.Mgr.Services.Inventories.Core;
@@ -17,6 +19,7 @@ using CYNOTIA.Mgr.Services.OrderLines;
 using CYNOTIA.Mgr.Services.OrderLines.Validation;
 using CYNOTIA.Mgr.Services.OrderProcesses;
 using CYNOTIA.Mgr.Services.OrderProcesses.Models;
+using CYNOTIA.Mgr.Services.ProductionRuns.Core;
 using CYNOTIA.Mgr.Services.Orders.Lookup;
 using CYNOTIA.Mgr.Services.Orders.Lookup.Models;
 using CYNOTIA.Mgr.Services.SalesOrders.Core;
@@ -50,6 +53,10 @@ public class OrderTests
         services.AddLogging();
         services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
         services.AddScoped<IOrderFulfillmentService, OrderFulfillmentService>(); // for the built fulfillment status handler
+        // for the built production run status handler, which the work order's run event reaches
+        services.AddScoped<IProductionRunService, ProductionRunService>();
+        services.AddScoped<IAssemblyConsolidationService, AssemblyConsolidationService>();
+        services.AddScoped<IAssemblyConsolidationCreateService, AssemblyConsolidationCreateService>();
         services.AddScoped<IAppSettingsService, AppSettingsService>();
         services.AddScoped<IClientService, ClientService>();
         services.AddScoped<IOrderProcessService, OrderProcessService>();
