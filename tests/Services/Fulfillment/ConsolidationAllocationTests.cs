@@ -3,6 +3,8 @@ using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Allocation;
 using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
+using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
+using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Models;
 using CYNOTIA.Mgr.Services.FulfillableConsolidationLines;
 using CYNOTIA.Mgr.Services.FulfillableConsolidationLines.Models;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
@@ -73,6 +75,81 @@ public class ConsolidationAllocationTests
         Assert.Equal(3, c.Lines.Single().Quantity);
         Assert.Equal(("SO-1-OF-1", OrderFulfillmentStatus.Available), (c.OrderFulfillments.Single().OrderFulfillmentNumber, c.OrderFulfillments.Single().Status));
         Assert.Equal(3, await sp.GetRequiredService<IFulfillableConsolidationLineService>().GetTotalOpenLineQtyForItemAsync(c.Lines.Single().ItemMasterId));
+    }
+
+    [Fact]
+    public async Task J33_rules_create_errors_merge_hold_release_delete_complete_cancel()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (order, ticket) = await SeedPickedOrderAsync(ctx);
+        var unpicked = new PickTicket { PickTicketNumber = "PT-2", OrderId = order.Id };
+        ctx.PickTickets.Add(unpicked);
+        await ctx.SaveChangesAsync();
+        var create = sp.GetRequiredService<IFulfillableConsolidationCreateService>();
+        var service = sp.GetRequiredService<IFulfillableConsolidationService>();
+        CreateFulfillableConsolidationWithIds Ids(params Guid[] ids) => new() { PickTicketIds = ids };
+
+        Assert.Equal("FulfillableConsolidation.PickTicketIdsRequired", (await create.CreateAsync(Ids(), new(), "tester")).FirstError.Code);
+        Assert.Equal("FulfillableConsolidation.PickTicketNotFound", (await create.CreateAsync(Ids(Guid.NewGuid()), new(), "tester")).FirstError.Code);
+        var dst = (await create.CreateAsync(new CreateFulfillableConsolidationWithNames { PickTicketNumbers = ["PT-1"] }, new(), "tester")).Value;
+        Assert.Equal("FulfillableConsolidation.PickTicketAlreadyAttached", (await create.CreateAsync(Ids(ticket.Id), new(), "tester")).FirstError.Code);
+        // nothing picked on PT-2: no lines, no event, so it stays Draft; PT-1's lines recalculated it to Available
+        var src = (await create.CreateAsync(Ids(unpicked.Id), new(), "tester")).Value;
+        ctx.ChangeTracker.Clear();
+        Assert.Equal((PickTicketConsolidationStatus.Available, PickTicketConsolidationStatus.Draft),
+            (ctx.FulfillableConsolidations.Single(c => c.Id == dst).Status, ctx.FulfillableConsolidations.Single(c => c.Id == src).Status));
+
+        // merge by numbers: the draft's ticket moves to the destination and the draft is deleted
+        var merge = new MergeFulfillableConsolidationsWithNames
+        {
+            OrderNumber = "SO-1", SourcePickTicketConsolidationNumber = "SO-1-PTC-2", DestinationPickTicketConsolidationNumber = "SO-1-PTC-1",
+            Config = new(), OverrideFields = [], OverrideLineFields = [],
+        };
+        Assert.False((await service.MergeAsync(merge, "tester")).IsError);
+        ctx.ChangeTracker.Clear();
+        Assert.Equal((2, false), (ctx.PickTickets.Count(p => p.PickTicketConsolidationId == dst), ctx.FulfillableConsolidations.Any(c => c.Id == src)));
+        Assert.Equal("FulfillableConsolidation.SameConsolidationCannotMerge", (await service.MergeAsync(new MergeFulfillableConsolidationsWithIds
+            { SourceId = dst, DestinationId = dst, Config = new(), OverrideFields = [], OverrideLineFields = [] }, "tester")).FirstError.Code);
+
+        // hold takes Available or Draft only; release takes OnHold only
+        Assert.Equal([dst], (await service.HoldAsync([dst], "tester")).Value);
+        Assert.Empty((await service.HoldAsync([dst], "tester")).Value);
+        Assert.Equal([dst], (await service.ReleaseAsync([dst], "tester")).Value);
+
+        // only drafts are deleted; a completed consolidation can't be cancelled
+        Assert.Equal("General.Conflict", (await service.DeleteAsync(dst, "tester")).FirstError.Code);
+        ctx.ChangeTracker.Clear();
+        Assert.False((await service.CompleteAsync(dst)).IsError);
+        Assert.Equal("FulfillableConsolidation.ConsolidationTerminal", (await service.CancelAsync(dst, "late")).FirstError.Code);
+        Assert.Equal("FulfillableConsolidation.NotFound", (await service.CompleteAsync(Guid.NewGuid())).FirstError.Code);
+    }
+
+    [Fact]
+    public async Task J40_pick_ticket_consolidation_handlers_project_and_recalculate_through_the_mediator()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (order, ticket) = await SeedPickedOrderAsync(ctx);
+        ticket.PickTicketConsolidation = new FulfillableConsolidation { Order = order, ConsolidationNumber = 1, PickTicketConsolidationNumber = "C1", Notes = "" };
+        await ctx.SaveChangesAsync();
+        var publisher = sp.GetRequiredService<IPublisher>();
+
+        // ProjectPickTicketIntoConsolidationHandler projects the picked line and opens a fulfillment; the
+        // state-changed event it raises reaches PickTicketConsolidationStatusRecalculationHandler (Draft -> Available)
+        await publisher.Publish(new PickTicketCompletedEvent(ticket.Id, null));
+        var c = TestDb.Second(ctx).FulfillableConsolidations.Include(x => x.Lines).Include(x => x.OrderFulfillments).Single();
+        Assert.Equal((3, 1, PickTicketConsolidationStatus.Available), (c.Lines.Single().Quantity, c.OrderFulfillments.Count, c.Status));
+
+        // a line emptied through the line service publishes the event again: back to Draft
+        Assert.False((await sp.GetRequiredService<IFulfillableConsolidationLineService>().UpdateAsync(
+            new UpdateFulfillableConsolidationLine { Id = c.Lines.Single().Id, Quantity = 0 })).IsError);
+        Assert.Equal(PickTicketConsolidationStatus.Draft, TestDb.Second(ctx).FulfillableConsolidations.Single().Status);
+        Assert.Equal("General.Validation", (await sp.GetRequiredService<IFulfillableConsolidationLineService>().UpdateAsync(
+            new UpdateFulfillableConsolidationLine { Id = c.Lines.Single().Id, Quantity = -1 })).FirstError.Code);
+
+        // an unknown ticket is logged by the handler, nothing is thrown
+        await publisher.Publish(new PickTicketCompletedEvent(Guid.NewGuid(), null));
     }
 
     [Fact]

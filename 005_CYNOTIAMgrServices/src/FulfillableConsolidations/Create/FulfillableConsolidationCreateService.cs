@@ -172,7 +172,7 @@ public class FulfillableConsolidationCreateService : FulfillableConsolidationSer
                 PickTicketConsolidationNumber = formattedNumber,
                 Status = PickTicketConsolidationStatus.Draft,
                 Sequence = data.Sequence,
-                Notes = string.IsNullOrWhiteSpace(notes) ? null : notes,
+                Notes = string.IsNullOrWhiteSpace(notes) ? string.Empty : notes,
                 UpdatedBy = createdBy,
                 UpdatedDateTime = updateDate,
                 CreatedDateTime = updateDate
