@@ -10,6 +10,8 @@ using CYNOTIA.Mgr.Services.FulfillableConsolidationLines.Models;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Create;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Create.Models;
+using CYNOTIA.Mgr.Services.FulfillableConsolidations.Update;
+using CYNOTIA.Mgr.Services.FulfillableConsolidations.Update.Models;
 using CYNOTIA.Mgr.Services.OrderFulfillments.Core;
 using Mediator;
 using Microsoft.EntityFrameworkCore;
@@ -34,6 +36,7 @@ public class ConsolidationAllocationTests
         services.AddScoped<IFulfillableConsolidationService, FulfillableConsolidationService>();
         services.AddScoped<IAssemblyConsolidationService, AssemblyConsolidationService>();
         services.AddScoped<IFulfillableConsolidationCreateService, FulfillableConsolidationCreateService>();
+        services.AddScoped<IFulfillableConsolidationUpdateService, FulfillableConsolidationUpdateService>();
         services.AddScoped<IFulfillableConsolidationLineService, FulfillableConsolidationLineService>();
         services.AddScoped<IAllocationService, AllocationService>();
         return services.BuildServiceProvider();
@@ -111,6 +114,19 @@ public class ConsolidationAllocationTests
         Assert.Equal((2, false), (ctx.PickTickets.Count(p => p.PickTicketConsolidationId == dst), ctx.FulfillableConsolidations.Any(c => c.Id == src)));
         Assert.Equal("FulfillableConsolidation.SameConsolidationCannotMerge", (await service.MergeAsync(new MergeFulfillableConsolidationsWithIds
             { SourceId = dst, DestinationId = dst, Config = new(), OverrideFields = [], OverrideLineFields = [] }, "tester")).FirstError.Code);
+
+        // update replaces the ticket set: PT-2 off, then back on by number, with notes and a facility
+        var update = sp.GetRequiredService<IFulfillableConsolidationUpdateService>();
+        ctx.Facilities.Add(new Facility { Name = "Main", IsActive = true });
+        await ctx.SaveChangesAsync();
+        Assert.False((await update.UpdateAsync(dst, new UpdateFulfillableConsolidationWithIds { PickTicketIds = [ticket.Id], Sequence = 2 }, new(), "tester")).IsError);
+        Assert.Null(ctx.PickTickets.AsNoTracking().Single(p => p.Id == unpicked.Id).PickTicketConsolidationId);
+        Assert.False((await update.UpdateAsync(dst, new UpdateFulfillableConsolidationWithNames
+            { PickTicketNumbers = ["PT-1", "PT-2"], Notes = "dock 2", Facility = "Main" }, new(), "tester")).IsError);
+        ctx.ChangeTracker.Clear();
+        var updated = ctx.FulfillableConsolidations.Include(x => x.Facility).Include(x => x.PickTickets).Single(x => x.Id == dst);
+        Assert.Equal(("dock 2", "Main", 2), (updated.Notes, updated.Facility.Name, updated.PickTickets.Count));
+        Assert.Equal("Facility.NotFound", (await update.UpdateAsync(dst, new UpdateFulfillableConsolidationWithNames { Facility = "Nowhere" }, new(), "tester")).FirstError.Code);
 
         // hold takes Available or Draft only; release takes OnHold only
         Assert.Equal([dst], (await service.HoldAsync([dst], "tester")).Value);
