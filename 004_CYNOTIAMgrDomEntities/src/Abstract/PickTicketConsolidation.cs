@@ -29,7 +29,7 @@ public abstract class PickTicketConsolidation : UniqueKeyedBaseEntity
     /// This is primarily used by Picking Process.
     /// </summary>
     public int Sequence { get; set; }
-    public string Notes { get; set; }
+    public string? Notes { get; set; }
 
 
     /// <summary>
