@@ -4,7 +4,6 @@ using CYNOTIA.Cmn.Dom.Entities;
 using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Replenishment.Enums;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
 
@@ -16,10 +15,10 @@ namespace CYNOTIA.Mgr.Services.Replenishment;
 public partial class ReplenishmentService : IReplenishmentService
 {
     // 02. Use drop-down to select from available put away locations
-    public async Task<ErrorOr<IEnumerable<ReplenPutawaySuggestedLocation>>> GetEmptyPutawayLocations(
+    public async Task<ErrorOr<IEnumerable<ReplenPutawaySuggestedLocation>>> GetEmptyPutawayLocationsAsync(
         GetEmptyPutawayLocations data)
     {
-        var settings = await _params.GetSettingsAsync()
+        var settings = await appSettingsService.GetSettingsAsync()
             .ConfigureAwait(false);
 
         if (settings == null)
@@ -27,7 +26,7 @@ public partial class ReplenishmentService : IReplenishmentService
             return ReplenishmentErrors.AppSettingsNotResolved;
         }
 
-        var fmrUser = await _users.GetUserByIdAsync(data.UserId)
+        var fmrUser = await userService.GetUserByIdAsync(data.UserId)
             .ConfigureAwait(false);
 
         if (fmrUser == null)
@@ -49,7 +48,7 @@ public partial class ReplenishmentService : IReplenishmentService
         if (data.SelectionType is ReplenPutawayEmptyLocationSelectionType.Home ||
                 data.SelectionType is ReplenPutawayEmptyLocationSelectionType.Zone)
         {
-            var item = await _context.ItemMasters
+            var item = await dbContext.ItemMasters
                 .Include(im => im.HomeLocation)
                 .FirstOrDefaultAsync(i => i.Id == data.ItemId)
                 .ConfigureAwait(false);
@@ -73,7 +72,7 @@ public partial class ReplenishmentService : IReplenishmentService
         // Proximity ranks from the named origin location and never needs the item.
         if (data.SelectionType == ReplenPutawayEmptyLocationSelectionType.Proximity)
         {
-            var originLocation = await _context.Locations
+            var originLocation = await dbContext.Locations
                 .FirstOrDefaultAsync(l => l.Name == data.OriginLocation)
                 .ConfigureAwait(false);
 
@@ -85,12 +84,12 @@ public partial class ReplenishmentService : IReplenishmentService
             originLocationPickSequence = originLocation.PickSequence;
         }
 
-        var unknownId = await _locationService.GetUnknownLocationIdAsync()
+        var unknownId = await locationService.GetUnknownLocationIdAsync()
             .ConfigureAwait(false);
 
         // Only empty locations of type 0 qualify, and the unknown location is never offered even
         // when empty.
-        var query = _context.Locations.Where(l =>
+        var query = dbContext.Locations.Where(l =>
                 (l.Inventories == null ||
                 l.Inventories.Count == 0) &&
                 l.LocType == 0 &&
@@ -100,7 +99,7 @@ public partial class ReplenishmentService : IReplenishmentService
 
         if (fmrUser.UserGroup.ReplenPutSettings.RestrictReplenPutByZone)
         {
-            restrictedZoneIds = await _users.GetUserZoneIdsAsync(fmrUser.Id)
+            restrictedZoneIds = await userService.GetUserZoneIdsAsync(fmrUser.Id)
                 .ConfigureAwait(false);
 
             if (restrictedZoneIds.Any())
@@ -133,7 +132,7 @@ public partial class ReplenishmentService : IReplenishmentService
 
             // This second query does not keep the proximity order, so suggestions may come back in
             // any order.
-            var result = await _context.Locations
+            var result = await dbContext.Locations
                 .Where(l => emptyLocationIdsTake.Contains(l.Id))
                 .Select(l => new ReplenPutawaySuggestedLocation()
                 {

@@ -1,17 +1,8 @@
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using CYNOTIA.Cmn.Dom.Entities.Sqlite;
-using CYNOTIA.Cmn.Services.Transactions;
-using CYNOTIA.Cmn.Services.UnitOfWork;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.Abst.Headers;
-using CYNOTIA.Mgr.Services.Abst.Result;
-using CYNOTIA.Mgr.Services.AppSettings;
-using CYNOTIA.Mgr.Services.Replenishment.Commands;
-using CYNOTIA.Mgr.Services.Replenishment.Commands.SubmitPick;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
 
 namespace CYNOTIA.Mgr.Services.Replenishment
@@ -26,7 +17,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
         public async Task<ErrorOr<IEnumerable<ReplenLocationOverrideInventory>>>
             GetLocationOverrideInventoryAsync(GetLocationOverrideInventoryData data)
         {
-            User? user = await _userRepository.GetUserByIdAsync(data.UserId).ConfigureAwait(false);
+            User? user = await userService.GetUserByIdAsync(data.UserId).ConfigureAwait(false);
 
             if (user == null)
                 return ReplenishmentErrors.UserNotFound;
@@ -36,7 +27,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
 
             // This only composes the query; it runs at ToListAsync below, after the zone filter
             // and ordering are added.
-            var availableLocationOverrideInventory = _whseUnitOfWork.Inventories
+            var availableLocationOverrideInventory = dbContext.Inventories
                 .AsNoTracking()
                 .Include(inv => inv.Lot)
                 .Include(inv => inv.Location)
@@ -50,7 +41,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
             // group is rejected above.
             if (user.UserGroup.ReplenPickSettings.RestrictReplenPickByZone)
             {
-                var validZoneIds = await _whseUnitOfWork.UserZones
+                var validZoneIds = await dbContext.UserZones
                     .AsNoTracking()
                     .Where(u => u.UserId == data.UserId)
                     .Select(u => u.ZoneId)
@@ -68,7 +59,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                 }
             }
 
-            var appSettings = await _appSettingsRepository.GetSettingsAsync().ConfigureAwait(false);
+            var appSettings = await appSettingsService.GetSettingsAsync().ConfigureAwait(false);
 
             if (appSettings == null)
                 return ReplenishmentErrors.AppSettingsNotResolved;
@@ -77,16 +68,16 @@ namespace CYNOTIA.Mgr.Services.Replenishment
             // row order is whatever the database returns.
             switch (appSettings.ReplenBackstockDepletionStrategy)
             {
-                case ReplenBackstockDepletionStrategy.SmallestQty:
+                case ReplenBackstockDepletionStrategy.MinQuantity:
                     availableLocationOverrideInventory = availableLocationOverrideInventory.OrderBy(i => i.Quantity);
                     break;
 
-                case ReplenBackstockDepletionStrategy.OldestCreateDate:
+                case ReplenBackstockDepletionStrategy.AgeOfInventory:
                     availableLocationOverrideInventory = availableLocationOverrideInventory
                         .OrderBy(i => i.CreateDateTime);
                     break;
 
-                case ReplenBackstockDepletionStrategy.OldestExpirationDate:
+                case ReplenBackstockDepletionStrategy.LotExpiration:
                     availableLocationOverrideInventory = availableLocationOverrideInventory
                         .OrderBy(i => i.Lot!.ExpirationDate);
                     break;
@@ -119,7 +110,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
             {
                 // This is not limited to the outer row's lot. It lists every lotted inventory row
                 // of the item at the location, and rows with a null LotId are left out.
-                item.AvailableLots = await _whseUnitOfWork.Inventories
+                item.AvailableLots = await dbContext.Inventories
                     .Where(i => i.ItemMaster.ItemNumber ==
                             data.ItemNumber
                             && i.LocationId == item.LocationId

@@ -16,9 +16,9 @@ public partial class ReplenishmentService : IReplenishmentService
     /// Looks up a scanned put-away location for the user, returning an error for missing settings,
     /// user, user group or location; zone limits apply only when the user's group requires them.
     /// </summary>
-    public async Task<ErrorOr<ReplenPutawayLocation>> GetPutawayLocation(GetPutawayLocation data)
+    public async Task<ErrorOr<ReplenPutawayLocation>> GetPutawayLocationAsync(GetPutawayLocation data)
     {
-        var settings = await settingsService.GetSettingsAsync().ConfigureAwait(false);
+        var settings = await appSettingsService.GetSettingsAsync().ConfigureAwait(false);
 
         if (settings is null) return ReplenishmentErrors.AppSettingsNotResolved;
 
@@ -34,7 +34,7 @@ public partial class ReplenishmentService : IReplenishmentService
 
         // Include(Inventories).ThenInclude(Lot) loads the inventory + lot graph together
         // with the location in one query.
-        IQueryable<Location> query = context.Locations
+        IQueryable<Location> query = dbContext.Locations
             .AsNoTracking()
             .Include(l => l.Inventories)
             .Include(l => l.Inventories)
@@ -62,13 +62,13 @@ public partial class ReplenishmentService : IReplenishmentService
             Id = location.Id,
             Name = location.Name,
             HasQuantityNotTrackedByLot = location.Inventories?.Any(i => i is { } inventory &&
-                                                                        inventory.IsLotTracked    == user.UserGroup.ReplenPutSettings.LimitReplenPutToLotTracking &&
-                                                                        inventory.HasNonLotTrackedQuantity
+                                                                        inventory.LotId == null &&
+                                                                        inventory.Quantity > 0
                                        ) ?? false,
             ExistingLots = location.Inventories?
-                                   .Where(i => i is { IsLotTracked: true, Lot.Name: { } inventoryLotName } &&
+                                   .Where(i => i is { LotId: not null, Lot.LotNumber: { } inventoryLotName } &&
                                                inventoryLotName != data.LocationName)
-                                   .Select(i => new ReplenInventoryLot { Name = i.Lot.Name })
+                                   .Select(i => new ReplenInventoryLot { LotNumber = i.Lot!.LotNumber })
                                    .ToList()
         };
 

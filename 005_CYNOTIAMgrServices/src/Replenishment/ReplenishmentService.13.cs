@@ -5,24 +5,18 @@ using CYNOTIA.Cmn.DataStructures;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Services.Abstract;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
 using CYNOTIA.Mgr.Services.Replenishment;
-using CYNOTIA.Mgr.Services.Shared.Abstract;
-using CYNOTIA.Mgr.Utilities;
 
 namespace CYNOTIA.Mgr.Services.Replenishment
 {
-    public partial class ReplenishmentService(
-        IMgrContext mgrContext,
-        IHostSettingsService hostSettingsService,
-        IUserService userService) : IReplenishmentService
+    public partial class ReplenishmentService : IReplenishmentService
     {
-        public async Task<ErrorOr<IEnumerable<ReplenPutawayTask>>> GetPutawaysAsync(GetPutawayTasks data)
+        public async Task<ErrorOr<IEnumerable<ReplenPutawayTask>>> GetPutawayTasksAsync(GetPutawayTasks data)
         {
             // Settings supply the need calculation type used for every task, so the request fails
             // without them.
-            var settings = await hostSettingsService.GetSettingsAsync().ConfigureAwait(false);
+            var settings = await appSettingsService.GetSettingsAsync().ConfigureAwait(false);
             if (settings is null)
                 return ReplenishmentErrors.AppSettingsNotResolved;
 
@@ -38,7 +32,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
 
             // Names are compared upper-cased on both sides, so the match ignores case; the first
             // match is taken if several names differ only by case.
-            var location = await mgrContext.Locations
+            var location = await dbContext.Locations
                 .AsNoTracking()
                 .FirstOrDefaultAsync(l => l.Name.ToUpper() == data.LocationName.ToUpper())
                 .ConfigureAwait(false);
@@ -54,7 +48,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
             }
 
             //Get Inventory to be replenished
-            var query = mgrContext.Inventories
+            var query = dbContext.Inventories
                 .Include(i => i.Lot)
                 .Include(i => i.Location)
                 .Include(i => i.Location).ThenInclude(l => l.Zone)
@@ -161,8 +155,8 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                     OpenOrderQuantity = openOrderQty,
                     ItemAliases = inv.ItemMaster?.ItemAliases.Select(al => new Shared.Models.FlatItemAlias
                     {
-                        TypeId = al.ItemAliasTypeId,
-                        TypeName = al.ItemAliasType?.Name ?? string.Empty,
+                        Id = al.Id,
+                        ItemId = inv.ItemMasterId,
                         Value = al.Value
                     }),
                     CreatedDate = inv.CreateDateTime.ToString(),

@@ -1,18 +1,14 @@
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
-using CYNOTIA.Cmn.Common;
 using System;
 using CYNOTIA.Mgr.Dom;
 using System.Data;
 using System.Linq;
-using CYNOTIA.Mgr.Dom.Entities.Enumerations;
-using CYNOTIA.Mgr.Dom.Entities.Helpers;
-using CYNOTIA.Mgr.Dom.Extensions;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
-using CYNOTIA.Mgr.Services.Replenishment.Interface;
 
 namespace CYNOTIA.Mgr.Services.Replenishment;
 
@@ -21,15 +17,15 @@ public partial class ReplenishmentService : IReplenishmentService
     /// <summary>
     /// Checks fail in order: settings, then user, then group, returning the first error.
     /// </summary>
-    public async Task<ErrorOr<IEnumerable<ReplenLocation>>> GetReplenLocations(GetReplenLocations data)
+    public async Task<ErrorOr<IEnumerable<ReplenLocation>>> GetReplenLocationsAsync(GetReplenLocations data)
     {
-        AppSettings settings = await _settingsService.GetSettingsAsync().ConfigureAwait(false);
+        AppSettings settings = await appSettingsService.GetSettingsAsync().ConfigureAwait(false);
         if (settings == null)
         {
             return ReplenishmentErrors.AppSettingsNotResolved;
         }
 
-        User? user = await _userService.GetUserByIdAsync(data.UserId).ConfigureAwait(false);
+        User? user = await userService.GetUserByIdAsync(data.UserId).ConfigureAwait(false);
         if (user == null)
         {
             return ReplenishmentErrors.UserNotFound;
@@ -42,8 +38,8 @@ public partial class ReplenishmentService : IReplenishmentService
         }
 
         // start with locations that hold inventory - return only replen locations
-        IQueryable<Location> locations = _dbContext.Locations
-            .Where(l => l.LocType == (int)WarehouseLocationTypes.ReplenLocation 
+        IQueryable<Location> locations = dbContext.Locations
+            .Where(l => l.LocType == LocationType.Replenish 
                 && l.Inventories != null && l.Inventories.Count > 0);
 
         // Stays empty unless the group restricts replenishment by zone; an empty list means no
@@ -51,7 +47,7 @@ public partial class ReplenishmentService : IReplenishmentService
         IEnumerable<int> restrictedZoneIds = Array.Empty<int>();
         if (user.UserGroup.ReplenPutSettings.RestrictReplenPutByZone)
         {
-            restrictedZoneIds = await _userService.GetUserZoneIdsAsync(user.Id).ConfigureAwait(false);
+            restrictedZoneIds = await userService.GetUserZoneIdsAsync(user.Id).ConfigureAwait(false);
 
             // A restricted group whose user has no zones gets no zone filter, so every stocked
             // replen location is returned.

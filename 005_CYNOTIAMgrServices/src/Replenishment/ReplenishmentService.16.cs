@@ -2,6 +2,7 @@ using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.Replenishment;
+using CYNOTIA.Mgr.Services.Replenishment.Enums;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
 
 namespace CYNOTIA.Mgr.Services.Replenishment
@@ -12,15 +13,15 @@ namespace CYNOTIA.Mgr.Services.Replenishment
         /// Builds one putaway suggestion per candidate location for the item; an unresolved
         /// setting, user, user group or item stops early with the matching error.
         /// </summary>
-        public async Task<ErrorOr<IEnumerable<ReplenPutawaySuggestedLocation>>> GetSuggestedLocationsAsync(GetSuggestedPutawayLocations data)
+        public async Task<ErrorOr<IEnumerable<ReplenPutawaySuggestedLocation>>> GetAllSuggestedPutawayLocationsAsync(GetSuggestedPutawayLocations data)
         {
             // a. Check if app settings are resolved, if not return error
-            var appSettings = await _settingService.GetSettingsAsync().ConfigureAwait(false);
+            var appSettings = await appSettingsService.GetSettingsAsync().ConfigureAwait(false);
             if (appSettings == null)
                 return ReplenishmentErrors.AppSettingsNotResolved;
 
             // b. Get the user from the data, if user is not found, return error
-            var user = await _user.GetUserByIdAsync(data.UserId).ConfigureAwait(false);
+            var user = await userService.GetUserByIdAsync(data.UserId).ConfigureAwait(false);
             if (user == null)
                 return ReplenishmentErrors.UserNotFound;
 
@@ -29,7 +30,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                 return ReplenishmentErrors.UserGroupMissing;
 
             // d. First fetch the item master by id, if not found return error
-            var item = await _dbContext.ItemMasters.AsNoTracking()
+            var item = await dbContext.ItemMasters.AsNoTracking()
                                                     .Include(im => im.HomeLocation)
                                                         .ThenInclude(l => l.Zone)
                                                     .Include(im => im.DedicatedLocations)
@@ -42,12 +43,12 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                 return ReplenishmentErrors.ItemNotFound;
 
             // e. Get the "unknown" locationId
-            await _lookupService.GetUnknownLocationIdAsync().ConfigureAwait(false);
+            await locationService.GetUnknownLocationIdAsync().ConfigureAwait(false);
 
             var resultErrors = new List<ReplenPutawaySuggestedLocation>();
 
             // **Step 2**: Get the ids of the locations that already hold inventory of this item
-            var query = _dbContext.Inventories.AsNoTracking()
+            var query = dbContext.Inventories.AsNoTracking()
                                                 .Where(i => i.ItemMasterId == item.Id
                                                             && i.Location != null
                                                             && (int)i.Location.LocType == 0);
@@ -82,7 +83,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
 
             // 3. Composite priorities
             // Fetch candidate locations with their current inventories and lots
-            var candidateLocations = _dbContext.Locations.Include(l => l.Zone)
+            var candidateLocations = dbContext.Locations.Include(l => l.Zone)
                                                          .Include(l => l.Inventories)
                                                              .ThenInclude(i => i.Lot)
                                                          .Where(l => locationIds.Contains(l.Id));
@@ -91,7 +92,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
             // Reads ReplenPutSettings from the user group, which is checked for null above.
             if (user.UserGroup.ReplenPutSettings.RestrictReplenPutByZone)
             {
-                restrictedZoneIds = await _user.GetUserZoneIdsAsync(user.Id).ConfigureAwait(false);
+                restrictedZoneIds = await userService.GetUserZoneIdsAsync(user.Id).ConfigureAwait(false);
 
                 if (restrictedZoneIds.Any())
                 {
@@ -115,23 +116,23 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                 // Home, dedicated and preferred ids also join the list when they hold no stock, so
                 // they appear here with quantity 0 and no lots.
                 if (item.HomeLocationId != null && l.Id == item.HomeLocationId)
-                    priority = (int)Suggestion.HomeLocation;
+                    priority = (int)ReplenPutawayLocationType.Home;
 
                 if (dedicatedLocationIds != null && dedicatedLocationIds.Count > 0 && dedicatedLocationIds.Contains(l.Id))
-                    priority = (int)Suggestion.DedicatedLocation;
+                    priority = (int)ReplenPutawayLocationType.Dedicated;
 
                 // Preferred is checked last, so it overrides dedicated, and dedicated overrides
                 // home, whenever a location fills more than one role for the item.
                 if (item.PreferredPutawayLocationId != null && l.Id == item.PreferredPutawayLocationId)
-                    priority = (int)Suggestion.PreferredLocation;
+                    priority = (int)ReplenPutawayLocationType.PreferredPutaway;
 
                 // Anything matching no role is a location found only through existing inventory.
                 if (priority == null)
-                    priority = (int)Suggestion.NonHomeLocation;
+                    priority = (int)ReplenPutawayLocationType.Existing;
 
                 // Get the earliest/ min expiry date from current inventories
-                DateTime? minExpiryDate = l.Inventories?.Where(i => i.Lot != null && i.Lot.ExpiryDate != null)
-                                                        .Select(i => i.Lot?.ExpiryDate).Min();
+                DateTime? minExpiryDate = l.Inventories?.Where(i => i.Lot != null && i.Lot.ExpirationDate != null)
+                                                        .Select(i => i.Lot?.ExpirationDate).Min();
 
                 // Quantity, lots and expiry cover all inventory in the location, not only rows of
                 // this item.
@@ -148,16 +149,10 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                     Lots = l.Inventories?.Select(i => new ReplenInventoryLot
                     {
                         Id = i.Lot?.Id ?? 0,
-                        BaseEntity = i.Lot?.BaseEntity ?? string.Empty,
-                        MfgDate = i.Lot?.MfgDate,
-                        PrDate = i.Lot?.PrDate,
-                        ExpiryDate = i.Lot?.ExpiryDate,
-                        CreatedByUser = i.Lot?.CreatedByUser?.Name,
-                        RevisionNumber = i.Lot?.RevisionNumber,
-                        ReferenceNumber = i.Lot?.ReferenceNumber,
-                        BatchType = i.Lot?.BatchType,
-                        InspectionStatus = i.Lot?.QAInspectionStatusType,
-                        QTY = i.Quantity
+                        LotNumber = i.Lot?.LotNumber ?? string.Empty,
+                        LotExpirationDateTime = i.Lot?.ExpirationDate?.ToString("MM/dd/yyyy") ?? string.Empty,
+                        LotCreatedDateTime = i.Lot?.CreatedDateTime.ToString("MM/dd/yyyy") ?? string.Empty,
+                        ItemQuantity = i.Quantity
                     }).ToList() ?? new List<ReplenInventoryLot>(),
                 };
 

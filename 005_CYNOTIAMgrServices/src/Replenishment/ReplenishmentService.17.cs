@@ -3,9 +3,7 @@ using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using CYNOTIA.Cmn.Dom.Entities;
-using CYNOTIA.Cmn.Services.Db;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
 
 namespace CYNOTIA.Mgr.Services.Replenishment

@@ -1,4 +1,3 @@
-using CYNOTIA.Mgr.Services.Abst.Replenishment;
 
 namespace CYNOTIA.Mgr.Services.Replenishment;
 

@@ -13,12 +13,8 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Constants;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
-using CYNOTIA.Mgr.Services.Itm;
-using CYNOTIA.Mgr.Services.Loc;
-using CYNOTIA.Mgr.Services.Mob;
-using CYNOTIA.Mgr.Services.Sht;
+using CYNOTIA.Mgr.Services.Replenishment.Models;
 
 namespace CYNOTIA.Mgr.Services.Replenishment;
 
@@ -29,33 +25,33 @@ public partial class ReplenishmentService : IReplenishmentService
     /// for tasks whose calculation type is ZoneAvailableQty or HomeLocationQty; items of any other
     /// type get open order sums only.
     /// </summary>
-    private async Task<ReplenAggregateNeedData> GetAggregateNeedDataAsync(List<ReplenishmentTask> tasks, GetAggregateNeedData data)
+    private async Task<ReplenAggregateNeedData> GetAggregateNeedDataAsync(GetAggregateNeedData data, List<ReplenishmentTask> tasks)
     {
         var itemMasterIds = tasks.Select(t => t.ItemMasterId).ToList();
         // Both stock queries below start from this filter, so only Stow and Rework locations are
         // ever counted.
-        var inventoriesQry = _unitOfWork.Inventories.Where(i => i.Location != null &&
-                                                                (i.Location.LocType == LocType.Stow ||
-                                                                 i.Location.LocType == LocType.Rework));
+        var inventoriesQry = dbContext.Inventories.Where(i => i.Location != null &&
+                                                                (i.Location.LocType == LocationType.Pick ||
+                                                                 i.Location.LocType == LocationType.Replenish));
         var openOrderSums = new Dictionary<int, int>();
         // With zone restriction, open orders and both stock figures are limited to the user's
         // zones. Inventory in a location with no zone is then dropped entirely, rework stock
         // included.
         if(data.RestrictByZone)
         {
-            openOrderSums = await _wAVE_V2Service.GetTotalOpenPickTicketLineQtyForItemsByZonesAsync(itemMasterIds, data.UserZoneIds, true)
+            openOrderSums = await this.GetTotalOpenPickTicketLineQtyForItemsByZonesAsync(itemMasterIds, data.UserZoneIds, true)
                                                  .ConfigureAwait(false);
             inventoriesQry = inventoriesQry.Where(i => i.Location != null && i.Location.ZoneId != null && data.UserZoneIds.Contains((int)i.Location.ZoneId));
         }
         else
         {
-            openOrderSums = await _wAVE_V2Service.GetTotalOpenPickTicketLineQtyForItemsAsync(itemMasterIds, true)
+            openOrderSums = await this.GetTotalOpenPickTicketLineQtyForItemsAsync(itemMasterIds, true)
                                                  .ConfigureAwait(false);
         }
         
         var availableInventorySums = new Dictionary<int, InventoryQuantity>();
 
-        var zoneItemTasks = tasks.Where(t => t.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.ZoneAvailableQty);
+        var zoneItemTasks = tasks.Where(t => t.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.Zone);
         // OfType<int> drops tasks with a null ItemMasterId, so those items never appear in the
         // stock sums.
         var zoneItemIds = zoneItemTasks.Select(t => t.ItemMasterId).OfType<int>();
@@ -68,12 +64,12 @@ public partial class ReplenishmentService : IReplenishmentService
                                                                      {
                                                                          g.Key,
                                                                          AvailableQuantity = g.Where(i => i.Location != null && 
-                                                                                                          i.Location.LocType == LocType.Stow &&
+                                                                                                          i.Location.LocType == LocationType.Pick &&
                                                                                                           i.Location.Zone != null && 
-                                                                                                          i.Location.Zone.Type == ZoneType.Stow)
+                                                                                                          i.Location.Zone.Type == ZoneType.Pick)
                                                                                               .Sum(od => od.Quantity),
                                                                          BufferedQuantity = g.Where(i => i.Location != null && 
-                                                                                                         i.Location.LocType == LocType.Rework)
+                                                                                                         i.Location.LocType == LocationType.Replenish)
                                                                                              .Sum(od => od.Quantity)
                                                                      })
                                                         .ToDictionaryAsync(g => g.Key, g => new InventoryQuantity
@@ -83,7 +79,7 @@ public partial class ReplenishmentService : IReplenishmentService
                                                                                             }).ConfigureAwait(false);
         zoneItemInventorySums.ForEach(kp => availableInventorySums[kp.Key] = kp.Value);
 
-        var homeLocationTasks = tasks.Where(t => t.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.HomeLocationQty);
+        var homeLocationTasks = tasks.Where(t => t.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.HomeLocation);
         var homeLocationItemIds = homeLocationTasks.Select(t => t.ItemMasterId).OfType<int>();
         // Tasks whose item has no home location contribute no id here. Such items then get an
         // entry with AvailableQuantity 0 but still show their rework quantity.
@@ -96,12 +92,12 @@ public partial class ReplenishmentService : IReplenishmentService
                                              {
                                                  g.Key,
                                                  AvailableQuantity = g.Where(i => i.Location != null &&
-                                                                                  i.Location.LocType == LocType.Stow &&
+                                                                                  i.Location.LocType == LocationType.Pick &&
                                                                                   i.LocationId.HasValue &&
                                                                                   homeLocationIds.Contains(i.LocationId.Value))
                                                                       .Sum(od => od.Quantity),
                                                  BufferedQuantity = g.Where(i => i.Location != null && 
-                                                                                 i.Location.LocType == LocType.Rework)
+                                                                                 i.Location.LocType == LocationType.Replenish)
                                                                      .Sum(od => od.Quantity)
                                              })
                                 .ToDictionaryAsync(g => g.Key, g => new InventoryQuantity

@@ -4,35 +4,31 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.Replenishment.Enums;
+using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.Inventories.Core;
+using CYNOTIA.Mgr.Services.Locations;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
-using CYNOTIA.Mgr.Services.Resources;
+using CYNOTIA.Mgr.Services.Users;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 
 namespace CYNOTIA.Mgr.Services.Replenishment;
 
 public partial class ReplenishmentService(
-    IWmDbContext dbContext,
+    ManagerContext dbContext,
     IAppSettingsService appSettingsService,
     IUserService userService,
-    IOrderService orderService,
-    IOrderCalculationService orderCalcService,
     ILocationService locationService,
-    IInventoryService inventoryService,
-    ITaskService taskService,
-    ITimeZoneService timeZoneService,
-    IResourceService resourceService,
-    IUomService uomService,
-    IUserUgroupAccessService userUgroupAccessService,
-    IInvIdentificationService trackingService,
-    IInvSummaryService invSummaryService
+    IInventoryService inventoryService
     ) : IReplenishmentService
 {
     /// <summary>
     /// Lists storage locations that already hold the item. Errors are checked in order: settings,
     /// user, user group, item. The result can be empty when no matching location exists.
     /// </summary>
-    public async Task<ErrorOr<IEnumerable<ReplenPutawaySuggestedLocation>>> GetSuggestedPutawayLocations(GetSuggestedPutawayLocations data)
+    public async Task<ErrorOr<IEnumerable<ReplenPutawaySuggestedLocation>>> GetSuggestedPutawayLocationsAsync(GetSuggestedPutawayLocations data)
     {
             var appSettings = await appSettingsService.GetSettingsAsync().ConfigureAwait(false);
             if (appSettings == null)
@@ -69,9 +65,9 @@ public partial class ReplenishmentService(
                 .AsNoTracking()
                 .Where(i => i.ItemMasterId == itemMaster.Id
                     && i.Location != null
-                    && (i.Location.LocType == LocType.RegularStorage
-                        || i.Location.LocType == LocType.SpotLocation
-                        || i.Location.LocType == LocType.Dedicated))
+                    && (i.Location.LocType == LocationType.Pick
+                        || i.Location.LocType == LocationType.Reserve
+                        || i.Location.LocType == LocationType.BackStock))
                 .Select(i => i.LocationId)
                 .Distinct()
                 .ToListAsync()
@@ -119,12 +115,12 @@ public partial class ReplenishmentService(
                 // rather than throwing on an empty sequence; null becomes an empty string below.
                 var createdAt = location.Inventories?
                     .Where(inv => inv.Quantity > 0)
-                    .Min(inv => (DateTime?)inv.CreatedAt);
+                    .Min(inv => (DateTime?)inv.CreateDateTime);
 
                 suggestedLocations.Add(new ReplenPutawaySuggestedLocation
                 {
                     Id = location.Id,
-                    Type = ReplenPutawayLocationType.Regular,
+                    Type = (int)ReplenPutawayLocationType.Existing,
                     LocationType = (int)location.LocType,
                     Name = location.Name,
                     PickSeq = location.PickSequence,
@@ -133,10 +129,10 @@ public partial class ReplenishmentService(
                     CreatedDateTimeString = createdAt?.ToString("yyyy-MM-ddTHH:mm:ssZ") ?? string.Empty,
                     Lots = [.. location.Inventories?.Select(inv => new ReplenInventoryLot
                     {
-                        Id = inv.Lot.Id,
-                        Name = inv.Lot.Name,
-                        ExpireDate = inv.Lot.ExpireDate,
-                        Quantity = (int)inv.Quantity,
+                        Id = inv.Lot!.Id,
+                        LotNumber = inv.Lot.LotNumber,
+                        LotExpirationDateTime = inv.Lot.ExpirationDate?.ToString("MM/dd/yyyy") ?? string.Empty,
+                        ItemQuantity = (int)inv.Quantity,
                     }) ?? []]
                 });
             }

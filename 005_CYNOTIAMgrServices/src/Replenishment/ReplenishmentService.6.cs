@@ -4,17 +4,11 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
-using CYNOTIA.Mgr.Services.ReplenishmentMetrics.Queries.GetReplenMetricsByInterval;
 using CYNOTIA.Mgr.Services.Shared.Models;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
 using LinqKit;
-using CYNOTIA.Mgr.Services.Abst.Integration;
-using CYNOTIA.Mgr.Services.ItemMaster.Queries.GetItemByNumber;
-using CYNOTIA.Mgr.Services.Abst.ViewModels;
 using Microsoft.Extensions.Logging;
-using CYNOTIA.Mgr.Services.Shared.DapperQueries;
 using System.Data;
 using Dapper;
 
@@ -27,14 +21,14 @@ public partial class ReplenishmentService : IReplenishmentService
     /// below 1 are deleted, and tasks not yet InProcess are unassigned after the list is built. The
     /// caller therefore gets tasks that are no longer held for this device.
     /// </summary>
-    public async Task<ErrorOr<IEnumerable<AssignedReplenTask>>> GetAssignedAsync(int deviceId, int userId)
+    public async Task<ErrorOr<IEnumerable<AssignedReplenTask>>> GetAssignedTasksAsync(int userId, int deviceId)
     {
-        var settings = await _settingService.GetSettingsAsync().ConfigureAwait(false);
+        var settings = await appSettingsService.GetSettingsAsync().ConfigureAwait(false);
 
         if (settings is null)
             return ReplenishmentErrors.AppSettingsNotResolved;
 
-        var user = await _userRepository.GetUserByIdAsync(userId).ConfigureAwait(false);
+        var user = await userService.GetUserByIdAsync(userId).ConfigureAwait(false);
 
         if (user is null)
             return ReplenishmentErrors.UserNotFound;
@@ -42,7 +36,7 @@ public partial class ReplenishmentService : IReplenishmentService
         if (user.UserGroup is null)
             return ReplenishmentErrors.UserGroupMissing;
 
-        var stcQuery = _context.ReplenishmentTasks
+        var stcQuery = dbContext.ReplenishmentTasks
             .AsNoTracking()
             .Include(rt => rt.ItemMaster)
             .Include(rt => rt.Location)
@@ -54,7 +48,7 @@ public partial class ReplenishmentService : IReplenishmentService
 
         if (restrictByZone)
         {
-            userZoneIds = await _userRepository.GetUserZoneIdsAsync(user.Id).ConfigureAwait(false);
+            userZoneIds = await userService.GetUserZoneIdsAsync(user.Id).ConfigureAwait(false);
 
             // When the user's group restricts by zone but the user has no zones, no zone filter is
             // applied and all of the device's tasks are listed.
@@ -101,11 +95,11 @@ public partial class ReplenishmentService : IReplenishmentService
         }, stcList).ConfigureAwait(false);
 
         // Aggregate available inventory sums.
-        var invQuery = _context.Inventories
+        var invQuery = dbContext.Inventories
             .Where(i => backstockIdMap.Keys.Contains(i.ItemMasterId)
                 && i.Location != null
-                && ((i.Location.LocType == 6)
-                 || (i.Location.LocType == 4)))
+                && (((int)i.Location.LocType == 6)
+                 || ((int)i.Location.LocType == 4)))
             .GroupBy(i => i.ItemMasterId)
             .Select(g => new
             {
@@ -118,13 +112,13 @@ public partial class ReplenishmentService : IReplenishmentService
         var invSumDict = await invQuery.ToDictionaryAsync(x => x.Key, x => x.TotalQuantity).ConfigureAwait(false);
 
         // Backstock inventory sums
-        var backQuery = _context.Inventories
+        var backQuery = dbContext.Inventories
             .Where(i => backstockIdMap.Keys.Contains(i.ItemMasterId)
                 && i.LocationId.HasValue
                 && backstockIdMap.Values.Contains(i.LocationId.Value)
                 && i.Location != null
-                && ((i.Location.LocType == 6)
-                 || (i.Location.LocType == 4)))
+                && (((int)i.Location.LocType == 6)
+                 || ((int)i.Location.LocType == 4)))
             .GroupBy(i => i.ItemMasterId)
             .Select(g => new
             {
@@ -137,7 +131,7 @@ public partial class ReplenishmentService : IReplenishmentService
         var backSumDictionary = await backQuery.ToDictionaryAsync(x => x.Key, x => x.TotalQuantity).ConfigureAwait(false);
 
         // need to fill the aliases here as well
-        var itemMasterQuery = _context.ItemMasters
+        var itemMasterQuery = dbContext.ItemMasters
             .AsNoTracking()
             .Include(im => im.ItemAliases)
             .Include(im => im.ItemMetadataList)
@@ -218,7 +212,7 @@ public partial class ReplenishmentService : IReplenishmentService
                         ItemId = stc.ItemMasterId,
                         Description = string.Empty,
                         Value = alias.Value,
-                        Quantity = itemAlias.Metadata.Where(m => m.KeyName == MetadataKeys.PackQuantity + '|' + alias.Id.ToString()).Select(m => m.IntValue).FirstOrDefault()
+                        Quantity = itemAlias.Metadata.Where(m => m.ItemAliasId == alias.Id).Select(m => m.Quantity).FirstOrDefault()
                     });
                 }
             }
@@ -244,7 +238,7 @@ public partial class ReplenishmentService : IReplenishmentService
                 RequireLotNumber = requireLot,
                 LotNumber = string.Empty,
                 QuantityNotTrackedByLot = stc.Location?.Inventories?
-                    .Where(i => i.ItemMasterId == stc.ItemMasterId && i.LotId is null && !i.CC_Lock)
+                    .Where(i => i.ItemMasterId == stc.ItemMasterId && i.LotId is null)
                     .Sum(i => i.Quantity) ?? 0,
                 NewlyTrackedLot = false,
                 LotExpirationDateTime = string.Empty,
@@ -259,7 +253,7 @@ public partial class ReplenishmentService : IReplenishmentService
         // tasks loaded above are untracked anyway.
         if (toDelete.Count > 0)
         {
-            await _context.ReplenishmentTasks
+            await dbContext.ReplenishmentTasks
                 .Where(t => toDelete.Contains(t.Id))
                 .ExecuteDeleteAsync()
                 .ConfigureAwait(false);
@@ -269,12 +263,12 @@ public partial class ReplenishmentService : IReplenishmentService
         {
             // All released tasks get the same timestamp.
             var now = DateTime.UtcNow;
-            await _context.ReplenishmentTasks
+            await dbContext.ReplenishmentTasks
                 .Where(q => assignedNotInProcess.Contains(q.Id))
                 .ExecuteUpdateAsync(s => s
-                    .SetProperty(p => p.AssignedToDeviceId, o => null)
-                    .SetProperty(p => p.AssignedDateTime, o => null)
-                    .SetProperty(p => p.LastUpdateDateTime, o => now)
+                    .SetProperty(p => p.DeviceId, o => null)
+                    .SetProperty(p => p.Status, o => WorkQueueTaskStatus.Available)
+                    .SetProperty(p => p.UpdatedDateTime, o => now)
                 )
                 .ConfigureAwait(false);
         }

@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst;
 using ErrorOr;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
@@ -12,15 +13,15 @@ public partial class ReplenishmentService : IReplenishmentService
     /// Returns the worker's available restocking tasks with their current need, and deletes from
     /// the database any shown task whose need has dropped below one.
     /// </summary>
-    public async Task<ErrorOr<IEnumerable<AvailableReplenTask>>> GetAvailableReplenTasksAsync(int userId)
+    public async Task<ErrorOr<IEnumerable<AvailableReplenTask>>> GetAvailableTasksAsync(int userId)
     {
-        var appSettings = await _appDataService.GetSettingsAsync().ConfigureAwait(false);
+        var appSettings = await appSettingsService.GetSettingsAsync().ConfigureAwait(false);
         if (appSettings == null)
         {
             return ReplenishmentErrors.AppSettingsNotResolved;
         }
 
-        var user = await _repoService.GetUserByIdAsync(userId).ConfigureAwait(false);
+        var user = await userService.GetUserByIdAsync(userId).ConfigureAwait(false);
         if (user == null)
         {
             return ReplenishmentErrors.UserNotFound;
@@ -31,7 +32,7 @@ public partial class ReplenishmentService : IReplenishmentService
             return ReplenishmentErrors.UserGroupMissing;
         }
 
-        IQueryable<ReplenishmentTask> baseQuery = _context.ReplenishmentTasks
+        IQueryable<ReplenishmentTask> baseQuery = dbContext.ReplenishmentTasks
             .AsNoTracking()
             .Include(rt => rt.ItemMaster)
             .Include(rt => rt.Location)
@@ -41,7 +42,7 @@ public partial class ReplenishmentService : IReplenishmentService
         IEnumerable<int> userZoneIds = [];
         if (user.UserGroup.ReplenPickSettings.RestrictReplenPickByZone)
         {
-            userZoneIds = await _repoService.GetUserZoneIdsAsync(user.Id).ConfigureAwait(false);
+            userZoneIds = await userService.GetUserZoneIdsAsync(user.Id).ConfigureAwait(false);
             // A zone-restricted group whose user has no zones gets no zone filter, so all
             // available tasks are listed.
             if (userZoneIds.Any())
@@ -88,11 +89,11 @@ public partial class ReplenishmentService : IReplenishmentService
             },
             tasks).ConfigureAwait(false);
 
-        var inventoryIdsInBackstockLocations = await _context.Inventories
+        var inventoryIdsInBackstockLocations = await dbContext.Inventories
             .Where(i => backstockIdMap.Keys.Contains(i.ItemMasterId)
                         && i.Location != null
-                        && ((int)i.Location.LocType == (int)LocationType.Backstock
-                            || (int)i.Location.LocType == (int)LocationType.PickFace))
+                        && ((int)i.Location.LocType == (int)LocationType.BackStock
+                            || (int)i.Location.LocType == (int)LocationType.Pick))
             .GroupBy(i => i.ItemMasterId)
             .Select(g => new
             {
@@ -168,7 +169,7 @@ public partial class ReplenishmentService : IReplenishmentService
             // ExecuteDeleteAsync runs one set-based delete straight in the database, bypassing the
             // change tracker, so no SaveChanges is needed. The tasks were read with AsNoTracking,
             // so none of them are tracked.
-            await _context.ReplenishmentTasks
+            await dbContext.ReplenishmentTasks
                 .Where(t => toDelete.Contains(t.Id))
                 .ExecuteDeleteAsync()
                 .ConfigureAwait(false);

@@ -4,9 +4,8 @@ using ErrorOr;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.Dom.Entities;
-using CYNOTIA.Cmn.Services.Db;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
 
 namespace CYNOTIA.Mgr.Services.Replenishment;
@@ -18,11 +17,11 @@ public partial class ReplenishmentService
     /// location's row. Returns the number of tasks assigned, or an error when the location, user,
     /// user group or task data is missing.
     /// </summary>
-    public async Task<ErrorOr<int>> SearchForNewTasksAsync(string locationName, int deviceId, int userId)
+    public async Task<ErrorOr<int>> QuickAssignNearbyTasksAsync(int userId, int deviceId, string locationName)
     {
         // Both sides are upper-cased, so the name match ignores case. If several locations match,
         // the first one returned is used.
-        Location? originLocation = await Flx.Locations
+        Location? originLocation = await dbContext.Locations
             .AsNoTracking()
             .Where(l =>
                 l.Name.ToUpper() == locationName.ToUpper())
@@ -32,7 +31,7 @@ public partial class ReplenishmentService
         if (originLocation == null)
             return ReplenishmentErrors.LocationNotFound;
 
-        var user = await FlzDataService.GetUserByIdAsync(userId)
+        var user = await userService.GetUserByIdAsync(userId)
             .ConfigureAwait(false);
 
         if (user == null)
@@ -42,13 +41,13 @@ public partial class ReplenishmentService
             return ReplenishmentErrors.UserGroupMissing;
 
         // Only tasks that are available and have a location are considered.
-        var q = Flx.ReplenishmentTasks
+        var q = dbContext.ReplenishmentTasks
             .Where(TasksAreAvailable().And(TasksHaveLocation()));
 
         // grab zones the user is allowed to work in, if restricted.
         if (user.UserGroup.ReplenPickSettings.RestrictReplenPickByZone)
         {
-            var zones = await FlzDataService.GetUserZoneIdsAsync(user.Id)
+            var zones = await userService.GetUserZoneIdsAsync(user.Id)
                 .ConfigureAwait(false);
 
             // An empty zone list leaves the query unfiltered, so a zone-restricted user with no
@@ -103,7 +102,7 @@ public partial class ReplenishmentService
                 // we want to grab the 5 that are closest to the tasks below us.
                 // for now just a closely sorted list.
 
-                var loLocCount = await Flx.Locations
+                var loLocCount = await dbContext.Locations
                     .Where(l => l.Row == originLocation!.Row)
                     .GroupBy(q => true)
                     .Select(l => new
@@ -228,13 +227,13 @@ public partial class ReplenishmentService
             // A single timestamp is taken so every task in the batch gets the same AssignedAt.
             var now = DateTime.UtcNow;
             // first try and assign tasks (assumes this miniwms instance is the only thing trying to assign tasks)
-            return await Flx.ReplenishmentTasks
+            return await dbContext.ReplenishmentTasks
                 .Where(q => toAssignTaskIds.Contains(q.Id))
                 .ExecuteUpdateAsync(u => u
-                    .SetProperty(t => t.AssignedDeviceId, deviceId)
-                    .SetProperty(t => t.AssignedUser, user)
-                    .SetProperty(t => t.AssignedUserId, user.Id)
-                    .SetProperty(t => t.AssignedAt, now))
+                    .SetProperty(t => t.DeviceId, deviceId)
+                    .SetProperty(t => t.Status, WorkQueueTaskStatus.Assigned)
+                    .SetProperty(t => t.UpdatedBy, user.UserName)
+                    .SetProperty(t => t.UpdatedDateTime, now))
                 .ConfigureAwait(false);
         }
         else

@@ -11,7 +11,7 @@ public class ReplenCreateTask
     public ReplenCreateTask()
     {
         Priority = 10;
-        CreatedSource = WorkQueueTaskCreatedSource.User;
+        CreatedSource = WorkQueueTaskCreatedSource.Web;
         UpdatedBy = string.Empty;
     }
 
