@@ -432,7 +432,9 @@ public partial class ReplenishmentService
         IEnumerable<int> zoneIds,
         Action<InventoryReplenishmentPickComplete> pickCompleteHostTrigger)
     {
+        // Read untracked: assignment runs as a set-based update, so a tracked copy could be stale.
         var task = await dbContext.ReplenishmentTasks
+            .AsNoTracking()
             .Include(t => t.ItemMaster)
             .FirstOrDefaultAsync(t => t.Id == entry.Id)
             .ConfigureAwait(false);
@@ -470,8 +472,7 @@ public partial class ReplenishmentService
         if (moved.IsError)
             return moved.Errors;
 
-        dbContext.ReplenishmentTasks.Remove(task);
-        await dbContext.SaveChangesAsync().ConfigureAwait(false);
+        await dbContext.ReplenishmentTasks.Where(t => t.Id == task.Id).ExecuteDeleteAsync().ConfigureAwait(false);
 
         pickCompleteHostTrigger(new InventoryReplenishmentPickComplete
         {
