@@ -129,9 +129,9 @@ public partial class ReplenishmentService(
                     CreatedDateTimeString = createdAt?.ToString("yyyy-MM-ddTHH:mm:ssZ") ?? string.Empty,
                     Lots = [.. location.Inventories?.Select(inv => new ReplenInventoryLot
                     {
-                        Id = inv.Lot!.Id,
-                        LotNumber = inv.Lot.LotNumber,
-                        LotExpirationDateTime = inv.Lot.ExpirationDate?.ToString("MM/dd/yyyy") ?? string.Empty,
+                        Id = inv.Lot?.Id ?? 0,
+                        LotNumber = inv.Lot?.LotNumber ?? string.Empty,
+                        LotExpirationDateTime = inv.Lot?.ExpirationDate?.ToString("MM/dd/yyyy") ?? string.Empty,
                         ItemQuantity = (int)inv.Quantity,
                     }) ?? []]
                 });

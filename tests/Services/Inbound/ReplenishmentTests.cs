@@ -180,4 +180,27 @@ public class ReplenishmentTests
         Assert.Equal(ErrorType.Validation, Err(await svc.LotVerifyScanAsync(" ")));
         Assert.False((await svc.LotVerifyScanAsync("LOT-X")).Value);
     }
+
+    [Fact]
+    public async Task J28_assignment_and_putaway_lookups()
+    {
+        using var h = new Host();
+        var svc = h.Replen;
+        var urgent = (await svc.CreateTaskAsync(new ReplenCreateTask { ItemId = h.Item.Id, TaskType = ReplenInventoryNeedCalculationType.Zone, LocationId = h.Back.Id, Priority = 2, UpdatedBy = "mgr" })).Value;
+
+        Assert.Equal(1, (await svc.QuickAssignPriorityTasksAsync(h.UserId, h.DeviceId)).Value);
+        var assigned = Assert.Single((await svc.GetAssignedTasksAsync(h.UserId, h.DeviceId)).Value);
+        Assert.Equal((urgent, 46, 100), (assigned.Id, assigned.ReqQuantity, assigned.LocationQuantity));
+        // Listing releases tasks not yet in process back to the queue.
+        Assert.False(await svc.IsAssignedTaskAsync(h.UserId, h.DeviceId));
+        Assert.Equal(1, (await svc.QuickAssignNearbyTasksAsync(h.UserId, h.DeviceId, "B-01")).Value);
+
+        var suggested = (await svc.GetAllSuggestedPutawayLocationsAsync(new GetSuggestedPutawayLocations { UserId = h.UserId, ItemId = h.Item.Id })).Value.ToList();
+        Assert.Contains(suggested, l => l.Name == "P-01" && l.Quantity == 4);
+        Assert.Equal(["B-01", "P-01"], (await svc.GetSuggestedPutawayLocationsAsync(new GetSuggestedPutawayLocations { UserId = h.UserId, ItemId = h.Item.Id })).Value.Select(l => l.Name).Order());
+        Assert.Equal("P-01", (await svc.GetPutawayLocationAsync(new GetPutawayLocation { UserId = h.UserId, LocationName = "P-01" })).Value.Name);
+        Assert.Equal("B-01", Assert.Single((await svc.GetLocationOverrideInventoryAsync(new GetLocationOverrideInventoryData { UserId = h.UserId, ItemNumber = "SKU1" })).Value).LocationName);
+        Assert.Equal("Replenishment.OriginLocationNotFound", (await svc.GetEmptyPutawayLocationsAsync(new GetEmptyPutawayLocations { UserId = h.UserId, SelectionType = CYNOTIA.Mgr.Services.Replenishment.Enums.ReplenPutawayEmptyLocationSelectionType.Proximity, OriginLocation = "NOPE" })).FirstError.Code);
+        Assert.Empty((await svc.GetEmptyPutawayLocationsAsync(new GetEmptyPutawayLocations { UserId = h.UserId, ItemId = h.Item.Id })).Value);
+    }
 }
