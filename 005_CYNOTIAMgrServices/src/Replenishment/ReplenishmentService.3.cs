@@ -39,13 +39,13 @@ public partial class ReplenishmentService : IReplenishmentService
         // included.
         if(data.RestrictByZone)
         {
-            openOrderSums = await this.GetTotalOpenPickTicketLineQtyForItemsByZonesAsync(itemMasterIds, data.UserZoneIds, true)
+            openOrderSums = await pickTicketLineService.GetTotalOpenPickTicketLineQtyForItemsByZonesAsync(itemMasterIds, data.UserZoneIds, true)
                                                  .ConfigureAwait(false);
             inventoriesQry = inventoriesQry.Where(i => i.Location != null && i.Location.ZoneId != null && data.UserZoneIds.Contains((int)i.Location.ZoneId));
         }
         else
         {
-            openOrderSums = await this.GetTotalOpenPickTicketLineQtyForItemsAsync(itemMasterIds, true)
+            openOrderSums = await pickTicketLineService.GetTotalOpenPickTicketLineQtyForItemsAsync(itemMasterIds, true)
                                                  .ConfigureAwait(false);
         }
         

@@ -9,6 +9,7 @@ using CYNOTIA.Mgr.Services.Replenishment.Enums;
 using CYNOTIA.Mgr.Services.AppSetting;
 using CYNOTIA.Mgr.Services.Inventories.Core;
 using CYNOTIA.Mgr.Services.Locations;
+using CYNOTIA.Mgr.Services.PickTicketLines;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
 using CYNOTIA.Mgr.Services.Users;
 using System.Collections.Concurrent;
@@ -21,7 +22,8 @@ public partial class ReplenishmentService(
     IAppSettingsService appSettingsService,
     IUserService userService,
     ILocationService locationService,
-    IInventoryService inventoryService
+    IInventoryService inventoryService,
+    IPickTicketLineService pickTicketLineService
     ) : IReplenishmentService
 {
     /// <summary>

@@ -12,8 +12,8 @@ using CYNOTIA.Mgr.Services.Replenishment.Models;
 namespace CYNOTIA.Mgr.Services.Replenishment;
 
 /// <summary>
-/// Members of IReplenishmentService that none of the shipped pieces held, and the task filters,
-/// need rule and open-order sums the pieces call.
+/// Members of IReplenishmentService that none of the shipped pieces held, and the task filters
+/// and need rule the pieces call.
 /// </summary>
 public partial class ReplenishmentService
 {
@@ -253,7 +253,7 @@ public partial class ReplenishmentService
             return ReplenishmentErrors.NoEligibleItems;
 
         var itemIds = items.Select(i => i.Id).ToList();
-        var openOrderSums = await GetTotalOpenPickTicketLineQtyForItemsAsync(itemIds, true).ConfigureAwait(false);
+        var openOrderSums = await pickTicketLineService.GetTotalOpenPickTicketLineQtyForItemsAsync(itemIds, true).ConfigureAwait(false);
         var scheduledItemIds = await dbContext.ReplenishmentTasks
             .Where(t => itemIds.Contains(t.ItemMasterId))
             .Select(t => t.ItemMasterId)
@@ -583,45 +583,6 @@ public partial class ReplenishmentService
                 LotCreatedDateTime = i.Lot.CreatedDateTime.ToString("MM/dd/yyyy")
             })
             .ToListAsync()
-            .ConfigureAwait(false);
-    }
-
-    /// <summary>
-    /// Open pick ticket line quantity per item: tickets assigned to a facility and not complete
-    /// (nor on hold when excludeHeldPickTickets).
-    /// </summary>
-    private Task<Dictionary<int, int>> GetTotalOpenPickTicketLineQtyForItemsAsync(IEnumerable<int> itemIds, bool excludeHeldPickTickets)
-    {
-        return GetOpenPickTicketLineQtyAsync(itemIds, null, excludeHeldPickTickets);
-    }
-
-    /// <summary>
-    /// As GetTotalOpenPickTicketLineQtyForItemsAsync, counting only lines picked from the zones.
-    /// </summary>
-    private Task<Dictionary<int, int>> GetTotalOpenPickTicketLineQtyForItemsByZonesAsync(IEnumerable<int> itemIds, IEnumerable<int> zoneIds, bool excludeHeldPickTickets)
-    {
-        return GetOpenPickTicketLineQtyAsync(itemIds, zoneIds, excludeHeldPickTickets);
-    }
-
-    private async Task<Dictionary<int, int>> GetOpenPickTicketLineQtyAsync(IEnumerable<int> itemIds, IEnumerable<int>? zoneIds, bool excludeHeldPickTickets)
-    {
-        var ids = itemIds.ToList();
-        var lines = dbContext.PickTicketLines.Where(l =>
-            ids.Contains(l.ItemMasterId)
-            && l.PickTicket != null
-            && l.PickTicket.FacilityId != null
-            && l.PickTicket.Status != PickTicketStatus.Complete
-            && (!excludeHeldPickTickets || l.PickTicket.Status != PickTicketStatus.OnHold));
-        if (zoneIds is not null)
-        {
-            var zones = zoneIds.ToList();
-            lines = lines.Where(l => l.PickLocation != null && l.PickLocation.ZoneId != null && zones.Contains((int)l.PickLocation.ZoneId));
-        }
-
-        return await lines
-            .GroupBy(l => l.ItemMasterId)
-            .Select(g => new { g.Key, Quantity = g.Sum(l => l.Quantity) })
-            .ToDictionaryAsync(g => g.Key, g => g.Quantity)
             .ConfigureAwait(false);
     }
 

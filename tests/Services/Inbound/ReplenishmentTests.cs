@@ -4,7 +4,10 @@ using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers;
 using CYNOTIA.Mgr.Services.AppSetting;
 using CYNOTIA.Mgr.Services.Inventories.Core;
+using CYNOTIA.Mgr.Services.Bundles;
+using CYNOTIA.Mgr.Services.ItemBoms;
 using CYNOTIA.Mgr.Services.Locations;
+using CYNOTIA.Mgr.Services.PickTicketLines;
 using CYNOTIA.Mgr.Services.Replenishment;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
 using CYNOTIA.Mgr.Services.UserGroups;
@@ -12,14 +15,14 @@ using CYNOTIA.Mgr.Services.UserGroups.Models;
 using CYNOTIA.Mgr.Services.Users;
 using CYNOTIA.Mgr.Services.Users.Models;
 using ErrorOr;
+using Mediator;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace CYNOTIA.Tests.Services.Inbound;
 
 // J28 IReplenishmentService on SQLite in memory (TestDb), built from a ServiceCollection as a caller builds it.
-// Everything here is EF LINQ; nothing in ReplenishmentService needs SQL Server. The open-order sums are read from
-// PickTicketLines directly (IPickTicketLineService does not build yet).
+// Everything here is EF LINQ; nothing in ReplenishmentService needs SQL Server.
 public class ReplenishmentTests
 {
     private sealed class Host : IDisposable
@@ -55,7 +58,9 @@ public class ReplenishmentTests
             Db.SaveChanges();
             DeviceId = device.Id;
 
-            Sp = new ServiceCollection()
+            var services = new ServiceCollection();
+            services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
+            Sp = services
                 .AddLogging()
                 .AddSingleton(Db)
                 .AddScoped<IAppSettingsService, AppSettingsService>()
@@ -63,6 +68,11 @@ public class ReplenishmentTests
                 .AddScoped<IUserGroupService, UserGroupService>()
                 .AddScoped<ILocationService, LocationService>()
                 .AddScoped<IInventoryService, InventoryService>()
+                .AddScoped<IResolveBomService, ResolveBomService>()
+                .AddScoped<IItemBomService, ItemBomService>()
+                .AddScoped<IBundleExpansionService, BundleExpansionService>()
+                .AddScoped<IOrderLineCapacityService, OrderLineCapacityService>()
+                .AddScoped<IPickTicketLineService, PickTicketLineService>()
                 .AddScoped<IReplenishmentService, ReplenishmentService>()
                 .BuildServiceProvider();
             var groupId = Sp.GetRequiredService<IUserGroupService>().CreateUserGroupAsync(new AddOrUpdateUserGroup { Name = "Replen" }).GetAwaiter().GetResult().Value;
