@@ -10,6 +10,7 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Services.Search.Models;
+using Enums = CYNOTIA.Mgr.Services.Search.Models.Enums;
 
 namespace CYNOTIA.Mgr.Services.Search
 {
@@ -120,7 +121,7 @@ namespace CYNOTIA.Mgr.Services.Search
               Zone = inv.Location?.Zone?.Name ?? string.Empty,
               LotNumber = inv.Lot?.LotNumber ?? string.Empty,
               LotExpirationDateTime = $"{inv.Lot?.ExpirationDate: MM/dd/yyyy}",
-              LocationType = inv.Location is null ? (int)Abstract.IntLocationType.Unknown : (int)inv.Location.LocType,
+              LocationType = inv.Location is null ? (int)Enums.InvLocType.Empty : (int)inv.Location.LocType,
               Quantity = inv.Quantity,
               CreatedDateTime = $"{inv.CreateDateTime: MM/dd/yyyy}",
               UpdatedDateTime = $"{inv.UpdatedDateTime: MM/dd/yyyy}",
@@ -150,7 +151,7 @@ namespace CYNOTIA.Mgr.Services.Search
               LocationName = item.HomeLocation?.Name ?? string.Empty,
               Zone = item.HomeLocation?.Zone?.Name ?? string.Empty,
               LotNumber = string.Empty,
-              LocationType = (int)Abstract.IntLocationType.HomeLocation,
+              LocationType = (int)Enums.InvLocType.Home,
               Quantity = 0
             });
             rowId++;
@@ -162,7 +163,7 @@ namespace CYNOTIA.Mgr.Services.Search
             // keep their own location type.
             var existingLoc = inventories.FirstOrDefault(x => x.LocationId == homeLocId);
             if (existingLoc is not null)
-              existingLoc.LocationType = (int)Abstract.IntLocationType.HomeLocation;
+              existingLoc.LocationType = (int)Enums.InvLocType.Home;
           }
         }
 
@@ -182,7 +183,7 @@ namespace CYNOTIA.Mgr.Services.Search
               LocationName = item.PreferredPutawayLocation?.Name ?? string.Empty,
               Zone = item.PreferredPutawayLocation?.Zone?.Name ?? string.Empty,
               LotNumber = string.Empty,
-              LocationType = (int)Abstract.IntLocationType.PutawayLocation,
+              LocationType = (int)Enums.InvLocType.Dedicated,
               Quantity = 0
             });
             rowId++;
@@ -192,7 +193,7 @@ namespace CYNOTIA.Mgr.Services.Search
           {
             var existingLoc = inventories.FirstOrDefault(x => x.LocationId == preferredLocId);
             if (existingLoc is not null)
-              existingLoc.LocationType = (int)Abstract.IntLocationType.PutawayLocation;
+              existingLoc.LocationType = (int)Enums.InvLocType.Dedicated;
           }
         }
 
@@ -212,7 +213,7 @@ namespace CYNOTIA.Mgr.Services.Search
                 ItemNumber = string.Empty,
                 LocationId = dedicatedLoc.Id,
                 LocationName = dedicatedLoc.Name,
-                LocationType = (int)Abstract.IntLocationType.PutawayLocation,
+                LocationType = (int)Enums.InvLocType.Dedicated,
                 Zone = dedicatedLoc.Zone?.Name ?? string.Empty,
                 LotNumber = string.Empty,
                 Quantity = 0
@@ -224,7 +225,7 @@ namespace CYNOTIA.Mgr.Services.Search
             {
               var existingLoc = inventories.FirstOrDefault(x => x.LocationId == dedicatedLoc.Id);
               if (existingLoc is not null)
-                existingLoc.LocationType = (int)Abstract.IntLocationType.PutawayLocation;
+                existingLoc.LocationType = (int)Enums.InvLocType.Dedicated;
             }
           }
         }
@@ -263,7 +264,7 @@ namespace CYNOTIA.Mgr.Services.Search
               {
                 RowId = inProcessRowId++,
                 LocationName = ptl.CurrentCart?.Label + cartPostfix,
-                InProcessType = (int)Models.Enums.InProcessLocationType.Picking,
+                InProcessType = (int)ItemInProcessType.Picked,
                 Quantity = ptl.Quantity
               });
             }
@@ -280,8 +281,8 @@ namespace CYNOTIA.Mgr.Services.Search
               Id = alias.Id,
               ItemId = item.Id,
               Value = alias.Value,
-              Description = item.ItemMetadataList.Where(m => m.Name == Dom.Constants.Metadata.Descriptions.Description).Select(m => m.Value).FirstOrDefault() ?? string.Empty,
-              Quantity = item.ItemMetadataList.Where(m => m.Name == Dom.Constants.Metadata.Descriptions.Quantity).Select(m => int.Parse(m.Value)).FirstOrDefault()
+              Description = item.ItemMetadataList.Where(m => m.ItemAliasId == alias.Id).Select(m => m.Description).FirstOrDefault() ?? string.Empty,
+              Quantity = item.ItemMetadataList.Where(m => m.ItemAliasId == alias.Id).Select(m => m.Quantity).FirstOrDefault()
             });
           }
         }
@@ -306,7 +307,7 @@ namespace CYNOTIA.Mgr.Services.Search
                 {
                   RowId = inProcessRowId++,
                   LocationName = receivedLocation,
-                  InProcessType = (int)Models.Enums.InProcessLocationType.Receiving,
+                  InProcessType = (int)ItemInProcessType.Received,
                   Quantity = pdr.ReceivedQuantity
                 });
               }
@@ -371,10 +372,10 @@ namespace CYNOTIA.Mgr.Services.Search
               InventoryId = inv.Id,
               LocationId = inv.LocationId.GetValueOrDefault(),
               LocationName = location.Name,
-              LocationType = inv.ItemMaster.HomeLocationId == inv.LocationId ? (int)Abstract.IntLocationType.HomeLocation :
-                       (inv.ItemMaster.PreferredPutawayLocationId == inv.LocationId ? (int)Abstract.IntLocationType.PutawayLocation :
-                         inv.ItemMaster.DedicatedLocations.Any(l => l.Id == inv.LocationId) ? (int)Abstract.IntLocationType.PutawayLocation :
-                         inv.Location is null ? (int)Abstract.IntLocationType.Unknown : (int)inv.Location.LocType),
+              LocationType = inv.ItemMaster.HomeLocationId == inv.LocationId ? (int)Enums.InvLocType.Home :
+                       (inv.ItemMaster.PreferredPutawayLocationId == inv.LocationId ? (int)Enums.InvLocType.Dedicated :
+                         inv.ItemMaster.DedicatedLocations.Any(l => l.Id == inv.LocationId) ? (int)Enums.InvLocType.Dedicated :
+                         inv.Location is null ? (int)Enums.InvLocType.Empty : (int)inv.Location.LocType),
               ItemNumber = inv.ItemMaster.ItemNumber,
               LotNumber = inv.Lot?.LotNumber ?? string.Empty,
               LotExpirationDateTime = $"{inv.Lot?.ExpirationDate: MM/dd/yyyy}",
@@ -410,8 +411,8 @@ namespace CYNOTIA.Mgr.Services.Search
                 LocationId = location.Id,
                 LocationName = location.Name,
                 LocationType = i.HomeLocationId == location.Id ?
-                  (int)Abstract.IntLocationType.HomeLocation :
-                  (int)Abstract.IntLocationType.PutawayLocation,
+                  (int)Enums.InvLocType.Home :
+                  (int)Enums.InvLocType.Dedicated,
                 ItemNumber = i.ItemNumber,
                 LotNumber = string.Empty,
                 Quantity = 0,
