@@ -87,7 +87,7 @@ internal static class TrackerFactRules
         // orders return null regardless.
         return type switch
         {
-            OrderType.PurchaseOrder => null,
+            OrderType.TransferOrder => null,
 
             OrderType.WorkOrder => $"/WorkOrders/Edit/{orderId}",
 
