@@ -10,7 +10,6 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.AssemblyConsolidations.Create.Models;
 using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
 using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core.Models;
@@ -125,7 +124,7 @@ public class AssemblyConsolidationCreateService : AssemblyConsolidationServiceBa
         {
             return (ErrorOr<Guid>)AssemblyConsolidationErrors.OrderNotFound;
         }
-        if (order.Type != OrderType.Assembly)
+        if (order.Type != OrderType.WorkOrder)
         {
             return (ErrorOr<Guid>)AssemblyConsolidationErrors.OrderTypeMismatch(order.Type);
         }
@@ -173,7 +172,7 @@ public class AssemblyConsolidationCreateService : AssemblyConsolidationServiceBa
             {
                 // Merges the request notes with each ticket's notes, dropping blank and repeated
                 // entries; for example "Rush", "Rush" and "Fragile" become "Rush; Fragile", and an
-                // all-blank set stores null.
+                // all-blank set stores an empty string (Notes is a required column).
                 var notes = string.Join("; ",
                     new[] { data.Notes }
                         .Concat(pickTickets.Select(pt => pt.Notes))
@@ -190,9 +189,9 @@ public class AssemblyConsolidationCreateService : AssemblyConsolidationServiceBa
                     FacilityId = facility.Value?.Id,
                     ConsolidationNumber = consolidationNumber,
                     PickTicketConsolidationNumber = formattedNumber,
-                    Status = PickTicketConsolidationStatus.New,
+                    Status = PickTicketConsolidationStatus.Draft,
                     Sequence = data.Sequence,
-                    Notes = string.IsNullOrWhiteSpace(notes) ? null : notes,
+                    Notes = notes,
                     UpdatedBy = createdBy,
                     UpdatedDateTime = now,
                     CreatedDateTime = now
@@ -204,7 +203,7 @@ public class AssemblyConsolidationCreateService : AssemblyConsolidationServiceBa
 
                 _db.HistoryLogs.Add(new HistoryLog
                 {
-                    Type = HistoryLogRecordType.AssemblyConsolidationCreated,
+                    Type = HistoryLogRecordType.PickTicketConsolidationCreated,
                     OrderNumber = formattedNumber,
                     Qty1 = pickTicketIds.Count.ToString(),
                     DateTime1 = now,
