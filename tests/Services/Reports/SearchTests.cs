@@ -19,8 +19,11 @@ public class SearchTests
         var order = new SalesOrder { OrderNumber = "SO-100" };
         var line = new ItemOrderLine { Order = order, ItemMaster = item, Quantity = 2 };
         var ticket = new PickTicket { PickTicketNumber = "SO-100-PT-1", Order = order };
-        ticket.PickTicketLines.Add(new PickTicketLine { OrderLine = line, ItemMaster = item, Quantity = 2 });
-        host.Seed(loc, item, alias, new Inventory { ItemMaster = item, Location = loc, Quantity = 7 }, order, line, ticket);
+        var cart = new Cart { Label = "CART-1" };
+#pragma warning disable CS0618 // the search reads the cart a line is on through CurrentCart
+        ticket.PickTicketLines.Add(new PickTicketLine { OrderLine = line, ItemMaster = item, Quantity = 2, CurrentCart = cart });
+#pragma warning restore CS0618
+        host.Seed(cart, loc, item, alias, new Inventory { ItemMaster = item, Location = loc, Quantity = 7 }, order, line, ticket);
         return (host, item);
     }
 
@@ -36,7 +39,8 @@ public class SearchTests
         var found = Assert.IsType<HomeGeneralSearchItemMaster>(byAlias.Result);
         Assert.Equal((item.Id, "A-01", 7), (found.Id, found.HomeLocation, Assert.Single(found.Inventories).Quantity));
         Assert.Equal("ALIAS-1", Assert.Single(found.ItemAliases).Value);
-        Assert.Equal("SO-100", Assert.Single(found.PickTicketLines).OrderNumber);
+        Assert.Equal(("SO-100", "CART-1"), (Assert.Single(found.PickTicketLines).OrderNumber, found.PickTicketLines[0].Cart));
+        Assert.Equal((2, (int)ItemInProcessType.Picked), (Assert.Single(found.InProcessInventories).Quantity, found.InProcessInventories[0].InProcessType));
 
         var byLocation = (await search.GetSearchResponseAsync("a-01")).Value;
         var location = Assert.IsType<HomeGeneralSearchLocation>(byLocation.Result);
@@ -65,6 +69,8 @@ public class SearchTests
         var widgets = (await search.GetSearchResponseAsync("widget")).Value;
         Assert.Equal(["SKU-1", "SKU-2"], Assert.IsType<HomeGeneralSearchItems>(widgets.Result).Items.Select(i => i.ItemNumber));
         Assert.Equal("SKU-2", Assert.IsType<HomeGeneralSearchItemMaster>((await search.GetSearchResponseAsync("red")).Value.Result).ItemNumber);
+        var cart = (await search.GetSearchResponseAsync("cart-1")).Value;
+        Assert.Equal((GeneralSearchType.Cart, "SO-100"), (cart.Type, Assert.Single(Assert.IsType<HomeGeneralSearchCart>(cart.Result).PickTicketLines).OrderNumber));
         Assert.Equal(ErrorType.NotFound, (await search.GetSearchResponseAsync("nothing-here")).FirstError.Type);
     }
 }
