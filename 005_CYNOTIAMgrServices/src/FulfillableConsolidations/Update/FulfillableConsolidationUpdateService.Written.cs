@@ -86,7 +86,7 @@ public class FulfillableConsolidationUpdateService : FulfillableConsolidationSer
                         .SetProperty(pt => pt.UpdatedDateTime, now), cancellationToken).ConfigureAwait(false);
 
             consolidation.Sequence = data.Sequence;
-            consolidation.Notes = data.Notes ?? string.Empty;
+            consolidation.Notes = data.Notes;
             consolidation.FacilityId = facility.Value?.Id;
             consolidation.PackingProcessId = packingProcess.Value?.Id;
             consolidation.UpdatedBy = updatedBy;
