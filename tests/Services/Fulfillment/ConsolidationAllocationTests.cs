@@ -209,4 +209,23 @@ public class ConsolidationAllocationTests
         Assert.Equal("Allocation.PickTicketLineNotFound", (await allocation.ReallocatePickTicketLinesAsync([Guid.NewGuid()], false)).FirstError.Code);
         Assert.Equal("Allocation.OrderNotFound", (await allocation.ReallocateOrderAsync(Guid.NewGuid())).FirstError.Code);
     }
+
+    [Fact]
+    public async Task J35_allocation_triggers_come_from_the_order_process()
+    {
+        using var ctx = TestDb.Create();
+        var (order, ticket) = await SeedPickedOrderAsync(ctx, picked: 0);
+        var resolver = new AllocationTriggerResolver(ctx);
+        Assert.False(await resolver.HasTriggerAsync(ticket.Id, AllocationTriggers.PickTicketCreated));
+
+        order.OrderProcess = new FulfillableOrderProcess
+        {
+            Name = "FP", Description = "", BgColor = "", FgColor = "", PickingProcess = new PickingProcess { Name = "Pick" },
+            PackingProcess = new PackingProcess { Name = "Pack" }, AllocationTriggers = AllocationTriggers.PickTicketCreated | AllocationTriggers.PickTicketBatched,
+        };
+        await ctx.SaveChangesAsync();
+        Assert.Equal((true, false), (await resolver.HasTriggerAsync(ticket.Id, AllocationTriggers.PickTicketCreated),
+            await resolver.HasTriggerAsync(ticket.Id, AllocationTriggers.PickTicketStarted)));
+        Assert.Equal([ticket.Id], await resolver.FilterByTriggerAsync([ticket.Id, Guid.NewGuid()], AllocationTriggers.PickTicketBatched));
+    }
 }
