@@ -64,7 +64,7 @@ public partial class CycleCountService : ICycleCountService
         return zoneIds.ToArray();
     }
 
-    /// <summary>Narrows a task query to the user's count zones and areas when the group restricts them.</summary>
+    /// <summary>Narrows a task query to the user's count zones when the group restricts counts by zone.</summary>
     private async Task<ErrorOr<IQueryable<CycleCountTask>>> ApplyCountRestrictionAsync(IQueryable<CycleCountTask> query, User user)
     {
         var settings = user.UserGroup?.CycleCountSettings;
@@ -75,12 +75,6 @@ public partial class CycleCountService : ICycleCountService
         {
             var zoneIds = (await _userService.GetUserZoneIdsAsync(user.Id).ConfigureAwait(false)).ToList();
             query = query.Where(t => t.Location.ZoneId != null && zoneIds.Contains(t.Location.ZoneId.Value));
-        }
-
-        if (settings.RestrictCountsByArea)
-        {
-            var areaIds = (await _userService.GetUserAreaIdsAsync(user.Id).ConfigureAwait(false)).ToList();
-            query = query.Where(t => t.Location.AreaId != null && areaIds.Contains(t.Location.AreaId.Value));
         }
 
         return ErrorOrFactory.From(query);

@@ -119,6 +119,8 @@ public partial class CycleCountService : ICycleCountService
 
         var ids = await _db.CycleCountsPerformed.AsNoTracking().Where(c => c.LocationId == locationId)
             .Select(c => c.Id).ToListAsync().ConfigureAwait(false);
+        if (ids.Count == 0)
+            return Error.NotFound("General.NotFound", "No counts found.");
 
         return await ApplyCountsAsync(ids, updatedBy, legacyHostTrigger, newHostTrigger).ConfigureAwait(false);
     }

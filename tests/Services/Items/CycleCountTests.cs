@@ -93,6 +93,11 @@ public class CycleCountTests
         Assert.Empty(await counts.GetAllTasksAsync());
         Assert.Equal(9, OnHand(host, item));
 
+        // A picker's count at a location without a task is recorded through a task made for it.
+        Assert.False((await counts.CountByPickerAsync(new CountByPicker { LocationId = host.L2.Id, ItemId = item.Id, UserId = userId, DeviceId = deviceId, QuantityCounted = 3 })).IsError);
+        var byPicker = Assert.Single(await counts.GetAllFirstCountsAsync());
+        Assert.Equal((host.L2.Id, 0, 3), (byPicker.LocationId, byPicker.OriginalQuantity, byPicker.Quantity));
+
         // Tasks: bulk creation skips locations already holding one; assigning (by id, then the
         // nearby ones) gives tasks to the device and takes them off the available ones.
         Assert.Equal(2, (await counts.BulkCreateTasksAsync(new BulkCreateCycleCountTasks { Type = BulkCreateCycleCountTasksType.Location, EntityIds = [host.L1.Id, host.L2.Id] })).Value);
@@ -112,6 +117,7 @@ public class CycleCountTests
         await Fails(ErrorType.NotFound, counts.ApplyCountsAsync([1], " ", none, noneNew));
         await Fails(ErrorType.Validation, counts.ApplyCountsAsync([], "lead", none, noneNew));
         await Fails(ErrorType.Validation, counts.ApplyLocationCountsAsync(host.UnknownLocationId, "lead", none, noneNew));
+        await Fails(ErrorType.NotFound, counts.ApplyLocationCountsAsync(host.L1.Id, "lead", none, noneNew));
         await Fails(ErrorType.NotFound, counts.SpotCountLocationVerifyAsync(userId, "NOPE"));
         Assert.Equal("L2", (await counts.SpotCountLocationVerifyAsync(userId, "l2")).Value.LocationName);
     }
