@@ -120,6 +120,18 @@ public class CycleCountTests
         await Fails(ErrorType.NotFound, counts.ApplyLocationCountsAsync(host.L1.Id, "lead", none, noneNew));
         await Fails(ErrorType.NotFound, counts.SpotCountLocationVerifyAsync(userId, "NOPE"));
         Assert.Equal("L2", (await counts.SpotCountLocationVerifyAsync(userId, "l2")).Value.LocationName);
+
+        // A group that restricts counts by zone keeps its users to the locations of their zones.
+        var zone = new Zone { Name = "Z1" };
+        host.Db.Zones.Add(zone);
+        await host.Db.SaveChangesAsync();
+        await new UserService(host.Db).AddZonesAsync(userId, [zone.Id]);
+        host.Db.UserGroups.Single().CycleCountSettings.RestrictCountsByZone = true;
+        host.L1.ZoneId = zone.Id;
+        await host.Db.SaveChangesAsync();
+        await Fails(ErrorType.Conflict, counts.SpotCountLocationVerifyAsync(userId, "L2"));
+        await Fails(ErrorType.Conflict, counts.CompleteCycleCountAsync(userId, deviceId, Count(host.L2, item, 1), none, noneNew));
+        Assert.Equal("Z1", (await counts.SpotCountLocationVerifyAsync(userId, "L1")).Value.ZoneName);
     }
 
     [Fact]
