@@ -93,7 +93,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
             item.AvailableLots = await _db.Inventories
                 .Where(i => i.ItemMaster.ItemNumber == data.ItemNumber && i.LocationId == item.LocationId &&
                             i.LotId != null)
-                .Select(i => new LegacyThisLotModelShouldntExistInTheFuture()
+                .Select(i => new LegacyReplenServiceLot()
                 {
                     Id = i.LotId ?? 0,
                     ItemQty = i.Quantity,

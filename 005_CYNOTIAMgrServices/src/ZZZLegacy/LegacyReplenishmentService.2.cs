@@ -628,13 +628,13 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
     /// Get existing item lots
     /// </summary>
     /// <returns>List of Lots at location</returns>
-    private async Task<IEnumerable<LegacyThisLotModelShouldntExistInTheFuture>> GetExstingLots(int itemId, int locationId)
+    private async Task<IEnumerable<LegacyReplenServiceLot>> GetExstingLots(int itemId, int locationId)
     {
         return await _db.Inventories
             .Where(i => i.ItemMasterId == itemId
                 && i.LocationId == locationId
                 && i.LotId != null)
-            .Select(i => new LegacyThisLotModelShouldntExistInTheFuture()
+            .Select(i => new LegacyReplenServiceLot()
             {
                 Id = i.LotId ?? 0,
                 ItemQty = i.Quantity,

@@ -73,7 +73,7 @@ public class LegacyAssignedReplenTask
     public string LotExpirationDateTime { get; set; }
 
     [JsonPropertyName("availableLots")]
-    public IEnumerable<LegacyThisLotModelShouldntExistInTheFuture> AvailableLots { get; set; }
+    public IEnumerable<LegacyReplenServiceLot> AvailableLots { get; set; }
 
     [JsonPropertyName("itemAliases")]
     public IEnumerable<FlatItemAlias> ItemAliases { get; set; }
@@ -91,7 +91,7 @@ public class LegacyAssignedReplenTask
         ItemImageUrl = string.Empty;
         LotNumber = string.Empty;
         LotExpirationDateTime = string.Empty;
-        AvailableLots = new List<LegacyThisLotModelShouldntExistInTheFuture>();
+        AvailableLots = new List<LegacyReplenServiceLot>();
         ItemAliases = new List<FlatItemAlias>();
     }
 }

@@ -19,5 +19,5 @@ public class LegacyReplenLocOverrideInventory
     /// <summary>
     /// Starts as an empty array so callers can enumerate it without a null check.
     /// </summary>
-    public IEnumerable<LegacyThisLotModelShouldntExistInTheFuture> AvailableLots { get; set; } = Array.Empty<LegacyThisLotModelShouldntExistInTheFuture>();
+    public IEnumerable<LegacyReplenServiceLot> AvailableLots { get; set; } = Array.Empty<LegacyReplenServiceLot>();
 }

@@ -109,7 +109,7 @@ public class LegacyImportOrder
     public LegacyImportOrder()
     {
         OrderNumber = string.Empty;
-        OrderStatus = LegacyOrderStatus.New;
+        OrderStatus = LegacyOrderStatus.Available;
         // A new order starts at sequence 10 rather than 0 unless the importer sets another value.
         Sequence = 10;
         // Starts empty so lines can be added without a null check; an order with zero lines is

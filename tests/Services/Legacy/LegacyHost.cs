@@ -1,0 +1,43 @@
+using CYNOTIA.Mgr.Dom;
+using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.Locations;
+using CYNOTIA.Mgr.Services.ZZZLegacy;
+using Microsoft.Extensions.DependencyInjection;
+
+#pragma warning disable CS0618
+
+namespace CYNOTIA.Tests.Services.Legacy;
+
+/// <summary>The legacy (ZZZLegacy) services as a caller builds them on ManagerContext over SQLite in
+/// memory; seeds the app settings row.</summary>
+public sealed class LegacyHost : IDisposable
+{
+    public ManagerContext Db { get; }
+    public ServiceProvider Provider { get; }
+
+    public LegacyHost()
+    {
+        Db = TestDb.Create();
+        var settings = new AppSettings { TrackInventory = true };
+        Db.AppSettings.Add(settings);
+        foreach (var p in Db.Entry(settings).Properties.Where(p => p.Metadata.ClrType == typeof(string) && !p.Metadata.IsNullable && p.CurrentValue == null))
+            p.CurrentValue = string.Empty;
+        Db.SaveChanges();
+
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddSingleton(Db);
+        services.AddScoped<IAppSettingsService, AppSettingsService>().AddScoped<ILocationService, LocationService>()
+            .AddScoped<ILegacyLocationService, LegacyLocationService>().AddScoped<ILegacyZoneService, LegacyZoneService>();
+        Provider = services.BuildServiceProvider();
+    }
+
+    public T Get<T>() where T : notnull => Provider.GetRequiredService<T>();
+
+    public void Dispose()
+    {
+        Provider.Dispose();
+        Db.Dispose();
+    }
+}
