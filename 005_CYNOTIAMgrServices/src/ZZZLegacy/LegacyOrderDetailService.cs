@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 using CYNOTIA.Mgr.Services.AppSetting;
 
@@ -44,7 +43,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
             var settings = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
             // Null settings fail this check as well, so every query below runs only in the mixed
             // part-and-pallet mode.
-            if (settings?.PerformOrderOperationsFrom != PartOrPallet.Either)
+            if (settings?.PerformOrderOperationsFrom != TabletAppType.WmsFusion)
             {
                 return Error.Validation("General.Validation", "This method is only available for fusion order management");
             }
@@ -52,13 +51,13 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
             // Held orders are counted unless excludeHeldFulfillments removes them below.
             var query = _db.OrderDetails
                 .Where(od => od.ItemMasterId == itemId
-                    && od.Status != OrderDetailStatus.Cancelled
-                    && od.Status != OrderDetailStatus.Closed
-                    && od.OrderHeader.OrderStatus != OrderStatus.Closed);
+                    && od.Status != OrderDetailStatus.Packed
+                    && od.Status != OrderDetailStatus.Complete
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete);
 
             if (excludeHeldFulfillments)
             {
-                query = query.Where(od => od.OrderHeader.OrderStatus != OrderStatus.Held);
+                query = query.Where(od => od.OrderHeader.OrderStatus != LegacyOrderStatus.Hold);
             }
 
             // Grouping by the single item yields at most one group, so FirstOrDefaultAsync returns
@@ -78,7 +77,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
             bool excludeHeldFulfillments)
         {
             var settings = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
-            if (settings?.PerformOrderOperationsFrom != PartOrPallet.Either)
+            if (settings?.PerformOrderOperationsFrom != TabletAppType.WmsFusion)
             {
                 return Error.Validation("General.Validation", "This method is only available for fusion order management");
             }
@@ -89,13 +88,13 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                 .Where(od => od.ItemMasterId == itemId
                     && od.OrderHeader.AreaId != null
                     && areaIds.Contains((int)od.OrderHeader.AreaId)
-                    && od.Status != OrderDetailStatus.Cancelled
-                    && od.Status != OrderDetailStatus.Closed
-                    && od.OrderHeader.OrderStatus != OrderStatus.Closed);
+                    && od.Status != OrderDetailStatus.Packed
+                    && od.Status != OrderDetailStatus.Complete
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete);
 
             if (excludeHeldFulfillments)
             {
-                query = query.Where(od => od.OrderHeader.OrderStatus != OrderStatus.Held);
+                query = query.Where(od => od.OrderHeader.OrderStatus != LegacyOrderStatus.Hold);
             }
 
             return await query
@@ -115,7 +114,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
             bool excludeHeldFulfillments)
         {
             var settings = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
-            if (settings?.PerformOrderOperationsFrom != PartOrPallet.Either)
+            if (settings?.PerformOrderOperationsFrom != TabletAppType.WmsFusion)
             {
                 return Error.Validation("General.Validation", "This method is only available for fusion order management");
             }
@@ -123,13 +122,13 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
             var query = _db.OrderDetails
                 .Where(od =>
                     itemIds.Contains(od.ItemMasterId)
-                    && od.Status != OrderDetailStatus.Cancelled
-                    && od.Status != OrderDetailStatus.Closed
-                    && od.OrderHeader.OrderStatus != OrderStatus.Closed);
+                    && od.Status != OrderDetailStatus.Packed
+                    && od.Status != OrderDetailStatus.Complete
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete);
 
             if (excludeHeldFulfillments)
             {
-                query = query.Where(od => od.OrderHeader.OrderStatus != OrderStatus.Held);
+                query = query.Where(od => od.OrderHeader.OrderStatus != LegacyOrderStatus.Hold);
             }
 
             // Items with no open lines are absent from the dictionary rather than mapped to 0.
@@ -156,7 +155,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
             bool excludeHeldFulfillments)
         {
             var settings = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
-            if (settings?.PerformOrderOperationsFrom != PartOrPallet.Either)
+            if (settings?.PerformOrderOperationsFrom != TabletAppType.WmsFusion)
             {
                 return Error.Validation("General.Validation", "This method is only available for fusion order management");
             }
@@ -168,13 +167,13 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                     itemIds.Contains(od.ItemMasterId)
                     && od.OrderHeader.AreaId != null
                     && areaIds.Contains((int)od.OrderHeader.AreaId)
-                    && od.Status != OrderDetailStatus.Cancelled
-                    && od.Status != OrderDetailStatus.Closed
-                    && od.OrderHeader.OrderStatus != OrderStatus.Closed);
+                    && od.Status != OrderDetailStatus.Packed
+                    && od.Status != OrderDetailStatus.Complete
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete);
 
             if (excludeHeldFulfillments)
             {
-                query = query.Where(od => od.OrderHeader.OrderStatus != OrderStatus.Held);
+                query = query.Where(od => od.OrderHeader.OrderStatus != LegacyOrderStatus.Hold);
             }
 
             return await query
@@ -198,7 +197,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
             bool excludeHeldFulfillments)
         {
             var settings = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
-            if (settings?.PerformOrderOperationsFrom != PartOrPallet.Either)
+            if (settings?.PerformOrderOperationsFrom != TabletAppType.WmsFusion)
             {
                 return Error.Validation("General.Validation", "This method is only available for fusion order management");
             }
@@ -272,13 +271,13 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                     itemIds.Contains(od.ItemMasterId)
                     && ((od.OrderHeader.AreaId != null && cleanedAreaIds.Contains((int)od.OrderHeader.AreaId))
                         || (includeNullArea && od.OrderHeader.AreaId == null))
-                    && od.Status != OrderDetailStatus.Cancelled
-                    && od.Status != OrderDetailStatus.Closed
-                    && od.OrderHeader.OrderStatus != OrderStatus.Closed);
+                    && od.Status != OrderDetailStatus.Packed
+                    && od.Status != OrderDetailStatus.Complete
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete);
 
             if (excludeHeldFulfillments)
             {
-                query = query.Where(od => od.OrderHeader.OrderStatus != OrderStatus.Held);
+                query = query.Where(od => od.OrderHeader.OrderStatus != LegacyOrderStatus.Hold);
             }
 
             // ItemArea does not override equality, so each group's key is its own instance. That

@@ -1,6 +1,5 @@
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
-using CYNOTIA.Cmn.Dom.Extensions;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
@@ -8,7 +7,6 @@ using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy
 {
-    [Obsolete("This is used for the old way of importing orders, and some PackOne code.")]
     public partial class LegacyOrderService : ILegacyOrderService
     {
         #region PackOne Functionality

@@ -9,7 +9,7 @@ using CYNOTIA.Cmn.Dom.Entities;
 using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
+using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.ZZZLegacy.NewerModels;
 

@@ -2,12 +2,8 @@ using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Entities.Statuses.OrderAllocation;
-using CYNOTIA.Mgr.Dom.Entities.Statuses.Orders;
-using CYNOTIA.Mgr.Dom.Entities.Statuses.OrderShipment;
 using CYNOTIA.Mgr.Services.AppSetting;
 using CYNOTIA.Mgr.Services.Users;
-using CYNOTIA.Mgr.Dom.Entities.LineItemXtra;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 

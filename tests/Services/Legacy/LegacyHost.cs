@@ -2,6 +2,7 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.AppSetting;
 using CYNOTIA.Mgr.Services.Locations;
+using CYNOTIA.Mgr.Services.Users;
 using CYNOTIA.Mgr.Services.ZZZLegacy;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -29,8 +30,26 @@ public sealed class LegacyHost : IDisposable
         services.AddLogging();
         services.AddSingleton(Db);
         services.AddScoped<IAppSettingsService, AppSettingsService>().AddScoped<ILocationService, LocationService>()
-            .AddScoped<ILegacyLocationService, LegacyLocationService>().AddScoped<ILegacyZoneService, LegacyZoneService>();
+            .AddScoped<ILegacyLocationService, LegacyLocationService>().AddScoped<ILegacyZoneService, LegacyZoneService>()
+            .AddScoped<IUserService, UserService>().AddScoped<ILegacyOrderService, LegacyOrderService>()
+            .AddScoped<ILegacyOrderDetailService, LegacyOrderDetailService>();
         Provider = services.BuildServiceProvider();
+    }
+
+    public ItemMaster[] Items(params string[] numbers)
+    {
+        var items = numbers.Select(n => new ItemMaster { ItemNumber = n, IsActive = true }).ToArray();
+        Db.ItemMasters.AddRange(items);
+        Db.SaveChanges();
+        return items;
+    }
+
+    public User User(string name = "picker")
+    {
+        var user = new User { UserName = name };
+        Db.Users.Add(user);
+        Db.SaveChanges();
+        return user;
     }
 
     public T Get<T>() where T : notnull => Provider.GetRequiredService<T>();
