@@ -5,13 +5,8 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Entities.Views;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
-using CYNOTIA.Mgr.Services.Abst.Orders;
-using CYNOTIA.Mgr.Services.Abst.PickTickets.Core;
-using CYNOTIA.Mgr.Services.Core.Commons;
 
 namespace CYNOTIA.Mgr.Services.PickTickets.Core;
 
@@ -43,7 +38,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         
         // Completing a ticket that is already completed does nothing and succeeds, so repeated
         // calls are harmless.
-        if (pickTicket.Status == PickTicketStatus.Completed) 
+        if (pickTicket.Status == PickTicketStatus.Complete) 
             return new Success();
         
         var now = DateTime.UtcNow;
@@ -54,7 +49,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         {
             // Lines already complete keep their original picker and times; all others are stamped
             // as picked now by the caller.
-            if (line.PickStatus != PickStatus.Complete)
+            if (line.PickStatus != PickStatus.Picked)
             {
                 line.PickingStartedUtc = now;
                 line.PickingCompletedUtc = now;
@@ -135,7 +130,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
             
             var log = new HistoryLog
             {
-                Type = HistoryLogRecordType.Pick,
+                Type = HistoryLogRecordType.PickComplete,
                 OrderNumber = pickTicket.PickTicketNumber,
                 Location1 = line.PickLocation?.Name ?? string.Empty,
                 Area1 = line.PickLocation?.Facility?.Name ?? string.Empty,
@@ -199,7 +194,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
         _db.HistoryLogs.Add(new HistoryLog
         {
-            Type = HistoryLogRecordType.PickTicketComplete,
+            Type = HistoryLogRecordType.PickTicketCompleted,
             OrderNumber = pickTicket.PickTicketNumber,
             Batch = pickTicket.Batch?.Name,
             DateTime1 = pickTicket.CompletedUtc,

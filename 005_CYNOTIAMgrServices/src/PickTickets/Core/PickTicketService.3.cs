@@ -1,7 +1,6 @@
 namespace CYNOTIA.Mgr.Services.PickTickets.Core;
 
 using Abst.Events.PickTickets;
-using Abst.PickTickets.Core;
 using Cmn.Dom.Entities;
 using Dom.Entities;
 using Dom.Entities.Abstract;
@@ -23,7 +22,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
                                               .ConfigureAwait(false);
 
         if (pickTicket == null) { return Error.NotFound("General.NotFound", "Can't find pick ticket."); }
-        if (pickTicket.Status == PickTicketStatus.Hold) { return Result.Success; }
+        if (pickTicket.Status == PickTicketStatus.OnHold) { return Result.Success; }
         // The lines are loaded with the ticket because a ticket with any line active on a device
         // can't change status. This check follows the already-on-hold check, so a held ticket that
         // is active still returns success.
@@ -69,7 +68,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
             var pickTicket = pickTickets[ptIndex];
 
-            if (pickTicket.Status == PickTicketStatus.Hold || pickTicket.PickTicketLines.Any(ptl => ptl.PickActive))
+            if (pickTicket.Status == PickTicketStatus.OnHold || pickTicket.PickTicketLines.Any(ptl => ptl.PickActive))
             {
                 skippedPickTickets.Add(id);
                 continue;
@@ -95,7 +94,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         var pickTicket = await _db.PickTickets.FirstOrDefaultAsync(oh => oh.Id == pickTicketId).ConfigureAwait(false);
 
         if (pickTicket == null) { return Error.NotFound("General.NotFound", "Can't find pick ticket."); }
-        if (pickTicket.Status != PickTicketStatus.Hold) { return Result.Success; }
+        if (pickTicket.Status != PickTicketStatus.OnHold) { return Result.Success; }
 
         pickTicket.Status = PickTicketStatus.Available;
         await _db.SaveChangesAsync().ConfigureAwait(false);
@@ -133,7 +132,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
             var pickTicket = pickTickets[ptIndex];
 
-            if (pickTicket.Status != PickTicketStatus.Hold)
+            if (pickTicket.Status != PickTicketStatus.OnHold)
             {
                 skippedPickTickets.Add(id);
                 continue;
@@ -337,7 +336,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
         _db.HistoryLogs.Add(new HistoryLog
         {
-            Type = HistoryLogRecordType.PickTicketRemovedFromBatch,
+            Type = HistoryLogRecordType.RemoveFromBatch,
             OrderNumber = pickTicket.PickTicketNumber,
             DateTime1 = date,
             RecordDateTime = date,
@@ -366,13 +365,13 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
         // Packed counts as both packed and completed. The listed in-progress statuses count as
         // completed only.
-        var hasPacked    = pickTicket.Status == PickTicketStatus.Packed;
+        var hasPacked    = pickTicket.Status == PickTicketStatus.Complete;
         var hasCompleted = hasPacked
-                        || pickTicket.Status == PickTicketStatus.Packing
-                        || pickTicket.Status == PickTicketStatus.Pickable
-                        || pickTicket.Status == PickTicketStatus.Picking
-                        || pickTicket.Status == PickTicketStatus.PutOn
-                        || pickTicket.Status == PickTicketStatus.Verifying;
+                        || pickTicket.Status == PickTicketStatus.InProgress
+                        || pickTicket.Status == PickTicketStatus.InProgress
+                        || pickTicket.Status == PickTicketStatus.InProgress
+                        || pickTicket.Status == PickTicketStatus.InProgress
+                        || pickTicket.Status == PickTicketStatus.InProgress;
 
         // The flags and resetPacks are collected here but not passed to the stored procedure,
         // which receives only the ticket id and user.

@@ -59,7 +59,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         var now = DateTime.UtcNow;
         _db.HistoryLogs.Add(new HistoryLog
         {
-            Type = HistoryLogRecordType.InProcess,
+            Type = HistoryLogRecordType.ResetInProcess,
             OrderNumber = pickTicket.PickTicketNumber,
             DateTime1 = now,
             RecordDateTime = now,
@@ -85,8 +85,8 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
     /// A line is considered complete once it has reached a final pick status.
     /// </summary>
     private static bool LinePickedComplete(PickTicketLine line) =>
-        line.PickStatus == PickStatus.Shorted
-        || line.PickStatus == PickStatus.ShortPicked
+        line.PickStatus == PickStatus.PickedWithShortPicks
+        || line.PickStatus == PickStatus.Skipped
         || line.PickStatus == PickStatus.Picked;
 
     /// <summary>
@@ -97,7 +97,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
     {
         _db.HistoryLogs.Add(new HistoryLog
         {
-            Type = HistoryLogRecordType.Released,
+            Type = HistoryLogRecordType.PickTicketRelease,
             OrderNumber = pickTicket.PickTicketNumber,
             RecordDateTime = DateTime.UtcNow,
             CustomField1 = pickTicket.CustomField1,
@@ -115,7 +115,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
     /// </summary>
     private void ApplyHold(PickTicket pickTicket, string updatedBy)
     {
-        pickTicket.Status = PickTicketStatus.Held;
+        pickTicket.Status = PickTicketStatus.OnHold;
 
         foreach (var line in pickTicket.PickTicketLines)
         {
@@ -129,7 +129,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
         _db.HistoryLogs.Add(new HistoryLog
         {
-            Type = HistoryLogRecordType.Hold,
+            Type = HistoryLogRecordType.PickTicketHold,
             OrderNumber = pickTicket.PickTicketNumber,
             RecordDateTime = DateTime.UtcNow,
             CustomField1 = pickTicket.CustomField1,

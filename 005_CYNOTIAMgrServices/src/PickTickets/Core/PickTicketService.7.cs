@@ -1,29 +1,15 @@
-using CYNOTIA.Cmn.Dom.Extensions;
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.Extensions;
-using CYNOTIA.Cmn.Services.Abst.Models;
 using CYNOTIA.Cmn.Services.Merging;
 using CYNOTIA.Cmn.Services.Merging.Builders;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Entities.Views;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
 using CYNOTIA.Mgr.Services.PickTicketLines.Models;
-using CYNOTIA.Mgr.Services.PickTickets.Core.Batch;
-using CYNOTIA.Mgr.Services.PickTickets.Core.Pack;
 using CYNOTIA.Mgr.Services.PickTickets.Core.Models;
-using CYNOTIA.Mgr.Services.PickTickets.Core.PickConsolidation.Models;
-using CYNOTIA.Mgr.Services.PickTickets.Core.PickPriority;
-using CYNOTIA.Mgr.Services.PickTickets.Core.PickPriority.Models;
-using CYNOTIA.Mgr.Services.PickTickets.Core.Pick.Models;
-using CYNOTIA.Mgr.Services.PickTickets.Core.Sort.Builders;
-using CYNOTIA.Mgr.Services.PickTickets.Core.Sort.Models;
-using CYNOTIA.Mgr.Services.Utility.WaveGeneration;
-using CYNOTIA.Mgr.Services.Utility.WaveGeneration.Models;
 using LinqKit;
 
 namespace CYNOTIA.Mgr.Services.PickTickets.Core;
@@ -238,7 +224,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         // Save a history note for the source so merges leave an audit trail.
         _ = _db.HistoryLogs.Add(new HistoryLog
         {
-            Type = HistoryLogRecordType.PickTicket,
+            Type = HistoryLogRecordType.PickTicketMerged,
             OrderNumber = source.PickTicketNumber,
             RecordDateTime = DateTime.UtcNow,
             Notes = $"Merged into {destination.PickTicketNumber}",

@@ -8,8 +8,6 @@ using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTicketConsolidations;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
-using CYNOTIA.Mgr.Services.Abst.PickTickets.Models;
-using CYNOTIA.Mgr.Services.Clients.Abst;
 
 namespace CYNOTIA.Mgr.Services.PickTickets.Core;
 
@@ -115,7 +113,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         // saving, logging or publishing.
         if (!pickTicketLines.SelectMany(p => p.Picks).Any())
         {
-            if (!pickTicketLines.Any(ptl => ptl.PickStatus == PickStatus.Shorted)) return Result.Success;
+            if (!pickTicketLines.Any(ptl => ptl.PickStatus == PickStatus.PickedWithShortPicks)) return Result.Success;
         }
 
         // The consolidation is captured before its lines are removed. It is still needed
@@ -123,13 +121,13 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         var consolidation = pickTicketLines.FirstOrDefault(ptl => ptl.ConsolidationLines.Count > 0)
             ?.ConsolidationLines.FirstOrDefault()?.Consolidation;
 
-        pickTicket.Status = PickTicketStatus.New;
+        pickTicket.Status = PickTicketStatus.Available;
         pickTicket.CompletedUtc = null;
         pickTicket.InProgressUtc = null;
 
         foreach (var pickTicketLine in pickTicket.PickTicketLines)
         {
-            pickTicketLine.PickStatus = PickStatus.New;
+            pickTicketLine.PickStatus = PickStatus.NotPicked;
             pickTicketLine.PickedBy = null;
             pickTicketLine.PickingStartedUtc = null;
             pickTicketLine.PickingCompletedUtc = null;
@@ -148,7 +146,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         var timestamp = DateTime.UtcNow;
         _db.HistoryLogs.Add(new HistoryLog
         {
-            Type = HistoryLogRecordType.PickTicketError,
+            Type = HistoryLogRecordType.ReportedPickError,
             OrderNumber = pickTicket.PickTicketNumber,
             Batch = pickTicket.Batch?.Name,
             DateTime1 = timestamp,

@@ -13,10 +13,7 @@ using Microsoft.EntityFrameworkCore;
 
 using CYNOTIA.Cmn.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.Abst.Caching;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
-using CYNOTIA.Mgr.Services.Common;
 
 namespace CYNOTIA.Mgr.Services.PickTickets.Core {
   public partial class PickTicketService : PickTicketServiceBase, IPickTicketService {

@@ -282,7 +282,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         {
             TicketNumber = nextTicketNumber,
             PickTicketNumber = $"{pickTicket.Order.OrderNumber}-PT-{nextTicketNumber}",
-            Status = PickTicketStatus.Unreleased,
+            Status = PickTicketStatus.Available,
             ShortageResidue = pickTicket.ShortageResidue,
             Sequence = pickTicket.Sequence,
             Notes = pickTicket.Notes,
@@ -318,7 +318,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
         _db.HistoryLogs.Add(new HistoryLog
         {
-            Type = HistoryLogRecordType.SplitPickTicket,
+            Type = HistoryLogRecordType.PickTicketCreated,
             OrderNumber = newPickTicket.PickTicketNumber,
             RecordDateTime = now,
             CustomField1 = newPickTicket.CustomField1,

@@ -5,6 +5,7 @@ using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
 using CYNOTIA.Mgr.Services.PickTickets.Core.Models;
 using CYNOTIA.Mgr.Services.Carts;
+using CYNOTIA.Mgr.Services.Picking;
 
 namespace CYNOTIA.Mgr.Services.PickTickets.Core;
 
@@ -67,7 +68,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
         // The cart's picking-process rule is checked against the ticket's picking process, so the
         // cart has to accept this kind of work as well as being empty.
-        var pickingProcessRule = await CartPickingProcessRules.EnsureCartAllowsAsync(_db, cart.Id, new { pickTicket.PickingProcessId }).ConfigureAwait(false);
+        var pickingProcessRule = await CartPickingProcessRules.EnsureCartAllowsAsync(_db, cart.Id, [pickTicket.PickingProcessId]).ConfigureAwait(false);
         if (pickingProcessRule.IsError)
         {
             return pickingProcessRule.Errors;
@@ -124,7 +125,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
         _db.HistoryLogs.Add(new HistoryLog
         {
-            Type = HistoryLogRecordType.PickStagedToCart,
+            Type = HistoryLogRecordType.StageOrder,
             OrderNumber = pickTicket.PickTicketNumber,
             Batch = batchName,
             CartLabel = cart.Label,
@@ -254,7 +255,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
                 _db.HistoryLogs.Add(new HistoryLog
                 {
-                    Type = HistoryLogRecordType.PickReversal,
+                    Type = HistoryLogRecordType.UnpickOrder,
                     OrderNumber = pickTicket.PickTicketNumber,
                     Batch = batchName,
                     ItemNumber = pickedItem.ItemMaster.ItemNumber,

@@ -4,14 +4,12 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.AppSetting;
 using CYNOTIA.Mgr.Services.Inventories.Core;
 using CYNOTIA.Mgr.Services.Locations;
 using CYNOTIA.Mgr.Services.OrderFulfillments.Core;
 using CYNOTIA.Mgr.Services.PickTicketLines;
 using CYNOTIA.Mgr.Services.PrintJobs;
-using static CYNOTIA.Cmn.Services.SqlServerHelper;
 
 namespace CYNOTIA.Mgr.Services.PickTickets.Core;
 
