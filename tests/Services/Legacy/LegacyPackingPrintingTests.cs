@@ -1,0 +1,75 @@
+using CYNOTIA.Mgr.Dom;
+using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
+using CYNOTIA.Mgr.Services.ZZZLegacy;
+using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
+using Mediator;
+using Microsoft.Extensions.DependencyInjection;
+
+#pragma warning disable CS0618
+
+namespace CYNOTIA.Tests.Services.Legacy;
+
+// J56-J58 on SQLite in memory (TestDb): the legacy packing, printing, mass mail and old order management
+// services built from a ServiceCollection with the generated AddMediator, as a caller builds them.
+public class LegacyPackingPrintingTests
+{
+    private static ServiceProvider Build(ManagerContext db)
+    {
+        var services = new ServiceCollection();
+        services.AddSingleton(db).AddLogging();
+        services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
+        services.AddScoped<ILegacyPrintingService, LegacyPrintingService>();
+        return services.BuildServiceProvider();
+    }
+
+    private static PrintStation Station(ManagerContext db, string name, string device)
+    {
+        var station = new PrintStation { Name = name, Printer1 = new Printer { Name = name + "-P1" }, Printer2 = new Printer { Name = name + "-P2" } };
+        db.PrintStations.Add(station);
+        db.Devices.Add(new Device { Name = device, PrintStation = station });
+        db.SaveChanges();
+        return station;
+    }
+
+    private static LegacyPrintJob Job(string reference, string document) => new()
+    {
+        DocumentName = document, DocumentData = "AA==", ReferenceNumber = reference, PrintQueue = "", DefaultPrinter = DefaultPrinter.Printer1, PrintStatus = PrintMessageStatus.Hold,
+    };
+
+    [Fact]
+    public async Task J57_legacy_print_messages_printed_at_the_device_station_marked_and_reprinted()
+    {
+        using var db = TestDb.Create();
+        using var sp = Build(db);
+        var printing = sp.GetRequiredService<ILegacyPrintingService>();
+        Station(db, "Pack 1", "HH-1");
+
+        Assert.Equal(0, (await printing.InsertMultiplePrintJobsAsync([Job("OF-1", "Label"), Job("OF-1", "Packing slip"), Job("OF-2", "Label")])).ErrorCode);
+        Assert.Equal("Pack 1", await printing.GetPrintStationByDeviceAsync("HH-1"));
+        Assert.Equal(2, (await printing.GetPrintersByDeviceAsync("HH-1")).Count);
+        Assert.Empty(await printing.GetPrintMessagesAsync());
+
+        var print = await printing.PrintMessageAsync("OF-1", "HH-1");
+        Assert.Equal(0, print.ErrorCode);
+        var queued = await printing.GetPrintMessagesByPrintQueueAsync("Pack 1");
+        Assert.Equal(["Label", "Packing slip"], queued.Select(j => j.DocumentName));
+        Assert.Equal(2, (await printing.GetPrintMessagesByDeviceAndReferencePrinter1Async("HH-1", "OF-1")).Count);
+
+        Assert.Equal(0, (await printing.MarkMultiplePrintJobsPrintedAsync(queued.Select(j => j.Id).ToList())).ErrorCode);
+        Assert.Empty(await printing.GetPrintMessagesByDeviceAndReferenceAsync("HH-1", "OF-1"));
+        Assert.Equal(2, (await printing.GetPrintMessagesByDeviceAndReferenceNumberAsync("HH-1", "OF-1", true)).Count);
+
+        ReprintMessage? reprint = null;
+        Assert.Equal(0, (await printing.MarkPrintJobForReprintAsync(queued[0].Id, m => reprint = m)).ErrorCode);
+        Assert.Equal("Pack 1", reprint!.PrintQueue);
+        Assert.Equal(PrintMessageStatus.Pending, (await printing.GetPrintJobAsync(queued[0].Id))!.PrintStatus);
+
+        // rules: an unknown device has no station, a removed message cannot be reprinted
+        Assert.Equal(1, (await printing.PrintMessageAsync("OF-2", "HH-9")).ErrorCode);
+        Assert.Equal(0, (await printing.RemovePrintJobByReferenceNumbersAsync(["OF-1"])).ErrorCode);
+        Assert.Equal(1, (await printing.MarkPrintJobForReprintAsync(queued[0].Id, _ => { })).ErrorCode);
+        Assert.Single(await printing.GetPrintMessagesByDateAsync(DateTime.Now));
+    }
+}
