@@ -20,7 +20,7 @@ public class LegacyPackingPrintingTests
         var services = new ServiceCollection();
         services.AddSingleton(db).AddLogging();
         services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
-        services.AddScoped<ILegacyPrintingService, LegacyPrintingService>();
+        services.AddScoped<ILegacyPrintingService, LegacyPrintingService>().AddScoped<ILegacyMassMailService, LegacyMassMailService>();
         return services.BuildServiceProvider();
     }
 
@@ -71,5 +71,33 @@ public class LegacyPackingPrintingTests
         Assert.Equal(0, (await printing.RemovePrintJobByReferenceNumbersAsync(["OF-1"])).ErrorCode);
         Assert.Equal(1, (await printing.MarkPrintJobForReprintAsync(queued[0].Id, _ => { })).ErrorCode);
         Assert.Single(await printing.GetPrintMessagesByDateAsync(DateTime.Now));
+    }
+
+    [Fact]
+    public async Task J57_mass_mail_queues_a_batch_to_a_print_station_and_requeues_one()
+    {
+        using var db = TestDb.Create();
+        using var sp = Build(db);
+        var printing = sp.GetRequiredService<ILegacyPrintingService>();
+        var massMail = sp.GetRequiredService<ILegacyMassMailService>();
+        var station = Station(db, "Mail 1", "HH-1");
+        var batch = new Batch { Name = "B-1", Notes = "" };
+        batch.OrderHeaders.Add(new OrderHeader { OrderNumber = "O-1" });
+        batch.OrderHeaders.Add(new OrderHeader { OrderNumber = "O-2" });
+        db.Batches.Add(batch);
+        db.SaveChanges();
+        await printing.InsertMultiplePrintJobsAsync([Job("O-1", "Label"), Job("O-2", "Label"), Job("O-2", "Invoice"), Job("O-3", "Label")]);
+        var printed = (await printing.GetPrintMessagesByReferenceNumberAsync("O-2"))[1].Id;
+        await printing.MarkPrintJobPrintedAsync(printed);
+
+        var result = (await massMail.QueueBatchAsync(batch.Id, station.Id)).Value;
+        Assert.Equal(("B-1", 2, 1, 0), (result.BatchName, result.Queued, result.AlreadyPrinted, result.AlreadyPrinting));
+        Assert.Equal(2, (await printing.GetPrintMessagesByPrintQueueAsync("Mail 1")).Count);
+
+        Assert.Equal(1, (await massMail.RequeueMessagesAsync([printed], station.Id)).Value.Queued);
+        Assert.Equal(3, (await printing.GetPrintMessagesByPrintQueueAsync("Mail 1")).Count);
+
+        Assert.Equal("General.NotFound", (await massMail.QueueBatchAsync(999, station.Id)).FirstError.Code);
+        Assert.Equal("General.NotFound", (await massMail.RequeueMessagesAsync([printed], 999)).FirstError.Code);
     }
 }
