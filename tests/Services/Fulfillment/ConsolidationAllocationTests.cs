@@ -1,4 +1,5 @@
 using CYNOTIA.Mgr.Dom;
+using ErrorOr;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Allocation;
@@ -78,6 +79,26 @@ public class ConsolidationAllocationTests
         Assert.Equal(3, c.Lines.Single().Quantity);
         Assert.Equal(("SO-1-OF-1", OrderFulfillmentStatus.Available), (c.OrderFulfillments.Single().OrderFulfillmentNumber, c.OrderFulfillments.Single().Status));
         Assert.Equal(3, await sp.GetRequiredService<IFulfillableConsolidationLineService>().GetTotalOpenLineQtyForItemAsync(c.Lines.Single().ItemMasterId));
+
+        // packing state: a line active on a device blocks the reset and the packing process; off the device,
+        // the reset removes the packs, reopens the consolidation and logs the returned quantity
+        var service = sp.GetRequiredService<IFulfillableConsolidationService>();
+        var line = (FulfillableConsolidationLine)c.Lines.Single();
+        line.PackActive = true;
+        line.PackStatus = PackStatus.PartiallyPacked;
+        line.Packs.Add(new Pack { Quantity = 2, LpnNumber = "" });
+        var packing = new PackingProcess { Name = "Pack" };
+        ctx.Add(packing);
+        await ctx.SaveChangesAsync();
+        Assert.Equal("General.Conflict", (await service.SetPackingProcessAsync(c.Id, packing.Id, "tester")).FirstError.Code);
+        Assert.Equal(ErrorType.Validation, (await service.ResetPacksAsync(c.Id, "tester")).FirstError.Type);
+        Assert.False((await service.RemoveFromDeviceAsync(c.Id)).IsError);
+        Assert.False((await service.ResetPacksAsync(c.Id, "tester")).IsError);
+        Assert.False((await service.SetPackingProcessAsync(c.Id, packing.Id, "tester")).IsError);
+        using var fresh = TestDb.Second(ctx);
+        Assert.Equal((0, PackStatus.NotPacked, PickTicketConsolidationStatus.Available, packing.Id),
+            (fresh.Packs.Count(), fresh.FulfillableConsolidationLines.Single().PackStatus, fresh.FulfillableConsolidations.Single().Status, fresh.FulfillableConsolidations.Single().PackingProcessId));
+        Assert.Equal("2", fresh.HistoryLogs.Single(h => h.Type == HistoryLogRecordType.ResetPacks).Qty1);
     }
 
     [Fact]
