@@ -35,7 +35,7 @@ public interface IPackingService
     /// Returns summary data for one consolidation. Use GetAllShippingPackagesForConsolidationAsync
     /// when the packages themselves are needed.
     /// </summary>
-    Task<ErrorOr<PackingConsolidationData>> GetPackingConsolidationInfoAsync(Guid consolidationId);
+    Task<ErrorOr<PackingConsolidation>> GetPackingConsolidationInfoAsync(Guid consolidationId);
 
     /// <summary>
     /// Gets all shipping packages for a packing consolidation.
