@@ -39,7 +39,7 @@ namespace CYNOTIA.Mgr.Services.Packing
         /// consolidation's packing lines. Every check runs before any write, so a rejected request
         /// changes nothing.
         /// </summary>
-        public async Task<ErrorOr<PackingConsolidationLinesResponse>> GetPackingConsolidationLinesForMergeAsync(PackingConsolidationLinesForMergeRequest data)
+        public async Task<ErrorOr<PackingConsolidationLinesResponse>> GetPackingConsolidationLinesForMergeAsync(ConsolidateForPackingRequest data)
         {
             // Duplicates are removed so the count comparisons below match ids to rows; a repeated
             // id would otherwise read as a missing row. Null lists are treated as empty.

@@ -73,7 +73,7 @@ public partial class PackingService : IPackingService
             OrderFulfillmentId = fulfillmentId,
             PackageNumber = nextPackageNumber,
             Label = packageLabel,
-            Status = ShippingPackageStatus.NotPacked,
+            Status = ShippingPackageStatus.Open,
             IsActive = true,
             Device = device.Name ?? string.Empty,
             CreatedSource = "Packing",

@@ -18,7 +18,7 @@ using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Abst.Events.OrderFulfillments;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTicketConsolidations;
 using CYNOTIA.Mgr.Services.Abst.Interfaces;
-using CYNOTIA.Mgr.Services.ZZZLegacy.Abst;
+using CYNOTIA.Mgr.Services.ZZZLegacy;
 
 namespace CYNOTIA.Mgr.Services.Packing;
 
@@ -28,16 +28,16 @@ public partial class PackingService : IPackingService
     private readonly IAppSettingsService _appSettingsService;
     private readonly IDeviceService _deviceService;
     private readonly IUserService _userService;
-    private readonly IPrintingService _printingService;
-    private readonly CynotiaAppDbContext _db;
+    private readonly ILegacyPrintingService _printingService;
+    private readonly ManagerContext _db;
     private readonly IMediator _publisher;
 
     public PackingService(
         IAppSettingsService appSettingsService,
         IDeviceService deviceService,
-        IPrintingService printingService,
+        ILegacyPrintingService printingService,
         IUserService userService,
-        CynotiaAppDbContext db,
+        ManagerContext db,
         ILogger<PackingService> logger,
         IMediator publisher)
     {
