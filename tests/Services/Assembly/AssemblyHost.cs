@@ -53,6 +53,7 @@ internal sealed class AssemblyHost : IDisposable
         services.AddScoped<IResolveBomService, ResolveBomService>();
         services.AddScoped<IWorkStationService, WorkStationService>();
         services.AddScoped<IAssemblyConsolidationService, AssemblyConsolidationService>();
+        services.AddScoped<CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.IFulfillableConsolidationService, CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.FulfillableConsolidationService>();
         services.AddScoped<IAssemblyConsolidationCreateService, AssemblyConsolidationCreateService>();
         services.AddScoped<IAssemblyConsolidationUpdateService, AssemblyConsolidationUpdateService>();
         services.AddScoped<IProductionRunService, ProductionRunService>();
