@@ -2,6 +2,7 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
+using CYNOTIA.Mgr.Services.Carts.Models;
 using CYNOTIA.Mgr.Services.ZZZLegacy;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 using Mediator;
@@ -20,7 +21,8 @@ public class LegacyPackingPrintingTests
         var services = new ServiceCollection();
         services.AddSingleton(db).AddLogging();
         services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
-        services.AddScoped<ILegacyPrintingService, LegacyPrintingService>().AddScoped<ILegacyMassMailService, LegacyMassMailService>();
+        services.AddScoped<ILegacyPrintingService, LegacyPrintingService>().AddScoped<ILegacyMassMailService, LegacyMassMailService>()
+            .AddScoped<IOldOrderMgmtCartOrderService, OldOrderMgmtCartOrderService>();
         return services.BuildServiceProvider();
     }
 
@@ -99,5 +101,40 @@ public class LegacyPackingPrintingTests
 
         Assert.Equal("General.NotFound", (await massMail.QueueBatchAsync(999, station.Id)).FirstError.Code);
         Assert.Equal("General.NotFound", (await massMail.RequeueMessagesAsync([printed], 999)).FirstError.Code);
+    }
+
+    [Fact]
+    public async Task J58_old_order_management_moves_an_order_to_a_cart_and_clears_a_cart()
+    {
+        using var db = TestDb.Create();
+        using var sp = Build(db);
+        var carts = sp.GetRequiredService<IOldOrderMgmtCartOrderService>();
+        var (a, b) = (new Cart { Label = "A1", StagingLocation = "" }, new Cart { Label = "B1", StagingLocation = "" });
+        var item = new ItemMaster { ItemNumber = "I-1", IsActive = true };
+        var (o1, o2) = (new OrderHeader { OrderNumber = "O-1" }, new OrderHeader { OrderNumber = "O-2" });
+        db.AddRange(a, b, item, o1, o2);
+        db.SaveChanges();
+        db.OrderDetails.AddRange(
+            new OrderDetail { OrderHeader = o1, ItemMaster = item, LineNumber = 1, Quantity = 1, CurrentCartId = a.Id },
+            new OrderDetail { OrderHeader = o1, ItemMaster = item, LineNumber = 2, Quantity = 1, CurrentCartId = a.Id },
+            new OrderDetail { OrderHeader = o2, ItemMaster = item, LineNumber = 1, Quantity = 1, CurrentCartId = b.Id });
+        db.SaveChanges();
+
+        var ask = (await carts.MoveOrderToCartAsync(o1.Id, "a1", " b1 ", false)).Value;
+        Assert.Equal(MoveOrderToCartStatus.ConfirmationRequired, ask.Status);
+        var moved = (await carts.MoveOrderToCartAsync(o1.Id, "a1", " b1 ", true)).Value;
+        Assert.Equal((MoveOrderToCartStatus.Moved, 2, "B1"), (moved.Status, moved.MovedLineCount, moved.ToCartLabel));
+        db.ChangeTracker.Clear();
+        Assert.Equal(3, db.OrderDetails.Count(od => od.CurrentCartId == b.Id));
+        Assert.Equal(2, db.OrderDetails.Count(od => od.PreviousCartId == a.Id));
+
+        Assert.Equal("General.Validation", (await carts.MoveOrderToCartAsync(o1.Id, "B1", "b1", true)).FirstError.Code);
+        Assert.Equal("General.NotFound", (await carts.MoveOrderToCartAsync(o1.Id, "A1", "Z9", true)).FirstError.Code);
+        Assert.Equal("General.NotFound", (await carts.MoveOrderToCartAsync(o1.Id, "A1", "B1", true)).FirstError.Code);
+
+        Assert.False((await carts.ClearAsync(b.Id)).IsError);
+        db.ChangeTracker.Clear();
+        Assert.Equal(0, db.OrderDetails.Count(od => od.CurrentCartId != null));
+        Assert.Equal("General.NotFound", (await carts.ClearAsync(999)).FirstError.Code);
     }
 }
