@@ -206,6 +206,10 @@ public class PrintJobService : IPrintJobService
     {
         foreach (var idChunk in printJobIds.Chunk(_chunkSize))
         {
+            // Published before the delete, so listeners can release rows that still reference the job.
+            foreach (var id in idChunk)
+                await publisher.Publish(new PrintJobDeletedEvent(id), cancellationToken).ConfigureAwait(false);
+
             await db.PrintJobs
                 .Where(p => idChunk.Contains(p.Id))
                 .ExecuteDeleteAsync(cancellationToken)

@@ -3,6 +3,9 @@ using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
 using CYNOTIA.Mgr.Services.Carts.Models;
+using CYNOTIA.Mgr.Services.Documents;
+using CYNOTIA.Mgr.Services.PrintJobs;
+using CYNOTIA.Mgr.Services.PrintJobs.Models;
 using CYNOTIA.Mgr.Services.ZZZLegacy;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 using Mediator;
@@ -22,7 +25,9 @@ public class LegacyPackingPrintingTests
         services.AddSingleton(db).AddLogging();
         services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
         services.AddScoped<ILegacyPrintingService, LegacyPrintingService>().AddScoped<ILegacyMassMailService, LegacyMassMailService>()
-            .AddScoped<IOldOrderMgmtCartOrderService, OldOrderMgmtCartOrderService>();
+            .AddScoped<IOldOrderMgmtCartOrderService, OldOrderMgmtCartOrderService>()
+            .AddScoped<IPrintJobService, PrintJobService>().AddScoped<IDocumentService, DocumentService>()
+            .AddSingleton<IDocumentBlobStore>(new DocumentBlobStore(Path.Combine(Path.GetTempPath(), "cynotia-legacy3-blobs", Guid.NewGuid().ToString("N"))));
         return services.BuildServiceProvider();
     }
 
@@ -136,5 +141,31 @@ public class LegacyPackingPrintingTests
         db.ChangeTracker.Clear();
         Assert.Equal(0, db.OrderDetails.Count(od => od.CurrentCartId != null));
         Assert.Equal("General.NotFound", (await carts.ClearAsync(999)).FirstError.Code);
+    }
+
+    [Fact]
+    public async Task J57_print_jobs_and_legacy_messages_mirror_each_other_through_the_mediator()
+    {
+        using var db = TestDb.Create();
+        using var sp = Build(db);
+        var order = new SalesOrder { OrderNumber = "SO-1", ClientOrderNumber = "", Notes = "", ExternalId = "", ExternalSystem = "", Barcode = "", CustomField1 = "", CustomField2 = "", CustomField3 = "", CustomField4 = "" };
+        var fulfillment = new OrderFulfillment { OrderFulfillmentNumber = "OF-1", Order = order, FulfillableConsolidation = new FulfillableConsolidation { Order = order, Notes = "" } };
+        var doc = new Document { Name = "Label 1", RefNumber = "OF-1", Kind = DocumentKind.ShippingLabel, DataUrl = "blob://none", DataFormat = PrintJobDocumentFileFormat.Pdf, OrderFulfillment = fulfillment };
+        db.Documents.Add(doc);
+        db.SaveChanges();
+
+        // PrintJobChangedHandler: a new job writes its legacy message
+        var jobId = (await sp.GetRequiredService<IPrintJobService>().CreateAsync(new AddOrUpdatePrintJob { DocumentId = doc.Id }, "t")).Value;
+        var message = db.PrintMessages.Single(pm => pm.SourcePrintJobId == jobId);
+        Assert.Equal(("Label 1", "OF-1", DocumentType.PDF), (message.DocumentName, message.ReferenceNumber, message.DocumentType));
+
+        // OldPrintingCoordinator: the old agent marks the message printed, the job follows; removal deletes the job
+        var printing = sp.GetRequiredService<ILegacyPrintingService>();
+        Assert.Equal(0, (await printing.MarkPrintJobPrintedAsync(message.Id)).ErrorCode);
+        db.ChangeTracker.Clear();
+        Assert.Equal(PrintJobStatus.Printed, db.PrintJobs.Single(j => j.Id == jobId).Status);
+        Assert.Equal(0, (await printing.RemovePrintJobAsync([message.Id])).ErrorCode);
+        db.ChangeTracker.Clear();
+        Assert.False(db.PrintJobs.Any(j => j.Id == jobId));
     }
 }

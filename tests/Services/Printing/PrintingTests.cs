@@ -36,6 +36,7 @@ public class PrintingTests
         .AddScoped<IPrintJobService, PrintJobService>()
         .AddScoped<IPrintJobUpdateService, PrintJobUpdateService>()
         .AddScoped<IPrintJobBatchService, PrintJobBatchService>()
+        .AddSingleton<CYNOTIA.Mgr.Services.Documents.IDocumentBlobStore>(new CYNOTIA.Mgr.Services.Documents.DocumentBlobStore(Path.Combine(Path.GetTempPath(), "cynotia-printing-blobs")))
         .BuildServiceProvider();
 
     private static async Task<Guid> AgentWithPrinters(IServiceProvider sp, string name, string machine, params string[] printers)
