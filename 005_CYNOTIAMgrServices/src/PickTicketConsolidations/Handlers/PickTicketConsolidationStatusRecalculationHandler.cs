@@ -48,7 +48,7 @@ public sealed class PickTicketConsolidationStatusRecalculationHandler : INotific
         {
             // Light consolidations are the fulfillable kind and go to the fulfillable
             // consolidation service.
-            case PickTicketConsolidationType.Light:
+            case PickTicketConsolidationType.Fulfillable:
                 ErrorOr<Success> lightResult = await _fulfillableConsolidationService
                     .RecalculateStatusesAsync(notification.ConsolidationIds, cancellationToken)
                     .ConfigureAwait(false);
@@ -66,7 +66,7 @@ public sealed class PickTicketConsolidationStatusRecalculationHandler : INotific
                 return;
             // Advanced consolidations are the assembly kind and go to the assembly consolidation
             // service.
-            case PickTicketConsolidationType.Advanced:
+            case PickTicketConsolidationType.Assembly:
                 ErrorOr<Success> advancedResult = await _assemblyConsolidationService
                     .RecalculateStatusesAsync(notification.ConsolidationIds, cancellationToken)
                     .ConfigureAwait(false);
