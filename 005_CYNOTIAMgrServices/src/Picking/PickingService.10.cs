@@ -3,17 +3,7 @@ using LinqKit;
 using CYNOTIA.Cmn;
 using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.Abstractions;
-using CYNOTIA.Mgr.Services.Abstractions.Shipping;
-using CYNOTIA.Mgr.Services.Accounting;
-using CYNOTIA.Mgr.Services.Abstractions.WaveTracking;
-using CYNOTIA.Mgr.Services.Common;
-using CYNOTIA.Mgr.Services.Abstractions.Converting;
-using CYNOTIA.Mgr.Services.Processing;
-using CYNOTIA.Mgr.Services.Shared.Filters;
 using CYNOTIA.Mgr.Services.Shared.Models;
-using CYNOTIA.Mgr.Services.Shared.Classes;
 using System.Diagnostics.CodeAnalysis;
 using CYNOTIA.Mgr.Dom.Entities;
 using Microsoft.EntityFrameworkCore;
@@ -46,7 +36,7 @@ namespace CYNOTIA.Mgr.Services.Picking
         /// <param name="locationId">An optional location identifier to exclude from the results. Specify
         /// null to include all relevant locations.</param>
         /// <param name="isBatch">When true, the user's zones are not used to filter the locations.</param>
-        public async Task<ErrorOr<IReadOnlyList<PickTicketInventory>>> GetLocationsForPickTicketAsync(Guid userId,
+        public async Task<ErrorOr<IReadOnlyList<PickTicketInventory>>> GetLocationsForPickTicketAsync(int userId,
                    int itemId,
                    Guid facilityId,
                    int? locationId,

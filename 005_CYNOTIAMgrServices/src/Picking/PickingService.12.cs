@@ -3,11 +3,8 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn;
 using CYNOTIA.Cmn.DataStructures;
 using CYNOTIA.Cmn.Services;
-using CYNOTIA.Mgr.Dom.DataStructures;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Services.Abst.Picking;
 using CYNOTIA.Mgr.Services.Carts;
-using CYNOTIA.Mgr.Services.Picking.Dtos;
 using CYNOTIA.Mgr.Services.Picking.Models;
 
 namespace CYNOTIA.Mgr.Services.Picking;

@@ -26,7 +26,7 @@ public partial class PickingService : IPickingService
     ///     outer row count small and avoids the cartesian explosion that
     ///     GroupJoin + correlated sub-query causes for large ticket sets.
     /// </summary>
-    private async Task<List<ScanUnit>> BuildPickCartIdentityAsync(
+    private async Task<List<PickTicketListItem>> BuildPickCartIdentityAsync(
         List<Guid> matchedIds,
         Guid facilityId,
         int deviceId)

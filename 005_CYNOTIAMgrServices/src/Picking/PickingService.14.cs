@@ -5,7 +5,6 @@ using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Devices;
-using CYNOTIA.Mgr.Services.Item;
 using CYNOTIA.Mgr.Services.Locations;
 using CYNOTIA.Mgr.Services.Picking.Models;
 using CYNOTIA.Mgr.Services.Shared.Models;

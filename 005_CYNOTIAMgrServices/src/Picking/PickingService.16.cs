@@ -2,32 +2,39 @@ using ErrorOr;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using CYNOTIA.Cmn.Dom.Entities.CustomTypes;
-using CYNOTIA.Cmn.Services.Consts;
-using CYNOTIA.Cmn.Services.Mediator.Impl;
+using Mediator;
+using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.Errors.ItemMaster;
-using CYNOTIA.Mgr.Services.Errors.Logical;
-using CYNOTIA.Mgr.Services.Errors.NonExistent;
-using CYNOTIA.Mgr.Services.Errors.Picking;
-using CYNOTIA.Mgr.Services.Extensions;
+using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.Carts;
+using CYNOTIA.Mgr.Services.Inventories.Core;
+using CYNOTIA.Mgr.Services.Locations;
 using CYNOTIA.Mgr.Services.Picking.Models;
-using CYNOTIA.Mgr.Services.Stock;
-using CYNOTIA.Mgr.Services.WaveManagement.Models;
+using CYNOTIA.Mgr.Services.SalesOrders.Core;
+using CYNOTIA.Mgr.Services.Users;
 
 namespace CYNOTIA.Mgr.Services.Picking;
 
 public partial class PickingService(
-    IDb db,
+    ManagerContext db,
     ILogger<PickingService> logger,
-    ICommandMediatorService mediatorService,
-    IStorageLocationService storageLocationService,
-    IStockService stockService
+    IPublisher mediatorService,
+    ILocationService storageLocationService,
+    IInventoryService stockService,
+    IUserService userService,
+    IAppSettingsService appSettingsService,
+    ICartService cartService,
+    ISalesOrderService salesOrderService
 ) : IPickingService
 {
-    private readonly IDb _db = db;
+    private readonly ManagerContext _db = db;
+    private readonly IPublisher _publisher = mediatorService;
+    private readonly ILocationService _locationService = storageLocationService;
+    private readonly IUserService _userService = userService;
+    private readonly IAppSettingsService _appSettingsService = appSettingsService;
+    private readonly ICartService _cartService = cartService;
+    private readonly ISalesOrderService _salesOrderService = salesOrderService;
 
     /// <summary>
     /// For each exception line, pending matches are completed as split picks at locationId and

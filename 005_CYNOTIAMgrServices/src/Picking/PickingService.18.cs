@@ -2,8 +2,7 @@ using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.DataStructures;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Picking.Enums;
 using CYNOTIA.Mgr.Services.Picking.Models;
 

@@ -5,7 +5,6 @@ using CYNOTIA.Cmn;
 using CYNOTIA.Cmn.Services;
 using LinqKit;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Picking.Enums;
 using CYNOTIA.Mgr.Services.Picking.Models;
@@ -30,7 +29,7 @@ public partial class PickingService : IPickingService
             int deviceId = 0)
         {
             // Session mode is mandatory.
-            if (sessionMode == PickSessionMode.Unspecified)
+            if (sessionMode == PickSessionMode.None)
             {
                 return Error.Validation(
                     code: "General.Validation",
@@ -215,7 +214,7 @@ public partial class PickingService : IPickingService
             int deviceId = 0)
         {
             // Session mode is mandatory.
-            if (sessionMode == PickSessionMode.Unspecified)
+            if (sessionMode == PickSessionMode.None)
             {
                 return Error.Validation(
                     code: "General.Validation",

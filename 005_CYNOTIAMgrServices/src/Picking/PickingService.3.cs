@@ -1,6 +1,5 @@
 using ErrorOr;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Services.Abst.Picking;
 using CYNOTIA.Mgr.Services.Picking.Enums;
 using CYNOTIA.Mgr.Services.Picking.Models;
 
@@ -20,7 +19,7 @@ namespace CYNOTIA.Mgr.Services.Picking
             int cartId,
             int deviceId)
         {
-            if (sessionMode == PickSessionMode.Unknown)
+            if (sessionMode == PickSessionMode.None)
             {
                 return Error.Validation("General.Validation", "A picking session mode is required. Please select one and try again.");
             }

@@ -1,35 +1,14 @@
-using CYNOTIA.Cmn.Services.Csv;
-using CYNOTIA.Cmn.Services.DataValidation;
-using CYNOTIA.Mediator;
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using LinqKit;
 using Microsoft.Extensions.Logging;
-using CYNOTIA.Log.Abst;
 using System.Linq.Expressions;
 using System.Text.Encodings.Web;
 using System.Text.Json;
-using CYNOTIA.Mediator.Enums;
-using CYNOTIA.Mediator.Requests;
-using CYNOTIA.Mediator.Responses;
-using CYNOTIA.Cmn.Services.Email;
-using CYNOTIA.Cmn.Services.Mediator;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Dom.Requests.Emails;
-using CYNOTIA.Mgr.Services.Abst.DataAccess.Queries;
-using CYNOTIA.Mgr.Services.Abst.Masters.Routines;
-using CYNOTIA.Mgr.Services.Abst.Shared;
-using CYNOTIA.Mgr.Services.Abst.Messaging;
-using CYNOTIA.Mgr.Services.Logging;
-using CYNOTIA.Mgr.Services.Picking.Abst;
 using CYNOTIA.Mgr.Services.Picking.Enums;
 using CYNOTIA.Mgr.Services.Picking.Models;
-using CYNOTIA.Mgr.Services.Pickticket.Extensions;
-using CYNOTIA.Mgr.Services.Shared.Abstractions;
-using CYNOTIA.Mgr.Services.Shared.Csv;
-using CYNOTIA.Mgr.Services.Shared.Extensions;
 using CYNOTIA.Mgr.Services.Shared.Models;
 using PickTicketLineShort = CYNOTIA.Mgr.Dom.Entities.PickTicketLineShort;
 
@@ -55,7 +34,7 @@ public partial class PickingService : IPickingService
     {
         // NONE is rejected before any lookup, since the resolver uses the mode to choose between
         // tickets and a batch.
-        if (sessionMode == PickSessionMode.NONE)
+        if (sessionMode == PickSessionMode.None)
         {
             return Error.Validation(Resources.General.Validation,
                 Resources.Picking_PickingService.SessionMode_Required_Error);

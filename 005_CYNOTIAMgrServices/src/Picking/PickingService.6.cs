@@ -6,7 +6,6 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
-using CYNOTIA.Mgr.Services.Abst.Picking;
 using CYNOTIA.Mgr.Services.Picking.Models;
 
 namespace CYNOTIA.Mgr.Services.Picking;

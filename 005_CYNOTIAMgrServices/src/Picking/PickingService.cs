@@ -7,22 +7,8 @@ using ErrorOr;
 using Mediator;
 
 using CYNOTIA.Cmn.Services;
-using CYNOTIA.Cmn.Services.Dom.MasterData;
-using CYNOTIA.Cmn.Services.Dom.Warehouse;
-using CYNOTIA.Cmn.Util;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.Abst.VersioningServices.AutomaticPropertyServices;
-using CYNOTIA.Mgr.Services.Abst.Validation;
-using CYNOTIA.Mgr.Services.Dom.Access.DbServices;
-using CYNOTIA.Mgr.Services.Dom.Behaviors;
-using CYNOTIA.Mgr.Services.Dom.MasterData;
-using CYNOTIA.Mgr.Services.Dom.Prompts;
-using CYNOTIA.Mgr.Services.Dom.Transservices;
-using CYNOTIA.Mgr.Services.ExecutorHelper;
-using CYNOTIA.Mgr.Services.ExecutorHelper.RepositoryHelpaers;
-using CYNOTIA.Mgr.Services.Features.Prompt;
 using CYNOTIA.Mgr.Services.Picking.Models;
 
 namespace CYNOTIA.Mgr.Services.Picking;
