@@ -114,7 +114,7 @@ namespace CYNOTIA.Mgr.Services.Picking
                 // Replenishment pickers may use bulk and picking locations; everyone else is
                 // limited to bulk picking below.
                 token = token.Where(i => (int)i.Location.LocType == (int)LocationType.BulkPicking ||
-                          (int)i.Location.LocType == (int)LocationType.PickingLocation);
+                          (int)i.Location.LocType == (int)LocationType.Pick);
             }
             else
             {

@@ -158,7 +158,7 @@ public partial class PickingService : IPickingService
                     .Where(ptl =>
                         pickTicketLineIds.Contains(ptl.Id) &&
                         ptl.DeviceId == deviceId           &&
-                        ptl.PickStatus != PickStatus.Complete &&
+                        ptl.PickStatus != PickStatus.Picked &&
                         ptl.PickStatus != PickStatus.Cancel)
                     .ExecuteUpdateAsync(static x => x
                         .SetProperty(ptl => ptl.PickActive, ptl => true))

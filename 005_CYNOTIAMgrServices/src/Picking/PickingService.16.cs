@@ -53,7 +53,7 @@ public partial class PickingService(
             // alone; otherwise the match is ticket, item and current pick location.
             var lines = await _db.PickTicketLines
                 .AsNoTracking()
-                .Where(l => l.PickStatus != PickStatus.Completed && l.PickStatus != PickStatus.Suspended)
+                .Where(l => l.PickStatus != PickStatus.Picked && l.PickStatus != PickStatus.Suspended)
                 .Where(exceptionLine.LineId.HasValue ?
                     ptl => exceptionLine.LineId != null && ptl.Id == exceptionLine.LineId :
                     ptl => ptl.PickTicketId == exceptionLine.PickTicketId &&
@@ -78,7 +78,7 @@ public partial class PickingService(
 
             foreach (var line in lines)
             {
-                if (line.PickStatus == PickStatus.Pending)
+                if (line.PickStatus == PickStatus.NotPicked)
                 {
                     // Only one pending line is kept per pick ticket, so a later pending line on
                     // the same ticket replaces an earlier one.
@@ -146,7 +146,7 @@ public partial class PickingService(
             // falls back to the current pick location.
             var lines = await _db.PickTicketLines
                 .AsNoTracking()
-                .Where(l => l.PickStatus != PickStatus.Completed && l.PickStatus != PickStatus.Suspended)
+                .Where(l => l.PickStatus != PickStatus.Picked && l.PickStatus != PickStatus.Suspended)
                 .Where(exceptionLine.LineId.HasValue ?
                     l => l.PickTicketId == exceptionLine.PickTicketId && l.ItemMasterId == exceptionLine.ItemId &&
                          l.Id == exceptionLine.LineId
@@ -213,7 +213,7 @@ public partial class PickingService(
 
             foreach (var line in lines)
             {
-                if (line.PickStatus == PickStatus.Pending)
+                if (line.PickStatus == PickStatus.NotPicked)
                 {
                     overridenIds.TryAdd(line.PickTicketId, []);
                     overridenIds[line.PickTicketId].Add(line.Id);
@@ -316,7 +316,7 @@ public partial class PickingService(
                 .ExecuteUpdateAsync(calls => calls
                     .SetProperty(pt => pt.ToPickQuantity, pt => pt.OrderedQuantity)
                     .SetProperty(pt => pt.PickedQuantity, pt => pt.OrderedQuantity)
-                    .SetProperty(pt => pt.PickStatus, PickStatus.Completed))
+                    .SetProperty(pt => pt.PickStatus, PickStatus.Picked))
                 .ConfigureAwait(false);
         }
 

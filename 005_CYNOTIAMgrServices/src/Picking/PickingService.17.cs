@@ -20,7 +20,7 @@ public partial class PickingService : IPickingService
     /// any rows are changed.
     /// </summary>
     public async Task<ErrorOr<Success>> DiscardPickAsync(List<PickExceptionLine> pickExceptionLines,
-        Guid userId, bool splitPartialPicks, CancellationToken ctx = default)
+        int userId, bool splitPartialPicks, CancellationToken ctx = default)
     {
         List<Error> errors = [];
         var pickTicketsToPotentiallyDeleteIds = new HashSet<Guid>();
@@ -62,7 +62,7 @@ public partial class PickingService : IPickingService
                 //split of the partial pick to not make a mess with the current one, the user wants to return it
                 foreach (var pickTicket in lines)
                 {
-                    if (pickTicket.PickStatus == PickStatus.InProcess && splitPartialPicks)
+                    if (pickTicket.PickStatus == PickStatus.PartiallyPicked && splitPartialPicks)
                     {
                         // Keyed by order, so a later in-process line of the same order overwrites
                         // an earlier one and only the last is split.

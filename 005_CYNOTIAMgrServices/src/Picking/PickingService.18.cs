@@ -95,13 +95,13 @@ public partial class PickingService : IPickingService
                 // Assigned orders need at least one line still not picked or short picked,
                 // restricted to this device when one is given.
                 pickTicketQuery = pickTicketQuery
-                    .Where(pt => pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.ShortPicked)
+                    .Where(pt => pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks)
                         && ptl.DeviceId == data.DeviceId));
             }
             else
             {
                 pickTicketQuery = pickTicketQuery
-                    .Where(pt => pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.ShortPicked)));
+                    .Where(pt => pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks)));
             }
 
             if (data.LockToCart)
@@ -109,7 +109,7 @@ public partial class PickingService : IPickingService
                 // Under a cart lock, a ticket is dropped when any started or finished line has no
                 // cart.
                 pickTicketQuery = pickTicketQuery
-                    .Where(pt => !pt.PickTicketLines.Any(ptl => (ptl.PickStatus == PickStatus.InProgress || ptl.PickStatus == PickStatus.ShortPicked || ptl.PickStatus == PickStatus.Picked)
+                    .Where(pt => !pt.PickTicketLines.Any(ptl => (ptl.PickStatus == PickStatus.PartiallyPicked || ptl.PickStatus == PickStatus.PickedWithShortPicks || ptl.PickStatus == PickStatus.Picked)
                         && ptl.CurrentCartId == null));
             }
 
@@ -131,10 +131,10 @@ public partial class PickingService : IPickingService
             // New work must not be cancelled or completed; an unbatched ticket needs any open
             // line, while a batched ticket needs an open batch and every line still open.
             pickTicketQuery = pickTicketQuery
-                .Where(pt => (pt.Status != PickTicketStatus.Cancelled && pt.Status != PickTicketStatus.Completed) &&
-                    ((pt.BatchId == null && pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.ShortPicked || ptl.PickStatus == PickStatus.Cancelled)))
+                .Where(pt => (pt.Status != PickTicketStatus.Cancelled && pt.Status != PickTicketStatus.Complete) &&
+                    ((pt.BatchId == null && pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks || ptl.PickStatus == PickStatus.Cancelled)))
                     || (pt.BatchId != null && pt.Batch != null && pt.Batch.Status == BatchStatus.Open
-                        && pt.PickTicketLines.All(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.ShortPicked || ptl.PickStatus == PickStatus.Cancelled)))));
+                        && pt.PickTicketLines.All(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks || ptl.PickStatus == PickStatus.Cancelled)))));
         }
 
         if (!data.GetAssignedOrders)

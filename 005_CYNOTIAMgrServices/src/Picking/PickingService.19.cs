@@ -41,7 +41,7 @@ public partial class PickingService : IPickingService
         // nothing new.
         var lines = await _db.PickTicketLines
             .Include(ptl => ptl.Picks)
-            .Where(ptl => ptl.PickTicketId == pickTicketId && ptl.PickStatus == PickStatus.InProgress && ptl.CurrentCartId != cartId)
+            .Where(ptl => ptl.PickTicketId == pickTicketId && ptl.PickStatus == PickStatus.PartiallyPicked && ptl.CurrentCartId != cartId)
             .ToListAsync().ConfigureAwait(false);
 
         // Nothing to move means nothing to save, and the call still counts as a success.
@@ -51,7 +51,7 @@ public partial class PickingService : IPickingService
         // split lines in progress: close the picked part, reopen the remainder as a new line
         foreach (var line in lines)
         {
-            if (line.PickStatus != PickStatus.InProgress)
+            if (line.PickStatus != PickStatus.PartiallyPicked)
                 continue;
 
             // The picked quantity is the sum of the recorded picks. Example: a line of 10 with
@@ -68,7 +68,7 @@ public partial class PickingService : IPickingService
                 Quantity = remainingQty,
                 PickTicketId = line.PickTicketId,
                 OrderLineId = line.OrderLineId,
-                PickStatus = PickStatus.Open,
+                PickStatus = PickStatus.NotPicked,
                 ItemMasterId = line.ItemMasterId,
                 PickLocationId = line.PickLocationId,
                 PickActive = true
@@ -78,7 +78,7 @@ public partial class PickingService : IPickingService
             // The original line is closed at the picked quantity, so the two lines together still
             // add up to the quantity first asked for.
             line.Quantity = pickedQty;
-            line.PickStatus = PickStatus.PickedComplete;
+            line.PickStatus = PickStatus.Picked;
             line.PickingCompletedUtc = DateTime.UtcNow;
 
             // Changes are saved once per line. A failure partway leaves the lines handled before

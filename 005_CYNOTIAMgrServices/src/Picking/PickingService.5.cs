@@ -88,7 +88,7 @@ public partial class PickingService : IPickingService
             .ThenInclude(b => b!.PickTickets)
             .Include(ptl => ptl.PickTicket)
             .ThenInclude(pt => pt!.CartType)
-            .Where(l => l.PickStatus != PickStatus.Cancelled && l.PickStatus != PickStatus.Completed);
+            .Where(l => l.PickStatus != PickStatus.Cancelled && l.PickStatus != PickStatus.Picked);
 
         // Without a LineId, every open line for this ticket, item and location is shorted
         // together.
@@ -224,13 +224,13 @@ public partial class PickingService : IPickingService
             // picks 6, so qtyOfItemShorted = 4 and Quantity becomes 6. This makes ExpectedQuantity
             // add up picked amounts, not ordered ones.
             ptLine.Quantity = alreadyPicked;
-            ptLine.PickStatus = PickStatus.Completed;
+            ptLine.PickStatus = PickStatus.Picked;
 
             await _db.SaveChangesAsync().ConfigureAwait(false);
             
             _db.HistoryLogs.Add(new()
             {
-                Type = HistoryLogRecordType.MobileScannerPick,
+                Type = HistoryLogRecordType.PickComplete,
                 OrderNumber = ptLine.PickTicket.PickTicketNumber,
                 Location1 = ptLine.PickLocation?.Name ?? string.Empty,
                 Area1 = ptLine.PickLocation?.Facility?.Name ?? string.Empty,
@@ -257,7 +257,7 @@ public partial class PickingService : IPickingService
             {
                 _db.HistoryLogs.Add(new()
                 {
-                    Type = HistoryLogRecordType.MobileScannerShortfallSet,
+                    Type = HistoryLogRecordType.ShortPickPerformed,
                     OrderNumber = ptLine.PickTicket.PickTicketNumber,
                     Location1 = ptLine.PickLocation?.Name ?? string.Empty,
                     Area1 = ptLine.PickLocation?.Facility?.Name ?? string.Empty,

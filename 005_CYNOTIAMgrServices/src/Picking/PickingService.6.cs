@@ -73,7 +73,7 @@ public partial class PickingService : IPickingService
                 .ThenInclude(pt => pt.Batch)
             .Include(ptl => ptl.PickTicket)
                 .ThenInclude(pt => pt.CartType)
-            .Where(l => l.PickStatus != PickStatus.Completed && l.PickStatus != PickStatus.ShortPicked);
+            .Where(l => l.PickStatus != PickStatus.Picked && l.PickStatus != PickStatus.PickedWithShortPicks);
 
         // Try to match the line by id
         if (data.LineId is null)
@@ -159,7 +159,7 @@ public partial class PickingService : IPickingService
                         Quantity = remainingQty,
                         PickTicketId = line.PickTicketId,
                         OrderLineId = line.OrderLineId,
-                        PickStatus = PickStatus.Pending,
+                        PickStatus = PickStatus.NotPicked,
                         ItemMasterId = line.ItemMasterId,
                         PickLocationId = data.SplitPickLocationId,
                         PickActive = true
@@ -170,7 +170,7 @@ public partial class PickingService : IPickingService
 
                 // Update picked line            
                 line.Quantity = pickedQty;
-                line.PickStatus = PickStatus.Completed;
+                line.PickStatus = PickStatus.Picked;
                 line.PickingCompletedUtc = currentDateTime;
                 line.PickActive = false;
 
@@ -179,7 +179,7 @@ public partial class PickingService : IPickingService
 
                 _db.HistoryLogs.Add(new HistoryLog()
                 {
-                    Type = HistoryLogRecordType.Picking,
+                    Type = HistoryLogRecordType.PickComplete,
                     OrderNumber = line.PickTicket.PickTicketNumber ?? string.Empty,
                     Location1 = line.PickLocation?.Name ?? string.Empty,
                     Area1 = line.PickLocation?.Facility?.Name ?? string.Empty,

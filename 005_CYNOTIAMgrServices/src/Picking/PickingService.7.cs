@@ -146,8 +146,8 @@ public partial class PickingService : IPickingService
 			PickMethod = pt.PickMethodGroup,
 			Sequence = (batch?.Sequence ?? pt.Sequence),
 			CartType = (pt.CartType?.Name ?? string.Empty),
-			CartId = (pickTicketLine?.CurrentCartId ?? pt.PickTicketLines.FirstOrDefault((PickTicketLine x) => x.CurrentCartId != default(Guid))?.CurrentCartId),
-			CartLabel = (pickTicketLine?.CurrentCart?.Label ?? pt.PickTicketLines.FirstOrDefault((PickTicketLine x) => x.CurrentCartId != default(Guid))?.CurrentCart?.Label),
+			CartId = (pickTicketLine?.CurrentCartId ?? pt.PickTicketLines.FirstOrDefault((PickTicketLine x) => x.CurrentCartId != default(int?))?.CurrentCartId),
+			CartLabel = (pickTicketLine?.CurrentCart?.Label ?? pt.PickTicketLines.FirstOrDefault((PickTicketLine x) => x.CurrentCartId != default(int?))?.CurrentCart?.Label),
 			Rows = new int?(pt.CartType?.CartCompartments.Max((CartCompartment c) => c.RowIdx) ?? 0),
 			Cols = new int?(pt.CartType?.CartCompartments.Max((CartCompartment c) => c.ColIdx) ?? 0),
 			PickTickets = pickTicketDtos

@@ -67,7 +67,7 @@ public async Task<ErrorOr<Success>> PickExceptionSplitLinesToNewPickTicketAsync(
         // A ticket without a process drops out here, since its PickMethod cannot be compared;
         // non-compartment tickets need no cart type match.
         batchQuery = batchQuery
-            .Where(pt => pt.PickingProcess.PickMethod != PickMethod.WithCompartment
+            .Where(pt => pt.PickingProcess.PickMethod != PickMethod.Compartments
                          || (pt.CartTypeId != null && cartTypeIds.Contains(pt.CartTypeId ?? 0)))
             .OrderByDescending(pt => pt.CartTypeId);
     }
@@ -172,7 +172,7 @@ private static int ResolveBatchPickMethod(IEnumerable<PickTicket> pickTickets)
     // Unit or WithCompartment wins over other methods even when it is not first, e.g. [Pallet,
     // Unit] gives Unit. Otherwise the first known method is used, and an empty list gives None
     // cast to int.
-    var primary = methods.FirstOrDefault(m => m is PickMethod.Unit or PickMethod.WithCompartment);
+    var primary = methods.FirstOrDefault(m => m is PickMethod.Unit or PickMethod.Compartments);
 
     return primary == PickMethod.None ? (int)methods.FirstOrDefault() : (int)primary;
 }
@@ -239,7 +239,7 @@ private async Task<ErrorOr<IEnumerable<PickTicket>>> ResolvePickTicketForPickTic
             // Compartment tickets pass only when their cart type is one of the cart's types;
             // tickets of any other method pass whatever their cart type, but only if they have a
             // process.
-            query = query.Where(pt => (pt.PickingProcessId != null && pt.PickingProcess.PickMethod != PickMethod.WithCompartment) || pt.CartTypeId != null && cartTypeIds.Contains(pt.CartTypeId ?? 0));
+            query = query.Where(pt => (pt.PickingProcessId != null && pt.PickingProcess.PickMethod != PickMethod.Compartments) || pt.CartTypeId != null && cartTypeIds.Contains(pt.CartTypeId ?? 0));
             if (data.LockToCart is true)
             {
                 // With LockToCart, every ticket must carry one of the cart's types, so tickets
@@ -304,7 +304,7 @@ private async Task<ErrorOr<Success>> ValidateAutoAssignEligibilityAsync(
         return cartProcessResult.Errors;
 
     var compartmentTickets = pickTickets
-        .Where(pt => pt.PickingProcess?.PickMethod == PickMethod.WithCompartment)
+        .Where(pt => pt.PickingProcess?.PickMethod == PickMethod.Compartments)
         .ToArray();
     // Non-compartment tickets need only the process check above.
     if (compartmentTickets.Length == 0)
@@ -350,7 +350,7 @@ private static System.Linq.Expressions.Expression<Func<Cart, bool>> CartAllowsPi
 
 private static PickTicketSourceType MapSourceType(OrderType orderType) => orderType switch
 {
-    OrderType.Work => PickTicketSourceType.WorkOrder,
+    OrderType.WorkOrder => PickTicketSourceType.WorkOrder,
     _ => PickTicketSourceType.SalesOrder
 };
 

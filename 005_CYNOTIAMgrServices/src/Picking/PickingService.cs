@@ -140,7 +140,7 @@ public partial class PickingService : IPickingService
             {
                 _db.HistoryLogs.Add(new HistoryLog
                 {
-                    Type = HistoryLogRecordType.PickedLine,
+                    Type = HistoryLogRecordType.PickComplete,
                     OrderNumber = line.PickTicket.PickTicketNumber,
                     Location1 = line.PickLocation?.Name ?? string.Empty,
                     Area1 = line.PickLocation?.Facility?.Name ?? string.Empty,
@@ -175,7 +175,7 @@ public partial class PickingService : IPickingService
                 await _db.PickTickets
                     .Where(o => o.Id == line.PickTicketId)
                     .ExecuteUpdateAsync(x => x
-                        .SetProperty(o => o.Status, PickTicketStatus.PickingComplete)
+                        .SetProperty(o => o.Status, PickTicketStatus.Complete)
                         .SetProperty(o => o.CompletedUtc, now)
                     ).ConfigureAwait(false);
                 // set deactive record
@@ -221,7 +221,7 @@ public partial class PickingService : IPickingService
                         await _db.PickTicketBatches
                             .Where(b => batchId == b.Id)
                             .ExecuteUpdateAsync(x => x
-                                .SetProperty(od => od.Status, PickTicketBatchStatus.PickingComplete)
+                                .SetProperty(od => od.Status, PickTicketBatchStatus.Complete)
                             ).ConfigureAwait(false);
                         // set deactive record
                         await _db.PickTicketLines.Where(ptl => ptl.PickTicket.BatchId == batchId && ptl.PickActive)
@@ -234,7 +234,7 @@ public partial class PickingService : IPickingService
 
                         _db.HistoryLogs.Add(new HistoryLog
                         {
-                            Type = HistoryLogRecordType.PickBatchCompleted,
+                            Type = HistoryLogRecordType.BatchComplete,
                             Batch = line.PickTicket.Batch?.Name,
                             DateTime1 = now,
                             RecordDateTime = now,
