@@ -1,4 +1,9 @@
 using ErrorOr;
+using Microsoft.EntityFrameworkCore;
+using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
+using CYNOTIA.Mgr.Services.Inventories.Core.Models;
 using CYNOTIA.Mgr.Services.Picking.Enums;
 using CYNOTIA.Mgr.Services.Picking.Models;
 using CYNOTIA.Mgr.Services.Shared.Models;
@@ -40,4 +45,246 @@ public partial class PickingService : IPickingService
 
     public Task<ErrorOr<int>> PickExceptionOverrideLocationForPickTicketsAsync(List<PickExceptionLine> pickExceptionlines, int? locationId, bool splitPartialPicks, int userId, int deviceId) =>
         OverrideLocationsSuggested(pickExceptionlines, locationId, userId, deviceId);
+
+    /// <summary>
+    /// Lines of other pick tickets held active by this device are released, so the device holds
+    /// PickActive only on the tickets it is working now.
+    /// </summary>
+    private async Task ReleaseOtherPickActiveAsync(int deviceId, ICollection<Guid> pickTicketIds)
+    {
+        await _db.PickTicketLines
+            .Where(ptl => ptl.DeviceId == deviceId && ptl.PickActive && !pickTicketIds.Contains(ptl.PickTicketId))
+            .ExecuteUpdateAsync(s => s.SetProperty(ptl => ptl.PickActive, false))
+            .ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// One status for several lines: picked when all are picked, picked with shorts when all are
+    /// closed and one was shorted, partly picked when any pick was made, otherwise not picked.
+    /// </summary>
+    private static PickStatus GetPickStatus(List<PickTicketLine> lines)
+    {
+        if (lines.All(l => l.PickStatus == PickStatus.Picked))
+            return PickStatus.Picked;
+        if (lines.All(l => l.PickStatus is PickStatus.Picked or PickStatus.PickedWithShortPicks or PickStatus.Skipped))
+            return PickStatus.PickedWithShortPicks;
+        if (lines.Any(l => l.PickStatus != PickStatus.NotPicked))
+            return PickStatus.PartiallyPicked;
+        return PickStatus.NotPicked;
+    }
+
+    private Task<ErrorOr<IEnumerable<PickTicket>>> ResolvePickTicketForTicketAsync(Guid facilityId, int? userGroupId, PickSessionMode sessionMode, bool enableAssemblyApp, int? cartId, Guid pickTicketId, bool refresh) =>
+        ResolvePickTicketForPickTicketsAsync(new ResolvePickingOrder { FacilityId = facilityId, UserGroupId = userGroupId, SessionMode = sessionMode, EnableAssemblyApp = enableAssemblyApp, CartId = cartId, PickTicketId = pickTicketId, GetAssignedOrders = !refresh, RefreshPickedOrder = refresh });
+
+    public Task<ErrorOr<Guid>> SplitLinesOnCartChange(Guid pickTicketId, int cartId, int userId) =>
+        ChangePickTicketCartAsync(pickTicketId, cartId);
+
+    public async Task<ErrorOr<Guid>> SetOverflowAsync(Guid lineId, bool overflow)
+    {
+        var line = await _db.PickTicketLines.FirstOrDefaultAsync(l => l.Id == lineId).ConfigureAwait(false);
+        if (line is null)
+            return Error.NotFound("General.NotFound", "Pick ticket line not found.");
+
+        line.HasOverflow = overflow;
+        await _db.SaveChangesAsync().ConfigureAwait(false);
+        return line.Id;
+    }
+
+    public async Task<ErrorOr<Guid>> CompleteSkipPickAsync(Guid lineId, int deviceId)
+    {
+        var assigned = await EnsureLineAssignedToDeviceAsync(lineId, deviceId).ConfigureAwait(false);
+        if (assigned.IsError)
+            return assigned.Errors;
+
+        var line = await _db.PickTicketLines.FirstOrDefaultAsync(l => l.Id == lineId).ConfigureAwait(false);
+        if (line is null)
+            return Error.NotFound("General.NotFound", "Pick ticket line not found.");
+
+        line.PickStatus = PickStatus.Skipped;
+        line.PickActive = false;
+        await _db.SaveChangesAsync().ConfigureAwait(false);
+        return line.Id;
+    }
+
+    public async Task<ErrorOr<Guid>> CompleteSkipPicksAsync(List<Guid> lineId, int deviceId)
+    {
+        var assigned = await EnsureLinesAssignedToDeviceAsync(lineId, deviceId).ConfigureAwait(false);
+        if (assigned.IsError)
+            return assigned.Errors;
+
+        ErrorOr<Guid> last = Error.NotFound("General.NotFound", "Pick ticket line not found.");
+        foreach (var id in lineId)
+        {
+            last = await CompleteSkipPickAsync(id, deviceId).ConfigureAwait(false);
+            if (last.IsError)
+                return last.Errors;
+        }
+
+        return last;
+    }
+
+    public async Task<ErrorOr<int>> SetOverrideLocationForPickTicketLineAsync(Guid lineId, int locationId, int deviceId)
+    {
+        var assigned = await EnsureLineAssignedToDeviceAsync(lineId, deviceId).ConfigureAwait(false);
+        if (assigned.IsError)
+            return assigned.Errors;
+
+        var line = await _db.PickTicketLines.FirstOrDefaultAsync(l => l.Id == lineId).ConfigureAwait(false);
+        if (line is null)
+            return Error.NotFound("General.NotFound", "Pick ticket line not found.");
+        if (!await _db.Locations.AnyAsync(l => l.Id == locationId).ConfigureAwait(false))
+            return Error.NotFound("General.NotFound", "Location not found.");
+
+        line.PickLocationId = locationId;
+        await _db.SaveChangesAsync().ConfigureAwait(false);
+        return locationId;
+    }
+
+    public async Task<ErrorOr<int>> SetOverrideLocationForBatchLineAsync(Guid batchId, int itemId, int locationId, int deviceId)
+    {
+        var assigned = await EnsureBatchAssignedToDeviceAsync(batchId, deviceId).ConfigureAwait(false);
+        if (assigned.IsError)
+            return assigned.Errors;
+        if (!await _db.Locations.AnyAsync(l => l.Id == locationId).ConfigureAwait(false))
+            return Error.NotFound("General.NotFound", "Location not found.");
+
+        var lines = await _db.PickTicketLines
+            .Where(l => l.PickTicket!.BatchId == batchId && l.ItemMasterId == itemId && l.PickStatus == PickStatus.NotPicked)
+            .ToListAsync()
+            .ConfigureAwait(false);
+        if (lines.Count == 0)
+            return Error.NotFound("General.NotFound", "No pick ticket lines found.");
+
+        lines.ForEach(l => l.PickLocationId = locationId);
+        await _db.SaveChangesAsync().ConfigureAwait(false);
+        return locationId;
+    }
+
+    /// <summary>
+    /// Gives the open lines of a pick ticket, a batch or both back: no device holds them and none
+    /// is active.
+    /// </summary>
+    public async Task<ErrorOr<Success>> ReleasePickTicketsAsync(Guid? pickTicketId, Guid? batchId)
+    {
+        await _db.PickTicketLines
+            .Where(l => (pickTicketId != null && l.PickTicketId == pickTicketId)
+                        || (batchId != null && l.PickTicket!.BatchId == batchId))
+            .Where(l => l.PickStatus == PickStatus.NotPicked || l.PickStatus == PickStatus.PartiallyPicked)
+            .ExecuteUpdateAsync(s => s
+                .SetProperty(l => l.DeviceId, (int?)null)
+                .SetProperty(l => l.PickActive, false))
+            .ConfigureAwait(false);
+        return Result.Success;
+    }
+
+    /// <summary>
+    /// Records PickQty picked from the line (by id, or the first open line of the ticket, item and
+    /// location) by the user's device, into the cart when one is given: the stock at the pick
+    /// location goes down by the same quantity. A quantity above what is left on the line, or a
+    /// location other than the line's, is refused.
+    /// </summary>
+    public async Task<ErrorOr<PickingCompleteResponse>> CompletePickAsync(CompletePick data)
+    {
+        if (data.CartId == 0)
+            data.CartId = null;
+
+        var user = await _db.Users.AsNoTracking().FirstOrDefaultAsync(u => u.Id == data.UserId).ConfigureAwait(false);
+        if (user is null)
+            return Error.NotFound("General.NotFound", "User not found.");
+
+        var linesQuery = _db.PickTicketLines
+            .Include(l => l.Picks)
+            .Include(l => l.PickTicket)
+            .Include(l => l.ItemMaster)
+            .Include(l => l.PickLocation)
+            .Include(l => l.Device)
+            .Where(l => l.PickStatus == PickStatus.NotPicked || l.PickStatus == PickStatus.PartiallyPicked);
+        linesQuery = data.LineId is { } lineId
+            ? linesQuery.Where(l => l.Id == lineId)
+            : linesQuery.Where(l => l.PickTicketId == data.PickTicketId && l.ItemMasterId == data.ItemId && l.PickLocationId == data.LocationId);
+
+        var line = await linesQuery.OrderBy(l => l.LineNumber).FirstOrDefaultAsync().ConfigureAwait(false);
+        if (line is null)
+            return Error.NotFound("General.NotFound", "No pick ticket lines found.");
+
+        var assigned = await EnsureLineAssignedToDeviceAsync(line.Id, data.DeviceId).ConfigureAwait(false);
+        if (assigned.IsError)
+            return assigned.Errors;
+
+        if (line.PickLocationId != data.LocationId)
+            return Error.Validation("General.Validation", "The scanned location is not the pick location of the line.");
+
+        var alreadyPicked = line.Picks.Sum(p => p.Quantity);
+        if (data.PickQty <= 0 || alreadyPicked + data.PickQty > line.Quantity)
+            return Error.Validation("General.Validation", $"Pick quantity must be between 1 and {line.Quantity - alreadyPicked}.");
+
+        Cart? cart = null;
+        if (data.CartId is { } cartId)
+        {
+            cart = await _db.Carts.AsNoTracking().FirstOrDefaultAsync(c => c.Id == cartId).ConfigureAwait(false);
+            if (cart is null)
+                return Error.NotFound("General.NotFound", "Cart not found.");
+        }
+
+        var onHand = await stockService.GetInventoryQuantityAsync(data.LocationId, line.ItemMasterId, line.LotId).ConfigureAwait(false);
+        var adjusted = await stockService.AdjustInventoryAsync(new AdjustInventory
+        {
+            ItemId = line.ItemMasterId,
+            LocationId = data.LocationId,
+            Quantity = onHand - data.PickQty,
+            LotMatchById = true,
+            LotId = line.LotId,
+            UserId = user.Id,
+            UpdatedBy = user.UserName ?? string.Empty,
+        }).ConfigureAwait(false);
+        if (adjusted.IsError)
+            return adjusted.Errors;
+
+        var now = DateTime.UtcNow;
+        line.Picks.Add(new Pick { Quantity = data.PickQty, LotId = line.LotId, UserId = user.Id, DeviceId = data.DeviceId, PickTicketLineId = line.Id });
+        line.DeviceId = data.DeviceId;
+        line.PickedBy = user.UserName;
+        line.PickingStartedUtc ??= now;
+        var picked = alreadyPicked + data.PickQty;
+        line.PickStatus = picked == line.Quantity ? PickStatus.Picked : PickStatus.PartiallyPicked;
+        line.PickActive = line.PickStatus != PickStatus.Picked;
+        if (line.PickStatus == PickStatus.Picked)
+            line.PickingCompletedUtc = now;
+
+        var pickTicket = line.PickTicket!;
+        if (pickTicket.Status == PickTicketStatus.Available)
+        {
+            pickTicket.Status = PickTicketStatus.InProgress;
+            pickTicket.InProgressUtc ??= now;
+        }
+
+        _db.HistoryLogs.Add(new HistoryLog
+        {
+            Type = HistoryLogRecordType.PickComplete,
+            OrderNumber = pickTicket.PickTicketNumber,
+            Location1 = line.PickLocation?.Name ?? string.Empty,
+            Qty1 = data.PickQty.ToString(),
+            Qty2 = line.Quantity.ToString(),
+            CartLabel = cart?.Label ?? string.Empty,
+            ItemNumber = line.ItemMaster?.ItemNumber ?? string.Empty,
+            ItemDescription = line.ItemMaster?.ItemDescription ?? string.Empty,
+            User = user.UserName ?? string.Empty,
+            Device = line.Device?.Name ?? string.Empty,
+            Batch = data.BatchName ?? string.Empty,
+            DateTime1 = now,
+            RecordDateTime = now,
+        });
+        await _db.SaveChangesAsync().ConfigureAwait(false);
+
+        await _publisher.Publish(new PickTicketStateChangedEvent(pickTicket.Id, pickTicket.OrderId, pickTicket.BatchId)).ConfigureAwait(false);
+
+        return new PickingCompleteResponse
+        {
+            PickTicketId = pickTicket.Id,
+            LineId = line.Id,
+            PickedQuantity = picked,
+            ExpectedQuantity = line.Quantity,
+            PickStatus = (int)line.PickStatus,
+        };
+    }
 }
