@@ -159,7 +159,7 @@ public partial class PickingService : IPickingService
                         pickTicketLineIds.Contains(ptl.Id) &&
                         ptl.DeviceId == deviceId           &&
                         ptl.PickStatus != PickStatus.Picked &&
-                        ptl.PickStatus != PickStatus.Cancel)
+                        ptl.PickStatus != PickStatus.Skipped)
                     .ExecuteUpdateAsync(static x => x
                         .SetProperty(ptl => ptl.PickActive, ptl => true))
                     .ConfigureAwait(false);

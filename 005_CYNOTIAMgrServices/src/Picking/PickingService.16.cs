@@ -11,6 +11,7 @@ using CYNOTIA.Mgr.Services.Carts;
 using CYNOTIA.Mgr.Services.Inventories.Core;
 using CYNOTIA.Mgr.Services.Locations;
 using CYNOTIA.Mgr.Services.Picking.Models;
+using CYNOTIA.Mgr.Services.PickTickets.Create;
 using CYNOTIA.Mgr.Services.SalesOrders.Core;
 using CYNOTIA.Mgr.Services.Users;
 
@@ -25,7 +26,8 @@ public partial class PickingService(
     IUserService userService,
     IAppSettingsService appSettingsService,
     ICartService cartService,
-    ISalesOrderService salesOrderService
+    ISalesOrderService salesOrderService,
+    IPickTicketCreateService pickTicketCreateService
 ) : IPickingService
 {
     private readonly ManagerContext _db = db;
@@ -35,6 +37,7 @@ public partial class PickingService(
     private readonly IAppSettingsService _appSettingsService = appSettingsService;
     private readonly ICartService _cartService = cartService;
     private readonly ISalesOrderService _salesOrderService = salesOrderService;
+    private readonly IPickTicketCreateService _pickTicketCreateService = pickTicketCreateService;
 
     /// <summary>
     /// For each exception line, pending matches are completed as split picks at locationId and

@@ -132,9 +132,9 @@ public partial class PickingService : IPickingService
             // line, while a batched ticket needs an open batch and every line still open.
             pickTicketQuery = pickTicketQuery
                 .Where(pt => (pt.Status != PickTicketStatus.Cancelled && pt.Status != PickTicketStatus.Complete) &&
-                    ((pt.BatchId == null && pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks || ptl.PickStatus == PickStatus.Cancelled)))
+                    ((pt.BatchId == null && pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks || ptl.PickStatus == PickStatus.Skipped)))
                     || (pt.BatchId != null && pt.Batch != null && pt.Batch.Status == BatchStatus.Open
-                        && pt.PickTicketLines.All(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks || ptl.PickStatus == PickStatus.Cancelled)))));
+                        && pt.PickTicketLines.All(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks || ptl.PickStatus == PickStatus.Skipped)))));
         }
 
         if (!data.GetAssignedOrders)

@@ -88,7 +88,7 @@ public partial class PickingService : IPickingService
             .ThenInclude(b => b!.PickTickets)
             .Include(ptl => ptl.PickTicket)
             .ThenInclude(pt => pt!.CartType)
-            .Where(l => l.PickStatus != PickStatus.Cancelled && l.PickStatus != PickStatus.Picked);
+            .Where(l => l.PickStatus != PickStatus.Skipped && l.PickStatus != PickStatus.Picked);
 
         // Without a LineId, every open line for this ticket, item and location is shorted
         // together.
