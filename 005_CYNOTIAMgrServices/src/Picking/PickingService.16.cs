@@ -1,5 +1,6 @@
 using ErrorOr;
 using LinqKit;
+using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Mediator;
@@ -58,7 +59,7 @@ public partial class PickingService(
                 .AsNoTracking()
                 .Where(l => l.PickStatus != PickStatus.Picked && l.PickStatus != PickStatus.Suspended)
                 .Where(exceptionLine.LineId.HasValue ?
-                    ptl => exceptionLine.LineId != null && ptl.Id == exceptionLine.LineId :
+                    (Expression<Func<PickTicketLine, bool>>)(ptl => exceptionLine.LineId != null && ptl.Id == exceptionLine.LineId) :
                     ptl => ptl.PickTicketId == exceptionLine.PickTicketId &&
                             ptl.ItemMasterId == exceptionLine.ItemId &&
                             ptl.PickLocationId == exceptionLine.CurrentLocationId)
@@ -151,8 +152,8 @@ public partial class PickingService(
                 .AsNoTracking()
                 .Where(l => l.PickStatus != PickStatus.Picked && l.PickStatus != PickStatus.Suspended)
                 .Where(exceptionLine.LineId.HasValue ?
-                    l => l.PickTicketId == exceptionLine.PickTicketId && l.ItemMasterId == exceptionLine.ItemId &&
-                         l.Id == exceptionLine.LineId
+                    (Expression<Func<PickTicketLine, bool>>)(l => l.PickTicketId == exceptionLine.PickTicketId && l.ItemMasterId == exceptionLine.ItemId &&
+                         l.Id == exceptionLine.LineId)
                     : l => l.PickTicketId == exceptionLine.PickTicketId && l.ItemMasterId == exceptionLine.ItemId &&
                            l.PickLocationId == exceptionLine.CurrentLocationId)
                 .Select(l => new

@@ -287,4 +287,54 @@ public partial class PickingService : IPickingService
             PickStatus = (int)line.PickStatus,
         };
     }
+
+    /// <summary>True when no line of the pick ticket is still open for picking.</summary>
+    private async Task<bool> PickTicketIsPickedComplete(Guid pickTicketId) =>
+        !await _db.PickTicketLines
+            .AnyAsync(l => l.PickTicketId == pickTicketId && (l.PickStatus == PickStatus.NotPicked || l.PickStatus == PickStatus.PartiallyPicked))
+            .ConfigureAwait(false);
+
+    /// <summary>True when no line of any pick ticket in the batch is still open for picking.</summary>
+    private async Task<bool> BatchIsPickedComplete(Guid batchId) =>
+        !await _db.PickTicketLines
+            .AnyAsync(l => l.PickTicket!.BatchId == batchId && (l.PickStatus == PickStatus.NotPicked || l.PickStatus == PickStatus.PartiallyPicked))
+            .ConfigureAwait(false);
+
+    private static PickTicketListItem BuildStandaloneScanUnit(PickTicket pickTicket) => new()
+    {
+        PickTicketId = pickTicket.Id,
+        FacilityId = pickTicket.FacilityId,
+        PickTicketNumber = pickTicket.PickTicketNumber,
+        OrderId = pickTicket.OrderId,
+        OrderNumber = pickTicket.Order?.OrderNumber ?? string.Empty,
+        PickTicketCount = 1,
+        LineCount = pickTicket.PickTicketLines.Count,
+        Quantity = pickTicket.PickTicketLines.Sum(l => l.Quantity),
+        PickingProcessId = pickTicket.PickingProcessId,
+        PickingProcess = pickTicket.PickingProcess?.Name ?? string.Empty,
+        PickMethod = (int)(pickTicket.PickingProcess?.PickMethod ?? PickMethod.None),
+        CartType = pickTicket.CartType?.Name ?? string.Empty,
+        Sequence = pickTicket.Sequence,
+        PickTicketNumbers = [pickTicket.PickTicketNumber],
+    };
+
+    private static PickTicketListItem BuildBatchedScanUnit(IGrouping<Guid, PickTicket> batch)
+    {
+        var first = batch.First();
+        return new()
+        {
+            FacilityId = first.FacilityId,
+            PickTicketCount = batch.Count(),
+            BatchId = batch.Key,
+            BatchName = first.Batch?.Name ?? string.Empty,
+            LineCount = batch.Sum(pt => pt.PickTicketLines.Count),
+            Quantity = batch.Sum(pt => pt.PickTicketLines.Sum(l => l.Quantity)),
+            PickingProcessId = first.PickingProcessId,
+            PickingProcess = first.PickingProcess?.Name ?? string.Empty,
+            PickMethod = (int)(first.PickingProcess?.PickMethod ?? PickMethod.None),
+            CartType = first.CartType?.Name ?? string.Empty,
+            Sequence = first.Batch?.Sequence ?? first.Sequence,
+            PickTicketNumbers = batch.Select(pt => pt.PickTicketNumber).ToList(),
+        };
+    }
 }

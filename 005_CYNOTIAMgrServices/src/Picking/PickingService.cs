@@ -86,7 +86,7 @@ public partial class PickingService : IPickingService
 
             // The residue ticket is found or created before this check, so an order whose lines
             // are all already shorted can still get an empty residue ticket.
-            if (line.PickStatus == PickStatus.ShortsFound || line.PickStatus == PickStatus.NoAvailableQuantityFound)
+            if (line.PickStatus == PickStatus.PickedWithShortPicks || line.PickStatus == PickStatus.NoAvailableQuantityFound)
             {
                 continue; // skip lines that are already shorted
             }
@@ -112,7 +112,7 @@ public partial class PickingService : IPickingService
                 CreatedDateTime = now,
                 DeviceId = data.DeviceId is 0 ? null : data.DeviceId
             });
-            line.PickStatus = PickStatus.ShortsFound;
+            line.PickStatus = PickStatus.PickedWithShortPicks;
             line.PickingCompletedUtc = now;
             // With nothing picked, the line is zeroed and queued for deletion after the loop. Its
             // whole quantity now lives on the follow-up line.
@@ -124,13 +124,13 @@ public partial class PickingService : IPickingService
             else
             {
                 line.Quantity = pickedQty;
-                line.PickStatus = PickStatus.ShortsFound;
+                line.PickStatus = PickStatus.PickedWithShortPicks;
                 line.PickingCompletedUtc = now;
                 // Expected is raised by the picked amount, not the original quantity, so the
                 // response matches the reduced line. Example: 4 picked gives 4 of 4.
                 result.PickedQuantity += pickedQty;
                 result.ExpectedQuantity += pickedQty;
-                result.PickStatus = (int)PickStatus.ShortsFound;
+                result.PickStatus = (int)PickStatus.PickedWithShortPicks;
             }
             // Saving inside the loop makes the new line, pick and status visible to the
             // completeness queries below and to the residue lookup for the next line.
@@ -314,7 +314,7 @@ public partial class PickingService : IPickingService
         // quantity.
         if (pickTicketLines.Length > 1)
         {
-            result.PickStatus = (int)PickStatus.ShortsFound;
+            result.PickStatus = (int)PickStatus.PickedWithShortPicks;
         }
         return result;
     }
