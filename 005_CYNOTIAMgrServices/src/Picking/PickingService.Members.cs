@@ -1,3 +1,4 @@
+using System.Linq.Expressions;
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom.Entities;
@@ -337,4 +338,40 @@ public partial class PickingService : IPickingService
             PickTicketNumbers = batch.Select(pt => pt.PickTicketNumber).ToList(),
         };
     }
+
+    /// <summary>Tickets whose order's process is open to the user group; no group or no process passes.</summary>
+    private static Expression<Func<PickTicket, bool>> OrderProcessAccessPredicate(int? userGroupId) =>
+        pt => userGroupId == null
+              || pt.Order.OrderProcessId == null
+              || pt.Order.OrderProcess.UserGroups.Any(ug => ug.UserGroupId == userGroupId);
+
+    /// <summary>Work order (assembly) tickets are offered only when the assembly app is enabled.</summary>
+    private static Expression<Func<PickTicket, bool>> AssemblyAppInclusionPredicate(bool enableAssemblyApp) =>
+        pt => enableAssemblyApp || pt.Order.Type != OrderType.WorkOrder;
+
+    /// <summary>Single takes unbatched tickets, Batch batched ones; Both and None take all.</summary>
+    private static Expression<Func<PickTicket, bool>> SessionModePredicate(PickSessionMode sessionMode) => sessionMode switch
+    {
+        PickSessionMode.Single => pt => pt.BatchId == null,
+        PickSessionMode.Batch => pt => pt.BatchId != null,
+        _ => pt => true,
+    };
+
+    /// <summary>Every line of the ticket has a pick location.</summary>
+    private static Expression<Func<PickTicket, bool>> AllLinesAllocatedPredicate() =>
+        pt => pt.PickTicketLines.All(l => l.PickLocationId != null);
+
+    /// <summary>Unbatched tickets pass; batched ones when every line of every ticket in the batch has a pick location.</summary>
+    private static Expression<Func<PickTicket, bool>> BatchFullyAllocatedPredicate() =>
+        pt => pt.BatchId == null || pt.Batch!.PickTickets.All(b => b.PickTicketLines.All(l => l.PickLocationId != null));
+
+    /// <summary>
+    /// Tickets with a line in one of the zones. A line without a location, or at the unknown
+    /// location, passes too: the unknown location's zone is not known here.
+    /// </summary>
+    private static Expression<Func<PickTicket, bool>> ZoneAccessPredicate(List<int> zoneIds, int unknownLocationId) =>
+        pt => pt.PickTicketLines.Any(l =>
+            l.PickLocation == null
+            || l.PickLocationId == unknownLocationId
+            || (l.PickLocation.ZoneId != null && zoneIds.Contains(l.PickLocation.ZoneId.Value)));
 }
