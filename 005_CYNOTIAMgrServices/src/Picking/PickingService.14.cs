@@ -245,7 +245,7 @@ public partial class PickingService : IPickingService
                             Quantity = line.ItemMaster.ItemMetadataList?
                                 .Where(m => m.ItemAliasId == ia.Id)
                                 .Select(iml => iml.Quantity == 0 ? 1 : iml.Quantity)
-                                .FirstOrDefault()
+                                .FirstOrDefault() ?? 0
                         }) ?? []
                 };
 
