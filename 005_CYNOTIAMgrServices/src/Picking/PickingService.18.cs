@@ -37,7 +37,7 @@ public partial class PickingService : IPickingService
                 .ThenInclude(od => od.ItemMaster)
                     .ThenInclude(im => im.ItemMetadataList)
             .AsSplitQuery()
-            .Where(pt => (pt.FacilityId != null && pt.FacilityId == data.FacilityId) && pt.PickingProcessId != null && (pt.BatchId != null || pt.PickingProcess.PickMethod == PickMethod.Discrete))
+            .Where(pt => (pt.FacilityId != null && pt.FacilityId == data.FacilityId) && pt.PickingProcessId != null && (pt.BatchId != null || pt.PickingProcess.PickMethod == PickMethod.Single))
             .Where(PickingService.OrderProcessAccessPredicate(data.UserGroupId))
             .Where(PickingService.AssemblyAppInclusionPredicate(data.EnableAssemblyApp));
 
@@ -83,7 +83,7 @@ public partial class PickingService : IPickingService
             // are excluded.
             pickTicketQuery = pickTicketQuery
                 .Where(pt => pt.PickingProcess != null &&
-                    pt.PickingProcess.PickMethod != PickMethod.Cluster
+                    pt.PickingProcess.PickMethod != PickMethod.Compartments
                     && pt.PickTicketLines.All(od => od.CurrentCartId == null));
         }
 
@@ -164,7 +164,7 @@ public partial class PickingService : IPickingService
             // types; without them, tickets with no cart type stay eligible alongside matching
             // ones.
             if (data.ApplyAutoAssignFilters && data.CartId != null)
-                pickTicketQuery = pickTicketQuery.Where(pt => pt.PickingProcess.PickMethod != PickMethod.Cluster ||
+                pickTicketQuery = pickTicketQuery.Where(pt => pt.PickingProcess.PickMethod != PickMethod.Compartments ||
                     (pt.CartTypeId != null && cartTypeIds.Contains(pt.CartTypeId ?? 0)));
             else if (cartTypeIds.Any())
                 pickTicketQuery = pickTicketQuery.Where(pt => pt.CartTypeId == null ||
@@ -201,7 +201,7 @@ public partial class PickingService : IPickingService
             // batch, then every other pick method; otherwise batched tickets come before unbatched
             // ones.
             withOrder = (data.AssignByCartType && (data.SessionMode == PickSessionMode.Batch || data.SessionMode == PickSessionMode.Both))
-                ? pickTicketQuery.OrderBy(pt => pt.PickingProcess.PickMethod == PickMethod.Cluster ? 0 : (pt.PickingProcess.PickMethod == PickMethod.Batch ? 1 : 2))
+                ? pickTicketQuery.OrderBy(pt => pt.PickingProcess.PickMethod == PickMethod.Compartments ? 0 : (pt.PickingProcess.PickMethod == PickMethod.Bulk ? 1 : 2))
                 : pickTicketQuery.OrderBy(pt => pt.BatchId == null);
         }
         // Ties after the first sort key go by the batch's sequence for batched tickets and the
