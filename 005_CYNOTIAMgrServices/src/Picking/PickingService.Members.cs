@@ -1,6 +1,7 @@
 using System.Linq.Expressions;
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
+using CYNOTIA.Cmn.DataStructures;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
@@ -374,4 +375,98 @@ public partial class PickingService : IPickingService
             l.PickLocation == null
             || l.PickLocationId == unknownLocationId
             || (l.PickLocation.ZoneId != null && zoneIds.Contains(l.PickLocation.ZoneId.Value)));
+
+    public Task<ErrorOr<PickingCart>> GetPickingCartAsync(string data, Guid? pickTicketId) =>
+        AssignCart(data, 0, pickTicketId);
+
+    /// <summary>
+    /// The lot scanned at pick: an unknown lot number starts to be tracked (NewlyTrackedLot).
+    /// </summary>
+    public async Task<ErrorOr<PickingAssignmentLotResolution>> ResolveAssignmentLotAsync(int userId, string lotNumber)
+    {
+        lotNumber = lotNumber.NormalizeScan() ?? string.Empty;
+        if (string.IsNullOrWhiteSpace(lotNumber))
+            return Error.Validation("General.Validation", "Lot number can't be blank.");
+
+        var user = await _db.Users.AsNoTracking().FirstOrDefaultAsync(u => u.Id == userId).ConfigureAwait(false);
+        if (user is null)
+            return Error.NotFound("General.NotFound", "User not found.");
+
+        var newlyTracked = false;
+        var lot = await _db.Lots.FirstOrDefaultAsync(l => l.LotNumber == lotNumber).ConfigureAwait(false);
+        if (lot is null)
+        {
+            var now = DateTime.UtcNow;
+            lot = new Lot { LotNumber = lotNumber, UpdatedBy = user.UserName ?? string.Empty, UpdatedDateTime = now, CreatedDateTime = now };
+            _db.Lots.Add(lot);
+            await _db.SaveChangesAsync().ConfigureAwait(false);
+            newlyTracked = true;
+        }
+
+        return new PickingAssignmentLotResolution
+        {
+            NewlyTrackedLot = newlyTracked,
+            LotNumberIsValid = true,
+            Lot = new PickingAssignmentLot
+            {
+                Id = lot.Id,
+                LotNumber = lot.LotNumber,
+                LotExpirationDateTime = lot.ExpirationDate?.ToString("o") ?? string.Empty,
+                LotCreatedDateTime = lot.CreatedDateTime.ToString("o"),
+            },
+        };
+    }
+
+    /// <summary>
+    /// Picking carts by label; with a batch, only the carts that may run every picking process of
+    /// the batch.
+    /// </summary>
+    public async Task<ErrorOr<List<PickingCart>>> GetAllAvailableCartsAsync(int userId, Guid? batchId = null)
+    {
+        var carts = _db.Carts.AsNoTracking()
+            .Include(c => c.CartTypes)
+            .Where(c => c.CartTypes.Any(t => t.Purpose == CartTypePurpose.Picking));
+
+        if (batchId is { } id)
+        {
+            var processIds = await _db.PickTickets.AsNoTracking()
+                .Where(pt => pt.BatchId == id && pt.PickingProcessId != null)
+                .Select(pt => pt.PickingProcessId!.Value)
+                .Distinct()
+                .ToListAsync()
+                .ConfigureAwait(false);
+            foreach (var processId in processIds)
+                carts = carts.Where(CartAllowsPickingProcessPredicate(processId));
+        }
+
+        var list = await carts.OrderBy(c => c.Label).ToListAsync().ConfigureAwait(false);
+        return list.Select(c => new PickingCart
+        {
+            Id = c.Id,
+            Label = c.Label,
+            CartTypes = c.CartTypes.Where(t => t.Purpose == CartTypePurpose.Picking).Select(t => t.Name).ToList(),
+        }).ToList();
+    }
+
+    /// <summary>
+    /// Picks qty of the line at its pick location and moves what is left to locationId.
+    /// </summary>
+    public async Task<ErrorOr<PickingCompleteResponse>> CompleteSplitPickByQuantityAsync(Guid lineId, int locationId, int qty, int userId, int deviceId)
+    {
+        var line = await _db.PickTicketLines.AsNoTracking().FirstOrDefaultAsync(l => l.Id == lineId).ConfigureAwait(false);
+        if (line is null)
+            return Error.NotFound("General.NotFound", "Pick ticket line not found.");
+
+        return await CompleteSplitPickAsync(new CompletePick
+        {
+            PickTicketId = line.PickTicketId,
+            LineId = line.Id,
+            ItemId = line.ItemMasterId,
+            LocationId = line.PickLocationId ?? 0,
+            SplitPickLocationId = locationId,
+            PickQty = qty,
+            UserId = userId,
+            DeviceId = deviceId,
+        }).ConfigureAwait(false);
+    }
 }
