@@ -469,4 +469,131 @@ public partial class PickingService : IPickingService
             DeviceId = deviceId,
         }).ConfigureAwait(false);
     }
+
+    /// <summary>
+    /// What the device holds in the facility: one row per batch and one per unbatched ticket with
+    /// a line assigned to the device.
+    /// </summary>
+    public async Task<ErrorOr<IReadOnlyList<PickTicketOrBatchDisplayInfo>>> GetAllAssignedAsync(int userId, Guid facilityId, int deviceId, PickSessionMode sessionMode)
+    {
+        var user = await _db.Users.AsNoTracking().FirstOrDefaultAsync(u => u.Id == userId).ConfigureAwait(false);
+        if (user is null)
+            return Error.NotFound("General.NotFound", "User not found.");
+
+        var tickets = await _db.PickTickets.AsNoTracking()
+            .Include(pt => pt.Batch)
+            .Include(pt => pt.Order)
+            .Include(pt => pt.PickingProcess)
+            .Where(pt => pt.FacilityId == facilityId && pt.PickTicketLines.Any(l => l.DeviceId == deviceId))
+            .Where(SessionModePredicate(sessionMode))
+            .ToListAsync()
+            .ConfigureAwait(false);
+
+        var rows = tickets.Where(pt => pt.BatchId == null)
+            .Select(pt => new PickTicketOrBatchDisplayInfo
+            {
+                PickTicketId = pt.Id,
+                FacilityId = pt.FacilityId,
+                PickTicketNumber = pt.PickTicketNumber,
+                PickMethod = (int)(pt.PickingProcess?.PickMethod ?? PickMethod.None),
+                Sequence = pt.Sequence,
+                CreatedDateTimeString = pt.CreatedDateTime.ToString("o"),
+                SourceType = MapSourceType(pt.Order.Type),
+            })
+            .Concat(tickets.Where(pt => pt.BatchId != null).GroupBy(pt => pt.BatchId!.Value)
+                .Select(batch => new PickTicketOrBatchDisplayInfo
+                {
+                    BatchId = batch.Key,
+                    FacilityId = batch.First().FacilityId,
+                    BatchName = batch.First().Batch?.Name ?? string.Empty,
+                    PickMethod = ResolveBatchPickMethod(batch),
+                    Sequence = batch.First().Batch?.Sequence ?? 0,
+                    CreatedDateTimeString = batch.First().Batch?.CreatedDateTime.ToString("o") ?? string.Empty,
+                    SourceType = ResolveBatchSourceType(batch.Select(pt => pt.Order.Type)),
+                }))
+            .OrderBy(r => r.Sequence)
+            .ToList();
+        for (var i = 0; i < rows.Count; i++)
+            rows[i].RowId = i + 1;
+        return rows;
+    }
+
+    /// <summary>
+    /// Work the user may take in the facility: fully allocated tickets and batches that no device
+    /// holds, open to the user's group, in the session mode, and allowed on the cart when one is
+    /// given.
+    /// </summary>
+    public async Task<ErrorOr<IEnumerable<PickTicketListItem>>> GetAvailablePickTicketsAsync(int userId, Guid facilityId, int? cartId, PickSessionMode sessionMode)
+    {
+        var user = await _db.Users.AsNoTracking().Include(u => u.UserGroup).FirstOrDefaultAsync(u => u.Id == userId).ConfigureAwait(false);
+        if (user is null)
+            return Error.NotFound("General.NotFound", "User not found.");
+
+        var query = _db.PickTickets.AsNoTracking()
+            .Include(pt => pt.Order)
+            .Include(pt => pt.PickingProcess)
+            .Include(pt => pt.Batch)
+            .Include(pt => pt.CartType)
+            .Include(pt => pt.PickTicketLines)
+            .AsSplitQuery()
+            .Where(pt => pt.FacilityId == facilityId
+                         && pt.Status == PickTicketStatus.Available
+                         && pt.PickTicketLines.Any()
+                         && pt.PickTicketLines.All(l => l.DeviceId == null))
+            .Where(SessionModePredicate(sessionMode))
+            .Where(AllLinesAllocatedPredicate())
+            .Where(BatchFullyAllocatedPredicate())
+            .Where(OrderProcessAccessPredicate(user.UserGroupId))
+            .Where(AssemblyAppInclusionPredicate(user.UserGroup?.AssemblySettings?.EnableAssemblyApp ?? false));
+        if (cartId != null)
+            query = query.Where(PickTicketAllowedOnCartPredicate(await ResolveCartPickingProcessIdsAsync(cartId).ConfigureAwait(false)));
+
+        var tickets = await query.ToListAsync().ConfigureAwait(false);
+        var rows = tickets.Where(pt => pt.BatchId == null).Select(BuildStandaloneScanUnit)
+            .Concat(tickets.Where(pt => pt.BatchId != null).GroupBy(pt => pt.BatchId!.Value).Select(BuildBatchedScanUnit))
+            .OrderBy(r => r.Sequence)
+            .ToList();
+        for (var i = 0; i < rows.Count; i++)
+            rows[i].Id = i + 1;
+        return rows;
+    }
+
+    /// <summary>
+    /// A scanned pick ticket number, order number or batch name assigns that work; several
+    /// matches are handed back to choose from; no match, a pick method not allowed or work on
+    /// hold is a failed result.
+    /// </summary>
+    public async Task<ErrorOr<ScanAssignResult>> AssignPickTicketByScanAsync(int userId, Guid facilityId, int deviceId, string scan, IReadOnlyList<PickMethod> allowedPickMethods, int? cartId)
+    {
+        var value = scan.NormalizeScan() ?? string.Empty;
+        var matchedIds = await _db.PickTickets.AsNoTracking()
+            .Where(pt => pt.FacilityId == facilityId
+                         && (pt.PickTicketNumber == value || pt.Order.OrderNumber == value || (pt.Batch != null && pt.Batch.Name == value)))
+            .Select(pt => pt.Id)
+            .ToListAsync()
+            .ConfigureAwait(false);
+        var units = await BuildPickCartIdentityAsync(matchedIds, facilityId, deviceId).ConfigureAwait(false);
+
+        if (units.Count == 0)
+            return ScanAssignResult.Failed(ScanAssignFailureReason.NotFound, $"Nothing to pick matches '{value}'.");
+        if (units.Count > 1)
+            return ScanAssignResult.Ambiguous(units);
+
+        var unit = units[0];
+        if (!allowedPickMethods.Contains((PickMethod)unit.PickMethod))
+            return ScanAssignResult.Failed(ScanAssignFailureReason.WrongPickMethod, "This work is picked with another pick method.");
+
+        var onHold = await _db.PickTickets.AsNoTracking()
+            .AnyAsync(pt => (unit.BatchId != null ? pt.BatchId == unit.BatchId : pt.Id == unit.PickTicketId)
+                            && (pt.Status == PickTicketStatus.OnHold || (pt.Batch != null && pt.Batch.Status == PickTicketBatchStatus.OnHold)))
+            .ConfigureAwait(false);
+        if (onHold)
+            return ScanAssignResult.Failed(ScanAssignFailureReason.OnHold, "This work is on hold.");
+
+        var assigned = await AssignPickTicketByIdAsync(userId, facilityId, deviceId, unit.BatchId, unit.PickTicketId, cartId,
+            unit.BatchId != null ? PickSessionMode.Batch : PickSessionMode.Single).ConfigureAwait(false);
+        if (assigned.IsError)
+            return assigned.Errors;
+        return ScanAssignResult.Assigned(assigned.Value);
+    }
 }
