@@ -1,33 +1,44 @@
 using ErrorOr;
 using LinqKit;
+using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using CYNOTIA.Cmn.Dom.Entities.CustomTypes;
-using CYNOTIA.Cmn.Services.Consts;
-using CYNOTIA.Cmn.Services.Mediator.Impl;
+using Mediator;
+using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.Errors.ItemMaster;
-using CYNOTIA.Mgr.Services.Errors.Logical;
-using CYNOTIA.Mgr.Services.Errors.NonExistent;
-using CYNOTIA.Mgr.Services.Errors.Picking;
-using CYNOTIA.Mgr.Services.Extensions;
+using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.Carts;
+using CYNOTIA.Mgr.Services.Inventories.Core;
+using CYNOTIA.Mgr.Services.Locations;
 using CYNOTIA.Mgr.Services.Picking.Models;
-using CYNOTIA.Mgr.Services.Stock;
-using CYNOTIA.Mgr.Services.WaveManagement.Models;
+using CYNOTIA.Mgr.Services.PickTickets.Create;
+using CYNOTIA.Mgr.Services.SalesOrders.Core;
+using CYNOTIA.Mgr.Services.Users;
 
 namespace CYNOTIA.Mgr.Services.Picking;
 
 public partial class PickingService(
-    IDb db,
+    ManagerContext db,
     ILogger<PickingService> logger,
-    ICommandMediatorService mediatorService,
-    IStorageLocationService storageLocationService,
-    IStockService stockService
+    IPublisher mediatorService,
+    ILocationService storageLocationService,
+    IInventoryService stockService,
+    IUserService userService,
+    IAppSettingsService appSettingsService,
+    ICartService cartService,
+    ISalesOrderService salesOrderService,
+    IPickTicketCreateService pickTicketCreateService
 ) : IPickingService
 {
-    private readonly IDb _db = db;
+    private readonly ManagerContext _db = db;
+    private readonly IPublisher _publisher = mediatorService;
+    private readonly ILocationService _locationService = storageLocationService;
+    private readonly IUserService _userService = userService;
+    private readonly IAppSettingsService _appSettingsService = appSettingsService;
+    private readonly ICartService _cartService = cartService;
+    private readonly ISalesOrderService _salesOrderService = salesOrderService;
+    private readonly IPickTicketCreateService _pickTicketCreateService = pickTicketCreateService;
 
     /// <summary>
     /// For each exception line, pending matches are completed as split picks at locationId and
@@ -46,9 +57,9 @@ public partial class PickingService(
             // alone; otherwise the match is ticket, item and current pick location.
             var lines = await _db.PickTicketLines
                 .AsNoTracking()
-                .Where(l => l.PickStatus != PickStatus.Completed && l.PickStatus != PickStatus.Suspended)
+                .Where(l => l.PickStatus != PickStatus.Picked && l.PickStatus != PickStatus.Suspended)
                 .Where(exceptionLine.LineId.HasValue ?
-                    ptl => exceptionLine.LineId != null && ptl.Id == exceptionLine.LineId :
+                    (Expression<Func<PickTicketLine, bool>>)(ptl => exceptionLine.LineId != null && ptl.Id == exceptionLine.LineId) :
                     ptl => ptl.PickTicketId == exceptionLine.PickTicketId &&
                             ptl.ItemMasterId == exceptionLine.ItemId &&
                             ptl.PickLocationId == exceptionLine.CurrentLocationId)
@@ -71,7 +82,7 @@ public partial class PickingService(
 
             foreach (var line in lines)
             {
-                if (line.PickStatus == PickStatus.Pending)
+                if (line.PickStatus == PickStatus.NotPicked)
                 {
                     // Only one pending line is kept per pick ticket, so a later pending line on
                     // the same ticket replaces an earlier one.
@@ -139,10 +150,10 @@ public partial class PickingService(
             // falls back to the current pick location.
             var lines = await _db.PickTicketLines
                 .AsNoTracking()
-                .Where(l => l.PickStatus != PickStatus.Completed && l.PickStatus != PickStatus.Suspended)
+                .Where(l => l.PickStatus != PickStatus.Picked && l.PickStatus != PickStatus.Suspended)
                 .Where(exceptionLine.LineId.HasValue ?
-                    l => l.PickTicketId == exceptionLine.PickTicketId && l.ItemMasterId == exceptionLine.ItemId &&
-                         l.Id == exceptionLine.LineId
+                    (Expression<Func<PickTicketLine, bool>>)(l => l.PickTicketId == exceptionLine.PickTicketId && l.ItemMasterId == exceptionLine.ItemId &&
+                         l.Id == exceptionLine.LineId)
                     : l => l.PickTicketId == exceptionLine.PickTicketId && l.ItemMasterId == exceptionLine.ItemId &&
                            l.PickLocationId == exceptionLine.CurrentLocationId)
                 .Select(l => new
@@ -206,7 +217,7 @@ public partial class PickingService(
 
             foreach (var line in lines)
             {
-                if (line.PickStatus == PickStatus.Pending)
+                if (line.PickStatus == PickStatus.NotPicked)
                 {
                     overridenIds.TryAdd(line.PickTicketId, []);
                     overridenIds[line.PickTicketId].Add(line.Id);
@@ -309,7 +320,7 @@ public partial class PickingService(
                 .ExecuteUpdateAsync(calls => calls
                     .SetProperty(pt => pt.ToPickQuantity, pt => pt.OrderedQuantity)
                     .SetProperty(pt => pt.PickedQuantity, pt => pt.OrderedQuantity)
-                    .SetProperty(pt => pt.PickStatus, PickStatus.Completed))
+                    .SetProperty(pt => pt.PickStatus, PickStatus.Picked))
                 .ConfigureAwait(false);
         }
 

@@ -4,33 +4,11 @@ using Dapper;
 using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.Extensions;
-using CYNOTIA.Cmn.Resources;
 using CYNOTIA.Cmn.Services;
-using CYNOTIA.Mgr.Dom.Abst.Repositories;
-using CYNOTIA.Mgr.Dom.Abst.Services;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.Abst.Picking;
-using CYNOTIA.Mgr.Services.Abst.Shipping;
-using CYNOTIA.Mgr.Services.Abst.Tasks;
-using CYNOTIA.Mgr.Services.Picking.BatchManagement.Handlers;
-using CYNOTIA.Mgr.Services.Abst.WorkOrderPicking;
-using CYNOTIA.Mgr.Services.Picking.Constants;
 using CYNOTIA.Mgr.Services.Picking.Enums;
-using CYNOTIA.Mgr.Services.Picking.Handlers;
 using CYNOTIA.Mgr.Services.Picking.Models;
-using CYNOTIA.Mgr.Services.Picking.Result.Handlers;
-using CYNOTIA.Mgr.Services.Extensions;
-using CYNOTIA.Mgr.Services.Abst.Inventory;
-using CYNOTIA.Mgr.Services.Inventory.Handlers;
-using CYNOTIA.Mgr.Services.Models.Tasking;
-using CYNOTIA.Mgr.Services.Shared.Handlers;
-using CYNOTIA.Mgr.Services.Shipping.Handlers;
-using CYNOTIA.Mgr.Services.Models.Scanning.Handlers;
-using CYNOTIA.Mgr.Services.Models.Shipping;
-using CYNOTIA.Mgr.Services.Models.WorkOrderPicking;
-using CYNOTIA.Mgr.Services.Picking.Converters;
 using ArgumentNullException = System.ArgumentNullException;
 using System;
 using System.Linq;
@@ -168,8 +146,8 @@ public partial class PickingService : IPickingService
 			PickMethod = pt.PickMethodGroup,
 			Sequence = (batch?.Sequence ?? pt.Sequence),
 			CartType = (pt.CartType?.Name ?? string.Empty),
-			CartId = (pickTicketLine?.CurrentCartId ?? pt.PickTicketLines.FirstOrDefault((PickTicketLine x) => x.CurrentCartId != default(Guid))?.CurrentCartId),
-			CartLabel = (pickTicketLine?.CurrentCart?.Label ?? pt.PickTicketLines.FirstOrDefault((PickTicketLine x) => x.CurrentCartId != default(Guid))?.CurrentCart?.Label),
+			CartId = (pickTicketLine?.CurrentCartId ?? pt.PickTicketLines.FirstOrDefault((PickTicketLine x) => x.CurrentCartId != default(int?))?.CurrentCartId),
+			CartLabel = (pickTicketLine?.CurrentCart?.Label ?? pt.PickTicketLines.FirstOrDefault((PickTicketLine x) => x.CurrentCartId != default(int?))?.CurrentCart?.Label),
 			Rows = new int?(pt.CartType?.CartCompartments.Max((CartCompartment c) => c.RowIdx) ?? 0),
 			Cols = new int?(pt.CartType?.CartCompartments.Max((CartCompartment c) => c.ColIdx) ?? 0),
 			PickTickets = pickTicketDtos
