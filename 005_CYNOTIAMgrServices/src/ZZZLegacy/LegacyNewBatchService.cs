@@ -7,7 +7,6 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
@@ -44,8 +43,9 @@ public class LegacyNewBatchService : ILegacyNewBatchService
         {
             Name = "TEMPBATCH",
             Sequence = sequence,
-            Status = BatchStatus.New,
+            Status = BatchStatus.Available,
             CreateDateTime = DateTime.UtcNow,
+            Notes = string.Empty,
             BatchType = type
         };
 
@@ -56,7 +56,7 @@ public class LegacyNewBatchService : ILegacyNewBatchService
         // Any type not listed here keeps the name "TEMPBATCH".
         switch (type)
         {
-            case BatchType.CartFill:
+            case BatchType.Standard:
                 batch.Name = string.Format(_batchName, batch.Id);
                 break;
             case BatchType.PackOne:
@@ -91,8 +91,8 @@ public class LegacyNewBatchService : ILegacyNewBatchService
         List<OrderHeader> orders = await _db.OrderHeaders
             .Include(oh => oh.OrderDetails)
             .Where(o => data.OrderIds.Contains(o.Id)
-                && o.OrderStatus != LegacyOrderStatus.Closed
-                && o.OrderStatus != LegacyOrderStatus.Cancel
+                && o.OrderStatus != LegacyOrderStatus.Complete
+                && o.OrderStatus != LegacyOrderStatus.Error
                 && o.CartTypeId == null
                 && (o.CellGroupId == null || o.CellGroupId == cellGroup.Id)
                 && o.BatchId == null
@@ -142,9 +142,9 @@ public class LegacyNewBatchService : ILegacyNewBatchService
         batch.AreaId = orders.First().AreaId;
         // The batch stays New while any of its orders is still Unstaged. Otherwise it starts as
         // Staged.
-        batch.Status = orders.Any(o => o.OrderStatus == LegacyOrderStatus.Unstaged)
-            ? BatchStatus.New
-            : BatchStatus.Staged;
+        batch.Status = orders.Any(o => o.OrderStatus == LegacyOrderStatus.Hold)
+            ? BatchStatus.Hold
+            : BatchStatus.Available;
         batch.CreateDateTime = DateTime.UtcNow;
 
         _ = await _db.SaveChangesAsync()
@@ -179,8 +179,8 @@ public class LegacyNewBatchService : ILegacyNewBatchService
         List<OrderHeader> orders = await _db.OrderHeaders
             .Include(oh => oh.OrderDetails)
             .Where(o => data.OrderIds.Contains(o.Id)
-                && o.OrderStatus != LegacyOrderStatus.Closed
-                && o.OrderStatus != LegacyOrderStatus.Cancel
+                && o.OrderStatus != LegacyOrderStatus.Complete
+                && o.OrderStatus != LegacyOrderStatus.Error
                 && (o.CartTypeId == null || o.CartTypeId == cartType.Id)
                 && o.CellGroupId == null
                 && o.BatchId == null
@@ -240,9 +240,9 @@ public class LegacyNewBatchService : ILegacyNewBatchService
 
         batch.ZoneId = orders.First().ZoneId;
         batch.AreaId = orders.First().AreaId;
-        batch.Status = orders.Any(o => o.OrderStatus == LegacyOrderStatus.Unstaged)
-            ? BatchStatus.New
-            : BatchStatus.Staged;
+        batch.Status = orders.Any(o => o.OrderStatus == LegacyOrderStatus.Hold)
+            ? BatchStatus.Hold
+            : BatchStatus.Available;
         batch.CreateDateTime = DateTime.UtcNow;
 
         _ = await _db.SaveChangesAsync()
@@ -280,7 +280,7 @@ public class LegacyNewBatchService : ILegacyNewBatchService
             {
                 // The status is saved before the history entry is written. If logging fails, the
                 // batch stays complete.
-                batch.Status = BatchStatus.Complete;
+                batch.Status = BatchStatus.Closed;
 
                 _ = await _db.SaveChangesAsync()
                     .ConfigureAwait(false);
@@ -290,7 +290,7 @@ public class LegacyNewBatchService : ILegacyNewBatchService
                     Batch = batch.Name,
                     DateTime1 = DateTime.UtcNow,
                     RecordDateTime = DateTime.UtcNow,
-                    Type = HistoryLogRecordType.Completion,
+                    Type = HistoryLogRecordType.BatchComplete,
                     Device = data.Device,
                     User = data.User,
                     CartLabel = batch.Cart?.Label ?? string.Empty
@@ -351,7 +351,7 @@ public class LegacyNewBatchService : ILegacyNewBatchService
                          .SelectMany(oh => oh.OrderDetails.Select(x => x.ItemMasterId))
                          .Distinct()
                          .Count() * batch.OrderHeaders.Count <=
-                       cartType.AisleCount * cartType.ColumnCount * cartType.RowCount
+                       cartType.Cols * cartType.Rows
                  select new BatchOrderProjection
                  {
                      // This yields one row per distinct compartment used in each qualifying batch.
@@ -368,7 +368,7 @@ public class LegacyNewBatchService : ILegacyNewBatchService
              select new CompartmentProjection
              {
                  Id = cc.Id,
-                 CompartmentName = cc.Name,
+                 CompartmentName = cc.CompartmentName,
                  RowIdx = cc.RowIdx,
                  ColIdx = cc.ColIdx,
                  Sequence = cc.Sequence,
@@ -387,11 +387,11 @@ public class LegacyNewBatchService : ILegacyNewBatchService
 
             return new LegacyOpenBatchCompartment()
             {
-                CompartmentId = compartment.Id,
+                Id = compartment.Id,
                 CompartmentName = compartment.CompartmentName,
-                RowIndex = compartment.RowIdx,
-                ColumnIndex = compartment.ColIdx,
-                CartName = compartment.CartTypeName,
+                RowIdx = compartment.RowIdx,
+                ColIdx = compartment.ColIdx,
+                CartTypeName = compartment.CartTypeName,
                 CartTypeId = compartment.CartTypeId,
                 BatchId = o.BatchId,
             };

@@ -17,7 +17,7 @@ public sealed class LegacyHost : IDisposable
     public ManagerContext Db { get; }
     public ServiceProvider Provider { get; }
 
-    public LegacyHost()
+    public LegacyHost(Type? allocation = null)
     {
         Db = TestDb.Create();
         var settings = new AppSettings { TrackInventory = true };
@@ -32,7 +32,11 @@ public sealed class LegacyHost : IDisposable
         services.AddScoped<IAppSettingsService, AppSettingsService>().AddScoped<ILocationService, LocationService>()
             .AddScoped<ILegacyLocationService, LegacyLocationService>().AddScoped<ILegacyZoneService, LegacyZoneService>()
             .AddScoped<IUserService, UserService>().AddScoped<ILegacyOrderService, LegacyOrderService>()
-            .AddScoped<ILegacyOrderDetailService, LegacyOrderDetailService>();
+            .AddScoped<ILegacyOrderDetailService, LegacyOrderDetailService>()
+            .AddScoped<ILegacyNewBatchService, LegacyNewBatchService>().AddScoped<ILegacyBatchService, LegacyBatchService>()
+            .AddScoped<ILegacyCellPickService, LegacyCellPickService>();
+        if (allocation is null) services.AddScoped<ILegacyAllocationService, LegacyAllocationHostDefinedService>();
+        else services.AddScoped(typeof(ILegacyAllocationService), allocation);
         Provider = services.BuildServiceProvider();
     }
 
@@ -42,6 +46,17 @@ public sealed class LegacyHost : IDisposable
         Db.ItemMasters.AddRange(items);
         Db.SaveChanges();
         return items;
+    }
+
+    /// <summary>Orders with one line each of the given item, through the legacy import.</summary>
+    public async Task<int[]> OrdersAsync(string item, params string[] numbers)
+    {
+        foreach (var n in numbers)
+        {
+            var r = await Get<ILegacyOrderService>().ImportAsync(new() { OrderNumber = n, OrderLines = [new() { ItemNumber = item, Quantity = 1 }] });
+            Assert.False(r.IsError);
+        }
+        return Db.OrderHeaders.Where(o => numbers.Contains(o.OrderNumber)).OrderBy(o => o.Id).Select(o => o.Id).ToArray();
     }
 
     public User User(string name = "picker")
