@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Services.Allocation.Models;
 using CYNOTIA.Mgr.Services.AppSetting;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
@@ -143,4 +144,48 @@ public abstract class LegacyAllocationServiceBase : ILegacyAllocationService
         await Unpicked(lines).ExecuteUpdateAsync(x => x
             .SetProperty(od => od.PickLocationId, (int?)null)
             .SetProperty(od => od.NeedsAllocation, true)).ConfigureAwait(false);
+
+    /// <summary>
+    /// Stock of the item per location (all locations, or only locIds) less what open, unpicked lines
+    /// already allocated there take; the unknown location is left out. Read live, so a line saved
+    /// with its pick location counts at once.
+    /// </summary>
+    protected async Task<List<AvailableInventory>> GetAvailableInventoriesAsync(int itemMasterId, List<int>? locIds)
+    {
+        int unknownId = await _locationService.GetUnknownLocationIdAsync().ConfigureAwait(false);
+        var stock = await _db.Inventories
+            .AsNoTracking()
+            .Include(i => i.Location)
+            .Where(i => i.ItemMasterId == itemMasterId && i.LocationId != null && i.LocationId != unknownId
+                && (locIds == null || locIds.Contains(i.LocationId.Value)))
+            .ToListAsync()
+            .ConfigureAwait(false);
+        var taken = await _db.OrderDetails
+            .Where(od => od.ItemMasterId == itemMasterId && od.PickLocationId != null && od.Status == 0 && !od.OrderDetailPicks.Any())
+            .GroupBy(od => od.PickLocationId!.Value)
+            .Select(g => new { LocationId = g.Key, Quantity = g.Sum(od => od.Quantity) })
+            .ToDictionaryAsync(g => g.LocationId, g => g.Quantity)
+            .ConfigureAwait(false);
+        return Available(itemMasterId, stock, taken);
+    }
+
+    protected List<AvailableInventory> GetAllAvailableInventories(ItemMasterCacheItem item) =>
+        GetAvailableInventoriesAsync(item.ItemMasterId, null).GetAwaiter().GetResult();
+
+    protected Task<List<AvailableInventory>> GetAllAvailableInventoriesAsync(ItemMasterCacheItem item, List<int>? locIds) =>
+        GetAvailableInventoriesAsync(item.ItemMasterId, locIds);
+
+    private static List<AvailableInventory> Available(int itemMasterId, List<Inventory> stock, Dictionary<int, int> taken) =>
+        stock.GroupBy(i => i.LocationId!.Value)
+            .Select(g => new AvailableInventory
+            {
+                ItemMasterId = itemMasterId,
+                LocationId = g.Key,
+                Location = g.First().Location!,
+                Quantity = g.Sum(i => i.Quantity) - taken.GetValueOrDefault(g.Key),
+                AllocationSequence = g.First().Location!.AllocationSequence,
+                PickLast = g.First().Location!.PickLast,
+                CreateDateTime = g.Min(i => i.CreateDateTime),
+            })
+            .ToList();
 }
