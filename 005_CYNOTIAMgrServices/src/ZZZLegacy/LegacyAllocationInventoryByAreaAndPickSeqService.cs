@@ -8,12 +8,8 @@ using Microsoft.Extensions.Logging;
 using System.Linq.Expressions;
 
 using CYNOTIA.Cmn.Dom.Entities;
-using CYNOTIA.Cmn.Dom.Extensions;
-using CYNOTIA.Cmn.Services.DateandTime;
-using CYNOTIA.Cmn.Services.Telemetry;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Allocation.Models;
 using CYNOTIA.Mgr.Services.AppSetting;
 

@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging;
 
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Allocation.Models;
 using CYNOTIA.Mgr.Services.AppSetting;
 

@@ -4,11 +4,8 @@ using LinqKit;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.AppSetting;
-using CYNOTIA.Mgr.Services.UoMs;
-using CYNOTIA.Mgr.Services.Products;
 using Microsoft.Extensions.Logging;
 using CYNOTIA.Mgr.Services.Allocation.Models;
-using static CYNOTIA.Mgr.Dom.Wellknown.EntityStatus;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy
 {

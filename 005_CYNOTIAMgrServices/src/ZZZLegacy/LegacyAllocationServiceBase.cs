@@ -150,42 +150,50 @@ public abstract class LegacyAllocationServiceBase : ILegacyAllocationService
     /// already allocated there take; the unknown location is left out. Read live, so a line saved
     /// with its pick location counts at once.
     /// </summary>
-    protected async Task<List<AvailableInventory>> GetAvailableInventoriesAsync(int itemMasterId, List<int>? locIds)
+    protected Task<List<AvailableInventory>> GetAvailableInventoriesAsync(int itemMasterId, List<int>? locIds) =>
+        AvailableAsync([itemMasterId], locIds, null);
+
+    /// <summary>
+    /// The same for the items of <paramref name="item"/>, in every location or, with an area, in the
+    /// locations of that area.
+    /// </summary>
+    protected List<AvailableInventory> GetAllAvailableInventories(ItemMasterCacheItem item, int? areaId = null) =>
+        AvailableAsync(item.ItemMasterIds, null, areaId).GetAwaiter().GetResult();
+
+    protected Task<List<AvailableInventory>> GetAllAvailableInventoriesAsync(ItemMasterCacheItem item, int? areaId = null) =>
+        AvailableAsync(item.ItemMasterIds, null, areaId);
+
+    private async Task<List<AvailableInventory>> AvailableAsync(IReadOnlyList<int> itemIds, List<int>? locIds, int? areaId)
     {
         int unknownId = await _locationService.GetUnknownLocationIdAsync().ConfigureAwait(false);
         var stock = await _db.Inventories
             .AsNoTracking()
             .Include(i => i.Location)
-            .Where(i => i.ItemMasterId == itemMasterId && i.LocationId != null && i.LocationId != unknownId
-                && (locIds == null || locIds.Contains(i.LocationId.Value)))
+            .Where(i => itemIds.Contains(i.ItemMasterId) && i.LocationId != null && i.LocationId != unknownId
+                && (locIds == null || locIds.Contains(i.LocationId.Value))
+                && (areaId == null || i.Location!.AreaId == areaId))
             .ToListAsync()
             .ConfigureAwait(false);
         var taken = await _db.OrderDetails
-            .Where(od => od.ItemMasterId == itemMasterId && od.PickLocationId != null && od.Status == 0 && !od.OrderDetailPicks.Any())
-            .GroupBy(od => od.PickLocationId!.Value)
-            .Select(g => new { LocationId = g.Key, Quantity = g.Sum(od => od.Quantity) })
-            .ToDictionaryAsync(g => g.LocationId, g => g.Quantity)
+            .Where(od => itemIds.Contains(od.ItemMasterId) && od.PickLocationId != null && od.Status == 0 && !od.OrderDetailPicks.Any())
+            .GroupBy(od => new { od.ItemMasterId, LocationId = od.PickLocationId!.Value })
+            .Select(g => new { g.Key.ItemMasterId, g.Key.LocationId, Quantity = g.Sum(od => od.Quantity) })
+            .ToListAsync()
             .ConfigureAwait(false);
-        return Available(itemMasterId, stock, taken);
+        return stock.GroupBy(i => (i.ItemMasterId, LocationId: i.LocationId!.Value))
+            .Select(g => Available(g.Key.ItemMasterId, g.Key.LocationId, g.ToList(),
+                taken.Where(t => t.ItemMasterId == g.Key.ItemMasterId && t.LocationId == g.Key.LocationId).Sum(t => t.Quantity)))
+            .ToList();
     }
 
-    protected List<AvailableInventory> GetAllAvailableInventories(ItemMasterCacheItem item) =>
-        GetAvailableInventoriesAsync(item.ItemMasterId, null).GetAwaiter().GetResult();
-
-    protected Task<List<AvailableInventory>> GetAllAvailableInventoriesAsync(ItemMasterCacheItem item, List<int>? locIds) =>
-        GetAvailableInventoriesAsync(item.ItemMasterId, locIds);
-
-    private static List<AvailableInventory> Available(int itemMasterId, List<Inventory> stock, Dictionary<int, int> taken) =>
-        stock.GroupBy(i => i.LocationId!.Value)
-            .Select(g => new AvailableInventory
-            {
-                ItemMasterId = itemMasterId,
-                LocationId = g.Key,
-                Location = g.First().Location!,
-                Quantity = g.Sum(i => i.Quantity) - taken.GetValueOrDefault(g.Key),
-                AllocationSequence = g.First().Location!.AllocationSequence,
-                PickLast = g.First().Location!.PickLast,
-                CreateDateTime = g.Min(i => i.CreateDateTime),
-            })
-            .ToList();
+    private static AvailableInventory Available(int itemMasterId, int locationId, List<Inventory> stock, int taken) => new()
+    {
+        ItemMasterId = itemMasterId,
+        LocationId = locationId,
+        Location = stock[0].Location!,
+        Quantity = stock.Sum(i => i.Quantity) - taken,
+        AllocationSequence = stock[0].Location!.AllocationSequence,
+        PickLast = stock[0].Location!.PickLast,
+        CreateDateTime = stock.Min(i => i.CreateDateTime),
+    };
 }
