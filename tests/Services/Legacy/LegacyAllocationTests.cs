@@ -59,4 +59,16 @@ public class LegacyAllocationTests
         Assert.Equal([l1.Id], PickLocations(host, ids[1]));
         Assert.Equal([unknown], PickLocations(host, ids[2]));
     }
+
+    [Fact]
+    public async Task Min_grab_strategy_takes_the_first_location_that_covers_the_whole_need()
+    {
+        var (host, _, l1, _, _) = Seed<LegacyAllocationMinGrabService>(5, 1);
+        using var _h = host;
+        Assert.False((await host.Get<ILegacyOrderService>().ImportAsync(new() { OrderNumber = "O1", OrderLines = [new() { ItemNumber = "A", Quantity = 3 }] })).IsError);
+        int order = host.Db.OrderHeaders.Single().Id;
+
+        await host.Get<ILegacyAllocationService>().AllocateOrderAsync(order);
+        Assert.Equal([l1.Id], PickLocations(host, order));
+    }
 }
