@@ -2,8 +2,7 @@ using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.DataStructures;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Picking.Enums;
 using CYNOTIA.Mgr.Services.Picking.Models;
 
@@ -38,7 +37,7 @@ public partial class PickingService : IPickingService
                 .ThenInclude(od => od.ItemMaster)
                     .ThenInclude(im => im.ItemMetadataList)
             .AsSplitQuery()
-            .Where(pt => (pt.FacilityId != null && pt.FacilityId == data.FacilityId) && pt.PickingProcessId != null && (pt.BatchId != null || pt.PickingProcess.PickMethod == PickMethod.Discrete))
+            .Where(pt => (pt.FacilityId != null && pt.FacilityId == data.FacilityId) && pt.PickingProcessId != null && (pt.BatchId != null || pt.PickingProcess.PickMethod == PickMethod.Single))
             .Where(PickingService.OrderProcessAccessPredicate(data.UserGroupId))
             .Where(PickingService.AssemblyAppInclusionPredicate(data.EnableAssemblyApp));
 
@@ -84,7 +83,7 @@ public partial class PickingService : IPickingService
             // are excluded.
             pickTicketQuery = pickTicketQuery
                 .Where(pt => pt.PickingProcess != null &&
-                    pt.PickingProcess.PickMethod != PickMethod.Cluster
+                    pt.PickingProcess.PickMethod != PickMethod.Compartments
                     && pt.PickTicketLines.All(od => od.CurrentCartId == null));
         }
 
@@ -96,13 +95,13 @@ public partial class PickingService : IPickingService
                 // Assigned orders need at least one line still not picked or short picked,
                 // restricted to this device when one is given.
                 pickTicketQuery = pickTicketQuery
-                    .Where(pt => pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.ShortPicked)
+                    .Where(pt => pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks)
                         && ptl.DeviceId == data.DeviceId));
             }
             else
             {
                 pickTicketQuery = pickTicketQuery
-                    .Where(pt => pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.ShortPicked)));
+                    .Where(pt => pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks)));
             }
 
             if (data.LockToCart)
@@ -110,7 +109,7 @@ public partial class PickingService : IPickingService
                 // Under a cart lock, a ticket is dropped when any started or finished line has no
                 // cart.
                 pickTicketQuery = pickTicketQuery
-                    .Where(pt => !pt.PickTicketLines.Any(ptl => (ptl.PickStatus == PickStatus.InProgress || ptl.PickStatus == PickStatus.ShortPicked || ptl.PickStatus == PickStatus.Picked)
+                    .Where(pt => !pt.PickTicketLines.Any(ptl => (ptl.PickStatus == PickStatus.PartiallyPicked || ptl.PickStatus == PickStatus.PickedWithShortPicks || ptl.PickStatus == PickStatus.Picked)
                         && ptl.CurrentCartId == null));
             }
 
@@ -132,10 +131,10 @@ public partial class PickingService : IPickingService
             // New work must not be cancelled or completed; an unbatched ticket needs any open
             // line, while a batched ticket needs an open batch and every line still open.
             pickTicketQuery = pickTicketQuery
-                .Where(pt => (pt.Status != PickTicketStatus.Cancelled && pt.Status != PickTicketStatus.Completed) &&
-                    ((pt.BatchId == null && pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.ShortPicked || ptl.PickStatus == PickStatus.Cancelled)))
+                .Where(pt => (pt.Status != PickTicketStatus.Cancelled && pt.Status != PickTicketStatus.Complete) &&
+                    ((pt.BatchId == null && pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks || ptl.PickStatus == PickStatus.Skipped)))
                     || (pt.BatchId != null && pt.Batch != null && pt.Batch.Status == BatchStatus.Open
-                        && pt.PickTicketLines.All(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.ShortPicked || ptl.PickStatus == PickStatus.Cancelled)))));
+                        && pt.PickTicketLines.All(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks || ptl.PickStatus == PickStatus.Skipped)))));
         }
 
         if (!data.GetAssignedOrders)
@@ -165,7 +164,7 @@ public partial class PickingService : IPickingService
             // types; without them, tickets with no cart type stay eligible alongside matching
             // ones.
             if (data.ApplyAutoAssignFilters && data.CartId != null)
-                pickTicketQuery = pickTicketQuery.Where(pt => pt.PickingProcess.PickMethod != PickMethod.Cluster ||
+                pickTicketQuery = pickTicketQuery.Where(pt => pt.PickingProcess.PickMethod != PickMethod.Compartments ||
                     (pt.CartTypeId != null && cartTypeIds.Contains(pt.CartTypeId ?? 0)));
             else if (cartTypeIds.Any())
                 pickTicketQuery = pickTicketQuery.Where(pt => pt.CartTypeId == null ||
@@ -202,7 +201,7 @@ public partial class PickingService : IPickingService
             // batch, then every other pick method; otherwise batched tickets come before unbatched
             // ones.
             withOrder = (data.AssignByCartType && (data.SessionMode == PickSessionMode.Batch || data.SessionMode == PickSessionMode.Both))
-                ? pickTicketQuery.OrderBy(pt => pt.PickingProcess.PickMethod == PickMethod.Cluster ? 0 : (pt.PickingProcess.PickMethod == PickMethod.Batch ? 1 : 2))
+                ? pickTicketQuery.OrderBy(pt => pt.PickingProcess.PickMethod == PickMethod.Compartments ? 0 : (pt.PickingProcess.PickMethod == PickMethod.Bulk ? 1 : 2))
                 : pickTicketQuery.OrderBy(pt => pt.BatchId == null);
         }
         // Ties after the first sort key go by the batch's sequence for batched tickets and the
