@@ -26,6 +26,7 @@ public class LegacyPackingPrintingTests
         services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
         services.AddScoped<ILegacyPrintingService, LegacyPrintingService>().AddScoped<ILegacyMassMailService, LegacyMassMailService>()
             .AddScoped<IOldOrderMgmtCartOrderService, OldOrderMgmtCartOrderService>()
+            .AddScoped<ILegacyBoxConfigService, LegacyBoxConfigService>()
             .AddScoped<IPrintJobService, PrintJobService>().AddScoped<IDocumentService, DocumentService>()
             .AddSingleton<IDocumentBlobStore>(new DocumentBlobStore(Path.Combine(Path.GetTempPath(), "cynotia-legacy3-blobs", Guid.NewGuid().ToString("N"))));
         return services.BuildServiceProvider();
@@ -167,5 +168,29 @@ public class LegacyPackingPrintingTests
         Assert.Equal(0, (await printing.RemovePrintJobAsync([message.Id])).ErrorCode);
         db.ChangeTracker.Clear();
         Assert.False(db.PrintJobs.Any(j => j.Id == jobId));
+    }
+
+    [Fact]
+    public async Task J56_legacy_box_configs_created_patched_and_deleted_by_code_and_unknown_box_config()
+    {
+        using var db = TestDb.Create();
+        using var sp = Build(db);
+        var boxes = sp.GetRequiredService<ILegacyBoxConfigService>();
+        var data = new LegacyAddOrUpdateBoxConfig { Name = "Small", BoxCode = "S1", Length = 10, Width = 8, Height = 4, BoxWeight = 0.2m, Upc = "" };
+        var id = (await boxes.CreateAsync(data)).Value;
+        Assert.Equal("General.Conflict", (await boxes.CreateAsync(data)).FirstError.Code);
+
+        Assert.False((await boxes.PatchAsync("S1", new LegacyAddOrUpdateBoxConfig { Name = "Small box", Length = 99 }, ["Name"])).IsError);
+        Assert.False((await boxes.AddOrUpdateAsync("M1", new LegacyAddOrUpdateBoxConfig { Name = "Medium", BoxCode = "M1", Upc = "" })).IsError);
+        db.ChangeTracker.Clear();
+        var small = db.BoxConfigs.Single(b => b.Id == id);
+        Assert.Equal(("Small box", 10m), (small.Name, small.Length));
+        Assert.Equal(2, db.BoxConfigs.Count());
+
+        Assert.Equal("General.NotFound", (await boxes.UpdateAsync("X9", data)).FirstError.Code);
+        Assert.Equal("General.NotFound", (await boxes.PatchAsync("X9", data, ["Name"])).FirstError.Code);
+        Assert.False((await boxes.DeleteAsync("M1")).IsError);
+        Assert.False((await boxes.DeleteAsync(id)).IsError);
+        Assert.Equal("General.NotFound", (await boxes.DeleteAsync(id)).FirstError.Code);
     }
 }
