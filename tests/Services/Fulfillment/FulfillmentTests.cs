@@ -150,6 +150,26 @@ public class FulfillmentTests
     };
 
     [Fact]
+    public async Task J32_completing_a_fulfillment_logs_packing_complete_from_its_last_closed_package_through_the_mediator()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var fulfillment = NewFulfillment(NewOrder<SalesOrder>("SO-1"), 1, "");
+        ctx.Add(fulfillment);
+        await ctx.SaveChangesAsync();
+        ctx.AddRange(new ShippingPackage { OrderFulfillmentId = fulfillment.Id, Status = ShippingPackageStatus.Closed, Device = "D1", User = "ann", UpdatedDateTime = DateTime.UtcNow.AddMinutes(-5) },
+            new ShippingPackage { OrderFulfillmentId = fulfillment.Id, Status = ShippingPackageStatus.Closed, Device = "D2", User = "bob", UpdatedDateTime = DateTime.UtcNow },
+            new ShippingPackage { OrderFulfillmentId = fulfillment.Id, Status = ShippingPackageStatus.Open, Device = "D3", User = "cy", UpdatedDateTime = DateTime.UtcNow.AddMinutes(5) });
+        await ctx.SaveChangesAsync();
+
+        Assert.False((await sp.GetRequiredService<IOrderFulfillmentService>().CompleteFulfillmentAsync(fulfillment.Id, "tester")).IsError);
+
+        // PackingCompleteHistoryLogHandler answers OrderFulfillmentCompletedEvent: the newest closed package names device and user
+        var log = TestDb.Second(ctx).HistoryLogs.Single(h => h.Type == HistoryLogRecordType.PackingComplete);
+        Assert.Equal(("SO-1-OF-1", "D2", "bob"), (log.OrderNumber, log.Device, log.User));
+    }
+
+    [Fact]
     public async Task J32_merge_of_fulfillments_and_status_recalculation_through_the_mediator()
     {
         using var ctx = TestDb.Create();

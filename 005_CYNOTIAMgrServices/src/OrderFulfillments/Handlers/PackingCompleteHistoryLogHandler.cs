@@ -38,13 +38,13 @@ public sealed class PackingCompleteHistoryLogHandler : INotificationHandler<Orde
         // both stay null.
         var lastPackingPackage =
             fulfillment.ShippingPackages
-                       .Where(sp => sp.Status == ShippingPackageStatus.Packed)
+                       .Where(sp => sp.Status == ShippingPackageStatus.Closed)
                        .OrderByDescending(sp => sp.UpdatedDateTime)
                        .FirstOrDefault();
 
         _db.HistoryLogs.Add(new HistoryLog
         {
-            Type            = HistoryLogRecordType.FulfillmentPackingCompleted,
+            Type            = HistoryLogRecordType.PackingComplete,
             OrderNumber     = fulfillment.OrderFulfillmentNumber,
             Device          = lastPackingPackage?.Device,
             User            = lastPackingPackage?.User,
