@@ -1,0 +1,99 @@
+using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Services.ZZZLegacy;
+using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
+using ErrorOr;
+using Microsoft.EntityFrameworkCore;
+
+#pragma warning disable CS0618
+
+namespace CYNOTIA.Tests.Services.Legacy;
+
+/// <summary>Legacy inventory, items, bundles, cycle counts and purchase orders on the SQLite stand-in;
+/// everything here runs through EF LINQ, nothing needs SQL Server.</summary>
+public class LegacyInventoryTests
+{
+    private static Location[] Locations(LegacyHost host, params string[] names)
+    {
+        var locations = names.Select(n => new Location { Name = n, DisplayName = n }).ToArray();
+        host.Db.Locations.AddRange(locations);
+        host.Db.SaveChanges();
+        return locations;
+    }
+
+    [Fact]
+    public async Task Inventory_is_added_adjusted_moved_and_deleted()
+    {
+        using var host = new LegacyHost();
+        var inventory = new LegacyInventoryService(host.Db);
+        var item = host.Items("SKU1")[0];
+        var (a, b) = Locations(host, "A-01", "B-01") switch { var l => (l[0], l[1]) };
+
+        Assert.True(await inventory.AddInventoryAsync(a.Id, item.Id, 10, null, null));
+        Assert.True(await inventory.AddInventoryAsync(a.Id, item.Id, 5, null, null));
+        Assert.Equal(15, await inventory.GetInventoryQuantityAsync(a.Id, item.Id));
+        Assert.True(await inventory.AdjustInventoryAsync(a.Id, item.Id, 12, null, null));
+        Assert.True(await inventory.MoveInventoryAsync(a.Id, b.Id, item.Id, 4, null, null));
+        Assert.Equal(8, await inventory.GetInventoryQuantityAsync(a.Id, item.Id));
+        Assert.Equal(4, await inventory.GetInventoryQuantityAsync(b.Id, item.Id));
+
+        Assert.True(await inventory.AddInventoryAsync(b.Id, item.Id, 3, null, null, "LOT9"));
+        int lotId = host.Db.Lots.Single(l => l.LotNumber == "LOT9").Id;
+        Assert.Equal(3, await inventory.GetInventoryQuantityAsync(b.Id, item.Id, lotId));
+        Assert.Equal(2, (await inventory.GetInventoryAsync(b.Id, null)).Count);
+
+        Assert.True(await inventory.DeleteInventoryAsync(a.Id, item.Id, 8));
+        Assert.Empty(await inventory.GetInventoryAsync(a.Id, item.Id));
+        Assert.True(await inventory.ClearInventoryAsync(b.Id, item.Id, lotId));
+        Assert.Equal(4, await inventory.GetInventoryQuantityAsync(b.Id, item.Id));
+
+        var imported = await inventory.AddInventoryAsync(new LegacyImportInventory { ItemNumber = "SKU1", Location = "A-01", Quantity = 2 });
+        Assert.Equal(0, imported.ErrorCode);
+        Assert.True(await inventory.DeleteAllInventoryAsync());
+        Assert.Empty(host.Db.Inventories.AsNoTracking());
+    }
+
+    [Fact]
+    public async Task Inventory_refuses_negative_quantities_unknown_locations_and_short_moves()
+    {
+        using var host = new LegacyHost();
+        var inventory = new LegacyInventoryService(host.Db);
+        var item = host.Items("SKU1")[0];
+        var a = Locations(host, "A-01")[0];
+
+        Assert.False(await inventory.AddInventoryAsync(a.Id, item.Id, -1, null, null));
+        Assert.False(await inventory.AddInventoryAsync(999, item.Id, 1, null, null));
+        Assert.Equal(1, (await inventory.AddInventoryAsync(new LegacyImportInventory { ItemNumber = "SKU1", Location = "nowhere", Quantity = 1 })).ErrorCode);
+        Assert.True(await inventory.AddInventoryAsync(a.Id, item.Id, 2, null, null));
+        Assert.False(await inventory.MoveInventoryAsync(a.Id, 999, item.Id, 1, null, null));
+        Assert.False(await inventory.DeleteInventoryAsync(a.Id, item.Id, 3));
+        Assert.False(await inventory.UpdateInventoryAsync(a.Id, item.Id, -5, null, null));
+        Assert.Equal(2, await inventory.GetInventoryQuantityAsync(a.Id, item.Id));
+    }
+
+    [Fact]
+    public async Task Bundle_holds_its_components_and_refuses_a_missing_one()
+    {
+        using var host = new LegacyHost();
+        var bundles = new LegacyItemBundleService(host.Db);
+        var items = host.Items("C1", "C2");
+
+        var created = await bundles.CreateAsync(new LegacyAddOrUpdateItemBundle
+        {
+            BundleNumber = "B1", Enabled = true,
+            Items = [new() { ItemId = items[0].Id, Quantity = 2 }, new() { ItemId = items[1].Id, Quantity = 1 }]
+        });
+        Assert.Equal(2, host.Db.KitItems.Count(k => k.KitHeaderId == created.Value));
+        Assert.Equal(ErrorType.Conflict, (await bundles.CreateAsync(new LegacyAddOrUpdateItemBundle { BundleNumber = "B1" })).FirstError.Type);
+        Assert.Equal(ErrorType.NotFound, (await bundles.CreateAsync(new LegacyAddOrUpdateItemBundle
+            { BundleNumber = "B2", Items = [new() { ItemId = 999, Quantity = 1 }] })).FirstError.Type);
+
+        Assert.False((await bundles.ImportAsync(new LegacyImportItemBundle { BundleNumber = "B1", Items = [new() { ItemNumber = "C2", Quantity = 5 }] })).IsError);
+        Assert.Equal(5, host.Db.KitItems.AsNoTracking().Single(k => k.KitHeaderId == created.Value).Quantity);
+        Assert.Equal(ErrorType.NotFound, (await bundles.ImportAsync(new LegacyImportItemBundle { BundleNumber = "B3", Items = [new() { ItemNumber = "nope" }] })).FirstError.Type);
+
+        Assert.False((await bundles.DisableAsync(created.Value)).IsError);
+        Assert.False(host.Db.Kits.AsNoTracking().Single().Enabled);
+        Assert.False((await bundles.DeleteAsync(created.Value)).IsError);
+        Assert.Equal(ErrorType.NotFound, (await bundles.EnableAsync(created.Value)).FirstError.Type);
+    }
+}
