@@ -96,4 +96,45 @@ public class LegacyInventoryTests
         Assert.False((await bundles.DeleteAsync(created.Value)).IsError);
         Assert.Equal(ErrorType.NotFound, (await bundles.EnableAsync(created.Value)).FirstError.Type);
     }
+    [Fact]
+    public async Task Inventory_summary_totals_per_item_and_lists_zero_items_on_request()
+    {
+        using var host = new LegacyHost();
+        var inventory = new LegacyInventoryService(host.Db);
+        var reports = new LegacyInventoryReportingService(host.Db);
+        var items = host.Items("SKU1", "SKU2");
+        var l = Locations(host, "A-01", "B-01");
+        await inventory.AddInventoryAsync(l[0].Id, items[0].Id, 4, null, null, "L1");
+        await inventory.AddInventoryAsync(l[1].Id, items[0].Id, 6, null, null, "L2");
+
+        var summary = (await reports.GetInventorySummaryAsync(new LegacyReportInventorySummaryFormData())).Value;
+        Assert.Equal(10, Assert.Single(summary).Quantity);
+        Assert.Equal(2, (await reports.GetInventorySummaryAsync(new LegacyReportInventorySummaryFormData { IncludeZero = true })).Value.Count);
+        Assert.Equal(["L1", "L2"], (await reports.GetInventorySummaryAsync(new LegacyReportInventorySummaryFormData { ByLot = true })).Value.Select(r => r.Lots).Order());
+        Assert.Empty((await reports.GetInventorySummaryAsync(new LegacyReportInventorySummaryFormData { ItemNumber = "SKU2" })).Value);
+    }
+
+    [Fact]
+    public async Task Cycle_count_tasks_are_recorded_once_per_location()
+    {
+        using var host = new LegacyHost();
+        var inventory = new LegacyInventoryService(host.Db);
+        var counts = new LegacyCycleCountService(host.Db);
+        var item = host.Items("SKU1")[0];
+        var l = Locations(host, "A-01", "B-01", "C-01");
+        await inventory.AddInventoryAsync(l[0].Id, item.Id, 1, null, null);
+        await inventory.AddInventoryAsync(l[1].Id, item.Id, 1, null, null);
+
+        Assert.Equal(2, (await counts.CreateTasksForItemsAsync([item.Id], null)).Value);
+        Assert.Equal(0, (await counts.CreateTasksForInventoriesAsync(host.Db.Inventories.Select(i => i.Id).ToList(), null)).Value);
+        Assert.Equal(1, (await counts.CreateTasksForLocationsAsync([l[0].Id, l[2].Id], null)).Value);
+        Assert.Equal(ErrorType.Validation, (await counts.CreateTasksForLocationsAsync([], null)).FirstError.Type);
+
+        host.Db.CycleCountTasks.RemoveRange(host.Db.CycleCountTasks);
+        host.Db.SaveChanges();
+        Assert.Equal(0, (await counts.CreateTaskAsync(new LegacyImportWorkQueueRecord { Location = "A-01", ItemNumber = "SKU1", Group = "G" })).ErrorCode);
+        Assert.Equal(2, (await counts.CreateTaskAsync(new LegacyImportWorkQueueRecord { Location = "A-01", Group = "G" })).ErrorCode);
+        Assert.Equal(1, (await counts.CreateTaskAsync(new LegacyImportWorkQueueRecord { Location = "nowhere", Group = "G" })).ErrorCode);
+        Assert.Equal(item.Id, host.Db.CycleCountTasks.AsNoTracking().Single().ItemMasterId);
+    }
 }
