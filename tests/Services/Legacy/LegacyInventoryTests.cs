@@ -137,4 +137,30 @@ public class LegacyInventoryTests
         Assert.Equal(1, (await counts.CreateTaskAsync(new LegacyImportWorkQueueRecord { Location = "nowhere", Group = "G" })).ErrorCode);
         Assert.Equal(item.Id, host.Db.CycleCountTasks.AsNoTracking().Single().ItemMasterId);
     }
+    [Fact]
+    public async Task Legacy_po_is_added_received_and_approved()
+    {
+        using var host = new LegacyHost();
+        var pos = new LegacyPoService(host.Db, new CYNOTIA.Mgr.Services.PurchaseOrders.PoService(host.Db));
+        host.Items("SKU1");
+        var po = new LegacyImportPoHeader { PoNumber = "PO1", VendorName = "V", PoDetails = [new() { LineNumber = 1, ItemNumber = "SKU1", ExpectedQuantity = 10 }] };
+
+        Assert.Equal(0, (await pos.AddPoAsync(po)).ErrorCode);
+        Assert.Equal(2, (await pos.AddPoAsync(po)).ErrorCode);
+        Assert.Equal(1, (await pos.AddPoAsync(new LegacyImportPoHeader { PoNumber = "PO2", PoDetails = [new() { LineNumber = 1, ItemNumber = "nope" }] })).ErrorCode);
+        po.PoDetails[0].ExpectedQuantity = 12;
+        Assert.Equal(0, (await pos.AddOrUpdatePoAsync(po)).ErrorCode);
+        Assert.True((await pos.GetPoByPoNumber("PO1")).Succeeded);
+        Assert.False((await pos.GetPoByPoNumber("PO2")).Succeeded);
+
+        var line = host.Db.PoDetails.Single();
+        Assert.Equal(12, line.ExpectedQuantity);
+        var receipt = new PoDetailReceipt { PoDetailId = line.Id, ReceivedQuantity = 12 };
+        host.Db.PoDetailReceipts.Add(receipt);
+        host.Db.SaveChanges();
+        await pos.ApproveReceiptAsync(receipt.Id, 10);
+        Assert.Equal(10, host.Db.PoDetailReceipts.AsNoTracking().Single().ReceivedQuantity);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => pos.RejectReceiptAsync(receipt.Id, 11));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => pos.DeletePoAsync(line.PoHeaderId));
+    }
 }
