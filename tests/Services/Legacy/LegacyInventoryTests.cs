@@ -163,4 +163,33 @@ public class LegacyInventoryTests
         await Assert.ThrowsAsync<InvalidOperationException>(() => pos.RejectReceiptAsync(receipt.Id, 11));
         await Assert.ThrowsAsync<InvalidOperationException>(() => pos.DeletePoAsync(line.PoHeaderId));
     }
+    [Fact]
+    public async Task Item_is_added_updated_checked_and_deleted()
+    {
+        using var host = new LegacyHost();
+        var items = new LegacyItemService(host.Db);
+        Locations(host, "HOME");
+
+        Assert.Equal(0, (await items.AddItemAsync(new LegacyImportItemMaster { ItemNumber = "SKU1", ItemDescription = "first", HomeLocation = "HOME", IsActive = true })).ErrorCode);
+        Assert.Equal(2, (await items.AddItemAsync(new LegacyImportItemMaster { ItemNumber = "SKU1" })).ErrorCode);
+        Assert.Equal(1, (await items.AddItemAsync(new LegacyImportItemMaster { ItemNumber = "SKU2", HomeLocation = "nowhere" })).ErrorCode);
+        Assert.Equal(0, (await items.AddOrUpdateItemAsync(new LegacyImportItemMaster { ItemNumber = "SKU1", ItemDescription = "changed", CaseQuantity = 6 })).ErrorCode);
+        var item = await items.LookupItemAsync("SKU1");
+        Assert.Equal(("changed", 6), (item!.ItemDescription, item.CaseQuantity));
+        Assert.Null(await items.LookupItemAsync("SKU2"));
+
+        int importedId = (await items.ImportAsync(new CYNOTIA.Mgr.Services.Items.Models.ImportItem { ItemNumber = "SKU3", Category = "C" })).Value;
+        Assert.Equal("C", host.Db.ItemMasters.AsNoTracking().Single(i => i.Id == importedId).Category);
+        host.Db.Kits.Add(new KitHeader { KitNumber = "K1" });
+        host.Db.SaveChanges();
+        Assert.Equal([Mgr.Services.ZZZLegacy.Enums.LegacyItemCheckResult.Item, Mgr.Services.ZZZLegacy.Enums.LegacyItemCheckResult.Bundle, Mgr.Services.ZZZLegacy.Enums.LegacyItemCheckResult.None],
+            [await items.CheckForItemAsync("SKU1"), await items.CheckForItemAsync("K1"), await items.CheckForItemAsync("x")]);
+
+        var home = host.Db.Locations.Single();
+        await new LegacyInventoryService(host.Db).AddInventoryAsync(home.Id, item.Id, 1, null, null);
+        Assert.Equal(1, (await items.DeleteItemAsync(item.Id, "tester")).ErrorCode);
+        Assert.Equal(0, (await items.DeleteItemAsync(importedId, "tester")).ErrorCode);
+        Assert.Equal(0, (await items.DeleteAllItemsAsync("tester")).ErrorCode);
+        Assert.Equal("SKU1", host.Db.ItemMasters.AsNoTracking().Single().ItemNumber);
+    }
 }
