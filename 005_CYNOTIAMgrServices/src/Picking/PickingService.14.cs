@@ -5,7 +5,6 @@ using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Devices;
-using CYNOTIA.Mgr.Services.Item;
 using CYNOTIA.Mgr.Services.Locations;
 using CYNOTIA.Mgr.Services.Picking.Models;
 using CYNOTIA.Mgr.Services.Shared.Models;
@@ -147,8 +146,8 @@ public partial class PickingService : IPickingService
             await _db.PickTicketLines
                 .Where(od => pickTicketLineIds.Contains(od.Id) &&
                             od.DeviceId == deviceId &&
-                            (int)od.PickStatus != (int)Dom.Entities.Enums.PickStatus.Completed &&  // Don't overwrite completed
-                            (int)od.PickStatus != (int)Dom.Entities.Enums.PickStatus.Shorted)      // Don't overwrite shorted
+                            (int)od.PickStatus != (int)Dom.Entities.Enums.PickStatus.Picked &&  // Don't overwrite completed
+                            (int)od.PickStatus != (int)Dom.Entities.Enums.PickStatus.PickedWithShortPicks)      // Don't overwrite shorted
                 .ExecuteUpdateAsync(x => x
                     .SetProperty(od => od.PickActive, true))
                 .ConfigureAwait(false);
@@ -246,7 +245,7 @@ public partial class PickingService : IPickingService
                             Quantity = line.ItemMaster.ItemMetadataList?
                                 .Where(m => m.ItemAliasId == ia.Id)
                                 .Select(iml => iml.Quantity == 0 ? 1 : iml.Quantity)
-                                .FirstOrDefault()
+                                .FirstOrDefault() ?? 0
                         }) ?? []
                 };
 
@@ -264,8 +263,8 @@ public partial class PickingService : IPickingService
                 await _db.PickTicketLines
                     .Where(od => lineIds.Contains(od.Id) &&
                                 (od.DeviceId == deviceId || od.DeviceId == null) &&
-                                (int)od.PickStatus != (int)Dom.Entities.Enums.PickStatus.Completed &&
-                                (int)od.PickStatus != (int)Dom.Entities.Enums.PickStatus.Shorted)
+                                (int)od.PickStatus != (int)Dom.Entities.Enums.PickStatus.Picked &&
+                                (int)od.PickStatus != (int)Dom.Entities.Enums.PickStatus.PickedWithShortPicks)
                     .ExecuteUpdateAsync(x => x
                         .SetProperty(od => od.PickActive, true))
                     .ConfigureAwait(false);

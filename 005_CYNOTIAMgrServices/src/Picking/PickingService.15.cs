@@ -107,7 +107,7 @@ public partial class PickingService : IPickingService
                         Quantity    = line.ItemMaster?.ItemMetadataList?
                                           .Where(m => m.ItemAliasId == ia.Id)
                                           .Select(static iml => iml.Quantity == 0 ? 1 : iml.Quantity)
-                                          .FirstOrDefault()
+                                          .FirstOrDefault() ?? 0
                     })
                     ?? []
                 };
@@ -158,8 +158,8 @@ public partial class PickingService : IPickingService
                     .Where(ptl =>
                         pickTicketLineIds.Contains(ptl.Id) &&
                         ptl.DeviceId == deviceId           &&
-                        ptl.PickStatus != PickStatus.Complete &&
-                        ptl.PickStatus != PickStatus.Cancel)
+                        ptl.PickStatus != PickStatus.Picked &&
+                        ptl.PickStatus != PickStatus.Skipped)
                     .ExecuteUpdateAsync(static x => x
                         .SetProperty(ptl => ptl.PickActive, ptl => true))
                     .ConfigureAwait(false);

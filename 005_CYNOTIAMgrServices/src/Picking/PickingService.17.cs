@@ -3,29 +3,12 @@ using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Entities.Dtos;
-using CYNOTIA.Mgr.Dom.Entities.Dtos.FastTrack;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst;
-using CYNOTIA.Mgr.Services.Data;
-using CYNOTIA.Mgr.Services.Emailing.Config;
-using CYNOTIA.Mgr.Services.Emailing.Models;
-using CYNOTIA.Mgr.Services.Emailing.Models.Picks;
 using CYNOTIA.Mgr.Services.Locations;
 using CYNOTIA.Mgr.Services.Locations.Models;
-using CYNOTIA.Mgr.Services.Orders.Models;
-using CYNOTIA.Mgr.Services.Orders.Models.Create;
-using CYNOTIA.Mgr.Services.PickTickets;
 using CYNOTIA.Mgr.Services.Picking.Models;
-using CYNOTIA.Mgr.Services.PickTickets.Models;
 using CYNOTIA.Mgr.Services.Users;
-using CYNOTIA.Mgr.Services.WaveService;
-using CYNOTIA.Mgr.Services.Extensions;
-using CYNOTIA.Mgr.Services.Locations.Models.Create;
-using CYNOTIA.Mgr.Services.Locations.Models.Update;
-using CYNOTIA.Mgr.Services.PickTickets.Models.Create;
-using CYNOTIA.Mgr.Services.Waves.Models;
-using CYNOTIA.Mgr.Services.Waves.Models.Update;
 
 namespace CYNOTIA.Mgr.Services.Picking;
 
@@ -37,7 +20,7 @@ public partial class PickingService : IPickingService
     /// any rows are changed.
     /// </summary>
     public async Task<ErrorOr<Success>> DiscardPickAsync(List<PickExceptionLine> pickExceptionLines,
-        Guid userId, bool splitPartialPicks, CancellationToken ctx = default)
+        int userId, bool splitPartialPicks, CancellationToken ctx = default)
     {
         List<Error> errors = [];
         var pickTicketsToPotentiallyDeleteIds = new HashSet<Guid>();
@@ -79,7 +62,7 @@ public partial class PickingService : IPickingService
                 //split of the partial pick to not make a mess with the current one, the user wants to return it
                 foreach (var pickTicket in lines)
                 {
-                    if (pickTicket.PickStatus == PickStatus.InProcess && splitPartialPicks)
+                    if (pickTicket.PickStatus == PickStatus.PartiallyPicked && splitPartialPicks)
                     {
                         // Keyed by order, so a later in-process line of the same order overwrites
                         // an earlier one and only the last is split.

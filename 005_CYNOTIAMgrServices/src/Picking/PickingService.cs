@@ -7,22 +7,8 @@ using ErrorOr;
 using Mediator;
 
 using CYNOTIA.Cmn.Services;
-using CYNOTIA.Cmn.Services.Dom.MasterData;
-using CYNOTIA.Cmn.Services.Dom.Warehouse;
-using CYNOTIA.Cmn.Util;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.Abst.VersioningServices.AutomaticPropertyServices;
-using CYNOTIA.Mgr.Services.Abst.Validation;
-using CYNOTIA.Mgr.Services.Dom.Access.DbServices;
-using CYNOTIA.Mgr.Services.Dom.Behaviors;
-using CYNOTIA.Mgr.Services.Dom.MasterData;
-using CYNOTIA.Mgr.Services.Dom.Prompts;
-using CYNOTIA.Mgr.Services.Dom.Transservices;
-using CYNOTIA.Mgr.Services.ExecutorHelper;
-using CYNOTIA.Mgr.Services.ExecutorHelper.RepositoryHelpaers;
-using CYNOTIA.Mgr.Services.Features.Prompt;
 using CYNOTIA.Mgr.Services.Picking.Models;
 
 namespace CYNOTIA.Mgr.Services.Picking;
@@ -100,7 +86,7 @@ public partial class PickingService : IPickingService
 
             // The residue ticket is found or created before this check, so an order whose lines
             // are all already shorted can still get an empty residue ticket.
-            if (line.PickStatus == PickStatus.ShortsFound || line.PickStatus == PickStatus.NoAvailableQuantityFound)
+            if (line.PickStatus == PickStatus.PickedWithShortPicks || line.PickStatus == PickStatus.NoAvailableQuantityFound)
             {
                 continue; // skip lines that are already shorted
             }
@@ -126,7 +112,7 @@ public partial class PickingService : IPickingService
                 CreatedDateTime = now,
                 DeviceId = data.DeviceId is 0 ? null : data.DeviceId
             });
-            line.PickStatus = PickStatus.ShortsFound;
+            line.PickStatus = PickStatus.PickedWithShortPicks;
             line.PickingCompletedUtc = now;
             // With nothing picked, the line is zeroed and queued for deletion after the loop. Its
             // whole quantity now lives on the follow-up line.
@@ -138,13 +124,13 @@ public partial class PickingService : IPickingService
             else
             {
                 line.Quantity = pickedQty;
-                line.PickStatus = PickStatus.ShortsFound;
+                line.PickStatus = PickStatus.PickedWithShortPicks;
                 line.PickingCompletedUtc = now;
                 // Expected is raised by the picked amount, not the original quantity, so the
                 // response matches the reduced line. Example: 4 picked gives 4 of 4.
                 result.PickedQuantity += pickedQty;
                 result.ExpectedQuantity += pickedQty;
-                result.PickStatus = (int)PickStatus.ShortsFound;
+                result.PickStatus = (int)PickStatus.PickedWithShortPicks;
             }
             // Saving inside the loop makes the new line, pick and status visible to the
             // completeness queries below and to the residue lookup for the next line.
@@ -154,7 +140,7 @@ public partial class PickingService : IPickingService
             {
                 _db.HistoryLogs.Add(new HistoryLog
                 {
-                    Type = HistoryLogRecordType.PickedLine,
+                    Type = HistoryLogRecordType.PickComplete,
                     OrderNumber = line.PickTicket.PickTicketNumber,
                     Location1 = line.PickLocation?.Name ?? string.Empty,
                     Area1 = line.PickLocation?.Facility?.Name ?? string.Empty,
@@ -189,7 +175,7 @@ public partial class PickingService : IPickingService
                 await _db.PickTickets
                     .Where(o => o.Id == line.PickTicketId)
                     .ExecuteUpdateAsync(x => x
-                        .SetProperty(o => o.Status, PickTicketStatus.PickingComplete)
+                        .SetProperty(o => o.Status, PickTicketStatus.Complete)
                         .SetProperty(o => o.CompletedUtc, now)
                     ).ConfigureAwait(false);
                 // set deactive record
@@ -235,7 +221,7 @@ public partial class PickingService : IPickingService
                         await _db.PickTicketBatches
                             .Where(b => batchId == b.Id)
                             .ExecuteUpdateAsync(x => x
-                                .SetProperty(od => od.Status, PickTicketBatchStatus.PickingComplete)
+                                .SetProperty(od => od.Status, PickTicketBatchStatus.Complete)
                             ).ConfigureAwait(false);
                         // set deactive record
                         await _db.PickTicketLines.Where(ptl => ptl.PickTicket.BatchId == batchId && ptl.PickActive)
@@ -248,7 +234,7 @@ public partial class PickingService : IPickingService
 
                         _db.HistoryLogs.Add(new HistoryLog
                         {
-                            Type = HistoryLogRecordType.PickBatchCompleted,
+                            Type = HistoryLogRecordType.BatchComplete,
                             Batch = line.PickTicket.Batch?.Name,
                             DateTime1 = now,
                             RecordDateTime = now,
@@ -328,7 +314,7 @@ public partial class PickingService : IPickingService
         // quantity.
         if (pickTicketLines.Length > 1)
         {
-            result.PickStatus = (int)PickStatus.ShortsFound;
+            result.PickStatus = (int)PickStatus.PickedWithShortPicks;
         }
         return result;
     }
