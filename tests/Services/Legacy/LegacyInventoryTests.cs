@@ -9,7 +9,8 @@ using Microsoft.EntityFrameworkCore;
 namespace CYNOTIA.Tests.Services.Legacy;
 
 /// <summary>Legacy inventory, items, bundles, cycle counts and purchase orders on the SQLite stand-in;
-/// everything here runs through EF LINQ, nothing needs SQL Server.</summary>
+/// everything here runs through EF LINQ, nothing needs SQL Server (the inventory summary is built in
+/// LINQ, not from the InventoriesView SQL view).</summary>
 public class LegacyInventoryTests
 {
     private static Location[] Locations(LegacyHost host, params string[] names)
