@@ -3,6 +3,10 @@ using CYNOTIA.Mgr.Services.ZZZLegacy.Models.Search.Enums;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models.Search;
 using Microsoft.EntityFrameworkCore;
 using ErrorOr;
+using HomeGeneralSearchAliasItem = CYNOTIA.Mgr.Services.Search.Models.HomeGeneralSearchAliasItem;
+using HomeGeneralSearchAliasItems = CYNOTIA.Mgr.Services.Search.Models.HomeGeneralSearchAliasItems;
+using HomeGeneralSearchItems = CYNOTIA.Mgr.Services.Search.Models.HomeGeneralSearchItems;
+using HomeGeneralSearchItemAlias = CYNOTIA.Mgr.Services.Search.Models.HomeGeneralSearchItemAlias;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 
@@ -134,7 +138,7 @@ public class OldOrderMgmtSearchService : IOldOrderMgmtSearchService
                         Zone = l.Location?.Zone?.Name ?? string.Empty,
                         LotNumber = l.Lot?.LotNumber ?? string.Empty,
                         LotExpirationDateTime = $"{l.Lot?.ExpirationDate: MM/dd/yyyy}",
-                        LocationType = l.Location?.LocType ?? default,
+                        LocationType = (InventoryLocationType)(l.Location?.LocType ?? default),
                         Quantity = l.Quantity,
                         CreatedDateTime = $"{l.CreateDateTime: MM/dd/yyyy}",
                         UpdatedDateTime = $"{l.UpdatedDateTime: MM/dd/yyyy}",
@@ -419,7 +423,7 @@ public class OldOrderMgmtSearchService : IOldOrderMgmtSearchService
                                 (inv.ItemMaster.DedicatedLocations.Any(dl => dl.Id == inv.LocationId)
                                     ? InventoryLocationType.Preferred :
                                     (
-                                        inv.Location?.LocType ?? default
+                                        (InventoryLocationType)(inv.Location?.LocType ?? default)
                                     )
                                 )
                             ),
