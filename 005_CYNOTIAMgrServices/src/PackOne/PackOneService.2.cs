@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using ErrorOr;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.PackOne.Models;
@@ -14,7 +15,7 @@ public partial class PackOneService : IPackOneService
     /// Returns Validation for blank input and NotFound when no open consolidation in the batch
     /// matches.
     /// </summary>
-    public async Task<ErrorOr<IEnumerable<PackOneOrderLine>>> ScanItemLevel(Guid batchId, string? data)
+    public async Task<ErrorOr<IEnumerable<PackOneOrderLine>>> PackoutScanAsync(Guid batchId, string data)
     {
         if (string.IsNullOrWhiteSpace(data))
             return Error.Validation("General.Validation", "Scanned data can't be blank.");
@@ -30,7 +31,7 @@ public partial class PackOneService : IPackOneService
             .AsNoTracking()
             .Where(x =>
                 x.PickTicketLine.PickTicket.BatchId == batchId &&
-                x.Consolidation.Status != ConsolidationStatus.Closed &&
+                x.Consolidation.Status != PickTicketConsolidationStatus.Completed &&
                 (x.ItemMaster.ItemNumber.ToUpper() == scanData ||
                  x.ItemMaster.ItemAliases.Any(ia => ia.Value.ToUpper() == scanData)))
             .OrderBy(x => x.PackStatus == PackStatus.Packed)
@@ -103,7 +104,7 @@ public partial class PackOneService : IPackOneService
         foreach (var line in fcLines)
         {
             // Lines with no packs sum to zero.
-            var packedQuantity = line.Packs.Sum(p => p.PackedQuantity);
+            var packedQuantity = line.Packs.Sum(p => p.Quantity);
 
             units.Add(new PackOneOrderLine
             {

@@ -3,8 +3,8 @@ using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Packing;
 using CYNOTIA.Mgr.Services.Packing.Models;
@@ -18,13 +18,13 @@ public partial class PackOneService : IPackOneService
     /// non-cancelled consolidation or none of them loads. The three reads are separate queries and
     /// are not wrapped in a transaction.
     /// </summary>
-    public async Task<ErrorOr<IEnumerable<PackOneOrder>>> GetOrdersPackOneView(Guid batchId)
+    public async Task<ErrorOr<IEnumerable<PackOneOrder>>> GetPackOneConsolidationsByBatchIdAsync(Guid batchId)
     {
         // 1. Discover which consolidations belong to this batch from its pick tickets.
         var consolidationIds = await _db.PickTickets.AsNoTracking()
             .Where(pt => pt.BatchId == batchId
                       && pt.PickTicketConsolidationId != null
-                      && pt.PickTicketConsolidation!.Type == PickTicketConsolidationType.Standard
+                      && pt.PickTicketConsolidation!.Type == PickTicketConsolidationType.Fulfillable
                       && pt.PickTicketConsolidation!.Status != PickTicketConsolidationStatus.Cancelled)
             .Select(pt => pt.PickTicketConsolidationId!.Value)
             .Distinct()
@@ -69,7 +69,7 @@ public partial class PackOneService : IPackOneService
                     : null,
                 ShipmentDetailsId = c.OrderFulfillments
                     .Where(of => of.ShipmentDetailsId != null)
-                    .OrderBy(of => of.Status == OrderFulfillmentStatus.Committed)
+                    .OrderBy(of => of.Status == OrderFulfillmentStatus.Complete)
                     .ThenBy(of => of.FulfillmentNumber)
                     .Select(of => of.ShipmentDetailsId)
                     .FirstOrDefault(),
@@ -93,9 +93,9 @@ public partial class PackOneService : IPackOneService
             result.AddRange(BuildPackOneOrders(c, meta?.ShipMethod, meta?.ShipmentDetailsId, meta?.PrintJobCount ?? 0));
         }
 
-        // Sorting by Sku, then ConsolidationId, gives a repeatable order when several orders share
-        // an item code, such as two consolidations both packing the same Sku.
-        result = result.OrderBy(o => o.Sku).ThenBy(o => o.ConsolidationId).ToList();
+        // Sorting by ItemNumber, then ConsolidationId, gives a repeatable order when several orders share
+        // an item code, such as two consolidations both packing the same item.
+        result = result.OrderBy(o => o.ItemNumber).ThenBy(o => o.ConsolidationId).ToList();
         return result;
     }
 }
