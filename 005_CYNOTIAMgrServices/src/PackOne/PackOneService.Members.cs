@@ -3,7 +3,8 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Services.Packing;
+using CYNOTIA.Mgr.Services.PackShorts;
+using CYNOTIA.Mgr.Services.PackShorts.Models;
 using CYNOTIA.Mgr.Services.Packing.Models;
 using CYNOTIA.Mgr.Services.PackOne.Models;
 using CYNOTIA.Mgr.Services.Shared.Models;
@@ -13,12 +14,12 @@ namespace CYNOTIA.Mgr.Services.PackOne;
 public partial class PackOneService : IPackOneService
 {
     private readonly ManagerContext _db;
-    private readonly IPackingService _packing;
+    private readonly IPackShortService _packShorts;
 
-    public PackOneService(ManagerContext db, IPackingService packing)
+    public PackOneService(ManagerContext db, IPackShortService packShorts)
     {
         _db = db;
-        _packing = packing;
+        _packShorts = packShorts;
     }
 
     public async Task<ErrorOr<Success>> AssignPickTicketsToPackOneCartTypeAsync(int cartTypeId, IEnumerable<Guid> pickTicketIds)
@@ -81,44 +82,23 @@ public partial class PackOneService : IPackOneService
 
     public async Task<ErrorOr<PackOnePackResult>> CommitPackOnePackAsync(int userId, int deviceId, PackOnePackData data, Action<int, Guid>? printTrigger)
     {
-        Guid packageId;
-        if (data.ShippingPackageId is Guid given)
-            packageId = given;
-        else
-        {
-            var created = await _packing.CreateShippingPackageAsync(data.ConsolidationId, deviceId).ConfigureAwait(false);
-            if (created.IsError) return created.Errors;
-            packageId = created.Value.OrderByDescending(p => p.PackageNumber).First().Id;
-        }
-
-        var packed = await _packing.PackConsolidationLinesAsync(deviceId, userId, packageId,
-            [new PackConsolidationLineRequest { ConsolidationLineId = data.ConsolidationLineId, QuantityToPack = data.Qty, LotNumber = data.LotNumber, SerialNumber = data.SerialNumber }])
-            .ConfigureAwait(false);
+        var packed = await PackLineAsync(userId, deviceId, data.ConsolidationId, data.ShippingPackageId, data.ConsolidationLineId,
+            data.Qty, data.LotNumber, data.SerialNumber,
+            data.ShippingPackageLength, data.ShippingPackageWidth, data.ShippingPackageHeight, data.ShippingPackageWeight).ConfigureAwait(false);
         if (packed.IsError) return packed.Errors;
+        var package = packed.Value;
 
-        var lines = await _db.FulfillableConsolidationLines.AsNoTracking()
-            .Where(l => l.ConsolidationId == data.ConsolidationId)
-            .Select(l => new { l.Id, l.Quantity, l.PackStatus, Packed = l.Packs.Sum(p => p.Quantity) })
-            .ToListAsync().ConfigureAwait(false);
-        var line = lines.FirstOrDefault(l => l.Id == data.ConsolidationLineId);
-        if (line is null)
-            return Error.NotFound("General.NotFound", "Consolidation line not found.");
-
-        var isComplete = lines.All(l => l.Packed >= l.Quantity);
-        if (isComplete && printTrigger is not null)
-        {
-            var closed = await _packing.CloseAllShippingPackagesAsync(deviceId, userId, data.ConsolidationId, printTrigger).ConfigureAwait(false);
-            if (closed.IsError) return closed.Errors;
-        }
-
-        var fulfillmentId = await _db.ShippingPackages.AsNoTracking().Where(sp => sp.Id == packageId)
-            .Select(sp => (Guid?)sp.OrderFulfillmentId).FirstOrDefaultAsync().ConfigureAwait(false);
+        var lines = await LineTotalsAsync(data.ConsolidationId).ConfigureAwait(false);
+        var line = lines.Single(l => l.Id == data.ConsolidationLineId);
+        var isComplete = lines.All(l => l.Packed + l.Shorted >= l.Quantity);
+        if (isComplete)
+            await CloseOpenPackagesAsync(deviceId, data.ConsolidationId, printTrigger).ConfigureAwait(false);
 
         return new PackOnePackResult
         {
             IsPackedComplete = isComplete,
-            ShippingPackageId = packageId,
-            FulfillmentId = fulfillmentId,
+            ShippingPackageId = package.Id,
+            FulfillmentId = package.OrderFulfillmentId,
             ConsolidationLineId = line.Id,
             LinePackedQuantity = line.Packed,
             LineExpectedQuantity = line.Quantity,
@@ -129,26 +109,156 @@ public partial class PackOneService : IPackOneService
 
     public async Task<ErrorOr<Guid>> CompletePackOnePackoutAsync(int userId, int deviceId, PackOneCompletePackout data, Action<int, Guid>? printTrigger)
     {
-        var created = await _packing.CreateShippingPackageAsync(data.ConsolidationId, deviceId).ConfigureAwait(false);
-        if (created.IsError) return created.Errors;
-        var packageId = created.Value.OrderByDescending(p => p.PackageNumber).First().Id;
+        if (data.Details.Count == 0)
+            return Error.Validation("General.Validation", "At least one packout detail must be provided.");
 
-        var requests = data.Details.Select(d => new PackConsolidationLineRequest
+        Guid? packageId = null;
+        foreach (var d in data.Details)
         {
-            ConsolidationLineId = d.ConsolidationLineId, QuantityToPack = d.Qty, LotNumber = d.LotNumber, SerialNumber = d.SerialNumber,
-        }).ToList();
-        var packed = await _packing.PackConsolidationLinesAsync(deviceId, userId, packageId, requests).ConfigureAwait(false);
-        if (packed.IsError) return packed.Errors;
-
-        if (data.ShippingPackageWeight is decimal weight)
-        {
-            var w = await _packing.UpdateShippingPackageWeightAsync(packageId, weight).ConfigureAwait(false);
-            if (w.IsError) return w.Errors;
+            var packed = await PackLineAsync(userId, deviceId, data.ConsolidationId, packageId, d.ConsolidationLineId, d.Qty, d.LotNumber, d.SerialNumber,
+                data.ShippingPackageLength, data.ShippingPackageWidth, data.ShippingPackageHeight, data.ShippingPackageWeight).ConfigureAwait(false);
+            if (packed.IsError) return packed.Errors;
+            packageId = packed.Value.Id;
         }
 
-        var closed = await _packing.CloseAllShippingPackagesAsync(deviceId, userId, data.ConsolidationId, printTrigger ?? ((_, _) => { })).ConfigureAwait(false);
-        if (closed.IsError) return closed.Errors;
-        return packageId;
+        await CloseOpenPackagesAsync(deviceId, data.ConsolidationId, printTrigger).ConfigureAwait(false);
+        return packageId!.Value;
+    }
+
+    private sealed record LineTotal(Guid Id, int Quantity, int Packed, int Shorted);
+
+    private async Task<List<LineTotal>> LineTotalsAsync(Guid consolidationId)
+        => await _db.FulfillableConsolidationLines.AsNoTracking()
+            .Where(l => l.ConsolidationId == consolidationId)
+            .Select(l => new LineTotal(l.Id, l.Quantity, l.Packs.Sum(p => p.Quantity), l.Short != null ? l.Short.ShortedQuantity : 0))
+            .ToListAsync().ConfigureAwait(false);
+
+    /// <summary>
+    /// Packs qty of one consolidation line into the given package, or into the consolidation's open
+    /// package (created, with a fulfillment when needed, if there is none).
+    /// </summary>
+    private async Task<ErrorOr<ShippingPackage>> PackLineAsync(int userId, int deviceId, Guid consolidationId, Guid? shippingPackageId,
+        Guid consolidationLineId, int qty, string? lot, string? serial, decimal? length, decimal? width, decimal? height, decimal? weight)
+    {
+        var line = await _db.FulfillableConsolidationLines
+            .Include(l => l.Packs)
+            .Include(l => l.Short)
+            .FirstOrDefaultAsync(l => l.Id == consolidationLineId && l.ConsolidationId == consolidationId).ConfigureAwait(false);
+        if (line is null)
+            return Error.NotFound("General.NotFound", "Consolidation line not found.");
+
+        int packedBefore = line.Packs.Sum(p => p.Quantity);
+        int shorted = line.Short?.ShortedQuantity ?? 0;
+        int remaining = line.Quantity - packedBefore - shorted;
+        if (qty <= 0 || qty > remaining)
+            return Error.Validation("General.Validation", $"Line {line.LineNumber} has {remaining} left to pack and can't take {qty}.");
+
+        ShippingPackage? package;
+        if (shippingPackageId is Guid id)
+        {
+            package = await _db.ShippingPackages.FirstOrDefaultAsync(sp => sp.Id == id).ConfigureAwait(false);
+            if (package is null)
+                return Error.NotFound("General.NotFound", "Shipping package not found.");
+            if (package.Status == ShippingPackageStatus.Closed)
+                return Error.Conflict("General.Conflict", "Shipping package is closed.");
+        }
+        else
+        {
+            package = await _db.ShippingPackages
+                .Where(sp => sp.OrderFulfillment.FulfillableConsolidationId == consolidationId && sp.Status == ShippingPackageStatus.Open)
+                .OrderBy(sp => sp.PackageNumber)
+                .FirstOrDefaultAsync().ConfigureAwait(false);
+            if (package is null)
+            {
+                var consolidation = await _db.FulfillableConsolidations
+                    .Include(c => c.OrderFulfillments).ThenInclude(of => of.ShippingPackages)
+                    .FirstAsync(c => c.Id == consolidationId).ConfigureAwait(false);
+                var fulfillment = consolidation.OrderFulfillments
+                    .Where(of => of.Status != OrderFulfillmentStatus.Complete)
+                    .OrderBy(of => of.FulfillmentNumber)
+                    .FirstOrDefault();
+                if (fulfillment is null)
+                {
+                    int number = await _db.OrderFulfillments.CountAsync(of => of.OrderId == consolidation.OrderId).ConfigureAwait(false) + 1;
+                    fulfillment = new OrderFulfillment
+                    {
+                        OrderId = consolidation.OrderId,
+                        FulfillableConsolidationId = consolidation.Id,
+                        FulfillmentNumber = number,
+                        OrderFulfillmentNumber = $"{consolidation.PickTicketConsolidationNumber}-OF-{number}",
+                        Status = OrderFulfillmentStatus.InProgress,
+                    };
+                    _db.OrderFulfillments.Add(fulfillment);
+                }
+                package = new ShippingPackage
+                {
+                    OrderFulfillment = fulfillment,
+                    PackageNumber = consolidation.OrderFulfillments.Sum(of => of.ShippingPackages.Count) + 1,
+                    Status = ShippingPackageStatus.Open,
+                    IsActive = true,
+                };
+                _db.ShippingPackages.Add(package);
+            }
+        }
+
+        if (length is decimal l) package.Length = l;
+        if (width is decimal w) package.Width = w;
+        if (height is decimal h) package.Height = h;
+        if (weight is decimal wt) package.NetWeight = wt;
+
+        var now = DateTime.UtcNow;
+        line.Packs.Add(new Pack
+        {
+            Quantity = qty,
+            LpnNumber = string.Empty,
+            FulfillableConsolidationLineId = line.Id,
+            ShippingPackage = package,
+            UserId = userId,
+            DeviceId = deviceId,
+        });
+        _db.Add(new ShippingPackageItem
+        {
+            Quantity = qty,
+            LotNumber = lot,
+            SerialNumber = serial,
+            ShippingPackage = package,
+            FulfillableConsolidationLineId = line.Id,
+        });
+        line.PackingStartedUtc ??= now;
+        SetPackStatus(line, packedBefore + qty, shorted, now);
+
+        await _db.SaveChangesAsync().ConfigureAwait(false);
+        return package;
+    }
+
+    private static void SetPackStatus(FulfillableConsolidationLine line, int packed, int shorted, DateTime now)
+    {
+        if (packed + shorted >= line.Quantity)
+        {
+            line.PackStatus = shorted > 0 ? PackStatus.PackedWithShortPacks : PackStatus.Packed;
+            line.PackingCompletedUtc = now;
+        }
+        else
+        {
+            line.PackStatus = packed + shorted > 0 ? PackStatus.PartiallyPacked : PackStatus.NotPacked;
+        }
+    }
+
+    /// <summary>Closes the consolidation's open packages, and hands each to printTrigger with the device id.</summary>
+    private async Task CloseOpenPackagesAsync(int deviceId, Guid consolidationId, Action<int, Guid>? printTrigger)
+    {
+        var open = await _db.ShippingPackages
+            .Where(sp => sp.OrderFulfillment.FulfillableConsolidationId == consolidationId && sp.Status == ShippingPackageStatus.Open)
+            .ToListAsync().ConfigureAwait(false);
+        foreach (var sp in open)
+        {
+            sp.Status = ShippingPackageStatus.Closed;
+            sp.IsActive = false;
+        }
+        await _db.SaveChangesAsync().ConfigureAwait(false);
+        if (printTrigger is not null)
+            foreach (var sp in open)
+                printTrigger(deviceId, sp.Id);
     }
 
     public Task<ErrorOr<Guid>> UnpackPackOneConsolidationAsync(int userId, int deviceId, Guid consolidationId)
@@ -197,37 +307,103 @@ public partial class PackOneService : IPackOneService
         return Result.Success;
     }
 
-    public Task<ErrorOr<PackingShippingPackagesResponse>> RecordPackOneProblemPickAsync(int deviceId, int userId, Guid consolidationLineId, int pickedQty, int quantity, int reasonCodeId, string? notes)
-        => _packing.RecordPackingProblemPickAsync(deviceId, userId, consolidationLineId, pickedQty, quantity, reasonCodeId, notes);
-
-    public async Task<ErrorOr<PackOneProblemPicksBatchResult>> RecordPackOneProblemPicksAsync(int userId, int deviceId, RecordPackOneProblemPicksData data)
+    public async Task<ErrorOr<PackingShippingPackagesResponse>> RecordPackOneProblemPickAsync(int deviceId, int userId, Guid consolidationLineId, int pickedQty, int quantity, int reasonCodeId, string? notes)
     {
-        var result = await _packing.RecordPackingProblemPicksAsync(userId, deviceId, new RecordPackingProblemPicksData
-        {
-            ConsolidationId = data.ConsolidationId,
-            ReasonCodeId = data.ReasonCodeId,
-            Notes = data.Notes,
-            Entries = data.Entries.Select(e => new RecordPackingProblemPickEntry
-            {
-                EntryId = e.EntryId, ConsolidationLineId = e.ConsolidationLineId, ExpectedQuantity = e.ExpectedQuantity, Quantity = e.Quantity,
-            }).ToList(),
-        }).ConfigureAwait(false);
-        if (result.IsError) return result.Errors;
+        var consolidationId = await _db.FulfillableConsolidationLines.AsNoTracking()
+            .Where(l => l.Id == consolidationLineId).Select(l => (Guid?)l.ConsolidationId)
+            .FirstOrDefaultAsync().ConfigureAwait(false);
+        if (consolidationId is null)
+            return Error.NotFound("General.NotFound", "Consolidation line not found.");
 
-        return new PackOneProblemPicksBatchResult
+        var applied = await ApplyShortAsync(userId, consolidationId.Value, consolidationLineId, quantity - pickedQty, reasonCodeId).ConfigureAwait(false);
+        if (applied.IsError) return applied.Errors;
+
+        var packages = await GetShippingPackagesAsync(consolidationId.Value).ConfigureAwait(false);
+        if (packages.IsError) return packages.Errors;
+        return new PackingShippingPackagesResponse
         {
-            IsPackedComplete = result.Value.IsPackedComplete,
-            Outcomes = result.Value.Outcomes.Select(o => new PackOneProblemPickOutcome
-            {
-                EntryId = o.EntryId, ConsolidationLineId = o.ConsolidationLineId, Success = o.Success, Errors = o.Errors,
-            }).ToList(),
+            IsPackedComplete = await IsPackedCompleteAsync(consolidationId.Value).ConfigureAwait(false),
+            ShippingPackages = packages.Value,
         };
     }
 
+    public async Task<ErrorOr<PackOneProblemPicksBatchResult>> RecordPackOneProblemPicksAsync(int userId, int deviceId, RecordPackOneProblemPicksData data)
+    {
+        var result = new PackOneProblemPicksBatchResult();
+        foreach (var entry in data.Entries)
+        {
+            var applied = await ApplyShortAsync(userId, data.ConsolidationId, entry.ConsolidationLineId, entry.ExpectedQuantity - entry.Quantity, data.ReasonCodeId).ConfigureAwait(false);
+            result.Outcomes.Add(new PackOneProblemPickOutcome
+            {
+                EntryId = entry.EntryId,
+                ConsolidationLineId = entry.ConsolidationLineId,
+                Success = !applied.IsError,
+                Errors = applied.IsError ? applied.Errors : [],
+            });
+        }
+        result.IsPackedComplete = await IsPackedCompleteAsync(data.ConsolidationId).ConfigureAwait(false);
+        return result;
+    }
+
+    /// <summary>Records the short through the pack-short service, then refreshes the line's pack status.</summary>
+    private async Task<ErrorOr<Success>> ApplyShortAsync(int userId, Guid consolidationId, Guid consolidationLineId, int shortQty, int reasonCodeId)
+    {
+        var applied = await _packShorts.ApplyPackShortsAsync(new ApplyPackShortsData
+        {
+            ConsolidationId = consolidationId,
+            ReasonCodeId = reasonCodeId,
+            UserId = userId,
+            Shorts = [new PackShortEntry { ConsolidationLineId = consolidationLineId, ShortedQuantity = shortQty }],
+        }).ConfigureAwait(false);
+        if (applied.IsError) return applied.Errors;
+
+        var line = await _db.FulfillableConsolidationLines.Include(l => l.Packs).Include(l => l.Short)
+            .FirstAsync(l => l.Id == consolidationLineId).ConfigureAwait(false);
+        SetPackStatus(line, line.Packs.Sum(p => p.Quantity), line.Short?.ShortedQuantity ?? 0, DateTime.UtcNow);
+        await _db.SaveChangesAsync().ConfigureAwait(false);
+        return Result.Success;
+    }
+
+    private async Task<bool> IsPackedCompleteAsync(Guid consolidationId)
+        => (await LineTotalsAsync(consolidationId).ConfigureAwait(false)).All(l => l.Packed + l.Shorted >= l.Quantity);
+
     public async Task<ErrorOr<List<PackingShippingPackage>>> GetShippingPackagesAsync(Guid consolidationId)
     {
-        var result = await _packing.GetAllShippingPackagesForConsolidationAsync(consolidationId).ConfigureAwait(false);
-        if (result.IsError) return result.Errors;
-        return result.Value.ShippingPackages;
+        if (!await _db.FulfillableConsolidations.AnyAsync(c => c.Id == consolidationId).ConfigureAwait(false))
+            return Error.NotFound("General.NotFound", "Consolidation not found.");
+
+        var packages = await _db.ShippingPackages.AsNoTracking()
+            .Where(sp => sp.OrderFulfillment.FulfillableConsolidationId == consolidationId)
+            .Include(sp => sp.ShippingPackageItems).ThenInclude(i => i.FulfillableConsolidationLine).ThenInclude(l => l.ItemMaster)
+            .OrderBy(sp => sp.PackageNumber)
+            .ToListAsync().ConfigureAwait(false);
+
+        return packages.Select(sp => new PackingShippingPackage
+        {
+            Id = sp.Id,
+            PackageNumber = sp.PackageNumber,
+            Label = sp.Label,
+            Length = sp.Length,
+            Width = sp.Width,
+            Height = sp.Height,
+            Status = (int)sp.Status,
+            IsActive = sp.IsActive,
+            TotalCube = sp.Length * sp.Width * sp.Height,
+            TotalWeight = sp.NetWeight + sp.TareWeight,
+            ShippingPackageItems = sp.ShippingPackageItems.Select(i => new PackingShippingPackageItem
+            {
+                Id = i.Id,
+                ShippingPackageId = sp.Id,
+                FulfillableConsolidationLineId = i.FulfillableConsolidationLineId,
+                ItemId = i.FulfillableConsolidationLine.ItemMasterId,
+                ItemNumber = i.FulfillableConsolidationLine.ItemMaster.ItemNumber ?? string.Empty,
+                ItemDescription = i.FulfillableConsolidationLine.ItemMaster.ItemDescription ?? string.Empty,
+                ImageUrl = i.FulfillableConsolidationLine.ItemMaster.ImageUrl ?? string.Empty,
+                Quantity = i.Quantity,
+                LotNumber = i.LotNumber ?? string.Empty,
+                SerialNumber = i.SerialNumber ?? string.Empty,
+                DetailNote = string.Empty,
+            }).ToList(),
+        }).ToList();
     }
 }
