@@ -299,8 +299,8 @@ public partial class PackOneService : IPackOneService
             .FirstOrDefaultAsync(c => c.Id == consolidationId, cancellationToken).ConfigureAwait(false);
         if (consolidation is null)
             return Error.NotFound("General.NotFound", "Consolidation not found.");
-        if (consolidation.Lines.OfType<FulfillableConsolidationLine>().Any(l => l.PackStatus == PackStatus.Packed))
-            return Error.Conflict("General.Conflict", "Consolidation is already committed.");
+        if (consolidation.Lines.OfType<FulfillableConsolidationLine>().Any(l => l.Packs.Count > 0))
+            return Error.Conflict("General.Conflict", "Consolidation already has committed packs; unpack it first.");
 
         consolidation.Status = PickTicketConsolidationStatus.Cancelled;
         await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);

@@ -115,4 +115,35 @@ public class PackOneTests
         var unknownLine = new PackOnePackData { ConsolidationId = line.ConsolidationId, ConsolidationLineId = Guid.NewGuid(), Qty = 1 };
         Assert.Equal("General.NotFound", (await service.CommitPackOnePackAsync(userId, deviceId, unknownLine, null)).FirstError.Code);
     }
+
+    [Fact]
+    public async Task J44_a_problem_pick_shorts_the_line_so_packing_the_rest_completes_it()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (_, line) = SeedPickedOrder(ctx);
+        var service = sp.GetRequiredService<IPackOneService>();
+        int userId = ctx.Users.Single().Id, deviceId = ctx.Devices.Single().Id;
+        var reason = new ReasonCode();
+        Seed(ctx, reason);
+
+        var shorted = await service.RecordPackOneProblemPicksAsync(userId, deviceId, new RecordPackOneProblemPicksData
+        {
+            ConsolidationId = line.ConsolidationId,
+            ReasonCodeId = reason.Id,
+            Entries = [new RecordPackOneProblemPickEntry { EntryId = Guid.NewGuid(), ConsolidationLineId = line.Id, ExpectedQuantity = 2, Quantity = 1 }],
+        });
+        Assert.True(shorted.Value.Outcomes.Single().Success);
+        Assert.False(shorted.Value.IsPackedComplete);
+
+        var data = new PackOnePackData { ConsolidationId = line.ConsolidationId, ConsolidationLineId = line.Id, Qty = 2 };
+        Assert.Equal("General.Validation", (await service.CommitPackOnePackAsync(userId, deviceId, data, null)).FirstError.Code);
+        data.Qty = 1;
+        Assert.True((await service.CommitPackOnePackAsync(userId, deviceId, data, null)).Value.IsPackedComplete);
+        ctx.ChangeTracker.Clear();
+        Assert.Equal(PackStatus.PackedWithShortPacks, ctx.FulfillableConsolidationLines.AsNoTracking().Single().PackStatus);
+
+        // A packed consolidation is no longer in flight, so it can't be cancelled.
+        Assert.Equal("General.Conflict", (await service.CancelConsolidationAsync(userId, line.ConsolidationId)).FirstError.Code);
+    }
 }
