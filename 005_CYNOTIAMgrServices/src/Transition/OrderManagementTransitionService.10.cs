@@ -21,7 +21,7 @@ namespace CYNOTIA.Mgr.Services.Transition
              var sourceZoneIds = mappings.Where(m => m.SourceZoneId.HasValue).Select(m => m.SourceZoneId!.Value).Distinct().ToList();
              // Only Pod mappings contribute target zones, so zones mapped for other entity types
              // never get a facility lookup.
-             var targetZoneIds = mappings.Where(m => m.MappedEntityType == AreaMappedEntityType.Pod && m.TargetZoneId.HasValue).Select(m => m.TargetZoneId!.Value).Distinct().ToList();
+             var targetZoneIds = mappings.Where(m => m.MappedEntityType == AreaMappedEntityType.Zone && m.TargetZoneId.HasValue).Select(m => m.TargetZoneId!.Value).Distinct().ToList();
 
              // Users named "DELETED_USER" are excluded by a correlated check on Users. An empty id
              // list matches no rows.

@@ -6,15 +6,10 @@ using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using CYNOTIA.Cmn.Services;
-using CYNOTIA.Cmn.Services.Filtering;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Dom.Entities.ItemBoms;
-using CYNOTIA.Mgr.Dom.Entities.Transitions;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.ItemBoms.Abst;
-using CYNOTIA.Mgr.Services.ItemBoms.Dto;
 using CYNOTIA.Mgr.Services.ItemBoms.Models;
 using CYNOTIA.Mgr.Services.Transition.Models;
 

@@ -9,7 +9,6 @@ using Mediator;
 using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Transition.Models;
 

@@ -4,9 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst.Events.SalesOrders;
-using CYNOTIA.Mgr.Services.Abst.Transition;
 using CYNOTIA.Mgr.Services.Transition.Models;
 
 namespace CYNOTIA.Mgr.Services.Transition;
@@ -54,7 +52,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         if (orphanIds.Count > 0)
         {
             var deleteResult = await _salesOrderSvc
-                .DeleteAsync(orphanIds, SalesOrderArchiveReason.OrchestratorCleanup, useIdSorting: false)
+                .DeleteAsync(orphanIds)
                 .ConfigureAwait(false);
             // A failed delete counts every collected orphan as errored, not only some of them.
             if (deleteResult.IsError)

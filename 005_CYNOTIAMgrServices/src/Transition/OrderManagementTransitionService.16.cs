@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging;
 using CYNOTIA.Cmn;
 using CYNOTIA.Cmn.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Transition.Models;
 
 namespace CYNOTIA.Mgr.Services.Transition;

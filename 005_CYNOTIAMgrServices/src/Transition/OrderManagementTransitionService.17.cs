@@ -6,7 +6,6 @@ using ErrorOr;
 using CYNOTIA.Cmn;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Transition.Models;
 
 namespace CYNOTIA.Mgr.Services.Transition;

@@ -168,44 +168,4 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         return new BatchCache(legacyToCynotia, legacyIdToName);
     }
 
-    /// <summary>
-    /// Loads the next-sequence floor per
-    /// <c>(OrderDetailId, OrderDetailLotSerialNumberId, Name)</c> from existing
-    /// target rows. This both:
-    /// (a) finds the parents and lot-serial header ids referenced by the
-    ///     incoming legacy result set, and
-    /// (b) returns the persisted child-name shape, so diffs against incoming
-    ///     rows can match by name.
-    /// </summary>
-    private async Task<LotSerialCache> BuildLotSerialCacheAsync(
-        IQueryable<OrderHeader> headerScope,
-        string updatedBy,
-        CancellationToken cancellationToken)
-    {
-        IQueryable<OrderDetailLotSerial> scope = this.fku.OrderDetailLotSerials;
-
-        List<string> legacyNames = await scope
-            .Where(ol => ol.Name != null)
-            .Select(ol => ol.Name!)
-            .Distinct()
-            .ToListAsync(cancellationToken)
-            .ConfigureAwait(false);
-
-        // Skips the second query when no names exist. Names are matched case-insensitively, and
-        // when several rows share a name the first id read is kept.
-        IReadOnlyDictionary<string, int> nameshape = legacyNames.Count == 0
-            ? new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase)
-            : await this.fku.OrderDetailLotSerialNumbers
-                .Where(n => n.Name != null && legacyNames.Contains(n.Name!))
-                .Select(n => new { n.Name, n.Id })
-                .ToListAsync(cancellationToken)
-                .ContinueWith(t => (IReadOnlyDictionary<string, int>)t.Result
-                    .GroupBy(r => r.Name!, StringComparer.OrdinalIgnoreCase)
-                    .ToDictionary(g => g.Key, g => g.First().Id, StringComparer.OrdinalIgnoreCase), cancellationToken)
-                .ConfigureAwait(false);
-
-        return new LotSerialCache(
-            orderDetailLotSerialCounts: null,
-            lotSerialNameShape: nameshape);
-    }
 }

@@ -6,7 +6,6 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Entities.Inventory;
 using CYNOTIA.Mgr.Services.Abst.Events.OrderFulfillments;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
 

@@ -1,7 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Services.Abst.Transition;
 
 namespace CYNOTIA.Mgr.Services.Transition;
 

@@ -9,10 +9,6 @@ using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
-using CYNOTIA.Mgr.Dom.SemiDynamic.Dtos;
-using CYNOTIA.Mgr.Services.Abst.Transition;
-using CYNOTIA.Mgr.Services.ItemStatus.Commands;
-using CYNOTIA.Mgr.Services.Location.Commands.Delete;
 using CYNOTIA.Mgr.Services.Transition.Models;
 
 namespace CYNOTIA.Mgr.Services.Transition;

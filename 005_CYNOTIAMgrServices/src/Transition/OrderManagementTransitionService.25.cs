@@ -5,7 +5,6 @@ using CYNOTIA.Cmn;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Transition.Models;
 
 namespace CYNOTIA.Mgr.Services.Transition

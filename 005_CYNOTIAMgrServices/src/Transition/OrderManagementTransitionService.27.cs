@@ -1,4 +1,5 @@
 using Dapper;
+using ErrorOr;
 using LinqKit;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
@@ -8,7 +9,6 @@ using System.Linq.Expressions;
 using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Transition.Models;
 using CYNOTIA.Mgr.Services.UserGroups.Models;
@@ -91,7 +91,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
                     {
                         Name = name,
                         PackageCode = packageCode,
-                        ShippingPackageType = box.BoxType,
+                        ShippingPackageType = (CYNOTIA.Mgr.Dom.Entities.Enums.ShippingPackageType)box.BoxType,
                         Length = box.Length,
                         Width = box.Width,
                         Height = box.Height,

@@ -3,15 +3,11 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Transition.Models;
 
 namespace CYNOTIA.Mgr.Services.Transition;
 
-public partial class OrderManagementTransitionService(
-OrderManagementContext manCon,
-ILogger<OrderManagementTransitionService> logger
-) : IOrderManagementTransitionService
+public partial class OrderManagementTransitionService : IOrderManagementTransitionService
 {
     /// <summary>
     /// Migrates every enabled kit and returns a tally. Only a blank updatedBy is rejected up front,

@@ -2,14 +2,10 @@ using ErrorOr;
 using Mediator;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn;
-using CYNOTIA.Cmn.Dom.ErrorCodes;
-using CYNOTIA.Cmn.Enums;
-using CYNOTIA.Cmn.Services.ErrorHandling;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst;
-using CYNOTIA.Mgr.Services.Abst.Transition;
 using CYNOTIA.Mgr.Services.Documents;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Helpers;
 

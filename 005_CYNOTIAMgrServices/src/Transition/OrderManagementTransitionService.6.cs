@@ -13,7 +13,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
     /// Lists the company's non-deleted zones without a facility, ordered by name, with their
     /// location and putaway counts.
     /// </summary>
-    public async Task<ZoneMappingSessionInfo> GetUnmappedZonesAsync(ApplicationDbContext db, int companyId, CancellationToken cancellationToken)
+    public async Task<ZoneMappingSessionInfo> GetUnmappedZonesAsync(ManagerContext db, int companyId, CancellationToken cancellationToken)
     {
         // All zones that currently have no facility assigned.
         var unmappedZones = await db.Zones

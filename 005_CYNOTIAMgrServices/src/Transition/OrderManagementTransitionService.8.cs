@@ -3,7 +3,6 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Transition.Models;
 using CYNOTIA.Cmn;
 using CYNOTIA.Cmn.Dom.Entities;
@@ -45,17 +44,17 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         var now = DateTime.UtcNow;
         switch (step)
         {
-            case TransitionStep.AHAUpload:
+            case TransitionStep.FlipCycleCounts:
                 // The ??= keeps the first completion time when a step is reported again.
                 attempt.CycleCountsFlippedUtc ??= now;
                 break;
-            case TransitionStep.OrderMgrMigration:
+            case TransitionStep.MapAreas:
                 attempt.AreasMappedUtc ??= now;
                 break;
-            case TransitionStep.UserAssignmentFix:
+            case TransitionStep.FixUserAssignments:
                 attempt.UserAssignmentsFixedUtc ??= now;
                 break;
-            case TransitionStep.OrphanSync:
+            case TransitionStep.SyncOrphans:
                 // Orphan sync may run more than once, so each run overwrites the stamp with the
                 // latest time.
                 attempt.OrphansSyncedUtc = now;

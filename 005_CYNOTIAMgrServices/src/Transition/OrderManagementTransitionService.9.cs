@@ -6,9 +6,7 @@ using Microsoft.Extensions.Logging;
 using CYNOTIA.Cmn;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
-using CYNOTIA.Mgr.Services.Abst.Transition;
 
 namespace CYNOTIA.Mgr.Services.Transition;
 

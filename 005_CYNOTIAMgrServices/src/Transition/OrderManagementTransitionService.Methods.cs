@@ -7,13 +7,10 @@ using Microsoft.Extensions.Logging;
 
 using CYNOTIA.Cmn;
 using CYNOTIA.Cmn.Dom.Entities;
-using CYNOTIA.Legacy.Dom.Entities;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Entities.Async;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Dom.Entities.ItemBoms;
-using CYNOTIA.Mgr.Dom.Entities.Shipping;
 using CYNOTIA.Mgr.Services.Transition.Models;
 
 namespace CYNOTIA.Mgr.Services.Transition
@@ -405,112 +402,6 @@ namespace CYNOTIA.Mgr.Services.Transition
                         .ToList(),
                     $"Suggested bundle {bundleName} from candidate composition #{index + 1} of {multiSku.Count} found");
             }).ToList();
-        }
-
-        /// <summary>
-        /// Materializes one bundle from a suggestion previously returned by GetBundleSuggestionsAsync,
-        /// after the user has seen the candidate bundleName and fine-tuned the component mix.
-        /// Returns the created BundleSuggestion on success; otherwise a validation error.
-        /// </summary>
-        public async Task<ErrorOr<BundleSuggestion>> CreateBundleFromSuggestionAsync(
-            CreateBundleFromSuggestionRequest request,
-            CancellationToken cancellationToken = default)
-        {
-            if (request is null)
-                return ManagerErrors.Validation(
-                    title: "Request object required.",
-                    detail: "Call CreateBundleFromSuggestionAsync with { bundleName, components[...] }.");
-
-            // The name is checked only when SourceOrderData is given and the name lacks "BUND-"
-            // plus the first 8 non-dash characters of that data (case-insensitive). Even then,
-            // only a name without the case-sensitive "BUND-" prefix is rejected. With no
-            // SourceOrderData the name is not checked.
-            if (!string.IsNullOrEmpty(request.SourceOrderData) &&
-                !request.BundleName.StartsWith("BUND-" + new string(request.SourceOrderData.Replace("-", "").Take(8).ToArray()), StringComparison.OrdinalIgnoreCase))
-            {
-                // Only clear confidence: the requested name doesn't even resemble the
-                // identifier derived from the source data. Everything else must be validated
-                // by the explicit component checks below.
-                if (!request.BundleName.StartsWith("BUND-"))
-                    return ManagerErrors.Validation(
-                        title: "Bundle name must begin with 'BUND-'.",
-                        detail: $"Received bundleName '{request.BundleName}'. Use api/transition/bundles/ to discover a valid source-order bundle name first.");
-            }
-
-            if (request.Components is null || request.Components.Count == 0)
-                return ManagerErrors.Validation(
-                    title: "Bundle has no components.",
-                    detail: "Provide at least one { \"componentItemMasterId\": <id>, \"quantity\": <qty> } component.");
-
-            // Every distinct id starts as null, so any id still null after the load is missing.
-            var itemsById = request.Components
-                .Select(c => c.ComponentItemMasterId)
-                .Distinct()
-                .ToDictionary(id => id, _ => (ItemMaster?)null);
-
-            var allComponentIds = itemsById.Keys.ToList();
-            var existing = await fku.ItemMasters
-                .Where(i => allComponentIds.Contains(i.Id))
-                .ToListAsync(cancellationToken)
-                .ConfigureAwait(false);
-            foreach (var it in existing)
-                itemsById[it.Id] = it;
-
-            // All missing ids are reported in one error.
-            var notFound = itemsById.Where(kv => kv.Value is null).Select(kv => kv.Key).ToList();
-            if (notFound.Count > 0)
-                return ManagerErrors.Validation(
-                    title: "Component ItemMaster Ids not found.",
-                    detail: $"Ids: [{string.Join(", ", notFound)}]. Verify the targets exist in ItemMaster.");
-
-            // The loop returns on the first non-positive component, so only that one is reported.
-            // Every id exists by now, so the ItemNumber lookup finds it.
-            foreach (var c in request.Components.Where(c => c.Quantity <= 0))
-                return ManagerErrors.Validation(
-                    title: "Component quantity must be positive.",
-                    detail: $"Item {c.ComponentItemMasterId} ('{itemsById[c.ComponentItemMasterId]?.ItemNumber}') has Quantity {c.Quantity}.");
-
-            // Only the first duplicated id is reported, together with its count.
-            var dupes = request.Components
-                .GroupBy(c => c.ComponentItemMasterId)
-                .Where(g => g.Count() > 1)
-                .Take(1)
-                .SelectMany(g => g)
-                .ToList();
-            if (dupes.Count > 0)
-                return ManagerErrors.Validation(
-                    title: "Duplicate component references.",
-                    detail: $"Id {dupes[0].ComponentItemMasterId} appears {dupes.Count} times in the components list.");
-
-            // Duplicate ids were rejected above, so ToDictionary cannot hit a repeated key.
-            var perKit = request.Components.ToDictionary(
-                c => c.ComponentItemMasterId,
-                c => c.Quantity);
-
-            // The requested name is used as given and is not rebuilt from the components.
-            var bundleName = request.BundleName;
-            var composition = string.Join(",",
-                perKit.OrderBy(kv => kv.Key).Select(kv => $"{kv.Key}:{kv.Value}"));
-
-            var kit = BuildAutoBundleItem(bundleName, perKit);
-            kit.CreatedBy = "OPERATIONS";
-            kit.UpdatedBy = "OPERATIONS";
-            fku.ItemMasters.Add(kit);
-
-            // The save is bounded by _DB_SAVE_CHANGES_TIMEOUT_SECONDS. When a caller token is
-            // passed it is linked, so either one can cancel.
-            using var saveTtl = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(_DB_SAVE_CHANGES_TIMEOUT_SECONDS));
-            var token = cancellationToken == default
-                ? saveTtl.Token
-                : CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, saveTtl.Token).Token;
-            await fku.SaveChangesAsync(token).ConfigureAwait(false);
-
-            // The response echoes the request's components as sent, with index 0.
-            return new BundleSuggestion(
-                bundleName,
-                0,
-                request.Components,
-                $"Created bundle {kit.ItemNumber} ({kit.Id}) from request payload spec: {composition}");
         }
 
         /// <summary>

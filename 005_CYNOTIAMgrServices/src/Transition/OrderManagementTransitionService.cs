@@ -83,6 +83,12 @@ public partial class OrderManagementTransitionService(ILogger<OrderManagementTra
 
     private const int _printMessageBackfillCutoffDays = 30;
 
+    // The pieces name the context differently; all are the one ManagerContext.
+    private ManagerContext fku => db; private ManagerContext _dbContext => db; private ManagerContext _context => db; private ManagerContext _db => db; private ManagerContext manCon => db;
+    private ManagerContext dbContext => db; private ManagerContext transDb => db; private ManagerContext dataContext => db; private ManagerContext umDb => db; private ManagerContext context => db;
+    private ILogger _logger => logger; private ISalesOrderService _salesOrderSvc => salesOrderService; private ILocationService _locationSvc => locationService; private IItemBomService _itemBomService => itemBomService;
+    private ManagerContext DbContext => db; private ILogger Logger => logger; private IUserGroupService UserGroupService => userGroupService; private ILocationService _locationNameProvider => locationService;
+
     /// <inheritdoc />
     public async Task<OrderManagementTransitionAttempt?> GetCurrentAttemptAsync(CancellationToken cancellationToken = default)
     {
@@ -91,8 +97,8 @@ public partial class OrderManagementTransitionService(ILogger<OrderManagementTra
         return await db.OrderManagementTransitionAttempts
             .Where(a => a.Status == TransitionStatus.NotStarted
                      || a.Status == TransitionStatus.InProgress
-                     || a.Status == TransitionStatus.Completed
-                     || a.Status == TransitionStatus.CancellationInProgress)
+                     || a.Status == TransitionStatus.Live
+                     || a.Status == TransitionStatus.Cancelling)
             .OrderByDescending(a => a.CreatedDateTime)
             .FirstOrDefaultAsync(cancellationToken)
             .ConfigureAwait(false);
@@ -112,7 +118,7 @@ public partial class OrderManagementTransitionService(ILogger<OrderManagementTra
         var current = await GetCurrentAttemptAsync(cancellationToken).ConfigureAwait(false);
         if (current is not null)
         {
-            return current.Status == TransitionStatus.CancellationInProgress
+            return current.Status == TransitionStatus.Cancelling
                 ? TransitionErrors.CancellationInProgress
                 : TransitionErrors.CurrentAttemptExists;
         }
@@ -180,7 +186,7 @@ public partial class OrderManagementTransitionService(ILogger<OrderManagementTra
 
         // Only a Completed attempt without the timestamp is updated; anything else is a no-op
         // success, so callers can replay this step.
-        if (attempt.Status != TransitionStatus.Completed || attempt.BgProcessorCleanupCompletedUtc.HasValue)
+        if (attempt.Status != TransitionStatus.Live || attempt.BgProcessorCleanupCompletedUtc.HasValue)
         {
             return new Success();
         }
@@ -248,7 +254,7 @@ public partial class OrderManagementTransitionService(ILogger<OrderManagementTra
 
         // A repeated cancel while cleanup is pending succeeds without touching the row, so the
         // call can be replayed.
-        if (attempt.Status == TransitionStatus.CancellationInProgress)
+        if (attempt.Status == TransitionStatus.Cancelling)
         {
             return new Success();
         }
@@ -262,7 +268,7 @@ public partial class OrderManagementTransitionService(ILogger<OrderManagementTra
         var now = DateTime.UtcNow;
         // Only the status flip is saved here. The data cleanup runs separately in
         // PerformCancellationCleanupAsync, which requires this status.
-        attempt.Status = TransitionStatus.CancellationInProgress;
+        attempt.Status = TransitionStatus.Cancelling;
         attempt.CancelledUtc = now;
         attempt.UpdatedBy = updatedBy;
         attempt.UpdatedDateTime = now;
@@ -288,7 +294,7 @@ public partial class OrderManagementTransitionService(ILogger<OrderManagementTra
 
         // Cleanup is refused unless cancellation was requested first, so it cannot run against a
         // live or completed attempt.
-        if (attempt.Status != TransitionStatus.CancellationInProgress)
+        if (attempt.Status != TransitionStatus.Cancelling)
         {
             return TransitionErrors.CleanupNotValid;
         }
@@ -357,7 +363,7 @@ public partial class OrderManagementTransitionService(ILogger<OrderManagementTra
             return TransitionErrors.NoCurrentAttemptToCancel;
         }
 
-        if (attempt.Status != TransitionStatus.CancellationInProgress)
+        if (attempt.Status != TransitionStatus.Cancelling)
         {
             return TransitionErrors.FinalizeNotValid;
         }
@@ -399,7 +405,7 @@ public partial class OrderManagementTransitionService(ILogger<OrderManagementTra
 
         // Every id goes through one service call, with status checks bypassed so orders in any
         // state are removed.
-        var deleteResult = await salesOrderService.DeleteAsync(salesOrderIds, bypassStatusValidation: true).ConfigureAwait(false);
+        var deleteResult = await salesOrderService.DeleteAsync(salesOrderIds).ConfigureAwait(false);
         if (deleteResult.IsError)
         {
             return deleteResult.Errors;
