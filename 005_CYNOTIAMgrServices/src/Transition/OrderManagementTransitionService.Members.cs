@@ -196,24 +196,31 @@ public partial class OrderManagementTransitionService
     {
         var settings = await db.AppSettings.AsNoTracking().FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
         if (settings is null) return TransitionErrors.AppSettingsNotFound;
-        var partitions = await areaZoneMappingService.GetPartitionsAsync(cancellationToken).ConfigureAwait(false);
-        if (partitions.IsError) return partitions.Errors;
+        var current = await GetCurrentAttemptAsync(cancellationToken).ConfigureAwait(false);
+        // Partitions are the legacy (area, zone) groups: taken from the attempt's baseline once the
+        // locations have moved, from the locations before that.
+        var snapshots = db.LocationTransitionSnapshots.Where(s => current != null && s.OrderManagementTransitionAttemptId == current.Id);
+        var pairs = await snapshots.AnyAsync(cancellationToken).ConfigureAwait(false)
+            ? await snapshots.Select(s => new { AreaId = s.OriginalAreaId, ZoneId = s.OriginalZoneId }).Distinct().ToListAsync(cancellationToken).ConfigureAwait(false)
+            : await db.Locations.Select(l => new { l.AreaId, l.ZoneId }).Distinct().ToListAsync(cancellationToken).ConfigureAwait(false);
+        var mappings = await db.AreaZoneMappings.AsNoTracking().ToListAsync(cancellationToken).ConfigureAwait(false);
+        var partitions = pairs.Select(p => mappings.FirstOrDefault(m => m.AreaId == p.AreaId && m.SourceZoneId == p.ZoneId)).ToList();
 
         var orderNumbers = db.SalesOrders.Select(so => so.OrderNumber);
         var activeUsers = db.Users.Where(u => u.UserName != "DELETED_USER");
 #pragma warning disable CS0618 // transition-only settings
         var data = new TransitionDashboardData
         {
-            CurrentAttempt = await GetCurrentAttemptAsync(cancellationToken).ConfigureAwait(false),
+            CurrentAttempt = current,
             AttemptHistory = await db.OrderManagementTransitionAttempts.AsNoTracking().OrderByDescending(a => a.CreatedDateTime).ToListAsync(cancellationToken).ConfigureAwait(false),
             PerformCycleCountsFrom = settings.PerformCycleCountsFrom,
             PerformOrderOperationsFrom = settings.PerformOrderOperationsFrom,
             DefaultFulfillableOrderProcessId = settings.DefaultFulfillableOrderProcessId,
             TotalAreas = await db.Areas.CountAsync(cancellationToken).ConfigureAwait(false),
-            TotalPartitions = partitions.Value.Count,
-            PartitionsMappedToFacility = partitions.Value.Count(p => p.MappingId.HasValue && p.MappedEntityType == AreaMappedEntityType.Facility),
-            PartitionsMappedToZone = partitions.Value.Count(p => p.MappingId.HasValue && p.MappedEntityType == AreaMappedEntityType.Zone),
-            UnmappedPartitions = partitions.Value.Count(p => !p.MappingId.HasValue),
+            TotalPartitions = partitions.Count,
+            PartitionsMappedToFacility = partitions.Count(m => m?.MappedEntityType == AreaMappedEntityType.Facility),
+            PartitionsMappedToZone = partitions.Count(m => m?.MappedEntityType == AreaMappedEntityType.Zone),
+            UnmappedPartitions = partitions.Count(m => m is null),
             TotalOrderHeaders = await db.OrderHeaders.CountAsync(cancellationToken).ConfigureAwait(false),
             OrderHeadersMatchedToSalesOrders = await db.OrderHeaders.CountAsync(h => orderNumbers.Contains(h.OrderNumber), cancellationToken).ConfigureAwait(false),
             TotalUsers = await activeUsers.CountAsync(cancellationToken).ConfigureAwait(false),

@@ -1,9 +1,32 @@
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.Bundles;
+using CYNOTIA.Mgr.Services.Clients;
+using CYNOTIA.Mgr.Services.Documents;
+using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
+using CYNOTIA.Mgr.Services.FulfillableConsolidations.Create;
+using CYNOTIA.Mgr.Services.Inventories.Core;
+using CYNOTIA.Mgr.Services.ItemBoms;
+using CYNOTIA.Mgr.Services.Items.Conversion;
+using CYNOTIA.Mgr.Services.Kits;
+using CYNOTIA.Mgr.Services.Locations;
+using CYNOTIA.Mgr.Services.OrderFulfillments.Core;
+using CYNOTIA.Mgr.Services.OrderLines;
+using CYNOTIA.Mgr.Services.OrderLines.Validation;
+using CYNOTIA.Mgr.Services.OrderProcesses;
+using CYNOTIA.Mgr.Services.PickTicketLines;
+using CYNOTIA.Mgr.Services.PickTickets.Create;
+using CYNOTIA.Mgr.Services.SalesOrders.Core;
+using CYNOTIA.Mgr.Services.SalesOrders.Create;
+using CYNOTIA.Mgr.Services.Tags;
 using CYNOTIA.Mgr.Services.Transition;
 using CYNOTIA.Mgr.Services.Transition.Models;
+using CYNOTIA.Mgr.Services.UserGroups;
 using ErrorOr;
+using Mediator;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
 #pragma warning disable CS0618 // Area, AreaMapping, AreaZoneMapping are [Obsolete] transition helpers
@@ -12,7 +35,10 @@ namespace CYNOTIA.Tests.Services.Transition;
 
 /// <summary>
 /// J36 on the SQLite stand-in, through the services as a caller builds them: map legacy areas (and
-/// area/source-zone partitions) to facilities and zones. Nothing on these paths needs SQL Server.
+/// area/source-zone partitions) to facilities and zones, and run a transition attempt
+/// (OrderManagementTransitionService). Nothing on these paths needs SQL Server. What would: the
+/// transition pieces that use Dapper/SqlClient with T-SQL, and the order-header reconcile pieces
+/// left out of the build (README, "Left out of the build"), are not run here.
 /// </summary>
 public class TransitionTests
 {
@@ -23,7 +49,148 @@ public class TransitionTests
         services.AddLogging();
         services.AddScoped<IAreaMappingService, AreaMappingService>();
         services.AddScoped<IAreaZoneMappingService, AreaZoneMappingService>();
+        services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
+        services.AddScoped<IAppSettingsService, AppSettingsService>().AddScoped<IClientService, ClientService>()
+            .AddScoped<IOrderProcessService, OrderProcessService>().AddScoped<ILocationService, LocationService>()
+            .AddScoped<IInventoryService, InventoryService>().AddScoped<IItemBomService, ItemBomService>()
+            .AddScoped<IResolveBomService, ResolveBomService>().AddScoped<IBundleExpansionService, BundleExpansionService>()
+            .AddScoped<IKitExpansionService, KitExpansionService>().AddScoped<IOrderLineInvariantValidator, OrderLineInvariantValidator>()
+            .AddScoped<IItemOrderLineFactory, ItemOrderLineFactory>().AddScoped<ISalesOrderService, SalesOrderService>()
+            .AddScoped<ISalesOrderCreateService, SalesOrderCreateService>().AddScoped<ITagService, TagService>()
+            .AddScoped<IOrderLineCapacityService, OrderLineCapacityService>().AddScoped<IPickTicketLineService, PickTicketLineService>()
+            .AddScoped<IPickTicketCreateService, PickTicketCreateService>().AddScoped<IOrderFulfillmentService, OrderFulfillmentService>()
+            .AddScoped<IFulfillableConsolidationService, FulfillableConsolidationService>()
+            .AddScoped<IFulfillableConsolidationCreateService, FulfillableConsolidationCreateService>()
+            .AddScoped<IUserGroupService, UserGroupService>().AddScoped<IItemBundleConversionService, ItemBundleConversionService>()
+            .AddSingleton<IDocumentBlobStore>(new DocumentBlobStore(Path.Combine(Path.GetTempPath(), "cynotia-transition-tests")))
+            .AddScoped<IOrderManagementTransitionService, OrderManagementTransitionService>();
         return services.BuildServiceProvider();
+    }
+
+    /// <summary>The area seed plus app settings, a legacy group with a user working in the Bulk
+    /// area, two items, two legacy order headers and a sales order no header has any more.</summary>
+    private static async Task<Seed> SeedTransitionAsync(ManagerContext ctx)
+    {
+        var s = await SeedAsync(ctx);
+        var (a, b) = (new ItemMaster { ItemNumber = "A" }, new ItemMaster { ItemNumber = "B" });
+        var group = new Group { Name = "Pickers" };
+        ctx.AddRange(a, b, group, new AppSettings { TimeZone = "UTC" });
+        await ctx.SaveChangesAsync();
+        var user = new User { UserName = "ann", GroupId = group.Id };
+        ctx.Users.Add(user);
+        await ctx.SaveChangesAsync();
+        ctx.UserAreas.Add(new UserArea { UserId = user.Id, AreaId = s.Bulk.Id });
+        var h1 = new OrderHeader { OrderNumber = "L-1", CustomerName = "Cust" };
+        h1.OrderDetails.Add(new OrderDetail { LineNumber = 1, ItemMasterId = a.Id, Quantity = 2 });
+        h1.OrderDetails.Add(new OrderDetail { LineNumber = 2, ItemMasterId = b.Id, Quantity = 1 });
+        var h2 = new OrderHeader { OrderNumber = "L-2" };
+        h2.OrderDetails.Add(new OrderDetail { LineNumber = 1, ItemMasterId = a.Id, Quantity = 4 });
+        h2.OrderDetails.Add(new OrderDetail { LineNumber = 2, ItemMasterId = b.Id, Quantity = 2 });
+        ctx.OrderHeaders.AddRange(h1, h2);
+        ctx.SalesOrders.Add(new SalesOrder { OrderNumber = "GONE", ClientOrderNumber = "", Notes = "", ExternalId = "", ExternalSystem = "", Barcode = "", CustomField1 = "", CustomField2 = "", CustomField3 = "", CustomField4 = "" });
+        await ctx.SaveChangesAsync();
+        return s;
+    }
+
+    [Fact]
+    public async Task J36_transition_maps_areas_brings_legacy_orders_in_and_goes_live()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var s = await SeedTransitionAsync(ctx);
+        var transition = sp.GetRequiredService<IOrderManagementTransitionService>();
+
+        // a new attempt seeds the default process and points the settings at it
+        var attempt = (await transition.CreateAttemptAsync("tester")).Value;
+        Assert.Equal((TransitionStatus.NotStarted, TransitionStep.NotStarted), (attempt.Status, attempt.CurrentStep));
+        var process = (await transition.GetOrderProcessListAsync()).Value.Single();
+        Assert.Equal(("Default", (Guid?)process.Id), (process.Name, ctx.AppSettings.AsNoTracking().Single().DefaultFulfillableOrderProcessId));
+
+        // map the partitions (Bulk/Legacy to the Target zone, Pick to the plant), then move the locations and users
+        await sp.GetRequiredService<IAreaZoneMappingService>().BulkCreateOrUpdateAsync(
+        [
+            new() { AreaId = s.Bulk.Id, SourceZoneId = s.Legacy.Id, MappedEntityType = AreaMappedEntityType.Zone, TargetZoneId = s.Target.Id },
+            new() { AreaId = s.Pick.Id, MappedEntityType = AreaMappedEntityType.Facility, FacilityId = s.Plant.Id },
+        ], "tester");
+        var partitions = (await transition.SyncAreaZonePartitionsAsync("tester")).Value;
+        Assert.Equal((2, 2), (partitions.TotalProcessed, partitions.Created));
+        Assert.Equal([("B1", s.Target.Id, s.Plant.Id), ("B2", s.Target.Id, s.Plant.Id), ("P1", (int?)null, s.Plant.Id)],
+            ctx.Locations.AsNoTracking().OrderBy(l => l.Name).Select(l => ValueTuple.Create(l.Name, l.ZoneId, l.FacilityId!.Value)).ToList());
+        Assert.Equal(3, ctx.LocationTransitionSnapshots.Count());
+        Assert.Equal((s.Plant.Id, s.Target.Id), (ctx.UserFacilities.Single().FacilityId, ctx.UserZones.Single().ZoneId));
+
+        // steps: user assignments, cycle counts flipped, legacy groups migrated
+        Assert.False((await transition.AdvanceStepAsync(TransitionStep.FixUserAssignments, "tester")).IsError);
+        Assert.False((await transition.FlipCycleCountsAsync("tester")).IsError);
+        Assert.Equal(1, (await transition.SyncGroupsForUsersAsync("tester")).Value.Created);
+        Assert.Equal("Migrated: Pickers", ctx.UserGroups.AsNoTracking().Single().Name);
+
+        // legacy orders into sales orders with lines and a pick ticket on the plant; the order with no
+        // header goes (the orphan cleanup counts it in Created too)
+        var sync = (await transition.SyncOrderHeadersToSalesOrdersAsync("tester", defaultFacilityId: s.Plant.Id)).Value;
+        Assert.Equal((2, 3, 0, 1), (sync.TotalProcessed, sync.Created, sync.Errored, sync.OrphanOrdersDeleted));
+        var orders = ctx.SalesOrders.AsNoTracking().Include(o => o.OrderLines).Include(o => o.PickTickets).OrderBy(o => o.OrderNumber).ToList();
+        Assert.Equal(["L-1", "L-2"], orders.Select(o => o.OrderNumber));
+        Assert.Equal([3, 6], orders.Select(o => o.OrderLines.Sum(l => l.Quantity)));
+        Assert.All(orders, o => Assert.Equal((process.Id, s.Plant.Id), (o.OrderProcessId!.Value, o.PickTickets.Single().FacilityId!.Value)));
+        Assert.Equal(0, (await transition.SyncUnsyncedOrderHeadersAsync("tester")).Value.TotalProcessed);
+
+        // the dashboard: everything but the legacy zone's facility is ready
+        var dash = (await transition.GetTransitionDashboardDataAsync()).Value;
+        Assert.Equal((TransitionStatus.InProgress, TransitionStep.SyncOrphans), (dash.CurrentAttempt!.Status, dash.CurrentAttempt.CurrentStep));
+        Assert.Equal((2, 2, 0, 0, 1), (dash.TotalOrderHeaders, dash.OrderHeadersMatchedToSalesOrders, dash.UnsyncedOrderHeaders, dash.UnmappedPartitions, dash.ZonesWithoutFacility));
+        Assert.Equal(["1 zone(s) have no facility."], dash.Preflight.UnmetConditions);
+        Assert.Equal("Transition.PreflightFailed", (await transition.GoLiveAsync("tester")).FirstError.Code);
+        // one suggested bundle: A and B at 2:1 in both orders
+        var suggestion = (await transition.GetBundleSuggestionsAsync()).Single();
+        Assert.Equal((2, "A", 2), (suggestion.OrderCount, suggestion.Components[0].ItemNumber, suggestion.Components[0].SuggestedQuantity));
+
+        Assert.Equal(0, (await transition.MapZoneToFacilityAsync(s.Legacy.Id, s.Plant.Id, false, "tester")).Value.LocationsUpdated);
+        Assert.False((await transition.GoLiveAsync("tester")).IsError);
+        var live = (await transition.GetCurrentAttemptAsync())!;
+        Assert.Equal((TransitionStatus.Live, TransitionStep.GoLive, true), (live.Status, live.CurrentStep, live.GoLiveUtc.HasValue));
+        Assert.Equal(TabletAppType.CynotiaFulfillment, ctx.AppSettings.AsNoTracking().Single().PerformOrderOperationsFrom);
+    }
+
+    [Fact]
+    public async Task J36_attempt_rules_second_attempt_step_order_cancel_cleanup_and_finalize()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var s = await SeedTransitionAsync(ctx);
+        var transition = sp.GetRequiredService<IOrderManagementTransitionService>();
+
+        Assert.Equal("Transition.NoCurrentAttemptToCancel", (await transition.CancelAttemptAsync("tester")).FirstError.Code);
+        Assert.Equal("Transition.UserRequired", (await transition.CreateAttemptAsync(" ")).FirstError.Code);
+        Assert.False((await transition.CreateAttemptAsync("tester")).IsError);
+        // one attempt at a time
+        Assert.Equal("Transition.CurrentAttemptExists", (await transition.CreateAttemptAsync("tester")).FirstError.Code);
+
+        // a step reported out of order is recorded but never moves the current step back
+        Assert.False((await transition.AdvanceStepAsync(TransitionStep.SyncOrphans, "tester")).IsError);
+        Assert.False((await transition.AdvanceStepAsync(TransitionStep.MapAreas, "tester")).IsError);
+        var attempt = (await transition.GetCurrentAttemptAsync())!;
+        Assert.Equal((TransitionStatus.InProgress, TransitionStep.SyncOrphans, true), (attempt.Status, attempt.CurrentStep, attempt.AreasMappedUtc.HasValue));
+        Assert.Equal("Transition.RevertNotValid", (await transition.CancelAndRevertGoLiveAsync("tester")).FirstError.Code);
+
+        // something to clean up: the legacy orders brought in, a migrated group, a user assignment
+        Assert.Equal(1, (await transition.SyncOrderHeadersToSalesOrdersAsync("tester")).Value.OrphanOrdersDeleted);
+        await transition.SyncGroupsForUsersAsync("tester");
+        ctx.UserFacilities.Add(new UserFacility { UserId = ctx.Users.Single().Id, FacilityId = s.Plant.Id });
+        await ctx.SaveChangesAsync();
+
+        // cleanup and finalize only while cancelling
+        Assert.Equal("Transition.CleanupNotValid", (await transition.PerformCancellationCleanupAsync("tester")).FirstError.Code);
+        Assert.Equal("Transition.FinalizeNotValid", (await transition.FinalizeCancellationAsync("tester")).FirstError.Code);
+        Assert.False((await transition.CancelAttemptAsync("tester")).IsError);
+        Assert.Equal("Transition.CancellationInProgress", (await transition.CreateAttemptAsync("tester")).FirstError.Code);
+        Assert.Equal(["L-1", "L-2"], (await transition.PerformCancellationCleanupAsync("tester")).Value.Order());
+        Assert.Equal((0, 0, 0), (ctx.SalesOrders.Count(), ctx.UserGroups.Count(), ctx.UserFacilities.Count()));
+        Assert.False((await transition.FinalizeCancellationAsync("tester")).IsError);
+        Assert.Null(await transition.GetCurrentAttemptAsync());
+        Assert.Equal(TransitionStatus.Cancelled, ctx.OrderManagementTransitionAttempts.AsNoTracking().Single().Status);
+        // a new attempt may start again
+        Assert.False((await transition.CreateAttemptAsync("tester")).IsError);
     }
 
     private sealed record Seed(Area Bulk, Area Pick, Zone Legacy, Facility Plant, Zone Target);
