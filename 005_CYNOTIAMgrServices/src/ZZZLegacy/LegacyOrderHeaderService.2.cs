@@ -3,14 +3,14 @@ using Microsoft.Extensions.Logging;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
-using ILogger = CYNOTIA.Cmn.ILogger;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 
 #pragma warning disable CS0618
 public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
 {
-    public async Task<Models.LegacyOperationResult> CompletePackingBox(int shippingBoxId, string user)
+    public async Task<Models.LegacyOperationResult> CloseShippingBox(int shippingBoxId, string user, Action<PackingComplete> packingCompleteAction, Action<PackingBoxComplete> packingBoxCompleteAction)
     {
         var sb = (await _db.ShippingBoxes
             .Include(sb => sb.OrderHeader)
@@ -21,8 +21,8 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
         if (sb == null) return Models.LegacyOperationResult.Fail("Shipping Box not valid");
         // A second close on the same box is refused, which keeps its content from being logged and
         // reported twice.
-        if (sb.Status == ShippingBoxStatus.Closed) return Models.LegacyOperationResult.Fail("Shipping Box already closed. Please refresh ipad.");
-        sb.Status = ShippingBoxStatus.Closed;
+        if (sb.Status == ShippingBoxStatus.Complete) return Models.LegacyOperationResult.Fail("Shipping Box already closed. Please refresh ipad.");
+        sb.Status = ShippingBoxStatus.Complete;
         sb.User = user;
         // The box is saved as closed before any history or trigger work, so a later failure leaves
         // it closed, and a retry is rejected by the check above.
@@ -46,7 +46,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
                 Device = sb.Device,
                 Batch = order != null ? order.Batch != null ? order.Batch.Name : "" : "",
                 User = sb.User,
-                Type = HistoryLogRecordType.ShippingBoxContent,
+                Type = HistoryLogRecordType.PackingBoxComplete,
                 ItemNumber = sbi.OrderDetail.ItemMaster.ItemNumber,
                 Lot = sbi.LotNumber,
                 Serial = sbi.SerialNumber,
@@ -74,7 +74,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
 
         PackingComplete packingCompleteTrigger = null;
 
-        if (order.OrderStatus == LegacyOrderStatus.Picked)
+        if (order.OrderStatus == LegacyOrderStatus.Complete)
         {
             // Persists the released lock before reloading the order, so the fresh query and its
             // tracked graph see the unlocked state.
@@ -94,7 +94,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
             // total picked quantity, and every box holding items is closed. Empty boxes are
             // ignored. The check compares order-wide totals, so one line overboxed can offset
             // another line underboxed.
-            if (orderHeader.OrderDetails.Sum(od => od.ShippingBoxItems.Sum(odp => odp.Quantity)) >= orderHeader.OrderDetails.Sum(od => od.OrderDetailPicks.Sum(odp => odp.Quantity)) && orderHeader.ShippingBoxes.Where(sb => sb.ShippingBoxItems.Count > 0).All(s => s.Status == ShippingBoxStatus.Closed))
+            if (orderHeader.OrderDetails.Sum(od => od.ShippingBoxItems.Sum(odp => odp.Quantity)) >= orderHeader.OrderDetails.Sum(od => od.OrderDetailPicks.Sum(odp => odp.Quantity)) && orderHeader.ShippingBoxes.Where(sb => sb.ShippingBoxItems.Count > 0).All(s => s.Status == ShippingBoxStatus.Complete))
             {
                 orderHeader.IsPackedOrVerified = true;
                 orderHeader.PackedVerifiedDateTime = DateTime.UtcNow;

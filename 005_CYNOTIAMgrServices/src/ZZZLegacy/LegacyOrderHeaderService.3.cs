@@ -2,15 +2,13 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 
-[Obsolete("This is used for WMS Fusion, legacy web APIs, and some controller actions only.")]
 public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
 {
-    public async Task CompleteOrder(int id, Action<OrderComplete> orderCompleteAction, Action<PickComplete> pickCompleteAction)
+    public async Task CompleteOrder(int id, Action<OrderComplete> orderCompleteAction, Action<PickComplete> pickCompleteAction, string? user = null)
     {
         var oh = await _db.OrderHeaders
                     .Include(oh => oh.Batch).Include(oh => oh.Area).Include(oh => oh.Client).Include(oh => oh.CartCompartment).Include(oh => oh.CartType)
@@ -45,11 +43,11 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
 
             foreach (var od in oh.OrderDetails)
             {
-                // Lines already Short keep that status. Every other line is forced to
-                // PickComplete, whatever quantity was picked.
-                if (od.Status != Dom.Entities.Enums.OrderDetailStatus.PickComplete && od.Status != Dom.Entities.Enums.OrderDetailStatus.Short)
+                // Lines already Packed keep that status. Every other line is forced to
+                // Complete, whatever quantity was picked.
+                if (od.Status != Dom.Entities.Enums.OrderDetailStatus.Complete && od.Status != Dom.Entities.Enums.OrderDetailStatus.Packed)
                 {
-                    od.Status = Dom.Entities.Enums.OrderDetailStatus.PickComplete;
+                    od.Status = Dom.Entities.Enums.OrderDetailStatus.Complete;
                 }
                 // Only lines with no picks get a zero-quantity placeholder pick. Lines that
                 // already have picks keep them and send no per-line callback here.
@@ -108,7 +106,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
                                 ? od.OrderDetailLotSerials.Select(d => d.LotNumber).Aggregate((c, n) => c + ", " + n) : "",
                         DateTime1 = DateTime.UtcNow,
                         RecordDateTime = DateTime.UtcNow,
-                        Type = Dom.Entities.Enums.HistoryLogRecordType.Pick,
+                        Type = Dom.Entities.Enums.HistoryLogRecordType.PickComplete,
                         Attributes = od.HostId
                     });
                     await _db.SaveChangesAsync().ConfigureAwait(false);
@@ -142,7 +140,8 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
                 Batch = oh.Batch?.Name,
                 DateTime1 = oh.CompletedDateTime,
                 RecordDateTime = DateTime.UtcNow,
-                Type = Dom.Entities.Enums.HistoryLogRecordType.Complete,
+                Type = Dom.Entities.Enums.HistoryLogRecordType.OrderComplete,
+                User = user,
                 CartLabel = oh.CartType?.Name ?? string.Empty,
                 CustomField1 = oh.CustomField1,
                 CustomField2 = oh.CustomField2,
@@ -216,7 +215,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
             {
                 // The batch is closed only when every one of its orders is Complete. Otherwise it
                 // stays open for the remaining orders.
-                oh.Batch.Status = Dom.Entities.Enums.BatchStatus.Complete;
+                oh.Batch.Status = Dom.Entities.Enums.BatchStatus.Closed;
                 await _db.SaveChangesAsync().ConfigureAwait(false);
             }
         }

@@ -12,7 +12,6 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 /// <summary>
 /// [LEGACY] Order header administration operations used by WMS Fusion, legacy web APIs, and controller actions only.
 /// </summary>
-[System.Obsolete("This is used for WMS Fusion, legacy web APIs, and some controller actions only.")]
 public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
 {
     /// <summary>

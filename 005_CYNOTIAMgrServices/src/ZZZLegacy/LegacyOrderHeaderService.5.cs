@@ -103,10 +103,10 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
 					return false;
 				}
 
-				// Every order in the batch must be PickComplete, and this order has just been
+				// Every order in the batch must be Complete, and this order has just been
 				// detached from the batch, so the batch closes only once all remaining orders are
 				// done.
-				if (cbatch.OrderHeaders.Any(o => o.OrderStatus != LegacyOrderStatus.PickComplete))
+				if (cbatch.OrderHeaders.Any(o => o.OrderStatus != LegacyOrderStatus.Complete))
 				{
 					return false;
 				}
@@ -114,7 +114,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
 				// A batch with no orders is still marked Complete, but gets no history entry and
 				// no callback; the final save persists the status.
 				var hasOrders = cbatch.OrderHeaders.Any();
-				cbatch.Status = BatchStatus.Complete;
+				cbatch.Status = BatchStatus.Closed;
 
 				if (hasOrders)
 				{
@@ -131,14 +131,14 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
 						Batch = cbatch.Name,
 						DateTime1 = DateTime.UtcNow,
 						RecordDateTime = DateTime.UtcNow,
-						Type = HistoryLogRecordType.BatchClosed,
+						Type = HistoryLogRecordType.BatchComplete,
 						Device = string.Empty,
 						User = string.Empty,
 						CartLabel = cart?.Label ?? string.Empty
 					});
 
 					await _db.SaveChangesAsync().ConfigureAwait(false);
-					var orders = cbatch.OrderHeaders.Select(h => new OrderComplete(h.OrderNumber, h.SpecialInstructions, h.OrderDateTime, DateTime.UtcNow, h.IsOpen)).ToList();
+					var orders = cbatch.OrderHeaders.Select(ToOrderComplete).ToList();
 					var batchComplete = new BatchComplete
 					{
 						BatchNumber = cbatch.Name,

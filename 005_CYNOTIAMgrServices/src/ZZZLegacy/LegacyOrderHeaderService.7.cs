@@ -39,9 +39,9 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
             orderHeader.CartTypeId = new int?();
             if (orderHeader.ChaosVerify)
                 orderHeader.ChaosVerify = false;
-            // Only orders still Open are unlocked, and the lock callback receives a one-element
+            // Only orders still Available are unlocked, and the lock callback receives a one-element
             // list with this order's id.
-            if (orderHeader.OrderStatus == LegacyOrderStatus.Open)
+            if (orderHeader.OrderStatus == LegacyOrderStatus.Available)
             {
                 orderHeader.OrderLock = false;
                 orderLockAction((IEnumerable<int>) new List<int>()
@@ -58,7 +58,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
                 OrderNumber = orderHeader.OrderNumber,
                 DateTime1 = new DateTime?(DateTime.UtcNow),
                 RecordDateTime = DateTime.UtcNow,
-                Type = HistoryLogRecordType.OrderReopened,
+                Type = HistoryLogRecordType.RemoveFromBatch,
                 User = user,
                 Batch = batchName,
                 Attributes = orderHeader.ExternalId
@@ -104,7 +104,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
             // lines leave it empty in the log.
             if (cb.OrderHeaders.Any<OrderHeader>() && cb.OrderHeaders.First<OrderHeader>().OrderDetails.Any<OrderDetail>())
                 cart = cb.OrderHeaders.First<OrderHeader>()?.OrderDetails?.First<OrderDetail>()?.CurrentCart;
-            cb.Status = BatchStatus.Complete;
+            cb.Status = BatchStatus.Closed;
             // An empty batch is still marked Complete by the final save, but it gets no history
             // log and no callback.
             if (cb.OrderHeaders.Any<OrderHeader>())
@@ -122,51 +122,8 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
                 // Save the status and log before the callback, so they are stored even if the
                 // callback throws.
                 await _db.SaveChangesAsync().ConfigureAwait(false);
-                // Build the summary from the entities loaded above. Lot serials are copied into
-                // new objects, and missing text fields become empty strings.
-                List<OrderComplete> list = cb.OrderHeaders.Select<OrderHeader, OrderComplete>((Func<OrderHeader, OrderComplete>) (andCompleted => new OrderComplete()
-                {
-                    OrderNumber = andCompleted.OrderNumber,
-                    ContainerLabel = andCompleted.ContainerLabel ?? string.Empty,
-                    PoolCount = andCompleted.PoolCount ?? 0,
-                    Zone = andCompleted.Zone?.Name ?? string.Empty,
-                    CompartmentTypeCode = andCompleted.CartType?.Code ?? string.Empty,
-                    CompartmentCode = andCompleted.CartCompartment?.Code ?? string.Empty,
-                    ClientCode = andCompleted.Client?.Code ?? string.Empty,
-                    ExternalId = andCompleted.ExternalId,
-                    OrderDetails = andCompleted.OrderDetails.Select<OrderDetail, LegacyOrderCompleteDetail>((Func<OrderDetail, LegacyOrderCompleteDetail>) (od => new LegacyOrderCompleteDetail()
-                    {
-                        ExternalLineId = od.ExternalLineId,
-                        ItemNumber = (od.ItemMaster == null ? (string) null : od.ItemMaster.ItemNumber) ?? string.Empty,
-                        PickLocation = od.PickLocation?.Name ?? string.Empty,
-                        UnitOfMeasure = od.UnitOfMeasure ?? string.Empty,
-                        UnitOfMeasureQty = od.UnitOfMeasureQty ?? 1,
-                        PickableUnitsOfMeasure = od.PickableUnitOfMeasure ?? string.Empty,
-                        PackagingUnitOfMeasureQty = od.PackagingUnitOfMeasureQty ?? 1,
-                        PackagingUnitOfMeasure = od.PackagingUnitOfMeasure ?? string.Empty,
-                        CurrentCartLabel = (od.CurrentCart == null ? (string) null : od.CurrentCart.Label) ?? string.Empty,
-                        CartPosition = od.CartPosition ?? 0,
-                        PackagingUnitsOrdered = od.PackagingUnitsOrdered ?? 0,
-                        PackagingUnitsPull = od.PackagingUnitsOrdered ?? 0,
-                        OrderDetailLotSerials = od.OrderDetailLotSerials.Select<OrderDetailLotSerial, OrderDetailLotSerial>((Func<OrderDetailLotSerial, OrderDetailLotSerial>) (odls => new OrderDetailLotSerial()
-                        {
-                            CatchWeightLb = odls.CatchWeightLb,
-                            UnitsPull = odls.UnitsPull,
-                            CatchWeightKg = odls.CatchWeightKg,
-                            LotSerialLabel = odls.LotSerialLabel,
-                            NetWeight = odls.NetWeight,
-                            UnitOfMeasureQty = odls.UnitOfMeasureQty,
-                            EachWeightLb = odls.EachWeightLb
-                        })).ToList<OrderDetailLotSerial>(),
-                        OrderDetailPicks = od.OrderDetailPicks.Select<OrderDetailPick, LegacyOrderCompleteDetailAudit>((Func<OrderDetailPick, LegacyOrderCompleteDetailAudit>) (odp => new LegacyOrderCompleteDetailAudit()
-                        {
-                            PickDateTime = odp.PickDateTime,
-                            WorkerName = (odp.User == null ? (string) null : odp.User.FirstName + " " + odp.User.LastName) ?? string.Empty,
-                            SourceLocation = odp.SourceLocation ?? string.Empty,
-                            UnitsPick = (decimal) odp.UnitsPicked
-                        })).ToList<LegacyOrderCompleteDetailAudit>()
-                    })).ToList<LegacyOrderCompleteDetail>()
-                })).ToList<OrderComplete>();
+                // Build the summary from the entities loaded above.
+                List<OrderComplete> list = cb.OrderHeaders.Select(ToOrderComplete).ToList();
                 // The completion time is taken when the callback is built, not read from the
                 // batch.
                 completeBatchAction(new BatchComplete()

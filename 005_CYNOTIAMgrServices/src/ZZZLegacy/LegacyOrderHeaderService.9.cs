@@ -1,12 +1,9 @@
 using Microsoft.EntityFrameworkCore;
-using CYNOTIA.Cmn.Dom.Filters;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Views;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
-using CYNOTIA.Mgr.Services.Extensions;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
@@ -35,7 +32,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
         order.ChaosVerify = false;
         // Only open orders are unlocked and passed to the lock callback; orders in any other
         // status keep their lock flag.
-        if (order.OrderStatus == LegacyOrderStatus.Open)
+        if (order.OrderStatus == LegacyOrderStatus.Available)
         {
             order.OrderLock = false;
             orderLockAction([order.Id]);
@@ -63,7 +60,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
             OrderNumber = order.OrderNumber,
             DateTime1 = System.DateTime.UtcNow,
             RecordDateTime = System.DateTime.UtcNow,
-            Type = HistoryLogRecordType.PickingOrderChaosOut,
+            Type = HistoryLogRecordType.RemoveFromBatch,
             Batch = batchName,
             Attributes = order.ExternalId
         };
@@ -105,7 +102,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
                 .FirstAsync(b => b.Id == batchId);
 
             // All() is true for an empty set, so a batch left with no orders is closed too.
-            if (closingBatch.OrderHeaders.All(o => o.OrderStatus == LegacyOrderStatus.Closed))
+            if (closingBatch.OrderHeaders.All(o => o.OrderStatus == LegacyOrderStatus.Complete))
             {
                 closingBatch.Status = BatchStatus.Closed;
                 await _db.SaveChangesAsync().ConfigureAwait(false);
@@ -117,50 +114,13 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
                         Batch = closingBatch.Name,
                         DateTime1 = System.DateTime.UtcNow,
                         RecordDateTime = System.DateTime.UtcNow,
-                        Type = HistoryLogRecordType.BatchClose,
+                        Type = HistoryLogRecordType.BatchComplete,
                         Device = "",
                         User = ""
                     });
                     await _db.SaveChangesAsync().ConfigureAwait(false);
 
-                    // Only details with Complete status appear in the report, and each one takes
-                    // the first lot/serial record and the last pick's cart and user.
-                    var orderAccess = closingBatch.OrderHeaders
-                        .Select(o => new OrderComplete
-                        {
-                            OrderNumber = o.OrderNumber,
-                            OrderType = o.OrderType,
-                            Warehouse = o.Warehouse,
-                            CreateDateTime = o.CreateDateTime,
-                            ExternalOrderNumber1 = o.ExternalOrderNumber1 ?? string.Empty,
-                            ExternalOrderNumber2 = o.ExternalOrderNumber2 ?? string.Empty,
-                            CustomerNumber = o.CustomerNumber ?? string.Empty,
-                            ShipToNumber = o.ShipToNumber ?? string.Empty,
-                            ShipDate = o.ShipDate,
-                            BackOrder = o.BackOrder,
-                            Priority = o.Priority,
-                            TotalDecant = o.GetTotalDecantItems(),
-                            Carrier = o.Carrier ?? string.Empty,
-                            Service = o.Service ?? string.Empty,
-                            WaveNbr = o.WaveNbr ?? string.Empty,
-                            UploadNeededDate = o.UploadNeededDate,
-                            CompletedDetails = o.OrderDetails
-                                .Where(od => od.OrderDetailStatus == LegacyOrderDetailStatus.Complete)
-                                .Select(od => new OrderDetailComplete
-                                {
-                                    SKU = od.ItemNumber,
-                                    ShortDescription = od.ItemMaster?.Description ?? string.Empty,
-                                    LongDescription = od.ItemMaster?.Description ?? string.Empty,
-                                    LotNumber = od.OrderDetailLotSerials.FirstOrDefault()?.Lot ?? string.Empty,
-                                    SerialNumber = od.OrderDetailLotSerials.FirstOrDefault()?.Serial ?? string.Empty,
-                                    TotalPicked = od.PickedQuantity,
-                                    PickCart = od.OrderDetailPicks.LastOrDefault()?.CartBarcode ?? string.Empty,
-                                    PickLocation = od.PickLocation?.Name ?? string.Empty,
-                                    PickUser = od.OrderDetailPicks.LastOrDefault()?.User?.Username ?? string.Empty,
-                                })
-                                .ToList()
-                        })
-                        .ToList();
+                    var orderAccess = closingBatch.OrderHeaders.Select(ToOrderComplete).ToList();
 
                     var bc = new BatchComplete
                     {

@@ -1,16 +1,11 @@
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using CYNOTIA.Cmn.Services.Device;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
-using CYNOTIA.Mgr.Services.Abst.BackOffice;
-using CYNOTIA.Mgr.Services.Legacy;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
-using CYNOTIA.Mgr.Services.ZZZLegacy.Models.Legacy;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 
@@ -229,8 +224,8 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
             ShippedDateTime = data.ShippedDateTime,
             Notes = data.Notes,
             PickZoneName = data.PickZoneName,
-            OrderPickMethod = data.PickMethod,
-            OrderStatus = data.OrderStatus,
+            OrderPickMethod = (OrderPickMethod)data.PickMethod,
+            OrderStatus = (LegacyOrderStatus)data.OrderStatus,
             UseLIFO = data.UseLIFO,
             ExternalId = data.ExternalId,
             ECommerceShop = data.ECommerceShop,
@@ -320,7 +315,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
                 return LegacyImportResponse.Error("Compartment [{0}] cannot be passed without a valid CartType", data.CompartmentName);
             }
 
-            var compartment = orderHead.CartType.CartCompartments.FirstOrDefault(c => c.Name == data.CompartmentName);
+            var compartment = orderHead.CartType.CartCompartments.FirstOrDefault(c => c.CompartmentName == data.CompartmentName);
 
             //If they stored sequence in name, try and find that column
             if (compartment == null)
@@ -382,7 +377,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
 
             if (z == null)
             {
-                z = new CYNOTIA.Mgr.Dom.Entities.Zone { Name = data.PickZoneName, Type = ZoneType.BasicZone };
+                z = new CYNOTIA.Mgr.Dom.Entities.Zone { Name = data.PickZoneName, Type = ZoneType.Pick };
                 _db.Zones.Add(z);
                 createdObjects.Zones.Add(z);
                 orderHead.Zone = z;
@@ -391,14 +386,14 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
             {
                 // Only basic zones can be put on an order. When the name matches a zone of another
                 // type, a second basic zone with the same name is created rather than reusing it.
-                if (z.Type == ZoneType.BasicZone)
+                if (z.Type == ZoneType.Pick)
                 {
                     orderHead.Zone = z;
                 }
                 else
                 {
                     //illegal, can't assign allocation zone to order.
-                    z = new CYNOTIA.Mgr.Dom.Entities.Zone { Name = data.PickZoneName, Type = ZoneType.BasicZone };
+                    z = new CYNOTIA.Mgr.Dom.Entities.Zone { Name = data.PickZoneName, Type = ZoneType.Pick };
                     _db.Zones.Add(z);
                     createdObjects.Zones.Add(z);
                     orderHead.Zone = z;
@@ -455,7 +450,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
                 if (dev != null)
                 {
                     orderDetail.DeviceId = dev.Id;
-                    orderDetail.Status = OrderDetailStatus.AssignedToDevice;
+                    orderDetail.Status = OrderDetailStatus.InProcess;
                 }
             }
 
@@ -769,14 +764,14 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
                         z = await _db.Zones.FirstOrDefaultAsync(z => z.Name.ToUpper() == iod.Zone.ToUpper()).ConfigureAwait(false);
                         if (z == null)
                         {
-                            z = new CYNOTIA.Mgr.Dom.Entities.Zone { Name = iod.Zone, Type = ZoneType.BasicZone };
+                            z = new CYNOTIA.Mgr.Dom.Entities.Zone { Name = iod.Zone, Type = ZoneType.Pick };
                             _db.Zones.Add(z);
                             createdObjects.Zones.Add(z);
                         }
-                        else if (z.Type != ZoneType.BasicZone)
+                        else if (z.Type != ZoneType.Pick)
                         {
                             //illegal.
-                            z = new CYNOTIA.Mgr.Dom.Entities.Zone { Name = iod.Zone, Type = ZoneType.BasicZone };
+                            z = new CYNOTIA.Mgr.Dom.Entities.Zone { Name = iod.Zone, Type = ZoneType.Pick };
                             _db.Zones.Add(z);
                             createdObjects.Zones.Add(z);
                         }
@@ -789,7 +784,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
                         Name = iod.PickLocation,
                         DisplayName = dislayName,
                         Zone = z,
-                        LocType = LocationType.Open,
+                        LocType = LocationType.Pick,
                         LastUpdated = DateTime.UtcNow,
                         PickSequence = iod.PickSequence,
                     };
@@ -801,9 +796,9 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
 
                 orderDetail.PickLocation = loc;
 
-                // A fixed pick location means the line needs no allocation unless the allocation
-                // method is Allocated.
-                if (appSettings.AllocationMethod != AllocationMethod.Allocated)
+                // A fixed pick location means the line needs no allocation when the allocation
+                // method is HostDefined (the host gives the pick locations).
+                if (appSettings.AllocationMethod == AllocationMethod.HostDefined)
                 {
                     orderDetail.NeedsAllocation = false;
                 }
@@ -819,7 +814,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
         //if this order is pre-assigned to device, set the status.
         if (orderHead.OrderDetails.Any(d => d.DeviceId != null))
         {
-            orderHead.OrderStatus = LegacyOrderStatus.AssignedToDevice;
+            orderHead.OrderStatus = LegacyOrderStatus.InProcess;
         }
 
         try
@@ -881,7 +876,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
         {
             OrderNumber = data.OrderNumber,
             RecordDateTime = DateTime.UtcNow,
-            Type = HistoryLogRecordType.OrderRecord,
+            Type = HistoryLogRecordType.OrderCreated,
             Qty1 = orderHead.OrderDetails.Count.ToString(),
             Qty2 = isWorkOrder ? string.Empty : totalHostQuantity.ToString(),
             DateTime1 = data.ShipDateTime,
