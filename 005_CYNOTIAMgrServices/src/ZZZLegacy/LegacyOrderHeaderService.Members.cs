@@ -88,7 +88,6 @@ public partial class LegacyOrderHeaderService(ManagerContext db, IAppSettingsSer
                 break;
             case LegacySplitOrderMethod.ShortPickedLines:
                 var shortLines = order.OrderDetails.Where(od => od.OrderDetailPicks.Sum(p => p.Quantity) < od.Quantity).ToList();
-                if (shortLines.Count == 0 || order.OrderDetails.All(od => od.OrderDetailPicks.Count == 0)) return false;
                 var rest = new List<OrderDetail>();
                 foreach (var od in shortLines)
                 {
