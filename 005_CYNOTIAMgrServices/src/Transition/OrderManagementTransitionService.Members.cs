@@ -526,18 +526,33 @@ public partial class OrderManagementTransitionService
     }
 
     /// <inheritdoc />
-    public async Task<ErrorOr<SyncResult>> SyncItemBundlesAsync(string updatedBy, CancellationToken cancellationToken = default)
+    public Task<ErrorOr<SyncResult>> SyncItemBundlesAsync(string updatedBy, CancellationToken cancellationToken = default)
+        => MigrateAllKits(updatedBy, cancellationToken);
+
+    /// <summary>
+    /// Gives one legacy kit's item (its bundle-parent variant first) an active, facility-independent
+    /// BOM of the kit's items. Returns true when created, false when the item already has one; an
+    /// error when the item or its components are missing.
+    /// </summary>
+    private static ErrorOr<bool> MigrateKitHeader(KitHeader kit, IReadOnlyDictionary<string, ItemMaster> itemMasterByNumber,
+        IReadOnlyDictionary<int, bool> phantomByItemId, IReadOnlySet<int> activeBomComponentIds)
     {
-        if (string.IsNullOrWhiteSpace(updatedBy)) return TransitionErrors.UserRequired;
-        // Each enabled legacy kit whose item has no active BOM yet becomes a bundle with the kit's items.
-        var kits = await db.Kits.AsNoTracking().Include(k => k.Items).ThenInclude(i => i.Item).Where(k => k.Enabled).ToListAsync(cancellationToken).ConfigureAwait(false);
-        var conversions = kits.Where(k => !string.IsNullOrWhiteSpace(k.KitNumber)).Select(k => new KitConversionInput
-        {
-            ItemNumber = k.KitNumber!.Trim(),
-            Components = k.Items.Where(i => i.Item != null).GroupBy(i => i.Item!.ItemNumber)
-                .Select(g => new BomConversionComponentInput { ItemNumber = g.Key, Quantity = g.Sum(i => i.Quantity) }).ToList(),
-        }).ToList();
-        return await ConvertItemsToFulfillmentTypeAsync(conversions, FulfillmentType.Bundle, updatedBy, cancellationToken).ConfigureAwait(false);
+        var kitNumber = kit.KitNumber?.Trim() ?? string.Empty;
+        var parent = itemMasterByNumber.GetValueOrDefault(kitNumber + _bundleParentSuffix) ?? itemMasterByNumber.GetValueOrDefault(kitNumber);
+        if (parent is null) return Error.NotFound("General.NotFound", $"No item with number '{kitNumber}'.");
+        if (activeBomComponentIds.Contains(parent.Id)) return false;
+        var items = kit.Items.Where(i => i.ItemMasterId.HasValue && i.Quantity > 0).GroupBy(i => i.ItemMasterId!.Value).ToList();
+        if (items.Count == 0) return Error.Validation("General.Validation", "The kit has no items.");
+
+        var version = new ItemBomVersion { VersionNumber = 1, EffectiveFromUtc = DateTime.UtcNow, Status = ItemBomVersionStatus.Active, OutputQuantity = 1, Yield = 1m, Notes = string.Empty };
+        var sequence = 1;
+        foreach (var g in items)
+            version.Components.Add(new ItemBomComponent { Sequence = sequence++, ItemMasterId = g.Key, Quantity = g.Sum(i => i.Quantity), IsPhantom = phantomByItemId.GetValueOrDefault(g.Key) });
+        var bom = new ItemBom { IsActive = true };
+        bom.Versions.Add(version);
+        parent.ItemBoms.Add(bom);
+        parent.FulfillmentType = parent.ItemNumber.EndsWith(_bundleParentSuffix, StringComparison.OrdinalIgnoreCase) ? FulfillmentType.Bundle : FulfillmentType.Kit;
+        return true;
     }
 
     /// <inheritdoc />
@@ -690,7 +705,8 @@ public partial class OrderManagementTransitionService
     /// <summary>Kit items converted from legacy kits return to plain items: their BOMs go.</summary>
     private async Task RevertKitConversionMigrationAsync(CancellationToken cancellationToken)
     {
-        var kitNumbers = await db.Kits.Where(k => k.KitNumber != null).Select(k => k.KitNumber!).ToListAsync(cancellationToken).ConfigureAwait(false);
+        var kitNumbers = (await db.Kits.Where(k => k.KitNumber != null).Select(k => k.KitNumber!.Trim()).ToListAsync(cancellationToken).ConfigureAwait(false))
+            .SelectMany(n => new[] { n, n + _bundleParentSuffix }).ToList();
         var boms = await db.ItemBoms.Include(b => b.Versions).ThenInclude(v => v.Components).Include(b => b.ItemMaster)
             .Where(b => kitNumbers.Contains(b.ItemMaster.ItemNumber)).ToListAsync(cancellationToken).ConfigureAwait(false);
         foreach (var item in boms.Select(b => b.ItemMaster).Distinct()) item.FulfillmentType = FulfillmentType.Item;

@@ -68,13 +68,17 @@ public class TransitionTests
     }
 
     /// <summary>The area seed plus app settings, a legacy group with a user working in the Bulk
-    /// area, two items, two legacy order headers and a sales order no header has any more.</summary>
+    /// area, two items and a legacy kit of them, two legacy order headers and a sales order no header
+    /// has any more.</summary>
     private static async Task<Seed> SeedTransitionAsync(ManagerContext ctx)
     {
         var s = await SeedAsync(ctx);
         var (a, b) = (new ItemMaster { ItemNumber = "A" }, new ItemMaster { ItemNumber = "B" });
         var group = new Group { Name = "Pickers" };
-        ctx.AddRange(a, b, group, new AppSettings { TimeZone = "UTC" });
+        var kit = new KitHeader { KitNumber = "KIT-1", Enabled = true };
+        kit.Items.Add(new KitItem { Item = a, Quantity = 1 });
+        kit.Items.Add(new KitItem { Item = b, Quantity = 2 });
+        ctx.AddRange(a, b, new ItemMaster { ItemNumber = "KIT-1" }, kit, group, new AppSettings { TimeZone = "UTC" });
         await ctx.SaveChangesAsync();
         var user = new User { UserName = "ann", GroupId = group.Id };
         ctx.Users.Add(user);
@@ -119,11 +123,13 @@ public class TransitionTests
         Assert.Equal(3, ctx.LocationTransitionSnapshots.Count());
         Assert.Equal((s.Plant.Id, s.Target.Id), (ctx.UserFacilities.Single().FacilityId, ctx.UserZones.Single().ZoneId));
 
-        // steps: user assignments, cycle counts flipped, legacy groups migrated
+        // steps: user assignments, cycle counts flipped, legacy groups and kits migrated
         Assert.False((await transition.AdvanceStepAsync(TransitionStep.FixUserAssignments, "tester")).IsError);
         Assert.False((await transition.FlipCycleCountsAsync("tester")).IsError);
         Assert.Equal(1, (await transition.SyncGroupsForUsersAsync("tester")).Value.Created);
         Assert.Equal("Migrated: Pickers", ctx.UserGroups.AsNoTracking().Single().Name);
+        Assert.Equal(1, (await transition.SyncItemBundlesAsync("tester")).Value.Created);
+        Assert.Equal([1m, 2m], ctx.ItemBomComponents.OrderBy(c => c.Sequence).Select(c => c.Quantity).ToList());
 
         // legacy orders into sales orders with lines and a pick ticket on the plant; the order with no
         // header goes (the orphan cleanup counts it in Created too)
@@ -141,9 +147,9 @@ public class TransitionTests
         Assert.Equal((2, 2, 0, 0, 1), (dash.TotalOrderHeaders, dash.OrderHeadersMatchedToSalesOrders, dash.UnsyncedOrderHeaders, dash.UnmappedPartitions, dash.ZonesWithoutFacility));
         Assert.Equal(["1 zone(s) have no facility."], dash.Preflight.UnmetConditions);
         Assert.Equal("Transition.PreflightFailed", (await transition.GoLiveAsync("tester")).FirstError.Code);
-        // one suggested bundle: A and B at 2:1 in both orders
+        // one suggested bundle: A and B at 2:1 in both orders, over the same items as the migrated kit
         var suggestion = (await transition.GetBundleSuggestionsAsync()).Single();
-        Assert.Equal((2, "A", 2), (suggestion.OrderCount, suggestion.Components[0].ItemNumber, suggestion.Components[0].SuggestedQuantity));
+        Assert.Equal((2, "KIT-1", "A", 2), (suggestion.OrderCount, suggestion.ExistingBundleItemNumber, suggestion.Components[0].ItemNumber, suggestion.Components[0].SuggestedQuantity));
 
         Assert.Equal(0, (await transition.MapZoneToFacilityAsync(s.Legacy.Id, s.Plant.Id, false, "tester")).Value.LocationsUpdated);
         Assert.False((await transition.GoLiveAsync("tester")).IsError);
@@ -173,9 +179,10 @@ public class TransitionTests
         Assert.Equal((TransitionStatus.InProgress, TransitionStep.SyncOrphans, true), (attempt.Status, attempt.CurrentStep, attempt.AreasMappedUtc.HasValue));
         Assert.Equal("Transition.RevertNotValid", (await transition.CancelAndRevertGoLiveAsync("tester")).FirstError.Code);
 
-        // something to clean up: the legacy orders brought in, a migrated group, a user assignment
+        // something to clean up: the legacy orders brought in, a migrated group and kit, a user assignment
         Assert.Equal(1, (await transition.SyncOrderHeadersToSalesOrdersAsync("tester")).Value.OrphanOrdersDeleted);
         await transition.SyncGroupsForUsersAsync("tester");
+        await transition.SyncItemBundlesAsync("tester");
         ctx.UserFacilities.Add(new UserFacility { UserId = ctx.Users.Single().Id, FacilityId = s.Plant.Id });
         await ctx.SaveChangesAsync();
 
@@ -185,7 +192,7 @@ public class TransitionTests
         Assert.False((await transition.CancelAttemptAsync("tester")).IsError);
         Assert.Equal("Transition.CancellationInProgress", (await transition.CreateAttemptAsync("tester")).FirstError.Code);
         Assert.Equal(["L-1", "L-2"], (await transition.PerformCancellationCleanupAsync("tester")).Value.Order());
-        Assert.Equal((0, 0, 0), (ctx.SalesOrders.Count(), ctx.UserGroups.Count(), ctx.UserFacilities.Count()));
+        Assert.Equal((0, 0, 0, 0), (ctx.SalesOrders.Count(), ctx.UserGroups.Count(), ctx.UserFacilities.Count(), ctx.ItemBoms.Count()));
         Assert.False((await transition.FinalizeCancellationAsync("tester")).IsError);
         Assert.Null(await transition.GetCurrentAttemptAsync());
         Assert.Equal(TransitionStatus.Cancelled, ctx.OrderManagementTransitionAttempts.AsNoTracking().Single().Status);
