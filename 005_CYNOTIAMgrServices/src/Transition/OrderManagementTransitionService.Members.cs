@@ -437,7 +437,8 @@ public partial class OrderManagementTransitionService
 
     /// <summary>
     /// Brings each legacy order header without a sales order of the same number into a sales order
-    /// with its lines and a pick ticket (on the default facility). A full run also removes sales
+    /// with its lines and a pick ticket (on the default facility, in the pick ticket batch made from
+    /// its legacy batch). A full run also removes sales
     /// orders whose header is gone and stamps the orphan sync on the current attempt.
     /// </summary>
     private async Task<ErrorOr<SyncResult>> SyncOrderHeadersCoreAsync(string updatedBy, Guid? defaultOrderProcessId,
@@ -454,6 +455,10 @@ public partial class OrderManagementTransitionService
             .Where(h => cutoffUtc == null || h.DateTimeRecordEntered <= cutoffUtc);
         if (unsyncedOnly) headers = headers.Where(h => !synced.Contains(h.OrderNumber));
         var syncedNumbers = await synced.ToHashSetAsync(cancellationToken).ConfigureAwait(false);
+        // Legacy batches become pick ticket batches, and the legacy lot and serial numbers lots and
+        // serials, before the orders come in.
+        var batchCache = await BuildBatchCacheAsync(headers, updatedBy, cancellationToken).ConfigureAwait(false);
+        await BuildLotSerialCacheAsync(headers, updatedBy, cancellationToken).ConfigureAwait(false);
 
         foreach (var chunk in (await headers.OrderBy(h => h.Id).ToListAsync(cancellationToken).ConfigureAwait(false)).Chunk(_orderHeaderChunkSize))
         {
@@ -480,10 +485,12 @@ public partial class OrderManagementTransitionService
                     result.UnsyncedOrders.Add(new UnsyncedOrderHeader { OrderHeaderId = header.Id, OrderNumber = header.OrderNumber });
                     continue;
                 }
-                if (defaultFacilityId.HasValue)
+                Guid? batchId = header.BatchId is int legacyBatchId && batchCache.PickTicketBatchIdByLegacyBatchId.TryGetValue(legacyBatchId, out var b) ? b : null;
+                if (defaultFacilityId.HasValue || batchId.HasValue)
                 {
-                    await db.PickTickets.Where(pt => pt.OrderId == create.Value && pt.FacilityId == null)
-                        .ExecuteUpdateAsync(s => s.SetProperty(pt => pt.FacilityId, defaultFacilityId), cancellationToken).ConfigureAwait(false);
+                    await db.PickTickets.Where(pt => pt.OrderId == create.Value)
+                        .ExecuteUpdateAsync(s => s.SetProperty(pt => pt.FacilityId, pt => pt.FacilityId ?? defaultFacilityId)
+                            .SetProperty(pt => pt.BatchId, pt => batchId ?? pt.BatchId), cancellationToken).ConfigureAwait(false);
                 }
                 syncedNumbers.Add(header.OrderNumber);
                 result.Created++;
@@ -682,11 +689,14 @@ public partial class OrderManagementTransitionService
 
     #region Cancellation cleanup
 
-    /// <summary>Removes PackOne pick ticket batches no pick ticket uses any more.</summary>
+    /// <summary>
+    /// Removes the pick ticket batches no pick ticket uses any more (PackOne batches and those the
+    /// order sync made from legacy batches).
+    /// </summary>
     private async Task DeleteOrphanPickTicketBatchesAsync(CancellationToken cancellationToken)
     {
         await db.PickTicketBatches
-            .Where(b => b.Name != null && b.Name.StartsWith(_packOneBatchPrefix) && !db.PickTickets.Any(pt => pt.BatchId == b.Id))
+            .Where(b => !db.PickTickets.Any(pt => pt.BatchId == b.Id))
             .ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
     }
 
@@ -760,6 +770,19 @@ public partial class OrderManagementTransitionService
     }
 
     #endregion
+
+    /// <summary>Legacy batch status to the pick ticket batch status of the same meaning.</summary>
+    private static PickTicketBatchStatus MapBatchStatus(BatchStatus status) => status switch
+    {
+        BatchStatus.InProcess => PickTicketBatchStatus.InProgress,
+        BatchStatus.Closed => PickTicketBatchStatus.Complete,
+        BatchStatus.Hold => PickTicketBatchStatus.OnHold,
+        _ => PickTicketBatchStatus.Available,
+    };
+
+    // BuildLotSerialCacheAsync (.20) calls the lot/serial get-or-create of .15 by these names.
+    private Task<IReadOnlyDictionary<string, int>> EnsureLotsAsync(List<string> lotNumbers, string updatedBy, CancellationToken cancellationToken) => GetOrCreateLotsAsync(lotNumbers, updatedBy, cancellationToken);
+    private Task<IReadOnlyDictionary<string, int>> EnsureSerialsAsync(List<string> serialNumbers, string updatedBy, CancellationToken cancellationToken) => GetOrCreateSerialsAsync(serialNumbers, updatedBy, cancellationToken);
 
     private static string BuildMigratedUserGroupName(string legacyName, ISet<string> existingNames)
     {

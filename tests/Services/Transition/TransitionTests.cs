@@ -68,8 +68,8 @@ public class TransitionTests
     }
 
     /// <summary>The area seed plus app settings, a legacy group with a user working in the Bulk
-    /// area, two items and a legacy kit of them, two legacy order headers and a sales order no header
-    /// has any more.</summary>
+    /// area, two items and a legacy kit of them, two legacy order headers (one in a batch, with a lot
+    /// number) and a sales order no header has any more.</summary>
     private static async Task<Seed> SeedTransitionAsync(ManagerContext ctx)
     {
         var s = await SeedAsync(ctx);
@@ -84,8 +84,8 @@ public class TransitionTests
         ctx.Users.Add(user);
         await ctx.SaveChangesAsync();
         ctx.UserAreas.Add(new UserArea { UserId = user.Id, AreaId = s.Bulk.Id });
-        var h1 = new OrderHeader { OrderNumber = "L-1", CustomerName = "Cust" };
-        h1.OrderDetails.Add(new OrderDetail { LineNumber = 1, ItemMasterId = a.Id, Quantity = 2 });
+        var h1 = new OrderHeader { OrderNumber = "L-1", CustomerName = "Cust", Batch = new Batch { Name = "Wave 1", Notes = "", Status = BatchStatus.InProcess } };
+        h1.OrderDetails.Add(new OrderDetail { LineNumber = 1, ItemMasterId = a.Id, Quantity = 2, OrderDetailLotSerials = { new OrderDetailLotSerial { LotNumber = "LOT-7", Quantity = 2 } } });
         h1.OrderDetails.Add(new OrderDetail { LineNumber = 2, ItemMasterId = b.Id, Quantity = 1 });
         var h2 = new OrderHeader { OrderNumber = "L-2" };
         h2.OrderDetails.Add(new OrderDetail { LineNumber = 1, ItemMasterId = a.Id, Quantity = 4 });
@@ -139,6 +139,10 @@ public class TransitionTests
         Assert.Equal(["L-1", "L-2"], orders.Select(o => o.OrderNumber));
         Assert.Equal([3, 6], orders.Select(o => o.OrderLines.Sum(l => l.Quantity)));
         Assert.All(orders, o => Assert.Equal((process.Id, s.Plant.Id), (o.OrderProcessId!.Value, o.PickTickets.Single().FacilityId!.Value)));
+        // the legacy batch as a pick ticket batch holding L-1's ticket, and the legacy lot number as a lot
+        var batch = ctx.PickTicketBatches.AsNoTracking().Single();
+        Assert.Equal(("Wave 1", PickTicketBatchStatus.InProgress, (Guid?)batch.Id, (Guid?)null), (batch.Name, batch.Status, orders[0].PickTickets[0].BatchId, orders[1].PickTickets[0].BatchId));
+        Assert.Equal("LOT-7", ctx.Lots.AsNoTracking().Single().LotNumber);
         Assert.Equal(0, (await transition.SyncUnsyncedOrderHeadersAsync("tester")).Value.TotalProcessed);
 
         // the dashboard: everything but the legacy zone's facility is ready
@@ -179,7 +183,7 @@ public class TransitionTests
         Assert.Equal((TransitionStatus.InProgress, TransitionStep.SyncOrphans, true), (attempt.Status, attempt.CurrentStep, attempt.AreasMappedUtc.HasValue));
         Assert.Equal("Transition.RevertNotValid", (await transition.CancelAndRevertGoLiveAsync("tester")).FirstError.Code);
 
-        // something to clean up: the legacy orders brought in, a migrated group and kit, a user assignment
+        // something to clean up: the legacy orders (and batch) brought in, a migrated group and kit, a user assignment
         Assert.Equal(1, (await transition.SyncOrderHeadersToSalesOrdersAsync("tester")).Value.OrphanOrdersDeleted);
         await transition.SyncGroupsForUsersAsync("tester");
         await transition.SyncItemBundlesAsync("tester");
@@ -192,7 +196,7 @@ public class TransitionTests
         Assert.False((await transition.CancelAttemptAsync("tester")).IsError);
         Assert.Equal("Transition.CancellationInProgress", (await transition.CreateAttemptAsync("tester")).FirstError.Code);
         Assert.Equal(["L-1", "L-2"], (await transition.PerformCancellationCleanupAsync("tester")).Value.Order());
-        Assert.Equal((0, 0, 0, 0), (ctx.SalesOrders.Count(), ctx.UserGroups.Count(), ctx.UserFacilities.Count(), ctx.ItemBoms.Count()));
+        Assert.Equal((0, 0, 0, 0, 0), (ctx.SalesOrders.Count(), ctx.PickTicketBatches.Count(), ctx.UserGroups.Count(), ctx.UserFacilities.Count(), ctx.ItemBoms.Count()));
         Assert.False((await transition.FinalizeCancellationAsync("tester")).IsError);
         Assert.Null(await transition.GetCurrentAttemptAsync());
         Assert.Equal(TransitionStatus.Cancelled, ctx.OrderManagementTransitionAttempts.AsNoTracking().Single().Status);
