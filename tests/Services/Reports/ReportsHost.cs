@@ -1,5 +1,7 @@
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Services.Locations;
+using CYNOTIA.Mgr.Services.Reporting.PickPackTracking;
+using CYNOTIA.Mgr.Services.Reporting.PickPackTracking.Sources;
 using CYNOTIA.Mgr.Services.Search;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -20,6 +22,12 @@ public sealed class ReportsHost : IDisposable
         services.AddSingleton(Db);
         services.AddScoped<ILocationService, LocationService>();
         services.AddScoped<ISearchService, SearchService>();
+        // Every tracker source the services assembly ships, as the host hands them to the resolver.
+        foreach (var source in typeof(IPickPackTrackerSource).Assembly.GetTypes().Where(t => t is { IsClass: true, IsAbstract: false } && t.IsAssignableTo(typeof(IPickPackTrackerSource))))
+            services.AddScoped(typeof(IPickPackTrackerSource), source);
+        services.AddScoped<IPickPackTrackerLaborSource, PickPackTrackerLaborSource>();
+        services.AddScoped<IPickPackTrackerSourceResolver, PickPackTrackerSourceResolver>();
+        services.AddScoped<IPickPackTrackerService, PickPackTrackerService>();
         Provider = services.BuildServiceProvider();
     }
 

@@ -2,6 +2,7 @@ using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Reporting.PickPackTracking.Models;
 
@@ -14,100 +15,54 @@ public class PackingTrackerSource : IPickPackTrackerSource
         public PackingTrackerSource(ManagerContext db) => _db = db;
 
         public PickPackTrackerMode Mode => PickPackTrackerMode.Packing;
-        public TabletAppType World => TabletAppType.Packing;
+        public TabletAppType World => TabletAppType.CynotiaFulfillment;
 
         // Consolidation-line + pack facts for the packing pipeline, with the packages attached as children.
         public async Task<ErrorOr<TrackerFactSet>> LoadAsync(
             ReportPickPackTrackerFormData data, DateTime nowUtc, CancellationToken cancellationToken = default)
         {
-            var facilityIds = data.BaseFilters?.FacilityIds;
-            var zoneIds = data.BaseFilters?.ZoneIds;
-
-            // ShipBy maps to true, Need to false, and any other preset or a missing filter to
-            // null, which adds no date condition.
-            bool? shipByUrgent = data.DueDateFilter?.Preset switch
-            {
-                DueDatePreset.ShipBy => true,
-                DueDatePreset.Need => false,
-                _ => null,
-            };
+            var facilityIds = data.FacilityIds;
+            var zoneIds = data.ZoneIds;
 
             var q = _db.FulfillableConsolidationLines.AsNoTracking()
-                .Where(l => l.FulfillableConsolidation.Status == PickTicketConsolidationStatus.Allocated
+                .Where(l => l.Consolidation.Status == PickTicketConsolidationStatus.Available
                             && l.Packs.Any())
-                .Where(l => _openStatuses.Contains(l.FulfillableConsolidation.Status));
+                .Where(l => _openStatuses.Contains(l.Consolidation.Status));
 
             // A facility list that is present but empty matches no lines, since Contains is false
             // for every id; null means all facilities.
             if (facilityIds != null)
-                q = q.Where(l => l.FulfillableConsolidation.FacilityId != null && facilityIds.Contains(l.FulfillableConsolidation.FacilityId.Value));
+                q = q.Where(l => l.Consolidation.FacilityId != null && facilityIds.Contains(l.Consolidation.FacilityId.Value));
 
             if (zoneIds != null && zoneIds.Count > 0)
             {
-                // With IncludeNoZone set, lines with no assigned zone are kept alongside those in
-                // the chosen zones; an empty zone list applies no zone filter.
-                q = data.BaseFilters.IncludeNoZone == true
-                    ? q.Where(l => l.OrderLine.AssignedZoneId != null && zoneIds.Contains(l.OrderLine.AssignedZoneId.Value)
-                                   || l.OrderLine.AssignedZoneId == null)
-                    : q.Where(l => l.OrderLine.AssignedZoneId != null && zoneIds.Contains(l.OrderLine.AssignedZoneId.Value));
+                // An empty zone list applies no zone filter.
+                q = q.Where(l => l.PickTicketLine.PickLocation!.ZoneId != null && zoneIds.Contains(l.PickTicketLine.PickLocation.ZoneId.Value));
             }
-
-            // The window start is compared to ShipBy while the end is compared to Need, so the two
-            // bounds test different dates.
-            if (data.DueDateFilter?.WindowStartDateUTC is DateTime start)
-                q = q.Where(l => l.FulfillableConsolidation.ShipBy >= start);
-            if (data.DueDateFilter?.WindowEndDateUTC is DateTime end)
-                q = q.Where(l => l.FulfillableConsolidation.Need < end);
-            else if (shipByUrgent == false)
-                q = q.Where(l => l.FulfillableConsolidation.Need <= nowUtc);
 
             var rows = await q.Select(l => new PackLineFact
                 {
-                    ConsolidationId = l.FulfillableConsolidationId,
-                    ConsolidationStatus = l.FulfillableConsolidation.Status,
-                    StartedUtc = l.FulfillableConsolidation.StartDate,
-                    OrderId = l.FulfillableConsolidation.FulfillableOrder.Id,
-                    OrderNumber = l.FulfillableConsolidation.FulfillableOrder.OrderNumber,
-                    OrderType = l.FulfillableConsolidation.FulfillableOrder.Type,
-                    ShipByUtc = l.FulfillableConsolidation.ShipBy,
-                    OrderLineId = l.OrderLine.Id,
-                    ZoneId = l.OrderLine.AssignedZoneId,
-                    Customer = l.FulfillableConsolidation.FulfillableOrder.Client != null ? l.FulfillableConsolidation.FulfillableOrder.Client.Name : null,
-                    Facility = l.FulfillableConsolidation.Facility != null ? l.FulfillableConsolidation.Facility.Name : null,
+                    ConsolidationId = l.ConsolidationId,
+                    ConsolidationStatus = l.Consolidation.Status,
+                    StartedUtc = l.Consolidation.InProgressUtc,
+                    OrderId = l.Consolidation.Order.Id,
+                    OrderNumber = l.Consolidation.Order.OrderNumber,
+                    OrderType = l.Consolidation.Order.Type,
+                    ShipByUtc = ((FulfillableOrder)l.Consolidation.Order).ShipByUtc,
+                    OrderLineId = l.PickTicketLine.OrderLineId,
+                    ZoneId = l.PickTicketLine.PickLocation!.ZoneId,
+                    Customer = l.Consolidation.Order.Client != null ? l.Consolidation.Order.Client.ClientName : null,
+                    Facility = l.Consolidation.Facility != null ? l.Consolidation.Facility.Name : null,
                     Quantity = l.Quantity,
                     PackStatus = l.PackStatus,
-                    ShortId = l.OrderLine.Short != null ? l.OrderLine.Short.Id : null,
-                    ShortedQuantity = l.OrderLine.Short != null ? l.OrderLine.Short.Quantity : 0,
-                    PackedQuantity = l.Packs.Sum(p => p.PackedQuantity),
+                    ShortId = l.Short != null ? l.Short.Id : null,
+                    ShortedQuantity = l.Short != null ? l.Short.ShortedQuantity : 0,
+                    PackedQuantity = l.Packs.Sum(p => p.Quantity),
                     LastPackUtc = l.Packs.Max(p => (DateTime?)p.CreatedDateTime),
-                    PackActive = l.Device != null || l.LastTaskExecutionUserId != null || l.PackStatus == PackStatus.Packing,
+                    PackActive = l.Device != null || l.PackActive || l.PackStatus == PackStatus.PartiallyPacked,
                     ClaimDeviceName = l.Device != null ? l.Device.Name : null,
                 })
                 .ToListAsync(cancellationToken).ConfigureAwait(false);
-
-            var lines = rows
-                .Select(r => new TrackerLineFact
-                {
-                    ConsolidationId = r.ConsolidationId,
-                    Status = (int)r.ConsolidationStatus,
-                    StartedUtc = r.StartedUtc,
-                    OrderHref = TrackerFactRules.OrderUrl(r.OrderType, r.OrderId, $"editOrderFulfillmentId={r.ConsolidationId}"),
-                    NumberLabel = r.OrderNumber,
-                    ShipByUtc = r.ShipByUtc,
-                    OrderLineKey = r.OrderLineId.ToString(),
-                    ItemHref = TrackerFactRules.OrderUrl(r.OrderType, r.OrderId, $"view=items&editOrderFulfillmentId={r.ConsolidationId}&orderLineId={r.OrderLineId}"),
-                    Customer = r.Customer,
-                    Facility = r.Facility,
-                    Quantity = r.Quantity,
-                    ProgressedQuantity = r.PackedQuantity,
-                    ShortedQuantity = r.ShortedQuantity,
-                    ShortRef = r.ShortId?.ToString() ?? r.OrderLineId.ToString(),
-                    ActivityUtc = r.LastPackUtc,
-                    NameLabel = $"Item ...{(r.OrderLineId.ToString().Length >= 6 ? r.OrderLineId.ToString()[^6..] : r.OrderLineId.ToString())}",
-                    PackActive = r.PackActive,
-                    ClaimDeviceName = r.ClaimDeviceName,
-                })
-                .ToList();
 
             // Distinct so each consolidation's packages are loaded once, however many lines it
             // has.
@@ -127,12 +82,49 @@ public class PackingTrackerSource : IPickPackTrackerSource
                     .ToList();
             }
 
+            // One work row per consolidation, rolled up from its pack lines, with its packages as the breakdown.
+            var work = rows
+                .GroupBy(r => r.ConsolidationId)
+                .Select(g =>
+                {
+                    var r = g.First();
+                    return new TrackerWorkFact
+                    {
+                        Key = r.ConsolidationId.ToString(),
+                        Status = r.ConsolidationStatus.ToString(),
+                        StartedUtc = r.StartedUtc,
+                        Url = TrackerFactRules.OrderUrl(r.OrderType, r.OrderId, $"editOrderFulfillmentId={r.ConsolidationId}"),
+                        Number = r.OrderNumber,
+                        ShipByUtc = r.ShipByUtc,
+                        Customer = r.Customer,
+                        Scope = r.Facility,
+                        UnitsRequired = g.Sum(l => l.Quantity),
+                        UnitsDone = g.Sum(l => l.PackedQuantity),
+                        UnitsShorted = ShortedUnits(g),
+                        LinesTotal = CountOrderLines(g),
+                        LinesDone = CountCompletedOrderLines(g),
+                        OrdersTotal = 1,
+                        OrdersDone = g.All(l => IsDone(l.PackStatus)) ? 1 : 0,
+                        LastActivityUtc = g.Max(l => l.LastPackUtc),
+                        Breakdown = packBreakdowns.GetValueOrDefault(g.Key) ?? [],
+                    };
+                })
+                .ToList();
+
             // The backlog is loaded only when specific facilities are chosen; with no facility
             // filter it is an empty list.
             var backlogs = facilityIds is { Count: > 0 } ? await LoadBacklogsAsync(facilityIds, nowUtc, cancellationToken).ConfigureAwait(false) : [];
 
-            // The empty third argument carries no entries of that kind for the packing view.
-            return new TrackerFactSet(lines, packBreakdowns, [], backlogs);
+            return new TrackerFactSet
+            {
+                HasScopeSplit = true,
+                ScopeNoun = "facility",
+                RowNoun = "order",
+                BreakdownNoun = "package",
+                DoneVerb = "packed",
+                Work = work,
+                Backlogs = backlogs,
+            };
         }
 
         // Packages for the given consolidations, with per-package units/lines and the users /
@@ -236,7 +228,7 @@ public class PackingTrackerSource : IPickPackTrackerSource
             // Only consolidations that have lines, none of which have been packed yet, count as
             // waiting.
             var query = _db.FulfillableConsolidations.AsNoTracking()
-                .Where(c => c.Status == PickTicketConsolidationStatus.Allocated
+                .Where(c => c.Status == PickTicketConsolidationStatus.Available
                             && c.Lines.Any()
                             && !c.Lines.OfType<FulfillableConsolidationLine>().Any(l => l.Packs.Any()));
             if (facilityIds != null)
@@ -284,9 +276,9 @@ public class PackingTrackerSource : IPickPackTrackerSource
             utc == null ? 0 : (int)Math.Floor((nowUtc - utc.Value).TotalMinutes is var m && m > 0 ? m : 0);
 
         private static bool IsDone(CYNOTIA.Mgr.Dom.Entities.Enums.PackStatus status) =>
-            status is CYNOTIA.Mgr.Dom.Entities.Enums.PackStatus.Packed or CYNOTIA.Mgr.Dom.Entities.Enums.PackStatus.Completed or CYNOTIA.Mgr.Dom.Entities.Enums.PackStatus.Shorted;
+            status is CYNOTIA.Mgr.Dom.Entities.Enums.PackStatus.Packed or CYNOTIA.Mgr.Dom.Entities.Enums.PackStatus.PackedWithShortPacks or CYNOTIA.Mgr.Dom.Entities.Enums.PackStatus.Skipped;
 
-    private static readonly PickTicketConsolidationStatus[] _openStatuses = [PickTicketConsolidationStatus.Allocated, PickTicketConsolidationStatus.PartiallyAllocated];
+    private static readonly PickTicketConsolidationStatus[] _openStatuses = [PickTicketConsolidationStatus.Available, PickTicketConsolidationStatus.InProgress];
 
     // Per-pack-line facts the packing report slices: the state and throughput of a line's packs,
     // its short, and the claiming device.

@@ -2,6 +2,7 @@ using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Reporting.PickPackTracking.Models;
 using CYNOTIA.Mgr.Services.Reporting.Models;
@@ -19,7 +20,7 @@ public class SinglePickTrackerSource : IPickPackTrackerSource
     /// </summary>
     private static readonly PickTicketStatus[] _openStatuses =
     [
-        PickTicketStatus.Pending,
+        PickTicketStatus.Available,
         PickTicketStatus.InProgress
     ];
 
@@ -29,7 +30,7 @@ public class SinglePickTrackerSource : IPickPackTrackerSource
     /// </summary>
     private static readonly PickTicketStatus[] _openStatusesWithHeld =
     [
-        PickTicketStatus.Pending,
+        PickTicketStatus.Available,
         PickTicketStatus.InProgress,
         PickTicketStatus.OnHold
     ];
@@ -56,7 +57,7 @@ public class SinglePickTrackerSource : IPickPackTrackerSource
     /// <summary>
     /// the world this source reads from: tablet stations, not the RF terminals.
     /// </summary>
-    public TabletAppType World => TabletAppType.TabletPick;
+    public TabletAppType World => TabletAppType.CynotiaFulfillment;
 
     /// <summary>
     /// gathers the single-pick facts for the tracker: open tickets scoped to the
@@ -85,31 +86,34 @@ public class SinglePickTrackerSource : IPickPackTrackerSource
         // line picks from, and the short count written when the line cannot be filled.
         var lineQuery = from ticket in _db.PickTickets.AsNoTracking()
                         join line in _db.PickTicketLines.AsNoTracking()
-                            on ticket.PickTicketId equals line.PickTicketId
-                        where statuses.Contains(ticket.PickStatus)
-                            && (facilityIds.Count == 0 || facilityIds.Contains(ticket.OrderFacilityId))
+                            on ticket.Id equals line.PickTicketId
+                        where statuses.Contains(ticket.Status)
+                            && (facilityIds.Count == 0 || ticket.FacilityId != null && facilityIds.Contains(ticket.FacilityId.Value))
                         select new PickLineFact
                         {
                             // Each row repeats the ticket and order fields on every line of the
                             // ticket. Later groupings can then work from lines alone.
-                            PickTicketId = ticket.PickTicketId,
-                            TicketStatus = ticket.PickStatus,
-                            StartedUtc = ticket.StartDateTime,
+                            PickTicketId = ticket.Id,
+                            TicketStatus = ticket.Status,
+                            StartedUtc = ticket.InProgressUtc,
                             OrderId = ticket.OrderId,
                             OrderNumber = ticket.Order.OrderNumber ?? "",
-                            OrderType = ticket.Order.OrderType,
-                            ShipByUtc = ticket.Order.RequestedShipDate,
-                            Customer = ticket.Order.CustomerName,
-                            Facility = ticket.OrderFacility.Code,
+                            OrderType = ticket.Order.Type,
+                            ShipByUtc = ((FulfillableOrder)ticket.Order).ShipByUtc,
+                            Customer = ticket.Order.Client.ClientName,
+                            Facility = ticket.Facility!.Name,
                             OrderLineId = line.OrderLineId,
                             PickLocationId = line.PickLocationId,
-                            LocationName = line.PickLocation!.LocationName,
+                            LocationName = line.PickLocation!.Name,
                             ZoneId = line.PickLocation.ZoneId,
-                            ZoneName = line.PickLocation.Zone!.ZoneName,
+                            ZoneName = line.PickLocation.Zone!.Name,
                             Quantity = line.Quantity,
                             PickStatus = line.PickStatus,
-                            ShortedQuantity = line.ShortedQuantity,
-                            PickedQuantity = line.PickedQuantity,
+                            ShortedQuantity = line.ShortsPerformed.Sum(s => s.ShortedQuantity),
+                            PickedQuantity = line.Picks.Sum(p => p.Quantity),
+                            LastPickUtc = line.Picks.Max(p => (DateTime?)p.CreatedDateTime),
+                            DeviceName = line.Device!.Name,
+                            PickerNames = line.Picks.Where(p => p.User != null).Select(p => p.User!.UserName).ToList(),
                         };
 
         // The query runs once here. Every grouping after this works on the loaded list, so the
@@ -150,7 +154,7 @@ public class SinglePickTrackerSource : IPickPackTrackerSource
         // work rows group the lines by the picker assigned to each ticket, with the done
         // work and units summed off the matching lines.
         var work = lines
-            .SelectMany(l => l.PickerNames.Select(name => new { Picker = name, Line = l }))
+            .SelectMany(l => l.PickerNames.Distinct(StringComparer.OrdinalIgnoreCase).Select(name => new { Picker = name, Line = l }))
             .GroupBy(x => x.Picker, StringComparer.OrdinalIgnoreCase)
             .Select(group =>
             {
@@ -176,7 +180,8 @@ public class SinglePickTrackerSource : IPickPackTrackerSource
                 // line for 10 with 2 shorted gives 12 required, and with 8 picked gives 8 done.
                 return new TrackerWorkFact
                 {
-                    Worker = group.Key,
+                    Key = group.Key,
+                    Number = group.Key,
                     UnitsRequired = items.Sum(l => l.Quantity + l.ShortedQuantity),
                     UnitsDone = items.Sum(l => l.PickedQuantity),
                     UnitsShorted = items.Sum(l => l.ShortedQuantity),
@@ -185,18 +190,16 @@ public class SinglePickTrackerSource : IPickPackTrackerSource
                     OrdersTotal = orders,
                     OrdersDone = ordersDone,
                     LastActivityUtc = items.Max(l => l.LastPickUtc),
-                    FacilityCode = string.Join(", ", items.Select(l => l.Facility).Where(f => !string.IsNullOrWhiteSpace(f)).Distinct().Order()),
-                    OrderNumbers = items.Select(l => l.OrderNumber).Where(o => !string.IsNullOrWhiteSpace(o)).Distinct().Order().ToList(),
-                    CustomerNames = items.Select(l => l.Customer).Where(c => !string.IsNullOrWhiteSpace(c)).Distinct().Order().ToList(),
-                    Users = DistinctNames(items.SelectMany(l => l.PickerNames)),
-                    Devices = DistinctNames(items.Select(l => l.DeviceName)),
+                    Scope = string.Join(", ", items.Select(l => l.OrderNumber).Where(o => !string.IsNullOrWhiteSpace(o)).Distinct().Order()),
+                    Customer = string.Join(", ", items.Select(l => l.Customer).Where(c => !string.IsNullOrWhiteSpace(c)).Distinct().Order()),
+                    ZoneBreakdown = ZoneBreakdown(items),
                 };
             })
             .ToList();
 
         // the tile and chart math breaks the same work down by pick zone over the same
         // lines, so the two views always reconcile.
-        var zoneBreakdown = lines
+        List<TrackerBreakdownFact> ZoneBreakdown(IEnumerable<PickLineFact> scope) => scope
             .GroupBy(l => TrackerFactRules.ZoneLabel(l.PickLocationId, l.LocationName, l.ZoneName), StringComparer.OrdinalIgnoreCase)
             .Select(zone => new TrackerBreakdownFact
             {
@@ -225,18 +228,14 @@ public class SinglePickTrackerSource : IPickPackTrackerSource
         var throughput = lines
             .Where(l => l.LastPickUtc is { } finished && finished >= finishedSince)
             .GroupBy(l => TrackerFactRules.ZoneLabel(l.PickLocationId, l.LocationName, l.ZoneName), StringComparer.OrdinalIgnoreCase)
-            .Select(zone => new TrackerThroughputFact
-            {
-                Key = zone.Key,
-                Label = zone.Key,
-                UnitsRequired = zone.Sum(l => l.Quantity + l.ShortedQuantity),
-                UnitsDone = zone.Sum(l => l.PickedQuantity),
-                UnitsShorted = zone.Sum(l => l.ShortedQuantity),
-                LinesTotal = CountOrderLines(zone),
-                LinesDone = CountCompletedOrderLines(zone),
-                OrdersTotal = zone.Select(l => l.PickTicketId).Distinct().Count(),
-                OrdersDone = zone.Sum(l => l.PickStatus == PickStatus.Packed ? 1 : 0),
-            })
+            .SelectMany(zone => zone
+                .GroupBy(l => new DateTime(l.LastPickUtc!.Value.Ticks - l.LastPickUtc.Value.Ticks % TimeSpan.TicksPerHour, DateTimeKind.Utc))
+                .Select(hour => new TrackerThroughputFact
+                {
+                    Stage = zone.Key,
+                    HourUtc = hour.Key,
+                    Units = hour.Sum(l => l.PickedQuantity),
+                }))
             .ToList();
 
         // These are the same labels as the empty result above, so the page wording does not change
@@ -264,13 +263,13 @@ public class SinglePickTrackerSource : IPickPackTrackerSource
     {
         // open work queue: pending, in progress, and on-hold tickets.
         var queue = _db.PickTickets.AsNoTracking()
-            .Where(ticket => _openStatusesWithHeld.Contains(ticket.PickStatus));
+            .Where(ticket => _openStatusesWithHeld.Contains(ticket.Status));
 
         if (facilityIds.Count != 0)
         {
             // This follows the same rule as the main query: no warehouse selection means every
             // warehouse.
-            queue = queue.Where(ticket => facilityIds.Contains(ticket.OrderFacilityId));
+            queue = queue.Where(ticket => ticket.FacilityId != null && facilityIds.Contains(ticket.FacilityId.Value));
         }
 
         // The open count is taken from the same filtered query as the ship-by list, so the two
@@ -280,9 +279,9 @@ public class SinglePickTrackerSource : IPickPackTrackerSource
         // Only outbound and transfer tickets that have a requested ship date are read. The past
         // check runs in memory against the same nowUtc used for the labor window.
         var shipBy = await queue
-            .Where(ticket => (ticket.OrderType == OrderType.Outbound || ticket.OrderType == OrderType.Transfer)
-                && ticket.Order.RequestedShipDate != null)
-            .Select(ticket => ticket.Order.RequestedShipDate)
+            .Where(ticket => (ticket.Order.Type == OrderType.SalesOrder || ticket.Order.Type == OrderType.TransferOrder)
+                && ((FulfillableOrder)ticket.Order).ShipByUtc != null)
+            .Select(ticket => ((FulfillableOrder)ticket.Order).ShipByUtc)
             .ToListAsync(cancellationToken)
             .ConfigureAwait(false);
 
@@ -346,7 +345,7 @@ public class SinglePickTrackerSource : IPickPackTrackerSource
     {
         // Short-picked and canceled lines count as finished work, so a ticket can be done while
         // units remain unpicked.
-        return status is PickStatus.Packed or PickStatus.ShortPicked or PickStatus.Canceled;
+        return status is PickStatus.Picked or PickStatus.PickedWithShortPicks or PickStatus.Skipped;
     }
 
     /// <summary>
