@@ -53,7 +53,7 @@ public class PickPackTrackerTests
         Assert.Equal(("Z1", "ann", "TAB-1"), (zone.Label, Assert.Single(zone.Users), Assert.Single(zone.Devices)));
         Assert.Equal([("queued", 1), ("shipPast", 1), ("done", 6)], picks.Kpis.Take(3).Select(k => (k.Key, k.Value)));
         Assert.Equal([("ann", "TAB-1", "Pick", 3, 6), ("bob", null, "Pack", 1, 5)], picks.Labor.Select(l => (l.User, l.Device, l.Scope, l.Events, l.Units)).OrderBy(l => l.User));
-        Assert.Equal([("Pack", 5), ("Pick", 6), ("Z1", 6)], picks.Throughput.Series.Select(s => (s.Label, s.Values.Sum())));
+        Assert.Equal([("Z1", 6)], picks.Throughput.Series.Select(s => (s.Label, s.Values.Sum())));
 
         var packs = (await tracker.GetPickPackTrackerAsync(new() { Mode = PickPackTrackerMode.Packing, FacilityIds = [facilityId] }, TabletAppType.CynotiaFulfillment, false)).Value;
         var order = Assert.Single(packs.Rows);

@@ -50,12 +50,9 @@ public class PickPackTrackerService : IPickPackTrackerService
             var laborFacts = await labor.Value.GetLaborAsync(data, fromUtc, nowUtc, cancellationToken).ConfigureAwait(false);
             if (laborFacts.IsError)
                 return laborFacts.Errors;
-            var throughput = await labor.Value.GetThroughputAsync(data, fromUtc, nowUtc, cancellationToken).ConfigureAwait(false);
-            if (throughput.IsError)
-                return throughput.Errors;
 
+            // The source's throughput already counts the finished units; the labor source adds only who worked.
             facts.Labor.AddRange(laborFacts.Value);
-            facts.Throughput.AddRange(throughput.Value);
         }
 
         var zone = await ReportClock.ResolveTenantZoneAsync(_db).ConfigureAwait(false);
