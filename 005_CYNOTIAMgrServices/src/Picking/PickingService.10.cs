@@ -111,14 +111,14 @@ namespace CYNOTIA.Mgr.Services.Picking
             }
             else if (user.UserGroup.PickingSettings.AllowPicksFromReplenLocations)
             {
-                // Replenishment pickers may use bulk and picking locations; everyone else is
-                // limited to bulk picking below.
-                token = token.Where(i => (int)i.Location.LocType == (int)LocationType.BulkPicking ||
-                          (int)i.Location.LocType == (int)LocationType.Pick);
+                // Replenishment pickers may use picking and replenishment locations; everyone else
+                // is limited to picking locations below.
+                token = token.Where(i => (int)i.Location.LocType == (int)LocationType.Pick ||
+                          (int)i.Location.LocType == (int)LocationType.Replenish);
             }
             else
             {
-                token = token.Where(i => (int)i.Location.LocType == (int)LocationType.BulkPicking);
+                token = token.Where(i => (int)i.Location.LocType == (int)LocationType.Pick);
             }
 
             // Exclude the specified location if provided
@@ -147,9 +147,8 @@ namespace CYNOTIA.Mgr.Services.Picking
                 if (firstInventory is null)
                     continue;
 
-                // LocType is reported as home first, then dedicated, then the stored type, so a
-                // location that is both home and dedicated shows as home. Id is the first
-                // inventory row's id, not the location's.
+                // LocType is the stored type: this model has no home or dedicated location type.
+                // Id is the first inventory row's id, not the location's.
                 results.Add(new PickTicketInventory()
                 {
                     Id = firstInventory.Id,
@@ -157,19 +156,14 @@ namespace CYNOTIA.Mgr.Services.Picking
                     {
                         Id = firstInventory.Location.Id,
                         Name = firstInventory.Location.Name,
-                        LocType = firstInventory.LocationId == homeLocationId
-                            ? (int)LocationType.ItemHomeLocation
-                            : firstInventory.LocationId is not null
-                                && dedicatedLocationIds.Contains(firstInventory.LocationId.Value)
-                                ? (int)LocationType.ItemDedicatedLocation
-                                : (int)firstInventory.Location.LocType
+                        LocType = (int)firstInventory.Location.LocType
                     },
                     Quantity = locationGroup.Sum(i => i.Quantity),
-                    AvailableLots = locationGroup.Select(i => new ServiceLot()
+                    AvailableLots = locationGroup.Where(i => i.Lot != null).Select(i => new ServiceLot()
                     {
                         Id = i.Lot.Id,
-                        Name = i.Lot.Name,
-                        ExpireDate = i.Lot.ExpireDate
+                        LotNumber = i.Lot.LotNumber,
+                        LotExpirationDateTime = i.Lot.ExpirationDate?.ToString("MM/dd/yyyy") ?? string.Empty
                     })
                 });
             }

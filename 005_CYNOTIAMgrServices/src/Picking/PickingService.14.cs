@@ -63,7 +63,7 @@ public partial class PickingService : IPickingService
             ? await _locationService.GetUnknownLocationIdAsync().ConfigureAwait(false)
             : 0;
 
-        foreach (var line in pickTicket.PickTicketLines.Where(l => zoneIds.Contains(l.PickLocation?.StorageZoneId ?? unknownLocationId)))
+        foreach (var line in pickTicket.PickTicketLines.Where(l => zoneIds.Contains(l.PickLocation?.ZoneId ?? unknownLocationId)))
         {
             // Ids are collected only when a database write will follow. They hold just the lines
             // that passed the zone filter, so out-of-zone lines are never assigned or activated.
@@ -106,7 +106,7 @@ public partial class PickingService : IPickingService
                         Quantity = line.ItemMaster?.ItemMetadataList?
                             .Where(m => m.ItemAliasId == ia.Id)
                             .Select(iml => iml.Quantity == 0 ? 1 : iml.Quantity)
-                            .FirstOrDefault()
+                            .FirstOrDefault() ?? 0
                     }) ?? []
             };
 
@@ -210,9 +210,9 @@ public partial class PickingService : IPickingService
             var lines = new List<PickTicketLineResponse>();
             foreach (var line in pickTicket.PickTicketLines)
             {
-                // A line without a pick location is reported as Shelf here, while the
-                // zone-filtered overload reports the enum default.
-                LocationType locationType = line.PickLocation?.LocType ?? Dom.Entities.Enums.LocationType.Shelf;
+                // A line without a pick location is reported as Pick, the enum default, as in the
+                // zone-filtered overload.
+                LocationType locationType = line.PickLocation?.LocType ?? Dom.Entities.Enums.LocationType.Pick;
 
                 var lineResponse = new PickTicketLineResponse
                 {

@@ -128,12 +128,12 @@ public partial class PickingService : IPickingService
         }
         else if (!data.RefreshPickedOrder)
         {
-            // New work must not be cancelled or completed; an unbatched ticket needs any open
-            // line, while a batched ticket needs an open batch and every line still open.
+            // New work must not be completed; an unbatched ticket needs any open line, while a
+            // batched ticket needs an available batch and every line still open.
             pickTicketQuery = pickTicketQuery
-                .Where(pt => (pt.Status != PickTicketStatus.Cancelled && pt.Status != PickTicketStatus.Complete) &&
+                .Where(pt => (pt.Status != PickTicketStatus.Complete) &&
                     ((pt.BatchId == null && pt.PickTicketLines.Any(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks || ptl.PickStatus == PickStatus.Skipped)))
-                    || (pt.BatchId != null && pt.Batch != null && pt.Batch.Status == BatchStatus.Open
+                    || (pt.BatchId != null && pt.Batch != null && pt.Batch.Status == PickTicketBatchStatus.Available
                         && pt.PickTicketLines.All(ptl => !(ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.PickedWithShortPicks || ptl.PickStatus == PickStatus.Skipped)))));
         }
 

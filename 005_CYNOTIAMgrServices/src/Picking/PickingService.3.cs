@@ -107,7 +107,7 @@ namespace CYNOTIA.Mgr.Services.Picking
                         lockLines: true,
                         lockCart: true,
                         appSettings.TrackLotInventory,
-                        assignedZones: zoneIds).ConfigureAwait(false);
+                        zoneIds: zoneIds).ConfigureAwait(false);
 
                 picTickets.Add(singleResponse);
             }

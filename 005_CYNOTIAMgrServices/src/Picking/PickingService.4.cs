@@ -124,13 +124,13 @@ public partial class PickingService : IPickingService
         // batch path does not.
         if (firstPickTicket.BatchId is null)
         {
-            var ticketResponse = await ParsePickTicketAsync(firstPickTicket, deviceId: deviceId, isGroupedView: true, isOptimized: true, trackLotInventory: appSettings.TrackLotInventory, zoneIds: zoneIds).ConfigureAwait(false);
+            var ticketResponse = await ParsePickTicketAsync(firstPickTicket, deviceId: deviceId, lockLines: true, lockCart: true, trackLotInventory: appSettings.TrackLotInventory, zoneIds: zoneIds).ConfigureAwait(false);
             pickTicketResponses.Add(ticketResponse);
         }
         else
         {
             // Parse each ticket in the batch and merge
-            var batchResponse = await ParsePickTicketBatchAsync(pickTickets, deviceId: deviceId, isGroupedView: true, isOptimized: true, trackLotInventory: appSettings.TrackLotInventory).ConfigureAwait(false);
+            var batchResponse = await ParsePickTicketBatchAsync(pickTickets, deviceId: deviceId, lockLines: true, lockCart: true, trackLotInventory: appSettings.TrackLotInventory).ConfigureAwait(false);
             pickTicketResponses.AddRange(batchResponse);
         }
         

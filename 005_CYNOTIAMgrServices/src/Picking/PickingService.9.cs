@@ -39,8 +39,6 @@ public partial class PickingService : IPickingService {
       zoneIds = [.. uz.Select(u => u.ZoneId)];
     }
 
-    // Normalize batch device assignment when a batch is requested
-    if ( batchId.HasValue ) await NormalizeBatchDeviceAsync( batchId.Value ).ConfigureAwait(false);
 
     // Get a list of pick tickets
     // assigned to user, device and within zone(s)
@@ -86,8 +84,8 @@ public partial class PickingService : IPickingService {
       // Single Pick Ticket (no batch)
       PickTicketResponse response = await ParsePickTicketAsync(
         firstPickTicket, deviceId,
-        sortLines: false,
-        includeReplenish: true,
+        lockLines: false,
+        lockCart: true,
         appSettings.TrackLotInventory,
         zoneIds ).ConfigureAwait(false);
 
@@ -104,8 +102,8 @@ public partial class PickingService : IPickingService {
       // Batch Pick: load all tickets in batch
       IEnumerable<PickTicketResponse> batchResponses = await ParsePickTicketBatchAsync(
         pickTicketList, deviceId,
-        sortLines: false,
-        includeReplenish: true,
+        lockLines: false,
+        lockCart: true,
         appSettings.TrackLotInventory ).ConfigureAwait(false);
       tickets.AddRange( batchResponses );
     }

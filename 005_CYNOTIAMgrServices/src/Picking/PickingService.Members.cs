@@ -24,10 +24,10 @@ public partial class PickingService : IPickingService
         GetNextPickTicketToPickAsync(sessionMode, userId, facilityId, cartId, deviceId);
 
     public Task<ErrorOr<PickTicketBatchResponse>> GetAssignedPickTicketsAsync(int userId, Guid facilityId, int deviceId, Guid? batchId, Guid? pickTicketId, PickSessionMode sessionMode) =>
-        ResolvePickTicketForBatchAsync(userId, facilityId, batchId, deviceId, pickTicketId, sessionMode);
+        AssignToUserByUserIdAsync(userId, facilityId, batchId, deviceId, pickTicketId, sessionMode);
 
     public Task<ErrorOr<PickTicketBatchResponse>> GetAssignedPickTicketAsync(int userId, Guid facilityId, Guid pickTicketId, int deviceId, bool refresh) =>
-        GetPickTicketAsync(userId, facilityId, pickTicketId, deviceId, refresh);
+        ResolvePickTicketForPickTicketAsync(userId, facilityId, pickTicketId, deviceId, refresh);
 
     public Task<ErrorOr<PickTicketBatchResponse>> GetAssignedBatchAsync(int userId, Guid facilityId, Guid batchId, int deviceId, bool refresh) =>
         GetPickBatchAsync(userId, facilityId, batchId, deviceId, refresh);
@@ -77,6 +77,44 @@ public partial class PickingService : IPickingService
 
     private Task<ErrorOr<IEnumerable<PickTicket>>> ResolvePickTicketForTicketAsync(Guid facilityId, int? userGroupId, PickSessionMode sessionMode, bool enableAssemblyApp, int? cartId, Guid pickTicketId, bool refresh) =>
         ResolvePickTicketForPickTicketsAsync(new ResolvePickingOrder { FacilityId = facilityId, UserGroupId = userGroupId, SessionMode = sessionMode, EnableAssemblyApp = enableAssemblyApp, CartId = cartId, PickTicketId = pickTicketId, GetAssignedOrders = !refresh, RefreshPickedOrder = refresh });
+
+    private Task<ErrorOr<IEnumerable<PickTicket>>> ResolvePickTicketForPickTicketsAsync(ResolvePickingOrder data) =>
+        GetOrderForPickingAsync(data);
+
+    /// <summary>
+    /// The device response for one ticket, its lines in zoneIds: lockLines assigns those lines to
+    /// the device, lockCart marks them PickActive (released on the device's other tickets).
+    /// Without lot tracking no line asks for a lot number.
+    /// </summary>
+    private async Task<PickTicketResponse> ParsePickTicketAsync(PickTicket pickTicket, int deviceId, bool lockLines, bool lockCart, bool trackLotInventory, List<int> zoneIds)
+    {
+        var response = await MapPickTicketResponse(pickTicket, zoneIds, deviceId, lockLines, lockCart).ConfigureAwait(false);
+        if (!trackLotInventory)
+            foreach (var line in response.Lines)
+                line.RequireLotNumber = false;
+        return response;
+    }
+
+    /// <summary>
+    /// The device responses for a batch of tickets, every line included: lockCart marks the lines
+    /// PickActive; with lockLines and a cart, the open lines go onto that cart.
+    /// </summary>
+    private async Task<IEnumerable<PickTicketResponse>> ParsePickTicketBatchAsync(IEnumerable<PickTicket> pickTickets, int deviceId, bool lockLines, bool lockCart, bool trackLotInventory, int? cartId = null)
+    {
+        var responses = (await MapPickTicketResponse(deviceId, pickTickets, lockLines, lockCart).ConfigureAwait(false)).ToList();
+        if (!trackLotInventory)
+            foreach (var line in responses.SelectMany(r => r.Lines))
+                line.RequireLotNumber = false;
+        if (lockLines && cartId != null)
+        {
+            var ids = pickTickets.Select(pt => pt.Id).ToList();
+            await _db.PickTicketLines
+                .Where(l => ids.Contains(l.PickTicketId) && (l.PickStatus == PickStatus.NotPicked || l.PickStatus == PickStatus.PartiallyPicked))
+                .ExecuteUpdateAsync(u => u.SetProperty(l => l.CurrentCartId, cartId))
+                .ConfigureAwait(false);
+        }
+        return responses;
+    }
 
     public Task<ErrorOr<Guid>> SplitLinesOnCartChange(Guid pickTicketId, int cartId, int userId) =>
         ChangePickTicketCartAsync(pickTicketId, cartId);

@@ -83,20 +83,19 @@ public async Task<ErrorOr<Success>> PickExceptionSplitLinesToNewPickTicketAsync(
         batchQuery = batchQuery.Where(pt => pt.Batch.Name.ToUpper() == batchName);
     }
     
-    // Refine resolution parameters to sandboxed, unresolved batches
+    // Refine resolution parameters to available, unresolved batches
     if (refresh == false)
     {
-        // Only tickets in sandboxed batches with a process, not resolved or canceled, and with no
-        // line already picked, in exception or out of inventory, are offered.
+        // Only tickets in available batches with a process, not complete, and with no line
+        // already picked, shorted or skipped, are offered.
         batchQuery = batchQuery.Where(pt => pt.Batch != null
-                                            && pt.Batch.Status == PickTicketBatchStatus.Sandbox
+                                            && pt.Batch.Status == PickTicketBatchStatus.Available
                                             && pt.PickingProcessId != null
-                                            && pt.Status != PickTicketStatus.Resolved
-                                            && pt.Status != PickTicketStatus.Canceled
+                                            && pt.Status != PickTicketStatus.Complete
                                             && pt.PickTicketLines.All(ptl =>
                                                 ptl.PickStatus != PickStatus.Picked
-                                                && ptl.PickStatus != PickStatus.Exception
-                                                && ptl.PickStatus != PickStatus.NoInventory
+                                                && ptl.PickStatus != PickStatus.PickedWithShortPicks
+                                                && ptl.PickStatus != PickStatus.Skipped
                                             ));
     }
     
@@ -104,24 +103,6 @@ public async Task<ErrorOr<Success>> PickExceptionSplitLinesToNewPickTicketAsync(
     var pickTickets = await batchQuery.AsSplitQuery().ToArrayAsync().ConfigureAwait(false);
     
     return pickTickets;
-}
-
-private async Task NormalizeBatchDeviceAsync(Guid batchId)
-{
-    // A batch may contain pick tickets from multiple processes. Each pick ticket's
-    // processId is derived from its own process (not super-seeded by the batch or by
-    // ResolvePickTicket's convenience deviceId/processId).
-    await _db.PickTicketLines
-        .Where(ptl => ptl.PickTicket.BatchId == batchId)
-        .ExecuteUpdateAsync(s => s.SetProperty(ptl => ptl.ProcessId, _ => null)).ConfigureAwait(false);
-    // apply pallet process template processId to 
-    // pallet pick lines if pick method is pallet or unit
-    await _db.PickTicketLines
-        .Where(ptl => ptl.PickTicket.BatchId == batchId
-                      && ptl.PickTicket.PickingProcessId != null
-                      && (ptl.PickTicket.PickingProcess.PickMethod == PickMethod.Pallet
-                          || ptl.PickTicket.PickingProcess.PickMethod == PickMethod.Unit))
-        .ExecuteUpdateAsync(s => s.SetProperty(ptl => ptl.ProcessId, ptl => ptl.PickTicket.PickingProcessId)).ConfigureAwait(false);
 }
 
 private static ErrorOr.Error NotAssignedToDeviceError(string noun) =>
@@ -169,115 +150,12 @@ private static int ResolveBatchPickMethod(IEnumerable<PickTicket> pickTickets)
         .Where(m => m != PickMethod.None)
         .ToList();
 
-    // Unit or WithCompartment wins over other methods even when it is not first, e.g. [Pallet,
-    // Unit] gives Unit. Otherwise the first known method is used, and an empty list gives None
+    // Single or Compartments wins over other methods even when it is not first, e.g. [Bulk,
+    // Single] gives Single. Otherwise the first known method is used, and an empty list gives None
     // cast to int.
-    var primary = methods.FirstOrDefault(m => m is PickMethod.Unit or PickMethod.Compartments);
+    var primary = methods.FirstOrDefault(m => m is PickMethod.Single or PickMethod.Compartments);
 
     return primary == PickMethod.None ? (int)methods.FirstOrDefault() : (int)primary;
-}
-
-private async Task<ErrorOr<IEnumerable<PickTicket>>> ResolvePickTicketForPickTicketsAsync(ResolvePickingOrder data)
-{
-    var cartTypeIds = await ResolveCartTypeIdsAsync(data.CartId).ConfigureAwait(false);
-
-    var baseQuery = _db.PickTickets
-        .AsNoTracking()
-        .Include(pt => pt.Order)
-        .Include(pt => pt.Order.FacilityShipment)
-        .Include(pt => pt.Order.Destination)
-        .Include(pt => pt.Batch)
-        .Include(b => b.Batch.Cart)
-        .Include(pt => pt.PickingProcess)
-        .Include(pt => pt.PickTicketLines)
-        .ThenInclude(ptl => ptl.Picks)
-        .Include(pt => pt.PickTicketLines)
-        .ThenInclude(ptl => ptl.PickLocation)
-        .Include(pt => pt.PickTicketLines)
-        .ThenInclude(ptl => ptl.ItemMaster)
-        .ThenInclude(im => im.ItemAliases)
-        .Include(pt => pt.PickTicketLines)
-        .ThenInclude(ptl => ptl.ItemMaster)
-        .ThenInclude(im => im.ItemMetadataList);
-
-    // Search filters apply first; the filters below narrow the result further.
-    var query = SearchPickTickets(baseQuery, data);
-
-    // Convenience Filters
-    if (data.OrderId != null)
-    {
-        query = query.Where(pt => pt.OrderId == data.OrderId);
-    }
-    if (data.PickerZoneId != null)
-    {
-        query = query.Where(pt => pt.PickerZoneId == data.PickerZoneId);
-    }
-    if (!string.IsNullOrEmpty(data.PickTicketNumber))
-    {
-        query = query.Where(pt => pt.PickTicketNumber == data.PickTicketNumber);
-    }
-
-    // A null IsBatch leaves both batched and unbatched tickets in.
-    if (data.IsBatch == true)
-    {
-        query = query.Where(o => o.BatchId != null);
-    }
-    else if (data.IsBatch == false)
-    {
-        query = query.Where(o => o.BatchId == null);
-    }
-
-    // Cart refined by cart type and LockToCart (return nothing
-    // for cart compatibility concerns if lock to cart requirement not met)
-    if (data.CartId != null)
-    {
-        // The cart's allowed process set is looked up for each call and applied before the cart
-        // type rules.
-        query = query.Where(PickTicketAllowedOnCartPredicate(await ResolveCartPickingProcessIdsAsync(data.CartId).ConfigureAwait(false)));
-        if (cartTypeIds.Any())
-        {
-            // Compartment tickets pass only when their cart type is one of the cart's types;
-            // tickets of any other method pass whatever their cart type, but only if they have a
-            // process.
-            query = query.Where(pt => (pt.PickingProcessId != null && pt.PickingProcess.PickMethod != PickMethod.Compartments) || pt.CartTypeId != null && cartTypeIds.Contains(pt.CartTypeId ?? 0));
-            if (data.LockToCart is true)
-            {
-                // With LockToCart, every ticket must carry one of the cart's types, so tickets
-                // with no cart type drop out even when their method needs no compartments.
-                query = query.Where(pt => pt.CartTypeId != null && cartTypeIds.Contains(pt.CartTypeId ?? 0));
-            }
-            else
-            {
-                // Without LockToCart, matching cart types stay allowed but are only ranked first,
-                // highest CartTypeId first, with null cart types last.
-                query = query.OrderByDescending(pt => pt.CartTypeId);
-            }
-        }
-    }
-
-    if (data.UserGroupId != null)
-    {
-        query = query.Where(OrderProcessAccessPredicate(data.UserGroupId));
-    }
-
-    // Refine resolution parameters to avoid sandboxed or resolved pick tickets
-    if (data.Refresh == false)
-    {
-        // Unbatched tickets pass; batched ones only when the batch is sandboxed and the order is
-        // not an installation. A ticket with any line picked, in exception or out of inventory
-        // drops out.
-        query = query.Where(pt => 
-            (pt.Batch == null || (pt.Batch.Status == PickTicketBatchStatus.Sandbox && pt.Order.OrderType != OrderType.Installation))
-            && pt.Status != PickTicketStatus.Resolved
-            && pt.Status != PickTicketStatus.Canceled
-            && pt.PickTicketLines.All(ptl =>
-                ptl.PickStatus != PickStatus.Picked
-                && ptl.PickStatus != PickStatus.Exception
-                && ptl.PickStatus != PickStatus.NoInventory
-            ));
-    }
-    
-    return await query.ToArrayAsync();
 }
 
 /// <summary>
@@ -338,7 +216,8 @@ private async Task<HashSet<Guid>?> ResolveCartPickingProcessIdsAsync(int? cartId
 
 private static System.Linq.Expressions.Expression<Func<PickTicket, bool>> PickTicketAllowedOnCartPredicate(HashSet<Guid>? cartPickingProcessIds)
 {
-    // cart-specific multi-process resolution.
+    // cart-specific multi-process resolution; a cart linked to no process (null) runs any.
+    if (cartPickingProcessIds is null) return pt => true;
     var allowed = cartPickingProcessIds.ToList();
     // Tickets without a process are always allowed; others need their process in the cart's
     // allowed set.

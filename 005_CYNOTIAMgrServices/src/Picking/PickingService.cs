@@ -86,7 +86,7 @@ public partial class PickingService : IPickingService
 
             // The residue ticket is found or created before this check, so an order whose lines
             // are all already shorted can still get an empty residue ticket.
-            if (line.PickStatus == PickStatus.PickedWithShortPicks || line.PickStatus == PickStatus.NoAvailableQuantityFound)
+            if (line.PickStatus == PickStatus.PickedWithShortPicks)
             {
                 continue; // skip lines that are already shorted
             }
