@@ -75,9 +75,6 @@ public partial class PickingService : IPickingService
         return PickStatus.NotPicked;
     }
 
-    private Task<ErrorOr<IEnumerable<PickTicket>>> ResolvePickTicketForTicketAsync(Guid facilityId, int? userGroupId, PickSessionMode sessionMode, bool enableAssemblyApp, int? cartId, Guid pickTicketId, bool refresh) =>
-        ResolvePickTicketForPickTicketsAsync(new ResolvePickingOrder { FacilityId = facilityId, UserGroupId = userGroupId, SessionMode = sessionMode, EnableAssemblyApp = enableAssemblyApp, CartId = cartId, PickTicketId = pickTicketId, GetAssignedOrders = !refresh, RefreshPickedOrder = refresh });
-
     private Task<ErrorOr<IEnumerable<PickTicket>>> ResolvePickTicketForPickTicketsAsync(ResolvePickingOrder data) =>
         GetOrderForPickingAsync(data);
 
