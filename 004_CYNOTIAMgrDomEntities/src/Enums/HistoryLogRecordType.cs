@@ -83,5 +83,6 @@ public enum HistoryLogRecordType
     PickTicketConsolidationDeleted,
     PickTicketCompleted,
     PickTicketConsolidationHold,
-    PickTicketConsolidationRelease
+    PickTicketConsolidationRelease,
+    AssignedBatch // a batch whose tickets went to a device (PickTicketBatchService)
 }

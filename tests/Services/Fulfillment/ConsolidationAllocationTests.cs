@@ -40,6 +40,7 @@ public class ConsolidationAllocationTests
         services.AddScoped<IFulfillableConsolidationUpdateService, FulfillableConsolidationUpdateService>();
         services.AddScoped<IFulfillableConsolidationLineService, FulfillableConsolidationLineService>();
         services.AddScoped<IAllocationService, AllocationService>();
+        services.AddPickTicketBatchService();
         return services.BuildServiceProvider();
     }
 

@@ -75,6 +75,7 @@ public class OrderTests
         services.AddScoped<IWorkOrderService, WorkOrderService>();
         services.AddScoped<IWorkOrderCreateService, WorkOrderCreateService>();
         services.AddScoped<IWorkOrderUpdateService, WorkOrderUpdateService>();
+        services.AddPickTicketBatchService();
         return services.BuildServiceProvider();
     }
 

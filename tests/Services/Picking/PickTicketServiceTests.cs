@@ -51,6 +51,7 @@ public class PickTicketServiceTests
         services.AddScoped<IPickTicketCreateService, PickTicketCreateService>();
         services.AddScoped<IPickTicketService, PickTicketService>();
         services.AddScoped<IPickTicketBatchCreateService, PickTicketBatchCreateService>();
+        services.AddPickTicketBatchService();
         return services.BuildServiceProvider();
     }
 

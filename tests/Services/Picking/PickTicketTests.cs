@@ -54,6 +54,7 @@ public class PickTicketTests
         services.AddScoped<IPickTicketUpdateService, PickTicketUpdateService>();
         services.AddScoped<IPickTicketReportingService, PickTicketReportingService>();
         services.AddScoped<IPickTicketBatchCreateService, PickTicketBatchCreateService>();
+        services.AddPickTicketBatchService();
         return services.BuildServiceProvider();
     }
 

@@ -15,7 +15,7 @@ namespace CYNOTIA.Mgr.Services.PickTicketBatches.Core;
 /// <summary>
 /// The default pick ticket batch service implementation.
 /// </summary>
-public class PickTicketBatchService : IPickTicketBatchService
+public partial class PickTicketBatchService : IPickTicketBatchService
 { 
     private readonly ManagerContext _db;
     private readonly IPickTicketService _pickTicketService;
@@ -122,15 +122,15 @@ public class PickTicketBatchService : IPickTicketBatchService
                 }
                 else if (rollup.AnyLineOnDevice)
                 {
-                    newStatus = PickTicketBatchStatus.Assigned;
+                    newStatus = PickTicketBatchStatus.Available;
                 }
                 else if (!string.IsNullOrWhiteSpace(rollup.CartLabel))
                 {
-                    newStatus = PickTicketBatchStatus.InCart;
+                    newStatus = PickTicketBatchStatus.Available;
                 }
                 else
                 {
-                    newStatus = PickTicketBatchStatus.Open;
+                    newStatus = PickTicketBatchStatus.Available;
                 }
 
                 // History is written only when the status actually changes, and only for Complete,
@@ -143,9 +143,9 @@ public class PickTicketBatchService : IPickTicketBatchService
                     {
                         historyLogs.Add(new HistoryLog()
                         {
-                            Type = HistoryLogRecordType.PickCompletedBatch,
+                            Type = HistoryLogRecordType.BatchComplete,
                             Batch = batch.Name,
-                            Text1 = rollup.LastCompletingDevice,
+                            Device = rollup.LastCompletingDevice,
                             RecordDateTime = now,
                             User = rollup.LastCompletingUser,
                         });
@@ -154,13 +154,13 @@ public class PickTicketBatchService : IPickTicketBatchService
                     {
                         historyLogs.Add(new HistoryLog()
                         {
-                            Type = HistoryLogRecordType.PutOnHoldBatch,
+                            Type = HistoryLogRecordType.PickTicketHold,
                             Batch = batch.Name,
                             RecordDateTime = now,
                             User = "service", // There is no user associated with pick tickets being put on hold from WMS.
                         });
                     }
-                    else if (batch.Status == PickTicketBatchStatus.Assigned)
+                    else if (batch.Status == PickTicketBatchStatus.Available && rollup.AnyLineOnDevice)
                     {
                         // The device credited for the assignment is the one on the active line
                         // with the highest id across the batch's tickets. When no line is active,
@@ -181,7 +181,7 @@ public class PickTicketBatchService : IPickTicketBatchService
                             Batch = batch.Name,
                             RecordDateTime = now,
                             User = "service",
-                            Text1 = deviceName,
+                            Device = deviceName,
                         });
                     }
                 }
@@ -292,6 +292,8 @@ public class PickTicketBatchService : IPickTicketBatchService
         return results;
     }
 
+    // Cart-compartment form, written against cart fields and processors that exist nowhere; the built one is in PickTicketBatchService.Members.cs.
+#if CART_COMPARTMENT_BATCHING
     public async Task<ErrorOr<Success>> AddPickTicketsToBatchAsync(Guid batchId, IEnumerable<Guid> pickTicketIds)
     {
         var batch = await _db.PickTicketBatches
@@ -449,6 +451,7 @@ public class PickTicketBatchService : IPickTicketBatchService
 
         return errors.Count == 0 ? Result.Success : errors;
     }
+#endif
 
     public async Task<ErrorOr<Success>> HoldPickTicketsAsync(Guid batchId, string updatedBy)
     {
@@ -640,7 +643,7 @@ public class PickTicketBatchService : IPickTicketBatchService
             {
                 clearHistories.Add(new HistoryLog()
                 {
-                    Type = HistoryLogRecordType.Reset,
+                    Type = HistoryLogRecordType.ClearActiveFlag,
                     Batch = batch.Name,
                     OrderNumber = pickTicket.PickTicketNumber,
                     DateTime1 = now,

@@ -191,6 +191,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         
         // Mark pick ticket as complete
         pickTicket.CompletedUtc = now;
+        pickTicket.Status = PickTicketStatus.Complete;
 
         _db.HistoryLogs.Add(new HistoryLog
         {
