@@ -20,7 +20,8 @@ namespace CYNOTIA.Tests.Services.Picking;
 /// <summary>
 /// J39, IPickTicketBatchService and PickTicketBatchStatusRecalculationHandler (found by the generated
 /// mediator) on the SQLite stand-in. Needs SQL Server (not run here): ResetPicksAsync resets each
-/// ticket through the stored procedure uspPickTicketResetPicks.
+/// ticket through the stored procedure uspPickTicketResetPicks; GetOpenBatchCompartmentsAsync
+/// translates to SQL APPLY, which SQLite refuses.
 /// </summary>
 public class PickTicketBatchTests
 {
