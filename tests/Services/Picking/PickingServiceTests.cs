@@ -55,6 +55,7 @@ public class PickingServiceTests
         services.AddSingleton(db);
         services.AddLogging();
         services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
+        services.AddPickTicketBatchService();
         services.AddScoped<IOrderFulfillmentService, OrderFulfillmentService>();
         services.AddScoped<IAppSettingsService, AppSettingsService>();
         services.AddScoped<ILocationService, LocationService>();
