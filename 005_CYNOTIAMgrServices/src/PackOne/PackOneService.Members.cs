@@ -41,7 +41,7 @@ public partial class PackOneService : IPackOneService
     }
 
     /// <summary>One PackOneOrder per item on the consolidation, with per-line quantities.</summary>
-    private static IEnumerable<PackOneOrder> BuildPackOneOrders(FulfillableConsolidation c, string? shipMethod, Guid? shipmentDetailsId, int printJobCount)
+    internal static IEnumerable<PackOneOrder> BuildPackOneOrders(FulfillableConsolidation c, string? shipMethod, Guid? shipmentDetailsId, int printJobCount)
     {
         var lines = c.Lines.OfType<FulfillableConsolidationLine>().ToList();
         foreach (var g in lines.GroupBy(l => l.ItemMasterId))

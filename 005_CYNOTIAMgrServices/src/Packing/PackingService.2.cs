@@ -12,20 +12,11 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
-using CYNOTIA.Mgr.Services.FulfillableConsolidations.Closures;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Models;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Create;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Create.Models;
-using CYNOTIA.Mgr.Services.FulfillableConsolidations.Queries.Abstractions;
-using CYNOTIA.Mgr.Services.FulfillableConsolidations.Queries.Common;
-using CYNOTIA.Mgr.Services.FulfillableConsolidations.Queries.Contracts;
-using CYNOTIA.Mgr.Services.FulfillableConsolidations.Queries.FulfillableConsolidation;
-using CYNOTIA.Mgr.Services.FulfillableConsolidations.Queries.PickTicketConsolidation;
-using CYNOTIA.Mgr.Services.Orders.Queries;
-using CYNOTIA.Mgr.Services.Orders.Queries.Models;
 using CYNOTIA.Mgr.Services.Packing;
 using CYNOTIA.Mgr.Services.Packing.Models;
 
@@ -65,7 +56,7 @@ namespace CYNOTIA.Mgr.Services.Packing
 
             var involvedOrderIds = new HashSet<Guid>();
 
-            // 2. Existing consolidations currently in transit (PackActive) — terminal, can't merge.
+            // 2. Existing consolidations that are terminal (Completed, Cancelled) can't merge.
             if (consolidationIds.Count > 0)
             {
                 var existing = await _db.FulfillableConsolidations
@@ -88,8 +79,8 @@ namespace CYNOTIA.Mgr.Services.Packing
                 }
 
                 var inTransit = existing.FirstOrDefault(c =>
-                    c.Status is PickTicketConsolidationStatus.PackActive
-                    or PickTicketConsolidationStatus.PackPending);
+                    c.Status is PickTicketConsolidationStatus.Completed
+                    or PickTicketConsolidationStatus.Cancelled);
                 if (inTransit is not null)
                 {
                     return FulfillableConsolidationErrors.TerminalCannotMerge(inTransit.Id, inTransit.Status);

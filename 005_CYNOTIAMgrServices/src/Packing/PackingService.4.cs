@@ -8,14 +8,10 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
-using CYNOTIA.Mgr.Services.Attributes;
 using CYNOTIA.Mgr.Services.Packing.Models;
 using CYNOTIA.Mgr.Services.PrintJobs.Models;
 using CYNOTIA.Mgr.Services.Shared.Models;
-using CYNOTIA.Mgr.Services.Utilities;
-using CYNOTIA.Mgr.Services.Wes.Helpers;
 using ItemMaster = CYNOTIA.Mgr.Dom.Entities.ItemMaster;
 using LinqKit;
 
@@ -114,8 +110,8 @@ public partial class PackingService : IPackingService
 
         // Update the PackActive flag on the fulfillable lines to true
         await _db.FulfillableConsolidationLines
-            .Where(l => l.ConsolidationId == consolidationId && l.PackStatus != PackStatus.Closed
-                                                             && l.PackStatus != PackStatus.PackedOut)
+            .Where(l => l.ConsolidationId == consolidationId && l.PackStatus != PackStatus.Packed
+                                                             && l.PackStatus != PackStatus.PackedWithShortPacks)
             .ExecuteUpdateAsync(
                 x => x.SetProperty(
                     l => l.PackActive, true),
@@ -185,19 +181,19 @@ public partial class PackingService : IPackingService
             return settingsResult.Errors;
         }
 
-        // Printing needs auto print on, the OnEnterPacking trigger, and a trigger supplied in the
+        // Printing needs auto print on, the BoxAdd trigger, and a trigger supplied in the
         // request.
-        if (settingsResult.Value.EnableAutoPrint && settingsResult.Value.AutoPrintTrigger == PackingAutoPrintTrigger.OnEnterPacking &&
+        if (settingsResult.Value.EnableAutoPrint && settingsResult.Value.AutoPrintTrigger == PackingAutoPrintTrigger.BoxAdd &&
             data.PrintToStationTrigger != null)
         {
             await TriggerPrintAtStationForConsolidationAsync(
                 consolidationId, data.DeviceId, data.PrintToStationTrigger).ConfigureAwait(false);
         }
 
-        // Closed and PackedOut lines are dropped from the response. The rest are ordered by
+        // Packed and PackedWithShortPacks lines are dropped from the response. The rest are ordered by
         // largest remaining quantity first.
         var incompleteLines = consolidationLines
-            .Where(ol => ol.PackStatus != (int)PackStatus.Closed && ol.PackStatus != (int)PackStatus.PackedOut).ToList();
+            .Where(ol => ol.PackStatus != (int)PackStatus.Packed && ol.PackStatus != (int)PackStatus.PackedWithShortPacks).ToList();
         var lineCarts = incompleteLines
             .OrderByDescending(line => line.Quantity)
             .ToList();

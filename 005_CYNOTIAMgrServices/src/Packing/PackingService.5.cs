@@ -3,6 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Packing.Models;
 
 namespace CYNOTIA.Mgr.Services.Packing;
@@ -16,7 +17,7 @@ public partial class PackingService : IPackingService
     /// standalone pick tickets or Pack One orders.
     /// </summary>
     public async Task<ErrorOr<PackingItemsResponse>> GetPackingItemsAsync(
-        string data, int deviceId, Guid userId, Guid? scopeBatchId)
+        string data, int deviceId, int userId, Guid? scopeBatchId)
     {
         if (string.IsNullOrWhiteSpace(data))
         {
@@ -304,12 +305,12 @@ public partial class PackingService : IPackingService
         // Claim the open lines for this device and release its other active lines.
         if (isPackOneBatch)
         {
-            // Packed and Staged lines are left alone so finished work is not reassigned to this
+            // Packed and PackedWithShortPacks lines are left alone so finished work is not reassigned to this
             // device.
             await _db.FulfillableConsolidationLines
                 .Where(l => consolidationIds.Contains(l.ConsolidationId)
                             && l.PackStatus != PackStatus.Packed
-                            && l.PackStatus != PackStatus.Staged)
+                            && l.PackStatus != PackStatus.PackedWithShortPacks)
                 .ExecuteUpdateAsync(x => x
                     .SetProperty(l => l.DeviceId, deviceId)
                     .SetProperty(l => l.PackActive, true))

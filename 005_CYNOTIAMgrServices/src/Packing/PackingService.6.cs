@@ -12,7 +12,7 @@ public partial class PackingService : IPackingService
     /// <summary>
     /// Each call creates a new package and never returns an existing one.
     /// </summary>
-    public async Task<ErrorOr<ShippingPackage>> GetOrCreateSharedPackageAsync(Guid deviceId, Guid consolidationId, string? lpn)
+    public async Task<ErrorOr<ShippingPackage>> GetOrCreateSharedPackageAsync(int deviceId, Guid consolidationId, string? lpn)
     {
         // The hold check runs before any lookup, so a consolidation on hold fails even when the
         // device or consolidation is missing.
@@ -103,7 +103,7 @@ public partial class PackingService : IPackingService
             Location1 = device.Location?.Name,
             Device = device.Name,
             User = device.LastUserName,
-            Type = HistoryLogRecordType.PackingAdd,
+            Type = HistoryLogRecordType.PackingBoxAdded,
             RecordDateTime = DateTime.UtcNow,
             Attributes = fulfillmentInfo?.ExternalId,
             CustomField1 = fulfillmentInfo?.CustomField1,

@@ -6,14 +6,13 @@ using Microsoft.Extensions.Logging;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Create.Models;
-using CYNOTIA.Mgr.Services.ItemMasters.Update.Models;
 using CYNOTIA.Mgr.Services.Packing.Models;
 
 public partial class PackingService
 {
     /// <summary>
     ///     Creates one consolidation per picked, unconsolidated pick ticket of the batch when every pick ticket
-    ///     holds a single item number and uses the quantity max pick method.
+    ///     holds a single item number and uses the bulk pick method.
     ///     Skipped entirely if pack one is disabled.
     /// </summary>
     private async Task<ErrorOr<bool>> CreatePackOneEligibleConsolidationsAsync(Guid batchId, bool packOneEnabled, List<Guid> pickTicketIds, List<Guid> consolidationIds, string updatedBy)
@@ -50,7 +49,7 @@ public partial class PackingService
         bool allMeetCriteria =
             eligibleData.All(pt =>
                 pt.DistinctItemNumberCount == 1 &&
-                pt.PickMethod.GetValueOrDefault() == PickMethod.QuantityMax
+                pt.PickMethod.GetValueOrDefault() == PickMethod.Bulk
             );
 
         // One pick ticket with several item numbers or another pick method disables pack one for

@@ -13,11 +13,17 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Abst.Events.OrderFulfillments;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTicketConsolidations;
-using CYNOTIA.Mgr.Services.Abst.Interfaces;
+using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
+using CYNOTIA.Mgr.Services.FulfillableConsolidations.Create;
+using CYNOTIA.Mgr.Services.PackOne;
+using CYNOTIA.Mgr.Services.PrintJobs;
+using CYNOTIA.Mgr.Services.ShippingPackages;
+using CYNOTIA.Mgr.Services.Devices;
+using CYNOTIA.Mgr.Services.Users;
 using CYNOTIA.Mgr.Services.ZZZLegacy;
 
 namespace CYNOTIA.Mgr.Services.Packing;
@@ -31,6 +37,11 @@ public partial class PackingService : IPackingService
     private readonly ILegacyPrintingService _printingService;
     private readonly ManagerContext _db;
     private readonly IMediator _publisher;
+    private readonly IFulfillableConsolidationService _fulfillableConsolidationService;
+    private readonly IFulfillableConsolidationCreateService _fulfillableConsolidationCreateService;
+    private readonly IPackOneService _packOneService;
+    private readonly IPrintJobService _printJobService;
+    private readonly IShippingPackageUpdateService _shippingPackageUpdateService;
 
     public PackingService(
         IAppSettingsService appSettingsService,
@@ -39,7 +50,12 @@ public partial class PackingService : IPackingService
         IUserService userService,
         ManagerContext db,
         ILogger<PackingService> logger,
-        IMediator publisher)
+        IMediator publisher,
+        IFulfillableConsolidationService fulfillableConsolidationService,
+        IFulfillableConsolidationCreateService fulfillableConsolidationCreateService,
+        IPackOneService packOneService,
+        IPrintJobService printJobService,
+        IShippingPackageUpdateService shippingPackageUpdateService)
     {
         this._logger = logger;
         this._appSettingsService = appSettingsService;
@@ -48,6 +64,11 @@ public partial class PackingService : IPackingService
         this._printingService = printingService;
         this._db = db;
         this._publisher = publisher;
+        this._fulfillableConsolidationService = fulfillableConsolidationService;
+        this._fulfillableConsolidationCreateService = fulfillableConsolidationCreateService;
+        this._packOneService = packOneService;
+        this._printJobService = printJobService;
+        this._shippingPackageUpdateService = shippingPackageUpdateService;
     }
 
     /// <summary>
@@ -260,7 +281,7 @@ public partial class PackingService : IPackingService
             // fails. It uses the device's last user name, not the packing user's name.
             this._db.HistoryLogs.Add(new HistoryLog()
             {
-                Type = HistoryLogRecordType.ReceivingVerify,
+                Type = HistoryLogRecordType.VerifyComplete,
                 Device = device.Name ?? string.Empty,
                 User = device.LastUserName ?? string.Empty,
                 OrderNumber = targetFulfillment.OrderFulfillmentNumber,

@@ -15,8 +15,8 @@ public class PackingItemsResponse()
     /// </summary>
     public int? PrintStationId { get; set; }
     public string? PrintStationName { get; set; }
-    public IReadOnlyList<PackingConsolidation> PackingConsolidations { get; set; } = [];
-    public IReadOnlyList<PackOneOrder> PackOneOrders { get; set; } = [];
+    public List<PackingConsolidation> PackingConsolidations { get; set; } = [];
+    public List<PackOneOrder> PackOneOrders { get; set; } = [];
 
-    public IReadOnlyList<PackingPickTicket> PackingPickTickets { get; set; } = [];
+    public List<PackingPickTicket> PackingPickTickets { get; set; } = [];
 }

@@ -1,0 +1,133 @@
+using CYNOTIA.Mgr.Dom;
+using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
+using CYNOTIA.Mgr.Services.Devices;
+using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
+using CYNOTIA.Mgr.Services.FulfillableConsolidations.Create;
+using CYNOTIA.Mgr.Services.OrderFulfillments.Core;
+using CYNOTIA.Mgr.Services.Packing;
+using CYNOTIA.Mgr.Services.Packing.Models;
+using CYNOTIA.Mgr.Services.PackOne;
+using CYNOTIA.Mgr.Services.PackShorts;
+using CYNOTIA.Mgr.Services.PrintJobs;
+using CYNOTIA.Mgr.Services.ShippingPackages;
+using CYNOTIA.Mgr.Services.Tags;
+using CYNOTIA.Mgr.Services.Users;
+using CYNOTIA.Mgr.Services.ZZZLegacy;
+using Mediator;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace CYNOTIA.Tests.Services.Packing;
+
+/// <summary>
+/// J44 (IPackingService) on the SQLite stand-in: a picked order is taken into packing,
+/// packed into its shipping package and the package closed.
+/// Needs SQL Server (not run here): GetPackingConsolidationsAsync, the scan lookup, projects lists per
+/// cart and batch, which translates to SQL APPLY and SQLite refuses.
+/// </summary>
+public class PackingTests
+{
+    private static ServiceProvider Build(ManagerContext ctx)
+    {
+        var services = new ServiceCollection();
+        services.AddSingleton(ctx);
+        services.AddLogging();
+        services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
+        services.AddScoped<IAppSettingsService, AppSettingsService>();
+        services.AddScoped<IUserService, UserService>();
+        services.AddSingleton<IDeviceLicenseSource, DeviceLicenseSource>();
+        services.AddScoped<IDeviceService, DeviceService>();
+        services.AddScoped<ILegacyPrintingService, LegacyPrintingService>();
+        services.AddScoped<IFulfillableConsolidationService, FulfillableConsolidationService>();
+        services.AddScoped<IFulfillableConsolidationCreateService, FulfillableConsolidationCreateService>();
+        services.AddScoped<IAssemblyConsolidationService, AssemblyConsolidationService>();
+        services.AddScoped<IOrderFulfillmentService, OrderFulfillmentService>();
+        services.AddScoped<IPackShortService, PackShortService>();
+        services.AddScoped<IPackOneService, PackOneService>();
+        services.AddScoped<IPrintJobService, PrintJobService>();
+        services.AddScoped<ITagService, TagService>();
+        services.AddScoped<IShippingPackageUpdateService, ShippingPackageUpdateService>();
+        services.AddScoped<IPackingService, PackingService>();
+        return services.BuildServiceProvider();
+    }
+
+    private static void Seed(ManagerContext ctx, params object[] entities)
+    {
+        ctx.AddRange(entities);
+        foreach (var p in ctx.ChangeTracker.Entries().SelectMany(e => e.Properties))
+        {
+            if (p.Metadata.ClrType == typeof(string) && !p.Metadata.IsNullable && p.CurrentValue == null)
+                p.CurrentValue = string.Empty;
+        }
+        ctx.SaveChanges();
+        ctx.ChangeTracker.Clear();
+    }
+
+    /// <summary>
+    /// A packer whose group prints on box close, a device, and sales order SO-1 of 2 x SKU1 (1.5 each)
+    /// picked on one ticket and consolidated as C1.
+    /// </summary>
+    private static (int UserId, int DeviceId, FulfillableConsolidationLine Line) SeedPickedOrder(ManagerContext ctx)
+    {
+        var group = new UserGroup
+        {
+            Name = "Packers", HomeSettings = new(), ReceivingSettings = new(), ReceivingBlindSettings = new(), ReceivingPutawaySettings = new(),
+            PickingSettings = new(), PackingSettings = new() { EnableAutoPrint = true, AutoPrintTrigger = PackingAutoPrintTrigger.BoxClose },
+            PackOneSettings = new(), AssemblySettings = new(), ReplenPickSettings = new(), ReplenPutSettings = new(), CycleCountSettings = new(),
+            InventoryPullSettings = new(), InventoryPutSettings = new(), InventoryMoveSettings = new(), InventoryBulkMoveSettings = new(),
+        };
+        var user = new User { UserName = "packer", UserGroup = group };
+        var device = new Device { Name = "Bench 1" };
+        var item = new ItemMaster { ItemNumber = "SKU1", ItemWeight = 1.5m };
+        var order = new SalesOrder { OrderNumber = "SO-1" };
+        var orderLine = new ItemOrderLine { LineNumber = 1, Quantity = 2, ItemMaster = item };
+        order.OrderLines.Add(orderLine);
+        var ticket = new PickTicket { Order = order, PickTicketNumber = "SO-1-PT-1", TicketNumber = 1 };
+        var ticketLine = new PickTicketLine { PickTicket = ticket, OrderLine = orderLine, ItemMaster = item, LineNumber = 1, Quantity = 2 };
+        var consolidation = new FulfillableConsolidation { Order = order, ConsolidationNumber = 1, PickTicketConsolidationNumber = "C1", Status = PickTicketConsolidationStatus.InProgress };
+        ticket.PickTicketConsolidation = consolidation;
+        var line = new FulfillableConsolidationLine { Consolidation = consolidation, PickTicketLine = ticketLine, ItemMaster = item, LineNumber = 1, Quantity = 2 };
+        Seed(ctx, new AppSettings { CreateShippingLPN = true }, user, device, order, ticketLine, line);
+        return (user.Id, device.Id, line);
+    }
+
+    [Fact]
+    public async Task J44_a_picked_order_is_packed_into_its_shipping_package_and_completed()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (userId, deviceId, line) = SeedPickedOrder(ctx);
+        var packing = sp.GetRequiredService<IPackingService>();
+
+        var info = (await packing.GetPackingConsolidationInfoAsync(line.ConsolidationId)).Value;
+        Assert.Equal(("C1", "SO-1", true, 3.0m), (info.ConsolidationNumber, info.OrderNumber, info.IsSingleSku, info.TotalWeight));
+
+        // Entering packing locks the lines to packing and opens the first package (CreateShippingLPN).
+        var entered = (await packing.ConsolidateForPackingAsync(new ConsolidateForPackingRequest
+        {
+            UserId = userId, DeviceId = deviceId, ConsolidationIds = [line.ConsolidationId],
+        })).Value;
+        Assert.Equal((2, 0), (entered.Lines.Single().Quantity, entered.Lines.Single().PackedQuantity));
+        var package = (await packing.GetAllShippingPackagesForConsolidationAsync(line.ConsolidationId)).Value.ShippingPackages.Single();
+        Assert.Equal(("SO-1-OF-1-1", (int)ShippingPackageStatus.Open), (package.Label, package.Status));
+
+        var packed = (await packing.PackConsolidationLinesAsync(deviceId, userId, package.Id,
+            [new PackConsolidationLineRequest { ConsolidationLineId = line.Id, QuantityToPack = 2 }])).Value;
+        Assert.Equal(2, packed.Single().ShippingPackageItems.Single().Quantity);
+
+        var printed = new List<(int, Guid)>();
+        var closed = (await packing.CloseShippingPackageAsync(deviceId, userId, package.Id, (d, p) => printed.Add((d, p)))).Value;
+        Assert.True(closed.IsPackedComplete);
+        Assert.Equal((deviceId, package.Id), printed.Single());
+
+        ctx.ChangeTracker.Clear();
+        var stored = ctx.ShippingPackages.AsNoTracking().Single();
+        Assert.Equal((ShippingPackageStatus.Closed, 3.0m), (stored.Status, stored.NetWeight));
+        var storedLine = ctx.FulfillableConsolidationLines.AsNoTracking().Single();
+        Assert.Equal((PackStatus.Packed, true, "packer"), (storedLine.PackStatus, storedLine.PackActive, storedLine.PackedBy));
+        Assert.Equal(2, ctx.Packs.AsNoTracking().Single().Quantity);
+    }
+}
