@@ -4,6 +4,7 @@ using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.AppSetting;
 using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
 using CYNOTIA.Mgr.Services.Devices;
+using CYNOTIA.Mgr.Services.Documents;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Create;
 using CYNOTIA.Mgr.Services.OrderFulfillments.Core;
@@ -50,6 +51,7 @@ public class PackingTests
         services.AddScoped<IPrintJobService, PrintJobService>();
         services.AddScoped<ITagService, TagService>();
         services.AddScoped<IShippingPackageUpdateService, ShippingPackageUpdateService>();
+        services.AddSingleton<IDocumentBlobStore>(new DocumentBlobStore(Path.Combine(Path.GetTempPath(), "cynotia-packing-blobs")));
         services.AddScoped<IPackingService, PackingService>();
         return services.BuildServiceProvider();
     }
@@ -129,5 +131,67 @@ public class PackingTests
         var storedLine = ctx.FulfillableConsolidationLines.AsNoTracking().Single();
         Assert.Equal((PackStatus.Packed, true, "packer"), (storedLine.PackStatus, storedLine.PackActive, storedLine.PackedBy));
         Assert.Equal(2, ctx.Packs.AsNoTracking().Single().Quantity);
+    }
+
+    /// <summary>Enters packing for the seeded order, so its lines are locked and its first package is open.</summary>
+    private static async Task<Guid> EnterPackingAsync(IPackingService packing, int userId, int deviceId, Guid consolidationId)
+    {
+        Assert.False((await packing.ConsolidateForPackingAsync(new ConsolidateForPackingRequest
+        {
+            UserId = userId, DeviceId = deviceId, ConsolidationIds = [consolidationId],
+        })).IsError);
+        return (await packing.GetAllShippingPackagesForConsolidationAsync(consolidationId)).Value.ShippingPackages.Single().Id;
+    }
+
+    [Fact]
+    public async Task J44_packing_refuses_more_than_was_picked_a_closed_package_and_a_held_consolidation()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (userId, deviceId, line) = SeedPickedOrder(ctx);
+        var packing = sp.GetRequiredService<IPackingService>();
+        var packageId = await EnterPackingAsync(packing, userId, deviceId, line.ConsolidationId);
+
+        var tooMany = new PackConsolidationLineRequest { ConsolidationLineId = line.Id, QuantityToPack = 3 };
+        Assert.Equal("General.Validation", (await packing.PackConsolidationLinesAsync(deviceId, userId, packageId, [tooMany])).FirstError.Code);
+        Assert.False(ctx.Packs.Any());
+
+        // The lines stay locked to packing, so a second entry is refused.
+        var again = new GetPackingConsolidationLinesRequest { UserId = userId, DeviceId = deviceId, ConsolidationId = line.ConsolidationId };
+        Assert.Equal("General.Conflict", (await packing.GetPackingConsolidationLinesAsync(again)).FirstError.Code);
+
+        Assert.False((await packing.CloseShippingPackageAsync(packageId, "packer")).IsError);
+        var one = new PackConsolidationLineRequest { ConsolidationLineId = line.Id, QuantityToPack = 1 };
+        Assert.Equal("General.Conflict", (await packing.PackConsolidationLinesAsync(deviceId, userId, packageId, [one])).FirstError.Code);
+
+        ctx.FulfillableConsolidations.Single().Status = PickTicketConsolidationStatus.OnHold;
+        ctx.SaveChanges();
+        Assert.Equal("Packing.ConsolidationOnHold", (await packing.ConsolidateForPackingAsync(new ConsolidateForPackingRequest
+        {
+            UserId = userId, DeviceId = deviceId, ConsolidationIds = [line.ConsolidationId],
+        })).FirstError.Code);
+    }
+
+    [Fact]
+    public async Task J44_packing_reprints_the_print_jobs_of_a_package()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (userId, deviceId, line) = SeedPickedOrder(ctx);
+        var packing = sp.GetRequiredService<IPackingService>();
+        var packageId = await EnterPackingAsync(packing, userId, deviceId, line.ConsolidationId);
+        var job = new PrintJob
+        {
+            Status = PrintJobStatus.Printed, PrintedUtc = DateTime.UtcNow,
+            Document = new Document { Name = "Label 1", RefNumber = "SO-1-OF-1-1", Kind = DocumentKind.ShippingLabel, DataUrl = "blob://1", ShippingPackageId = packageId },
+        };
+        Seed(ctx, job);
+
+        var sent = new List<Guid>();
+        var messages = (await packing.ReprintPackingPrintJobsAsync(deviceId, [job.Id], r => sent.Add(r.PrintJobId))).Value;
+        Assert.Equal((job.Id, "Label 1", "SO-1-OF-1-1", nameof(PrintJobStatus.Ready)),
+            (messages.Single().PrintJobId, messages.Single().DocumentName, messages.Single().ReferenceNumber, messages.Single().PrintStatus));
+        Assert.Equal(job.Id, sent.Single());
+        Assert.Empty((await packing.ReprintPackingPrintJobsAsync(deviceId, [], _ => Assert.Fail("no trigger"))).Value);
     }
 }
