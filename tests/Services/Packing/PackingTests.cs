@@ -144,6 +144,24 @@ public class PackingTests
     }
 
     [Fact]
+    public async Task J44_auto_pack_packs_what_is_left_of_an_order_into_a_new_package_and_closes_it()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (userId, deviceId, line) = SeedPickedOrder(ctx);
+        var packing = sp.GetRequiredService<IPackingService>();
+        var device = ctx.Devices.AsNoTracking().Single();
+
+        Assert.False((await packing.AutoPackAllAsync([line.ConsolidationId], device, userId)).IsError);
+
+        ctx.ChangeTracker.Clear();
+        var package = ctx.ShippingPackages.AsNoTracking().Include(p => p.ShippingPackageItems).Single();
+        Assert.Equal(("AutoPack-C1", ShippingPackageStatus.Closed, 3.0m, 2), (package.Label, package.Status, package.NetWeight, package.ShippingPackageItems.Single().Quantity));
+        Assert.Equal("packer", ctx.FulfillableConsolidationLines.AsNoTracking().Single().PackedBy);
+        Assert.Equal(HistoryLogRecordType.VerifyComplete, ctx.HistoryLogs.AsNoTracking().Single(h => h.Status == "Verified").Type);
+    }
+
+    [Fact]
     public async Task J44_packing_refuses_more_than_was_picked_a_closed_package_and_a_held_consolidation()
     {
         using var ctx = TestDb.Create();
