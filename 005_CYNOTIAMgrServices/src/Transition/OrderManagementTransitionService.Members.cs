@@ -63,7 +63,7 @@ public partial class OrderManagementTransitionService
         }
 
         // The default pointer is only filled when empty; an operator's choice is kept.
-        settings.DefaultFulfillableOrderProcess ??= process;
+        if (settings.DefaultFulfillableOrderProcessId is null) settings.DefaultFulfillableOrderProcess = process;
         await db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
         return Result.Success;
     }
@@ -148,6 +148,7 @@ public partial class OrderManagementTransitionService
         var attempt = await GetCurrentAttemptAsync(cancellationToken).ConfigureAwait(false);
         if (attempt is null) return TransitionErrors.NoCurrentAttempt;
         if (attempt.Status == TransitionStatus.Live) return TransitionErrors.AttemptAlreadyLive;
+        if (attempt.Status == TransitionStatus.Cancelling) return TransitionErrors.CancellationInProgress;
 
         var dashboard = await GetTransitionDashboardDataAsync(cancellationToken).ConfigureAwait(false);
         if (dashboard.IsError) return dashboard.Errors;
@@ -199,7 +200,8 @@ public partial class OrderManagementTransitionService
         var current = await GetCurrentAttemptAsync(cancellationToken).ConfigureAwait(false);
         // Partitions are the legacy (area, zone) groups: taken from the attempt's baseline once the
         // locations have moved, from the locations before that.
-        var snapshots = db.LocationTransitionSnapshots.Where(s => current != null && s.OrderManagementTransitionAttemptId == current.Id);
+        var currentId = current?.Id;
+        var snapshots = db.LocationTransitionSnapshots.Where(s => s.OrderManagementTransitionAttemptId == currentId);
         var pairs = await snapshots.AnyAsync(cancellationToken).ConfigureAwait(false)
             ? await snapshots.Select(s => new { AreaId = s.OriginalAreaId, ZoneId = s.OriginalZoneId }).Distinct().ToListAsync(cancellationToken).ConfigureAwait(false)
             : await db.Locations.Select(l => new { l.AreaId, l.ZoneId }).Distinct().ToListAsync(cancellationToken).ConfigureAwait(false);

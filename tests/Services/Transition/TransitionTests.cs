@@ -170,6 +170,9 @@ public class TransitionTests
         var s = await SeedTransitionAsync(ctx);
         var transition = sp.GetRequiredService<IOrderManagementTransitionService>();
 
+        // the dashboard before any attempt: partitions from the locations
+        var before = (await transition.GetTransitionDashboardDataAsync()).Value;
+        Assert.Equal(((OrderManagementTransitionAttempt?)null, 2, 2), (before.CurrentAttempt, before.TotalPartitions, before.UnmappedPartitions));
         Assert.Equal("Transition.NoCurrentAttemptToCancel", (await transition.CancelAttemptAsync("tester")).FirstError.Code);
         Assert.Equal("Transition.UserRequired", (await transition.CreateAttemptAsync(" ")).FirstError.Code);
         Assert.False((await transition.CreateAttemptAsync("tester")).IsError);
