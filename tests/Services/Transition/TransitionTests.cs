@@ -97,7 +97,7 @@ public class TransitionTests
     }
 
     [Fact]
-    public async Task J36_transition_maps_areas_brings_legacy_orders_in_and_goes_live()
+    public async Task J36_transition_maps_areas_brings_legacy_orders_in_goes_live_and_reverts()
     {
         using var ctx = TestDb.Create();
         using var sp = Build(ctx);
@@ -160,6 +160,12 @@ public class TransitionTests
         var live = (await transition.GetCurrentAttemptAsync())!;
         Assert.Equal((TransitionStatus.Live, TransitionStep.GoLive, true), (live.Status, live.CurrentStep, live.GoLiveUtc.HasValue));
         Assert.Equal(TabletAppType.CynotiaFulfillment, ctx.AppSettings.AsNoTracking().Single().PerformOrderOperationsFrom);
+
+        // revert: the baseline locations lose their moved zone, the partition users their links, the settings flip back
+        Assert.False((await transition.CancelAndRevertGoLiveAsync("tester")).IsError);
+        Assert.Equal(TransitionStatus.RolledBack, ctx.OrderManagementTransitionAttempts.AsNoTracking().Single().Status);
+        Assert.Equal((0, 0, 0), (ctx.UserFacilities.Count(), ctx.UserZones.Count(), ctx.Locations.Count(l => l.ZoneId != null)));
+        Assert.Equal(TabletAppType.WmsFusion, ctx.AppSettings.AsNoTracking().Single().PerformOrderOperationsFrom);
     }
 
     [Fact]
