@@ -60,5 +60,5 @@ public interface IOldOrderMgmtPackingService
     /// The weight is given as a decimal and replaces the box weight.
     /// </summary>
     Task<ErrorOr<Success>> OverrideShippingBoxWeightAsync(int shippingBoxId, decimal weight);
-    Task<ErrorOr<List<NewPackingPrintMessage>>> ReprintPrintMessagesAsync(OldOrderMgmtReprintPrintMessagesData data);
+    Task<ErrorOr<List<PackingPrintMessage>>> ReprintPrintMessagesAsync(OldOrderMgmtReprintPrintMessagesData data);
 }

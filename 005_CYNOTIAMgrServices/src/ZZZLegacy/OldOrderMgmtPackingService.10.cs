@@ -1,16 +1,11 @@
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.Services;
-using CYNOTIA.Cmn.Services.Abst;
-using CYNOTIA.Cmn.Services.Models;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions.Abstract.Controllers;
-using CYNOTIA.Mgr.Dom.Extensions.Abstract.Views;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers;
-using CYNOTIA.Mgr.Services.Abst.SystemTriggers.BuiltInTriggers.Shipping.Shared;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 using CYNOTIA.Mgr.Services.Shared;
@@ -52,18 +47,18 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
     // Abandons this device's New boxes for the order, matched on device name without regard to
     // case. The box is then reassigned to the DeviceKey, so the match key and the stored value can
     // differ.
-    var shippingBoxesToUpdate = shippingBox.OrderHeader.ShippingBoxes.Where(sb => (sb.Status == ShippingBoxStatus.New) && (sb.Device.ToUpper() == device.Name.ToUpper())).ToArray();
+    var shippingBoxesToUpdate = shippingBox.OrderHeader.ShippingBoxes.Where(sb => (sb.Status == ShippingBoxStatus.InProcess) && (sb.Device.ToUpper() == device.Name.ToUpper())).ToArray();
     if (shippingBoxesToUpdate.Any())
     {
       foreach (var sb in shippingBoxesToUpdate)
       {
-        sb.Status = ShippingBoxStatus.Abandoned;
+        sb.Status = ShippingBoxStatus.Available;
       }
     }
 
     // Reopening happens after the abandon loop, so this box stays New even when it was one of the
     // device's New boxes for the order.
-    shippingBox.Status = ShippingBoxStatus.New;
+    shippingBox.Status = ShippingBoxStatus.InProcess;
     // Reopening a box clears the order's packed state, so the response below always reports
     // IsPackedComplete as false.
     shippingBox.OrderHeader.IsPackedOrVerified = false;
@@ -86,43 +81,5 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
     };
 
     return resp;
-  }
-
-  /// <summary>
-  /// Gets the order lines that need to be packed by an agent.
-  /// </summary>
-  /// <param name="data">The input for the operation.</param>
-  /// <returns>The details of the operation.</returns>
-  public async Task<ErrorOr<List<OldOrderMgmtPackingOrderLine>>> GetPackingOrderLinesAsync(OldOrderMgmtGetPackingOrderLines data)
-  {
-    var device = await GetDeviceAsync(data.DeviceId).ConfigureAwait(false);
-    var order = await _db.OrderHeaders
-      .Include(oh => oh.OrderDetails!.Where(od => od.IsActive)).ThenInclude(od => od.ItemMaster).ThenInclude(im => im!.ItemWarehouses.Where(iw => iw.IsActive && iw.WarehouseId == device!.WarehouseId))
-      .Include(oh => oh.OrderDetails!.Where(od => od.IsActive)).ThenInclude(od => od.ItemMaster).ThenInclude(im => im!.ItemMetadataList!.Where(im => im.IsActive))
-      .Include(oh => oh.OrderDetails!.Where(od => od.IsActive)).ThenInclude(od => od.StorageBin).ThenInclude(sb => sb!.Zone!.SubWarehouse)
-      .Include(oh => oh.OrderDetails!.Where(od => od.IsActive)).ThenInclude(od => od.OrderDetailPicks)
-      .Include(oh => oh.ShippingLabelGroups)
-      .Include(oh => oh.ShippingBoxes!.Where(sb => sb.IsActive)).ThenInclude(sb => sb.ShippingLabels)
-      .FirstOrDefaultAsync(oh => oh.Id == data.OrderHeaderId)
-      .ConfigureAwait(false);
-    if (order is null)
-    {
-      return Error.NotFound("General.NotFound", $"Order with ID {data.OrderHeaderId} not found.");
-    }
-
-    // This is set on the tracked order, but this method never calls SaveChanges.
-    order.Device = device.DeviceKey;
-
-    // This bulk update runs in the database at once and bypasses the tracked entities. It is not
-    // part of the later SaveChanges, and tracked ShippingBoxes keep their old Device values.
-    await _db.ShippingBoxes.Where(sb => sb.OrderHeaderId == data.OrderHeaderId && sb.Status == ShippingBoxStatus.New && sb.Device.ToUpper() == device.Name.ToUpper()).ExecuteUpdateAsync(s => s.SetProperty(x => x.Device, x => device.Name ?? string.Empty)).ConfigureAwait(false);
-
-    // We don't care about stuff that doesn't need to be fulfilled...
-    order.OrderDetails = order.OrderDetails!.Where(od => od.AllocatedQuantity != 0);
-    // With a blank Line, every allocated line is kept. Otherwise only lines whose LineNumber
-    // matches exactly are kept, and an unknown line gives an empty list rather than an error.
-    var orderDetails = order.OrderDetails!.Where(od => ((!String.IsNullOrWhiteSpace(data.Line) && (od.LineNumber == data.Line)) || (String.IsNullOrWhiteSpace(data.Line) && (od.LineNumber == od.LineNumber)))).ToArray();
-    var orderLines = orderDetails.Select(od => new OldOrderMgmtPackingOrderLine(order, od, device, data));
-    return orderLines.ToList();
   }
 }

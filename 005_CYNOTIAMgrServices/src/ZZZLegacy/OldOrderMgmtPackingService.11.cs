@@ -10,7 +10,6 @@ using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 
@@ -28,7 +27,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
             OldOrderMgmtCloseAllShippingBoxesData data,
             Action<PackingBoxComplete>? boxCompleteAction,
             Action<PackingBoxAdded>? boxAddedAction,
-            Action<PackingComplete>? packCompleteAction)
+            Action<FulfillmentPackComplete>? packCompleteAction)
         {
             // The device is read without tracking because only its name, location and last user
             // are used for events and the box user.
@@ -142,7 +141,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         BoxLabel = sb.Label,
                         Device = sb.Device,
                         User = sb.User,
-                        Type = HistoryLogRecordType.BoxClose,
+                        Type = HistoryLogRecordType.PackingBoxComplete,
                         RecordDateTime = DateTime.UtcNow,
                         Attributes = attributes,
                         Notes = sb.BoxAttributes?.BoxCode ?? string.Empty,
@@ -207,7 +206,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         BoxLabel = newShippingBox.Value.Label,
                         Device = newShippingBox.Value.Device,
                         User = newShippingBox.Value.User,
-                        Type = HistoryLogRecordType.AddBox,
+                        Type = HistoryLogRecordType.PackingBoxAdded,
                         RecordDateTime = DateTime.UtcNow,
                         CustomField1 = order.CustomField1,
                         CustomField2 = order.CustomField2,

@@ -3,9 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst;
-using CYNOTIA.Mgr.Services.Abst.CoreServices;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
-using CYNOTIA.Mgr.Services.ZZZLegacy.Assemblers;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
@@ -23,7 +21,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
     /// <param name="packCompleteAction">Optional callback to invoke after the order is marked packed complete.</param>
     /// <param name="boxAddedAction">Optional callback to invoke after a new shipping box is added to the order.</param>
     /// <returns>Updated packing view model for the associated order header.</returns>
-    public async Task<ErrorOr<OldOrderMgmtPackingGetShippingBoxesResponse>> CloseShippingBoxAsync(OldOrderMgmtCloseShippingBoxData data, Func<PackingBoxComplete, Task>? boxCompleteAction = null, Func<PackingPackComplete, Task>? packCompleteAction = null, Func<PackingBoxAdded, Task>? boxAddedAction = null)
+    public async Task<ErrorOr<OldOrderMgmtPackingGetShippingBoxesResponse>> CloseShippingBoxAsync(OldOrderMgmtCloseShippingBoxData data, Func<PackingBoxComplete, Task>? boxCompleteAction = null, Func<FulfillmentPackComplete, Task>? packCompleteAction = null, Func<PackingBoxAdded, Task>? boxAddedAction = null)
     {
         var device = await _db.Devices
             .AsNoTracking()

@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using CYNOTIA.Mgr.Services.ZZZLegacy.Extensions;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 using ErrorOr;
 using LinqKit;

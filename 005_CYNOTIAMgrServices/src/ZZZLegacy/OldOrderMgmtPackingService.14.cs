@@ -46,12 +46,12 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
     var userPackingSettings = user.UserGroup?.PackingSettings;
 
     // --> Check for automatic packing
-    if (userPackingSettings is { AutoPackTrigger: AutoPackTriggerType.Pick } && !data.Refresh)
+    if (userPackingSettings is { AutoPackTrigger: AutoPackTriggerType.PickingComplete } && !data.Refresh)
     {
       // --> Build the query for all applicable order details
       var orderDetailsQuery = _db.OrderDetails
         .AsNoTracking()
-        .Where(od => (int)od.OrderHeader!.OrderStatus == (int)OrderStatusType.PickingInProgress);
+        .Where(od => (int)od.OrderHeader!.OrderStatus == (int)LegacyOrderStatus.InProcess);
 
       // --> When a cart is given, only consider the details on that cart
       if (data.CartId != null)
@@ -99,13 +99,8 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
           return Error.Failure(description: "Failed to auto-pack order.");
         }
 
-        // --> Now mark all shipping boxes of the shipping box ids from the
-        //     packing allocation as not in current transaction
-        await _db.ShippingBoxes
-          .Where(sb => resp.Value.ShippingBoxIds.Contains(sb.Id))
-          .ExecuteUpdateAsync(
-            x => x.SetProperty(y => y.IsInCurrentTransaction, false))
-          .ConfigureAwait(false);
+        // The step that marked the allocation's boxes (resp.Value.ShippingBoxIds) as not in the
+        // current transaction is left out: ShippingBox has no IsInCurrentTransaction column here.
       }
     }
 

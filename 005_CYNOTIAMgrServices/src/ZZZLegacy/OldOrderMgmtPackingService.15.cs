@@ -58,7 +58,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
 
             // Click-only groups get every line back, including lines with nothing left to pack. A
             // user with no group or no packing settings falls through to the auto path.
-            if (packingSettings != null && packingSettings.AutoPackTrigger == AutoPackTriggerType.UserClick)
+            if (packingSettings != null && packingSettings.AutoPackTrigger == AutoPackTriggerType.None)
                 return packingResult.Value.ToArray();
 
             // Sorting by the largest quantity to pack decides which line takes the new box count
@@ -124,7 +124,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         BoxLabel = packingBoxResult.Value.Label,
                         Device = packingBoxResult.Value.Device,
                         User = packingBoxResult.Value.User,
-                        Type = HistoryLogRecordType.PackOrderBoxCreated,
+                        Type = HistoryLogRecordType.PackingBoxAdded,
                         RecordDateTime = DateTime.UtcNow,
                         CustomField1 = orderHeader.CustomField1,
                         CustomField2 = orderHeader.CustomField2,

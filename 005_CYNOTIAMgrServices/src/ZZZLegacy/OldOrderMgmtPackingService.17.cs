@@ -9,12 +9,7 @@ using LinqKit;
 using CYNOTIA.Cmn;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Entities.Mapping;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Resources;
 using CYNOTIA.Mgr.Services.Abst;
-using CYNOTIA.Mgr.Services.Abst.Ship;
-using CYNOTIA.Mgr.Services.Messages;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
@@ -24,7 +19,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
     /// <summary>
     /// Returns the order's remaining boxes, or an empty list when none are returned.
     /// </summary>
-    public async Task<ErrorOr<List<OldOrderMgmtPackingShippingBox>>> RemoveOrderShipBox(int deviceId, int shippingBoxItemId, Action<SystemTriggers.Legacy.FulfillmentPackComplete>? packCompleteAction)
+    public async Task<ErrorOr<List<OldOrderMgmtPackingShippingBox>>> RemoveOrderShipBox(int deviceId, int shippingBoxItemId, Action<Abst.SystemTriggers.Legacy.FulfillmentPackComplete>? packCompleteAction)
     {
         // The device must exist; nothing is changed when it does not.
         Device? device = await _db.Devices.AsNoTracking()
@@ -61,7 +56,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
             // Reset the order detail picks
             foreach (var od in sbi.OrderDetail.OrderDetailPicks)
                 od.PackComplete = false;
-            sbi.OrderDetail.Status = OrderDetailStatus.PartialPicked;
+            sbi.OrderDetail.Status = OrderDetailStatus.InProcess;
 
             // Saved before the item is removed, so the order line's restored cart and picks are
             // persisted even if a later step fails.

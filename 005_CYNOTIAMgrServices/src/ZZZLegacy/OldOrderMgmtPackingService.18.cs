@@ -6,6 +6,7 @@ using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
+using CYNOTIA.Mgr.Services.Packing.Models;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 
@@ -13,14 +14,13 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 /// Legacy packing service.
 /// Uses PrintStation and PrintMessage entities with sequential integer IDs.
 /// </summary>
-[Obsolete("Use PackingService instead. This class will be removed after all clients are migrated to the new order management functionality.")]
-public partial class OldOrderMgmtPackingService(MgrDbContext db) : IOldOrderMgmtPackingService
+public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
 {
     /// <summary>
     /// Re-prints print messages by resetting their status and assigning proper printers.
     /// Returns all messages of the same shipping info formatted as NewPackingPrintMessage objects.
     /// </summary>
-    public async Task<ErrorOr<List<NewPackingPrintMessage>>> ReprintPrintMessages(OldOrderMgmtReprintPrintMessagesData data)
+    public async Task<ErrorOr<List<PackingPrintMessage>>> ReprintPrintMessages(OldOrderMgmtReprintPrintMessagesData data)
     {
         // Get the print station assigned to this device
         PrintStation? printStation = await _db.Devices
@@ -54,21 +54,21 @@ public partial class OldOrderMgmtPackingService(MgrDbContext db) : IOldOrderMgmt
             // message unchanged.
             switch (pm.DefaultPrinter)
             {
-                case DefaultPrinter.Document:
+                case DefaultPrinter.None:
                     Printer? docPrinter1 = printStation.Printer1;
                     Printer? docPrinter2 = printStation.Printer2;
 
                     // Find printers by type
-                    Printer? printer1ByType = docPrinter1?.PrinterType == PrinterType.Document ? docPrinter1 :
-                        docPrinter2?.PrinterType == PrinterType.Document ? docPrinter2 : null;
+                    Printer? printer1ByType = docPrinter1?.PrinterType == PrinterType.General ? docPrinter1 :
+                        docPrinter2?.PrinterType == PrinterType.General ? docPrinter2 : null;
                     // A label-type printer, used for every document type except packing slips.
-                    Printer? printer2ByType = docPrinter1?.PrinterType == PrinterType.Label ? docPrinter1 :
-                        docPrinter2?.PrinterType == PrinterType.Label ? docPrinter2 : null;
+                    Printer? printer2ByType = docPrinter1?.PrinterType == PrinterType.ZPL ? docPrinter1 :
+                        docPrinter2?.PrinterType == PrinterType.ZPL ? docPrinter2 : null;
 
                     // Packing slips go to the station's document-type printer and every other
                     // document type goes to its label-type printer, whichever of Printer1 or
                     // Printer2 holds that type.
-                    pm.Printer = pm.DocumentType == DocumentType.PackingSlip ? printer1ByType : printer2ByType;
+                    pm.Printer = pm.DocumentType == DocumentType.PDF ? printer1ByType : printer2ByType;
                     // If the station has no printer of the wanted type, fall back to Printer1,
                     // then Printer2. The printer stays null when the station has neither.
                     pm.Printer ??= docPrinter1 ?? docPrinter2;
@@ -116,7 +116,7 @@ public partial class OldOrderMgmtPackingService(MgrDbContext db) : IOldOrderMgmt
         return await _db.PrintMessages
             .AsNoTracking()
             .Where(pm => pm.ShippingInfoId == messagesToReprint.First().ShippingInfoId)
-            .Select(pm => new NewPackingPrintMessage
+            .Select(pm => new PackingPrintMessage
             {
                 Id = pm.Id,
                 ReferenceNumber = pm.ReferenceNumber ?? String.Empty,

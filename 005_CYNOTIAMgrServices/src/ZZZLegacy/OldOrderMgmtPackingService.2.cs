@@ -3,10 +3,7 @@ using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Entities.Configuration.Service;
-using CYNOTIA.Mgr.Dom.Entities.Configuration.User;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models.PackOne;
@@ -161,7 +158,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
                     // Every order here shares one batch, so the batch type is the same for all;
                     // isPackOne ends up reflecting the last order, which matches the rest.
                     if (user.UserGroup.PackOneSettings.EnablePackOneApp
-                        && order.Batch is not null && order.Batch.BatchType == BatchType.Wholesale)
+                        && order.Batch is not null && order.Batch.BatchType == BatchType.PackOne)
                     {
                         // only parse PackOne orders if setting is enabled
                         isPackOne = true;

@@ -3,7 +3,6 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Enums;
 using CYNOTIA.Mgr.Services.Users;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models.PackOne;
@@ -215,19 +214,6 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
     /// <returns>Packing order lines.</returns>
     public async Task<ErrorOr<IEnumerable<OldOrderMgmtPackingOrderLine>>> GetPackingOrderLinesAsync(OldOrderMgmtGetPackingOrderLines data)
     {
-        // The work is synchronous and is wrapped in a completed task to fit the async interface.
-        // The flags select the plain line mode with no auto box.
-        return await Task.FromResult(GetPackingOrderLines(data, false, true, true, false)).ConfigureAwait(false);
-    }
-
-    /// <summary>
-    /// Gets packing order lines with auto box config for single box orders asynchronously.
-    /// </summary>
-    /// <param name="data">The data required to get the packing order lines with auto box.</param>
-    /// <returns>Packing order lines.</returns>
-    public async Task<ErrorOr<IEnumerable<OldOrderMgmtPackingOrderLine>>> GetPackingOrderLinesWithAutoBoxAsync(OldOrderMgmtGetPackingOrderLinesWithAutoBoxData data)
-    {
-        // This is the same line builder with the auto box option enabled.
-        return await Task.FromResult(GetPackingOrderLines(data, true, true, true, true)).ConfigureAwait(false);
+        return await GetPackingOrderLines(data).ConfigureAwait(false);
     }
 }

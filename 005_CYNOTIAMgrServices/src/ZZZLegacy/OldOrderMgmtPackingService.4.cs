@@ -4,18 +4,13 @@ using CYNOTIA.Cmn.Dom.Entities.Enums;
 using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Entities.DTOs;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.AppSetting;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
-using CYNOTIA.Mgr.Services.Job;
 using CYNOTIA.Mgr.Services.Orders;
-using CYNOTIA.Mgr.Services.Orders.Extensions;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 
-[Obsolete("Use PackingService instead. This class will be removed after all clients are migrated to the new order management functionality.")]
 public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
 {
     /// <summary>
@@ -53,11 +48,11 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
         }
         
         //Close out open box
-        var openBox = order.ShippingBoxes.FirstOrDefault(sb => sb.Status == ShippingBoxStatus.Open);
+        var openBox = order.ShippingBoxes.FirstOrDefault(sb => sb.Status == ShippingBoxStatus.InProcess);
         
         if(openBox != null)
         {
-            openBox.Status = ShippingBoxStatus.Closed;
+            openBox.Status = ShippingBoxStatus.Complete;
         }
         
         // The open box is saved as closed before the new box is added, so the order never holds

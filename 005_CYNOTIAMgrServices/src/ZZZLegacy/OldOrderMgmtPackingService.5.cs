@@ -137,7 +137,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
 
                 if (quantity == 0)
                 {
-                    line.PackStatus = PackStatus.Short;
+                    line.PackStatus = PackStatus.PackedWithShortPacks;
                 }
                 else
                 {
@@ -220,7 +220,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
             // this order.
             _db.HistoryLogs.Add(new HistoryLog
             {
-                Type = HistoryLogRecordType.PackingBoxCloseComplete,
+                Type = HistoryLogRecordType.PackingBoxComplete,
                 Device = device.Name ?? string.Empty,
                 User = device.LastUserName ?? string.Empty,
                 OrderNumber = fulfillment.OrderNumber,

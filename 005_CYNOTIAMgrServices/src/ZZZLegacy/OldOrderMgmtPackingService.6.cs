@@ -8,17 +8,9 @@ using CYNOTIA.Cmn;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
-using CYNOTIA.Mgr.Services.Entities;
-using CYNOTIA.Mgr.Services.Entities.Operations.Fulfill;
-using CYNOTIA.Mgr.Services.Entities.Operations.Fulfill.Data;
-using CYNOTIA.Mgr.Services.Invoice;
 using CYNOTIA.Mgr.Services.Orders;
-using CYNOTIA.Mgr.Services.Orders.WebApiData;
 using CYNOTIA.Mgr.Services.Packing;
-using CYNOTIA.Mgr.Services.Notification.SystemTriggers.Notification;
-using CYNOTIA.Mgr.Services.Utilities;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy
@@ -116,7 +108,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                     //Add history record.
                     _db.HistoryLogs.Add(new HistoryLog
                     {
-                        Type = HistoryLogRecordType.PackingProblemPick,
+                        Type = HistoryLogRecordType.ReportedPickError,
                         OrderNumber = orderDetail.OrderHeader.OrderNumber,
                         Batch = orderDetail.OrderHeader.Batch?.Name ?? string.Empty,
                         CartLabel = orderDetail.CurrentCart?.Label ?? string.Empty,
@@ -218,7 +210,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
             {
                 // Every item in the box goes back to PickComplete, including items that still have
                 // a current cart.
-                item.OrderDetail.Status = OrderDetailStatus.PickComplete;
+                item.OrderDetail.Status = OrderDetailStatus.InProcess;
 
                 // Only items without a current cart return to their previous cart. Only their
                 // picks lose PackComplete, so they can be packed again.
@@ -232,7 +224,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         orderDetailPick.PackComplete = false;
                     }
                     
-                    item.OrderDetail.Status = OrderDetailStatus.PickComplete;
+                    item.OrderDetail.Status = OrderDetailStatus.InProcess;
                 }
             }
 

@@ -143,7 +143,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
                         odp.PackComplete = true;
                     }
 
-                    line.Status = OrderDetailStatus.PackingComplete;
+                    line.Status = OrderDetailStatus.Packed;
                     await _db.SaveChangesAsync().ConfigureAwait(false);
                 }
 
@@ -157,7 +157,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
                         BoxLabel = shippingBox.Label,
                         User = shippingBox.User,
                         Device = device.Name,
-                        Type = HistoryLogRecordType.BoxItemAdd,
+                        Type = HistoryLogRecordType.PackingItemAdded,
                         ItemNumber = line.ItemMaster.ItemNumber,
                         Lot = dataLine.LotNumber,
                         Serial = dataLine.SerialNumber,

@@ -93,7 +93,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
                     Device = device.Name,
                     Batch = detail.OrderHeader.Batch?.Name ?? string.Empty,
                     User = shippingBox.User,
-                    Type = HistoryLogRecordType.Packing,
+                    Type = HistoryLogRecordType.PackingItemAdded,
                     ItemNumber = detail.ItemMaster.ItemNumber,
                     Qty1 = existingItem.Quantity.ToString(),
                     RecordDateTime = DateTime.UtcNow,

@@ -1,9 +1,5 @@
 using Microsoft.EntityFrameworkCore;
-using CYNOTIA.Cmn.Contracts.Messages.EnterpriseService;
 using CYNOTIA.Cmn.Dom.Entities;
-using CYNOTIA.Cmn.Dom.Entities.Interfaces;
-using CYNOTIA.Cmn.Services.Abst;
-using CYNOTIA.Cmn.Services.Helpers;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
@@ -47,7 +43,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
         }
 
         // Box is already closed
-        if (box.Status == ShippingBoxStatus.Closed)
+        if (box.Status == ShippingBoxStatus.Complete)
         {
             // Rejecting an already closed box keeps a repeated close from writing history logs and
             // sending the completion messages a second time.
@@ -55,7 +51,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
         }
 
         // Update the box status
-        box.Status = ShippingBoxStatus.Closed;
+        box.Status = ShippingBoxStatus.Complete;
         box.User = updatedBy;
         // One timestamp is shared by every history log and every packing completion time written
         // during this close, so they all match exactly.
@@ -78,7 +74,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
             historyLog.Batch = box.OrderHeader != null ? (box.OrderHeader.Batch != null ? box.OrderHeader.Batch.Name : "") : "";
 
             historyLog.User = updatedBy;
-            historyLog.Type = HistoryLogRecordType.OrderClosed;
+            historyLog.Type = HistoryLogRecordType.PackingBoxComplete;
             historyLog.ItemNumber = lpn.OrderDetail.ItemMaster.ItemNumber;
             historyLog.Lot = lpn.LotNumber;
             historyLog.Serial = lpn.SerialNumber;
@@ -146,7 +142,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
             BoxLabel = box.Label,
             Device = box.Device,
             User = updatedBy,
-            Type = HistoryLogRecordType.BoxOrdered,
+            Type = HistoryLogRecordType.PackingBoxComplete,
             RecordDateTime = completedTime,
             Attributes = attribute,
             Notes = box.BoxAttributes?.BoxCode ?? string.Empty,
@@ -193,7 +189,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
                 // The line is fully complete only when picked, packed and ordered quantities are
                 // all equal. For example, ordered 10, picked 10 and packed 10 gives Complete.
                 od.Status = OrderDetailStatus.Complete;
-                od.PackStatus = PackStatus.Complete;
+                od.PackStatus = PackStatus.Packed;
                 od.PackingCompletedDateTime = completedTime;
                 if (od.CurrentCart != null)
                 {
@@ -209,7 +205,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
             {
                 // Packed equals picked, but less than ordered. For example, ordered 10, picked 6
                 // and packed 6 gives PartiallyComplete.
-                od.PackStatus = PackStatus.PartiallyComplete;
+                od.PackStatus = PackStatus.PackedWithShortPacks;
                 od.PackingCompletedDateTime = completedTime;
                 if (od.CurrentCart != null)
                 {
@@ -221,7 +217,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
             {
                 // Picked and packed quantities differ, for example picked 6 and packed 4, so the
                 // line stays Assigned and keeps its cart.
-                od.PackStatus = PackStatus.Assigned;
+                od.PackStatus = PackStatus.PartiallyPacked;
             }
         }
 

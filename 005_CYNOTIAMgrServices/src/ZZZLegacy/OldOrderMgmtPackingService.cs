@@ -1,18 +1,13 @@
 using Microsoft.EntityFrameworkCore;
-using CYNOTIA.Cmn.Dom.Constants;
 using CYNOTIA.Mgr.Services.AppSetting;
 using CYNOTIA.Mgr.Services.Users;
-using CYNOTIA.Mgr.Services.OrderMgmt;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using System.Linq.Expressions;
 using System.Text.Json;
 using CYNOTIA.Mgr.Dom;
-using CYNOTIA.Mgr.Dom.Constants;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Dom.Models;
-using CYNOTIA.Mgr.Services.Packing.Drs;
 using CYNOTIA.Cmn.Services;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;

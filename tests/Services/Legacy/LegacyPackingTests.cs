@@ -1,0 +1,158 @@
+using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
+using CYNOTIA.Mgr.Services.UserGroups;
+using CYNOTIA.Mgr.Services.UserGroups.Models;
+using CYNOTIA.Mgr.Services.Users;
+using CYNOTIA.Mgr.Services.Users.Models;
+using CYNOTIA.Mgr.Services.ZZZLegacy;
+using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
+using Mediator;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+#pragma warning disable CS0618
+
+namespace CYNOTIA.Tests.Services.Legacy;
+
+// J56 on SQLite in memory (LegacyHost): legacy packing of orders into shipping boxes
+// (IOldOrderMgmtPackingService) and the 3-D box allocation behind its auto-pack (ILegacyPackingService).
+public class LegacyPackingTests
+{
+    private sealed class Packing : IDisposable
+    {
+        public LegacyHost Host { get; } = new();
+        public ServiceProvider Sp { get; }
+        public Device Device { get; } = new() { Name = "PACK1", LastUserName = "packer" };
+        public BoxConfig Small { get; } = new() { Name = "Small", BoxCode = "S", Length = 10, Width = 10, Height = 10, BoxWeight = 0.5m, Upc = "" };
+        public BoxConfig Large { get; } = new() { Name = "Large", BoxCode = "L", Length = 20, Width = 10, Height = 10, BoxWeight = 1m, Upc = "" };
+        public ItemMaster Item { get; }
+
+        public Packing(bool createLpn = true)
+        {
+            var services = new ServiceCollection();
+            services.AddSingleton(Host.Db).AddLogging();
+            services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
+            services.AddScoped<IAppSettingsService, AppSettingsService>().AddScoped<IUserService, UserService>()
+                .AddScoped<ILegacyPrintingService, LegacyPrintingService>().AddScoped<ILegacyPackingService, LegacyPackingService>()
+                .AddScoped<IOldOrderMgmtPackingService, OldOrderMgmtPackingService>();
+            Sp = services.BuildServiceProvider();
+            Host.Db.AppSettings.Single().CreateShippingLPN = createLpn;
+            Item = Host.Items("CUBE5")[0];
+            (Item.Length, Item.Width, Item.Height, Item.ItemWeight) = (5, 5, 5, 2);
+            Host.Db.AddRange(Device, Small, Large);
+            Host.Db.SaveChanges();
+        }
+
+        public IOldOrderMgmtPackingService Service => Sp.GetRequiredService<IOldOrderMgmtPackingService>();
+
+        /// <summary>An order in process with one line per (ordered, picked) pair, all of item CUBE5.</summary>
+        public OrderHeader Order(string number, params (int Ordered, int Picked)[] lines)
+        {
+            var order = new OrderHeader { OrderNumber = number, OrderStatus = LegacyOrderStatus.InProcess };
+            var n = 0;
+            foreach (var (ordered, picked) in lines)
+            {
+                var line = new OrderDetail { LineNumber = ++n, Quantity = ordered, ItemMasterId = Item.Id };
+                if (picked > 0) line.OrderDetailPicks.Add(new OrderDetailPick { Quantity = picked, BatchName = "" });
+                order.OrderDetails.Add(line);
+            }
+            Host.Db.OrderHeaders.Add(order);
+            Host.Db.SaveChanges();
+            return order;
+        }
+
+        public void Dispose()
+        {
+            Sp.Dispose();
+            Host.Dispose();
+        }
+    }
+
+    [Fact]
+    public async Task J56_legacy_order_packed_into_shipping_boxes_and_closed()
+    {
+        using var p = new Packing();
+        var order = p.Order("ORD1", (2, 2), (1, 1));
+        var (a, b) = (order.OrderDetails.First().Id, order.OrderDetails.Last().Id);
+        var added = new List<PackingBoxAdded>();
+        var closed = new List<PackingBoxComplete>();
+        var packed = new List<FulfillmentPackComplete>();
+
+        var boxes = (await p.Service.CreateShippingBoxAsync(new() { OrderId = order.Id, DeviceId = p.Device.Id, BoxConfigId = p.Small.Id }, added.Add)).Value;
+        var box1 = Assert.Single(boxes);
+        Assert.Equal(("ORD1-001", 10m, "S"), (box1.Label, box1.Length, box1.BoxCode));
+
+        boxes = (await p.Service.PackOrderLinesAsync(new() { DeviceId = p.Device.Id, ShippingBoxId = box1.Id, OrderLines = [new() { OrderLineId = a, QtyToPack = 2 }] })).Value;
+        Assert.Equal((2, 4.5m), (boxes[0].ShippingBoxItems.Sum(i => i.Quantity), boxes[0].Weight));
+
+        // Line b is picked but not packed, so closing the box opens the next one.
+        var close = (await p.Service.CloseShippingBoxAsync(new() { ShippingBoxId = box1.Id, DeviceId = p.Device.Id }, closed.Add, added.Add, packed.Add)).Value;
+        Assert.False(close.IsPackedComplete);
+        Assert.Equal(["ORD1-001", "ORD1-002"], close.ShippingBoxes.Select(x => x.Label));
+        Assert.Equal((int)ShippingBoxStatus.Complete, close.ShippingBoxes[0].Status);
+
+        boxes = (await p.Service.PackAllOrderLinesAsync(new() { DeviceId = p.Device.Id, ShippingBoxId = close.ShippingBoxes[1].Id, OrderLines = [new() { OrderLineId = b }] })).Value;
+        Assert.Equal(1, boxes[1].ShippingBoxItems.Single().Quantity);
+
+        var all = (await p.Service.CloseAllShippingBoxesAsync(new() { OrderId = order.Id, DeviceId = p.Device.Id }, closed.Add, added.Add, packed.Add)).Value;
+        Assert.True(all.IsPackedComplete);
+        Assert.Equal([1, 2], closed.Select(c => c.BoxNumber));
+        Assert.Equal(2, added.Count);
+        Assert.Equal(("ORD1", 2, PackStatus.Packed), (packed.Single().OrderNumber, packed.Single().Boxes.Count, packed.Single().PackStatus));
+        p.Host.Db.ChangeTracker.Clear();
+        Assert.True(p.Host.Db.OrderHeaders.Single().IsPackedOrVerified);
+        Assert.Equal(OrderDetailStatus.Complete, p.Host.Db.OrderDetails.Single(d => d.Id == a).Status);
+    }
+
+    [Fact]
+    public async Task J56_auto_pack_on_pick_allocates_the_picked_units_to_boxes_by_strategy()
+    {
+        using var p = new Packing();
+        var order = p.Order("ORD2", (12, 12));
+        var lineId = order.OrderDetails.Single().Id;
+        var legacy = p.Sp.GetRequiredService<ILegacyPackingService>();
+
+        // Eight 5-cubes fill the small box, sixteen the large one: twelve take one large box, or a
+        // full small box and a second one when small boxes are preferred; fewer boxes win.
+        var all = (await legacy.ComputeAllAllocationsAsync([lineId])).Value.ToDictionary(x => x.Strategy);
+        Assert.Equal(["L"], all[BinPackingStrategy.MinimizeBoxCount].Bins.Select(x => x.BoxCode));
+        Assert.Equal([8, 4], all[BinPackingStrategy.PreferSmallBoxes].Bins.Select(x => x.Items.Count));
+        Assert.Equal(100m, all[BinPackingStrategy.PreferSmallBoxes].Bins[0].Utilization);
+        Assert.Equal(1, (await legacy.EstimateBoxCountAsync([lineId])).Value);
+
+        var groupId = (await new UserGroupService(p.Host.Db).CreateUserGroupAsync(new AddOrUpdateUserGroup
+        {
+            Name = "Packers", PackingSettings = new() { AutoPackTrigger = AutoPackTriggerType.PickingComplete },
+        })).Value;
+        var userId = (await new UserService(p.Host.Db).CreateAsync(new AddOrUpdateUser { UserName = "pam", Passkey = "pk01", UserGroupId = groupId })).Value;
+
+        var lines = (await p.Service.GetPackingOrderLinesAsync(new() { OrderId = order.Id, DeviceId = p.Device.Id, UserId = userId })).Value;
+        Assert.Empty(lines);
+        p.Host.Db.ChangeTracker.Clear();
+        var boxes = p.Host.Db.ShippingBoxes.Include(x => x.ShippingBoxItems).OrderBy(x => x.BoxNumber).ToList();
+        Assert.Equal([("ORD2-001", 12, 1m + 12 * 2)], boxes.Select(x => (x.Label, x.ShippingBoxItems.Sum(i => i.Quantity), x.Weight)));
+        Assert.Equal("General.Validation", (await legacy.PackOrderDetailsAsync([lineId])).FirstError.Code);
+    }
+
+    [Fact]
+    public async Task J56_empty_box_closes_without_items_and_unknown_box_configs()
+    {
+        using var p = new Packing(createLpn: false);
+        var order = p.Order("ORD3", (1, 1));
+        var closed = new List<PackingBoxComplete>();
+
+        // An unknown box config still gives a box, without a config and with no size.
+        var box = (await p.Service.CreateShippingBoxAsync(new() { OrderId = order.Id, DeviceId = p.Device.Id, BoxConfigId = 999, Lpn = "LPN-9" }, _ => { })).Value.Single();
+        Assert.Equal(("LPN-9", null, 0m), (box.Label, box.BoxConfigId, box.Length));
+        Assert.Equal("General.NotFound", (await p.Service.UpdateShippingBoxConfigAsync(new() { ShippingBoxId = box.Id, BoxConfigId = 999 })).FirstError.Code);
+
+        // Closing the empty box closes it and reports it with no items; the picked unit keeps the
+        // order from being packed complete.
+        var close = (await p.Service.CloseShippingBoxAsync(new() { ShippingBoxId = box.Id, DeviceId = p.Device.Id }, closed.Add, _ => { }, _ => { })).Value;
+        Assert.False(close.IsPackedComplete);
+        Assert.Equal((int)ShippingBoxStatus.Complete, close.ShippingBoxes.Single().Status);
+        Assert.Empty(closed.Single().Items!);
+    }
+}
