@@ -3,7 +3,6 @@ using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models.PackOne;
 using System.Linq.Expressions;
 

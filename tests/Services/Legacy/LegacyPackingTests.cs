@@ -8,6 +8,7 @@ using CYNOTIA.Mgr.Services.Users;
 using CYNOTIA.Mgr.Services.Users.Models;
 using CYNOTIA.Mgr.Services.ZZZLegacy;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
+using CYNOTIA.Mgr.Services.ZZZLegacy.Models.PackOne;
 using Mediator;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -17,7 +18,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace CYNOTIA.Tests.Services.Legacy;
 
 // J56 on SQLite in memory (LegacyHost): legacy packing of orders into shipping boxes
-// (IOldOrderMgmtPackingService) and the 3-D box allocation behind its auto-pack (ILegacyPackingService).
+// (IOldOrderMgmtPackingService), the 3-D box allocation behind its auto-pack (ILegacyPackingService)
+// and pack-one batching and packout (IOldOrderMgmtPackOneService).
 public class LegacyPackingTests
 {
     private sealed class Packing : IDisposable
@@ -36,7 +38,8 @@ public class LegacyPackingTests
             services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
             services.AddScoped<IAppSettingsService, AppSettingsService>().AddScoped<IUserService, UserService>()
                 .AddScoped<ILegacyPrintingService, LegacyPrintingService>().AddScoped<ILegacyPackingService, LegacyPackingService>()
-                .AddScoped<IOldOrderMgmtPackingService, OldOrderMgmtPackingService>();
+                .AddScoped<IOldOrderMgmtPackingService, OldOrderMgmtPackingService>().AddScoped<IOldOrderMgmtPackOneService, OldOrderMgmtPackOneService>()
+                .AddScoped(_ => Host.Get<ILegacyNewBatchService>());
             Sp = services.BuildServiceProvider();
             Host.Db.AppSettings.Single().CreateShippingLPN = createLpn;
             Item = Host.Items("CUBE5")[0];
@@ -46,6 +49,18 @@ public class LegacyPackingTests
         }
 
         public IOldOrderMgmtPackingService Service => Sp.GetRequiredService<IOldOrderMgmtPackingService>();
+
+        /// <summary>A user in a group whose pack-one settings allow unpacking and batch removal, or not.</summary>
+        public async Task<int> UserAsync(string name, bool allowUnpacking, AutoPackTriggerType autoPack = AutoPackTriggerType.None)
+        {
+            var groupId = (await new UserGroupService(Host.Db).CreateUserGroupAsync(new AddOrUpdateUserGroup
+            {
+                Name = name + "s",
+                PackingSettings = new() { AutoPackTrigger = autoPack },
+                PackOneSettings = new() { AllowOrderUnpacking = allowUnpacking, AllowBatchRemoval = allowUnpacking },
+            })).Value;
+            return (await new UserService(Host.Db).CreateAsync(new AddOrUpdateUser { UserName = name, Passkey = name + "01", UserGroupId = groupId })).Value;
+        }
 
         /// <summary>An order in process with one line per (ordered, picked) pair, all of item CUBE5.</summary>
         public OrderHeader Order(string number, params (int Ordered, int Picked)[] lines)
@@ -122,11 +137,7 @@ public class LegacyPackingTests
         Assert.Equal(100m, all[BinPackingStrategy.PreferSmallBoxes].Bins[0].Utilization);
         Assert.Equal(1, (await legacy.EstimateBoxCountAsync([lineId])).Value);
 
-        var groupId = (await new UserGroupService(p.Host.Db).CreateUserGroupAsync(new AddOrUpdateUserGroup
-        {
-            Name = "Packers", PackingSettings = new() { AutoPackTrigger = AutoPackTriggerType.PickingComplete },
-        })).Value;
-        var userId = (await new UserService(p.Host.Db).CreateAsync(new AddOrUpdateUser { UserName = "pam", Passkey = "pk01", UserGroupId = groupId })).Value;
+        var userId = await p.UserAsync("pam", false, AutoPackTriggerType.PickingComplete);
 
         var lines = (await p.Service.GetPackingOrderLinesAsync(new() { OrderId = order.Id, DeviceId = p.Device.Id, UserId = userId })).Value;
         Assert.Empty(lines);
@@ -134,6 +145,50 @@ public class LegacyPackingTests
         var boxes = p.Host.Db.ShippingBoxes.Include(x => x.ShippingBoxItems).OrderBy(x => x.BoxNumber).ToList();
         Assert.Equal([("ORD2-001", 12, 1m + 12 * 2)], boxes.Select(x => (x.Label, x.ShippingBoxItems.Sum(i => i.Quantity), x.Weight)));
         Assert.Equal("General.Validation", (await legacy.PackOrderDetailsAsync([lineId])).FirstError.Code);
+    }
+
+    [Fact]
+    public async Task J56_pack_one_orders_batched_by_compartment_packed_out_and_unpacked()
+    {
+        using var p = new Packing();
+        var cartType = new CartType { Name = "PackOne", Description = "" };
+        cartType.CartCompartments.Add(new CartCompartment { CompartmentName = "A", Sequence = 1 });
+        cartType.CartCompartments.Add(new CartCompartment { CompartmentName = "B", Sequence = 2 });
+        p.Host.Db.CartTypes.Add(cartType);
+        var orders = new[] { p.Order("PO1", (1, 1)), p.Order("PO2", (2, 1)), p.Order("PO3", (1, 1)) };
+        int[] ids = [.. orders.Select(o => o.Id)];
+        var (packer, temp) = (await p.UserAsync("paco", true), await p.UserAsync("tim", false));
+        var packOne = p.Sp.GetRequiredService<IOldOrderMgmtPackOneService>();
+
+        Assert.False((await packOne.AssignOrdersToPackOneCartTypeAsync(cartType.Id, ids)).IsError);
+        var locked = new List<int>();
+        var batches = (await packOne.BatchOrdersAsync(new(cartType.Id, ids, locked.AddRange))).Value.ToList();
+        Assert.Equal((2, 3), (batches.Count, locked.Count));
+        var entries = (await packOne.GetPackOneOrdersByBatchIdAsync(batches[0])).Value;
+        Assert.Equal([("PO1", "A"), ("PO2", "B")], entries.Select(e => (e.OrderNumber, e.CartCompartment)));
+
+        // PO2 is picked one short: packed out short, printed at the device and reported to the host.
+        var printed = new List<(int, int)>();
+        PackOneComplete? host = null;
+        var po2 = new PackOneCompletePackout { OrderId = ids[1], BoxConfigId = p.Small.Id, Details = [new() { OrderLineId = orders[1].OrderDetails.Single().Id, Qty = 1 }] };
+        var boxId = (await packOne.CompletePackOnePackoutAsync(packer, p.Device.Id, po2, (d, o) => printed.Add((d, o)), c => host = c)).Value;
+        Assert.Equal([(p.Device.Id, ids[1])], printed);
+        Assert.Equal(("PO2", (int)PackStatus.PackedWithShortPacks, 1), (host!.OrderNumber, host.Status, host.PickedQty));
+        var box = p.Host.Db.ShippingBoxes.Single(b => b.Id == boxId);
+        Assert.Equal((ShippingBoxStatus.Complete, "PO2-001", 2.5m), (box.Status, box.Label, box.Weight));
+        Assert.Equal("General.Conflict", (await packOne.CompletePackOnePackoutAsync(packer, p.Device.Id, po2, (_, _) => { }, _ => { })).FirstError.Code);
+        var overPack = new PackOneCompletePackout { OrderId = ids[0], Details = [new() { OrderLineId = orders[0].OrderDetails.Single().Id, Qty = 2 }] };
+        Assert.Equal("General.Validation", (await packOne.CompletePackOnePackoutAsync(packer, p.Device.Id, overPack, (_, _) => { }, _ => { })).FirstError.Code);
+
+        // Unpacking needs a user group that allows it; unpacked, PO2 can be taken out of its batch.
+        Assert.Equal("General.Forbidden", (await packOne.UnverifyPackOneOrderAsync(temp, ids[1])).FirstError.Code);
+        Assert.Equal(ids[1], (await packOne.UnverifyPackOneOrderAsync(packer, ids[1])).Value);
+        Assert.Equal("General.Conflict", (await packOne.UnverifyPackOneOrderAsync(packer, ids[1])).FirstError.Code);
+        Assert.False((await packOne.UnPackOrderForBatchRemoval(packer, ids[1])).IsError);
+        p.Host.Db.ChangeTracker.Clear();
+        var order = p.Host.Db.OrderHeaders.Include(o => o.ShippingBoxes).Single(o => o.Id == ids[1]);
+        Assert.Equal((false, null, 0), (order.IsPackedOrVerified, order.BatchId, order.ShippingBoxes.Count));
+        Assert.Equal("General.Conflict", (await packOne.UnassignOrdersFromPackOneCartTypeAsync(ids)).FirstError.Code);
     }
 
     [Fact]
