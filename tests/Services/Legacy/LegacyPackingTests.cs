@@ -166,6 +166,10 @@ public class LegacyPackingTests
         Assert.Equal((2, 3), (batches.Count, locked.Count));
         var entries = (await packOne.GetPackOneOrdersByBatchIdAsync(batches[0])).Value;
         Assert.Equal([("PO1", "A"), ("PO2", "B")], entries.Select(e => (e.OrderNumber, e.CartCompartment)));
+        // Without the pack-one app, an order of a batch brings up the batch's orders as packing rows.
+        var list = (await p.Service.GetPackingOrdersByFulfillmentNumberAsync(p.Device.Id, packer, "po2")).Value;
+        Assert.Equal(batches[0], list.BatchId);
+        Assert.Equal(["PO1", "PO2"], list.PackingOrders.Select(o => o.OrderNumber));
 
         // PO2 is picked one short: packed out short, printed at the device and reported to the host.
         var printed = new List<(int, int)>();
