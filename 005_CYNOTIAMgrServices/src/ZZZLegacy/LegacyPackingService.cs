@@ -10,11 +10,12 @@ using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 
 /// <summary>
-/// Legacy 3-D packing of order lines into the box configs (BoxConfig), in the EB-AFIT manner: every
-/// unit still to pack (picked minus packed) is placed, largest first, in the free cuboid of the box
-/// that fits it tightest in any of its six rotations; each placement cuts the space it used into
-/// three free cuboids (beside, in front, on top), and each orientation of the box is tried, keeping
-/// the one that holds the most volume. Boxes are filled one after another, the box config for each
+/// Legacy 3-D packing of order lines into the box configs (BoxConfig). The interface names EB-AFIT;
+/// this is a compact best-fit heuristic after it rather than its full layer search: every unit still
+/// to pack (picked minus packed) is placed, largest first, in the free cuboid of the box that fits it
+/// tightest in any of its six rotations; each placement cuts the space it used into three free
+/// cuboids (beside, in front, on top), and each orientation of the box is tried, keeping the one that
+/// holds the most volume. Boxes are filled one after another, the box config for each
 /// chosen by the strategy, until every unit is placed, no box holds any of the rest, or MaxBoxes is
 /// reached. Applying an allocation writes ShippingBox and ShippingBoxItem rows.
 /// </summary>
