@@ -1,6 +1,7 @@
 using ErrorOr;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
+using CYNOTIA.Mgr.Services.Replenishment.Models;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
@@ -41,14 +42,14 @@ public interface ILegacyReplenishmentService
     Task<ErrorOr<IEnumerable<LegacyReplenPutawaySuggestedLocation>>> GetSuggestedPutawayLocationsAsync(LegacyGetSuggestedPutawayLocations data);
     Task<ErrorOr<IEnumerable<LegacyReplenPutawaySuggestedLocation>>> GetAllSuggestedPutawayLocationsAsync(LegacyGetSuggestedPutawayLocations data);
     Task<ErrorOr<IEnumerable<LegacyReplenPutawaySuggestedLocation>>> GetEmptyPutawayLocationsAsync(LegacyGetEmptyPutawayLocations data);
-    Task<ErrorOr<LegacyReplenPutawayLocation>> GetPutawayLocationAsync(LegacyGetPutawayLocation data);
+    Task<ErrorOr<ReplenPutawayLocation>> GetPutawayLocationAsync(LegacyGetPutawayLocation data);
     
     #endregion
     
     #region Worker
     
-    Task<ErrorOr<IEnumerable<LegacyReplenLocation>>> GetReplenLocationsAsync(LegacyGetReplenLocations data);
-    Task<ErrorOr<IEnumerable<LegacyReplenLocItem>>> GetReplenInventoryAsync(LegacyGetReplenInventory data);
+    Task<ErrorOr<IEnumerable<ReplenLocation>>> GetReplenLocationsAsync(LegacyGetReplenLocations data);
+    Task<ErrorOr<IEnumerable<ReplenLocationItem>>> GetReplenInventoryAsync(LegacyGetReplenInventory data);
     Task<ErrorOr<LegacyReplenPickLocation>> InitPickLocScanAsync(LegacyInitPickLocScanData data);
     Task<ErrorOr<IEnumerable<LegacyReplenLocOverrideInventory>>> GetLocOverrideInventoryAsync(LegacyGetLocOverrideInventoryData data);
     /// <summary>

@@ -84,7 +84,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         var inventory = await _db.Inventories
                                          .Where(i =>
                                          backstockIdMap.Keys.Contains(i.ItemMasterId) &&
-                                             (i.Location.LocType == LocationType.Backstock || i.Location.LocType == LocationType.Overstock))
+                                             (i.Location.LocType == LocationType.BackStock || i.Location.LocType == LocationType.Reserve))
                                          .GroupBy(i => i.ItemMasterId)
                                          .Select(g => new { g.Key, TotalQty = g.Sum(i => i.Quantity) })
                                          .ToDictionaryAsync(g => g.Key, g => new { g.TotalQty })
@@ -101,7 +101,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 
             // For Min-Max task, use Area quantities from ItemMaster
             // For PRL task, use Pickface quantities from ItemMaster
-            if (task.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.MinMax)
+            if (task.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.Area)
             {
                 // A missing item makes both bounds 0, which leaves the need to GetNeed with
                 // available stock and open orders alone.

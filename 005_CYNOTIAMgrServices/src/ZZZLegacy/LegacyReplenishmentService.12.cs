@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.Dom.Entities;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Enums;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 

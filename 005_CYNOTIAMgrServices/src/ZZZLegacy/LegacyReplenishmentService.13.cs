@@ -6,12 +6,10 @@ using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Cmn.Dom;
 using CYNOTIA.Cmn.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 
-[Obsolete("Use ReplenishmentService for the new (Facility-based, FulfillableConsolidationLine-driven) replenishment flow.")]
 [SuppressMessage("Style", "IDE0290:Use primary constructor", Justification = "<Pending>")]
 public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 {
@@ -57,16 +55,16 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         var appSettings = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
 
         // The area-type restriction applies only when need is calculated by replen area.
-        if (appSettings.ReplenInventoryNeedCalculationType == ReplenInventoryNeedCalculationType.ReplenArea)
+        if (appSettings.ReplenInventoryNeedCalculationType == ReplenInventoryNeedCalculationType.Area)
             query = query.Where(i => (int)i.Location.Area.AreaType == 1);
 
         // The ordering must be applied before the projection below so it runs in the database. Any
         // other strategy value leaves the rows in no defined order.
         query = appSettings.ReplenBackstockDepletionStrategy switch
         {
-            ReplenBackstockDepletionStrategy.Quantity => query.OrderBy(i => i.Quantity),
-            ReplenBackstockDepletionStrategy.ReceivedDateTime => query.OrderBy(i => i.CreateDateTime),
-            ReplenBackstockDepletionStrategy.ExpirationDateTime => query.OrderBy(i => i.Lot.ExpirationDate),
+            ReplenBackstockDepletionStrategy.MinQuantity => query.OrderBy(i => i.Quantity),
+            ReplenBackstockDepletionStrategy.AgeOfInventory => query.OrderBy(i => i.CreateDateTime),
+            ReplenBackstockDepletionStrategy.LotExpiration => query.OrderBy(i => i.Lot.ExpirationDate),
             _ => query
         };
 
@@ -105,18 +103,4 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         return replenAvailableLots;
     }
 
-    #region services and constructor
-
-    private readonly AppDb _db;
-    private readonly IUserService _userService;
-    private readonly IAppSettingsService _appSettingsService;
-
-    public LegacyReplenishmentService(AppDb db, IUserService userService, IAppSettingsService appSettingsService)
-    {
-        _db = db;
-        _userService = userService;
-        _appSettingsService = appSettingsService;
-    }
-
-    #endregion
 }

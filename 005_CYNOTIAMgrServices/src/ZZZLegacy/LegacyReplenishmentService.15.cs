@@ -47,7 +47,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
             return Error.NotFound("General.NotFound", "Location not found");
         }
 
-        if (location.LocType != LocationType.Replenishment)
+        if (location.LocType != LocationType.Replenish)
         {
             return Error.Conflict("General.Conflict", "Location is not a replenishment location");
         }
@@ -127,7 +127,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
             
             // The calculation type picks which bounds feed the need: area min and max for
             // AreaStock, pickface min and max otherwise; a missing item yields 0 for both.
-            if (appSettings.ReplenInventoryNeedCalculationType == ReplenInventoryNeedCalculationType.AreaStock)
+            if (appSettings.ReplenInventoryNeedCalculationType == ReplenInventoryNeedCalculationType.Area)
             {
                 min = inv2.ItemMaster?.AreaMinQuantity ?? 0;
                 max = inv2.ItemMaster?.AreaMaxQuantity ?? 0;

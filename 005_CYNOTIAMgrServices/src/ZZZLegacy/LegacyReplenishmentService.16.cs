@@ -2,6 +2,7 @@ using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.Abst;
+using CYNOTIA.Mgr.Services.Replenishment.Models;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
@@ -11,7 +12,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
     #region Replenishment Tasks
 
     // inventory held at the named location
-    public async Task<ErrorOr<IEnumerable<LegacyReplenLocItem>>> GetReplenLocationItems(
+    public async Task<ErrorOr<IEnumerable<ReplenLocationItem>>> GetReplenLocationItems(
         LegacyGetReplenInventory data)
     {
         // Both names are upper-cased so the match ignores letter case. Entity Framework turns the
@@ -19,7 +20,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         // back as empty strings.
         var replenList = await _db.Inventories
             .Where(i => i.Location.Name.ToUpper() == data.LocationName.ToUpper())
-            .Select(i => new LegacyReplenLocItem
+            .Select(i => new ReplenLocationItem
             {
                 Id = i.Id,
                 ItemNumber = i.ItemMaster.ItemNumber,

@@ -3,6 +3,7 @@ using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.Abst;
+using CYNOTIA.Mgr.Services.Replenishment.Models;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
@@ -13,7 +14,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
     /// Returns locations of type 7 that hold at least one inventory row, or an error when settings,
     /// the user or the user's group is missing.
     /// </summary>
-    public async Task<ErrorOr<IEnumerable<LegacyReplenLocation>>> GetReplenLocations(LegacyGetReplenLocations data)
+    public async Task<ErrorOr<IEnumerable<ReplenLocation>>> GetReplenLocations(LegacyGetReplenLocations data)
     {
         var appSettings = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
         if (appSettings is null)
@@ -50,7 +51,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 
         // Quantity sums all inventory rows; ItemCount counts distinct item ids, so two rows of one
         // item give 1.
-        var result = query.Select(l => new LegacyReplenLocation
+        var result = query.Select(l => new ReplenLocation
         {
             Id = l.Id,
             Name = l.Name,

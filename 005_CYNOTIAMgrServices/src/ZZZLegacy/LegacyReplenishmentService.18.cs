@@ -1,7 +1,7 @@
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
-using CYNOTIA.Mgr.Db;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
@@ -168,7 +168,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 			// the location inventory is attached to the parent lot
 
 			// get the child level created date
-			var direct = loc.Inventories?.Where(i => i.Created != null).Select(i => i.Created).Min();
+			var direct = loc.Inventories?.Where(i => i.CreateDateTime != null).Select(i => i.CreateDateTime).Min();
 
 
 
@@ -185,8 +185,8 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 				CreatedDateTimeString = direct?.ToString("yyyy-MM-ddTHH:mm:ssZ") ?? string.Empty,
 				Lots = loc.Inventories?.Select(i => new LegacyReplenServiceLot
 				{
-					Sku = i.Lot!.Sku,
-					Qty = i.Quantity,
+					LotNumber = i.Lot!.LotNumber,
+					ItemQty = i.Quantity,
 				}).ToList() ?? []
 			});
 

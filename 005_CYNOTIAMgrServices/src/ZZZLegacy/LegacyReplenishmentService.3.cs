@@ -40,7 +40,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 
         // The destination must be a Replenishment-type location; a pick location or any other type
         // is refused before any stock moves.
-        if (pickToLocation.LocType != LocationType.Replenishment)
+        if (pickToLocation.LocType != LocationType.Replenish)
         {
             return Error.Conflict(description: "Pick to location is not a replenishment location");
         }
@@ -128,7 +128,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                         DateTime1 = createdDate,
                         RecordDateTime = createdDate,
                         Lot = task.LotNumber,
-                        Type = HistoryLogRecordType.ReplenishmentCommit
+                        Type = HistoryLogRecordType.ReplenPick
                     });
 
                     pickCompleteMessages.Add(new ReplenishmentPickComplete()
@@ -141,7 +141,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                         ItemCustomField4 = dbTask?.ItemMaster?.CustomField4 ?? string.Empty,
                         ItemExternalId = dbTask?.ItemMaster?.ExternalId ?? string.Empty,
                         Location = pickLoc?.Name ?? string.Empty,
-                        LocationType = pickLoc?.LocType ?? LocationType.Undefined,
+                        LocationType = pickLoc?.LocType ?? default,
                         Area = pickLoc?.Area?.Name ?? string.Empty,
                         Quantity = task.CommitQty,
                         User = user?.UserName ?? string.Empty,
@@ -316,7 +316,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                 Device = dev?.Name ?? string.Empty,
                 DateTime1 = createdDate,
                 RecordDateTime = createdDate,
-                Type = HistoryLogRecordType.ReplenishmentPut
+                Type = HistoryLogRecordType.ReplenPut
             });
 
             await _db.SaveChangesAsync().ConfigureAwait(false);

@@ -7,7 +7,6 @@ using Microsoft.Extensions.Logging;
 using CYNOTIA.Cmn;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 
@@ -16,22 +15,12 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 {
 	#region Public Methods
 
-	/// <summary>
-	/// Items with no matching inventory are absent from AvailableInventorySums rather than present
-	/// with zero.
-	/// </summary>
-	private struct ReplenAggregateNeedData
-	{
-		public Dictionary<Int32, Int32>? OpenOrderSums { get; set; }
-		public Dictionary<Int32, InventoryQuantity> AvailableInventorySums { get; set; }
-	}
-
 	private async Task<ReplenAggregateNeedData> GetAggregateNeedAmounts(List<ReplenishmentTask> tasks, GetAggregateNeedData data)
 	{
 		var itemIds = tasks.Select(t => t.ItemMasterId).ToList();
 		// Base filter keeps only presentation and raw assembly stock; each per-type query below
 		// splits these into available (presentation) and buffered (raw assembly) sums.
-		var inventoryBaseQuery = _db.Inventories.Where(i => i.Location.LocType == LocType.Presentation || i.Location.LocType == LocType.RawAssemblyArea);
+		var inventoryBaseQuery = _db.Inventories.Where(i => i.Location.LocType == LocationType.Pick || i.Location.LocType == LocationType.Replenish);
 
 		Dictionary<Int32, Int32>? openOrderSums = [];
 
@@ -66,9 +55,9 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 												.Select(g => new
 												{
 													Key = g.Key,
-													AvailableQty = g.Where(i => i.Location.LocType == LocType.Presentation && i.Location.Area != null && i.Location.Area.AreaType == AreaType.ForwardPick)
+													AvailableQty = g.Where(i => i.Location.LocType == LocationType.Pick && i.Location.Area != null && i.Location.Area.AreaType == AreaType.Picking)
 																	 .Sum(od => od.Quantity),
-													BufferedQty = g.Where(i => i.Location.LocType == LocType.RawAssemblyArea).Sum(od => od.Quantity)
+													BufferedQty = g.Where(i => i.Location.LocType == LocationType.Replenish).Sum(od => od.Quantity)
 												})
 												.ToDictionaryAsync(g => g.Key, g => new InventoryQuantity { AvailableQuantity = g.AvailableQty, BufferedQuantity = g.BufferedQty }).ConfigureAwait(false))
 													.ForEach(kvp => availableInventorySums[kvp.Key] = kvp.Value);
@@ -82,9 +71,9 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 											.Select(g => new
 											{
 												Key = g.Key,
-												AvailableQty = g.Where(i => i.Location.LocType == LocType.Presentation && i.Location.Zone != null && i.Location.Zone.Type == Zonetype.Standard)
+												AvailableQty = g.Where(i => i.Location.LocType == LocationType.Pick && i.Location.Zone != null && i.Location.Zone.Type == ZoneType.Pick)
 																				.Sum(od => od.Quantity),
-												BufferedQty = g.Where(i => i.Location.LocType == LocType.RawAssemblyArea).Sum(od => od.Quantity)
+												BufferedQty = g.Where(i => i.Location.LocType == LocationType.Replenish).Sum(od => od.Quantity)
 											})
 											.ToDictionaryAsync(g => g.Key, g => new InventoryQuantity { AvailableQuantity = g.AvailableQty, BufferedQuantity = g.BufferedQty }).ConfigureAwait(false);
 
@@ -92,13 +81,13 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 		// of the last query run: home location over zone over area.
 		zoneResults.ForEach(kvq => availableInventorySums[kvq.Key] = kvq.Value);
 
-		var homeLocItemIds = tasks.Where(t => t.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.ItemHome)
+		var homeLocItemIds = tasks.Where(t => t.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.HomeLocation)
 								.Select(t => t.ItemMasterId)
 								.OfType<Int32>();
 
 		// Tasks whose item has no home location add nothing here, so their available quantity is
 		// zero while buffered stock still counts.
-		var homeLocIds = tasks.Where(t => t.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.ItemHome)
+		var homeLocIds = tasks.Where(t => t.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.HomeLocation)
 							.Select(i => i.ItemMaster.HomeLocationId)
 							.OfType<Int32>();
 
@@ -110,10 +99,10 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 												{
 													Key = g.Key,
 													AvailableQty = g.Where(i => i.Location != null &&
-																				i.Location.LocType == LocType.Presentation &&
+																				i.Location.LocType == LocationType.Pick &&
 																				i.LocationId.HasValue &&
 																				homeLocIds.Contains(i.LocationId.Value)).Sum(od => od.Quantity),
-													BufferedQty = g.Where(i => i.Location != null && i.Location.LocType == LocType.RawAssemblyArea).Sum(od => od.Quantity)
+													BufferedQty = g.Where(i => i.Location != null && i.Location.LocType == LocationType.Replenish).Sum(od => od.Quantity)
 												})
 												.ToDictionaryAsync(g => g.Key, g => new InventoryQuantity { AvailableQuantity = g.AvailableQty, BufferedQuantity = g.BufferedQty }).ConfigureAwait(false);
 

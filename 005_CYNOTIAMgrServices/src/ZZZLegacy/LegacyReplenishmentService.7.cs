@@ -4,7 +4,6 @@ using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
-using CYNOTIA.Mgr.Services.ZZZLegacy.Abst;
 
 
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
@@ -82,7 +81,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         {
             // Oldest receipt time among this item's rows only; stays null when there are none,
             // giving an empty date string.
-            var lpn = loc.Inventories?.Where(i => i.ItemMasterId == item.Id).Min(i => i.CreatedDate);
+            var lpn = loc.Inventories?.Where(i => i.ItemMasterId == item.Id).Min(i => i.CreateDateTime);
             // Qty and Lots cover every inventory row at the location, not just rows for this item,
             // so a location holding two items reports both.
             result = result.Append(new LegacyReplenPutawaySuggestedLocation
@@ -92,13 +91,13 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                 LocType = (int)loc.LocType,
                 Name = loc.Name,
                 Zone = loc.Zone?.Name ?? string.Empty,
-                Qty = loc.Inventories?.Sum(i => i.Qty) ?? 0,
+                Qty = loc.Inventories?.Sum(i => i.Quantity) ?? 0,
                 CreatedDateTimeString = lpn?.ToString("yyyy-MM-ddTHH:mm:ssZ") ?? string.Empty,
                 Lots = loc.Inventories?.Select(i => new LegacyReplenServiceLot
                 {
                     Id = i!.Lot!.Id,
                     LotNumber = i.Lot.LotNumber,
-                    Qty = i.Qty
+                    ItemQty = i.Quantity
                 }).ToList() ?? new List<LegacyReplenServiceLot>(),
                 PickSeq = loc.PickSequence
             });

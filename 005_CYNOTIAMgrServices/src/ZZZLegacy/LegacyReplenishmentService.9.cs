@@ -3,7 +3,6 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
-using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 using CYNOTIA.Mgr.Services.Shared.Models;
 using Mediator;
@@ -15,7 +14,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
     /// <summary>
     /// Gets the available replenishment tasks for the rando.
     /// </summary>
-    public async Task<ErrorOr<IEnumerable<LegacyAssignedReplenTask>>> GetReplenishmentTasksAsync(Guid userId, string deviceId)
+    public async Task<ErrorOr<IEnumerable<LegacyAssignedReplenTask>>> GetAssignedTasksAsync(int userId, int deviceId)
     {
         if (await _appSettingsService.GetSettingsAsync().ConfigureAwait(false) is null) return Error.NotFound("General.NotFound", "Could not resolve app settings.");
         var user = await _userService.GetUserByIdAsync(userId).ConfigureAwait(false);
@@ -137,14 +136,14 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
             // Every task returned, including ones about to be deleted below, is collected here; a
             // task whose need drops under 1 is both deleted and then has its status updated, which
             // touches no row once the delete has run.
-            if (task.Status != WorkQueueTaskStatus.Process) assignedNotInProcess.Add(task.Id);
+            if (task.Status != WorkQueueTaskStatus.InProcess) assignedNotInProcess.Add(task.Id);
 
             var minReq = 0;
             var maxReq = 0;
 
             // ItemMasterQuantities uses the area min and max; every other calculation type falls
             // back to the pickface min and max. A missing item gives 0 for both.
-            if (task.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.ItemMasterQuantities)
+            if (task.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.Area)
             {
                 minReq = task.ItemMaster?.AreaMinQuantity ?? 0;
                 maxReq = task.ItemMaster?.AreaMaxQuantity ?? 0;
@@ -202,7 +201,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                         Description = string.Empty,
                         Value = alias.Value,
                         Quantity = productAliasResults[task.ItemMasterId].Metadata
-                                    .Where(m => m.Key == $"ItemAlias-{alias.Id}-UOMQty").Select(m => m.Value).FirstOrDefault()
+                                    .Where(m => m.ItemAliasId == alias.Id).Select(m => m.Quantity).FirstOrDefault()
                     });
                 }
             }
@@ -227,7 +226,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                 ItemCaseQty = task.ItemMaster?.CaseQuantity,
                 RequireLotNumber = requireLot,
                 LotNumber = string.Empty,
-                QtyNotTrackedByLot = task.Location?.Inventories?.Where(i => i.ItemMasterId == task.ItemMasterId && i.LotNumber == string.Empty).Sum(i => i.Quantity) ?? 0,
+                QtyNotTrackedByLot = task.Location?.Inventories?.Where(i => i.ItemMasterId == task.ItemMasterId && i.LotId == null).Sum(i => i.Quantity) ?? 0,
                 NewlyTrackedLot = false,
                 LotExpirationDateTime = string.Empty,
                 AvailableLots = task.LocationId is not null ? await GetExstingLots(task.ItemMasterId, task.LocationId.Value) : [],
@@ -253,8 +252,8 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
             // as not in Process are updated.
             await _db.ReplenishmentTasks.Where(q => assignedNotInProcess.Contains(q.Id))
                 .ExecuteUpdateAsync(p => p
-                    .SetProperty(b => b.Status, e => WorkQueueTaskStatus.Process)
-                    .SetProperty(b => b.StartTimestampUtc, e => now)
+                    .SetProperty(b => b.Status, e => WorkQueueTaskStatus.InProcess)
+                    .SetProperty(b => b.UpdatedDateTime, e => now)
                 ).ConfigureAwait(false);
         }
 

@@ -187,21 +187,20 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
          .FirstOrDefaultAsync(r => r.ItemMasterId == item.Id);
       if (existingRecord != null)
       {
-         var createSourceAuto = (data.CreatedSource == WorkQueueTaskCreatedSource.ReplenMngrManuSpec);
-         var createSourceManuallyCreated = (data.CreatedSource == WorkQueueTaskCreatedSource.ReplenUser);
-         var existingIsAuto = existingRecord.CreatedSource == WorkQueueTaskCreatedSource.ReplenMngrManuSpec;
+         var createSourceAuto = (data.CreatedSource == WorkQueueTaskCreatedSource.Web);
+         var createSourceManuallyCreated = (data.CreatedSource == WorkQueueTaskCreatedSource.Tablet);
+         var existingIsAuto = existingRecord.CreatedSource == WorkQueueTaskCreatedSource.Web;
          var existingIsManuallyCreatedBySystem = existingRecord.CreatedSource == WorkQueueTaskCreatedSource.System;
 
-         // Source only moves up in rank: System yields to ReplenMngrManuSpec, and System or
-         // ReplenMngrManuSpec yields to ReplenUser. A ReplenUser task keeps its source whatever
-         // the new request says.
+         // Source only moves up in rank: System yields to Web, and System or Web yields to
+         // Tablet. A Tablet task keeps its source whatever the new request says.
          if (createSourceAuto && existingIsManuallyCreatedBySystem)
          {
-            existingRecord.CreatedSource = WorkQueueTaskCreatedSource.ReplenMngrManuSpec;
+            existingRecord.CreatedSource = WorkQueueTaskCreatedSource.Web;
          }
          else if (createSourceManuallyCreated && (existingIsAuto || existingIsManuallyCreatedBySystem))
          {
-            existingRecord.CreatedSource = WorkQueueTaskCreatedSource.ReplenUser;
+            existingRecord.CreatedSource = WorkQueueTaskCreatedSource.Tablet;
          }
 
          // On a merge the need fields are overwritten by the latest request, while location,
@@ -239,7 +238,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
       var now = DateTime.UtcNow;
       // A task created with a device counts as already assigned; without one it waits in the
       // queue.
-      var status = data.DeviceId == null ? WorkQueueTaskStatus.Queued : WorkQueueTaskStatus.Assigned;
+      var status = data.DeviceId == null ? WorkQueueTaskStatus.Available : WorkQueueTaskStatus.Assigned;
       var replenTask = new ReplenishmentTask
       {
          Status = status,
@@ -295,10 +294,10 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 
       var now = DateTime.UtcNow;
       // Runs as one set-based update that bypasses the change tracker, so tracked
-      // ReplenishmentTask instances in this context keep their old values. Closed tasks are
-      // skipped, and ids that do not exist are ignored.
+      // ReplenishmentTask instances in this context keep their old values. Ids that do not exist
+      // are ignored.
       return await _db.ReplenishmentTasks
-         .Where(t => taskIds.Contains(t.Id) && t.Status != WorkQueueTaskStatus.Closed)
+         .Where(t => taskIds.Contains(t.Id))
          .ExecuteUpdateAsync(x => x
              .SetProperty(t => t.LocationId, locationId)
              .SetProperty(t => t.UpdatedBy, updatedBy)

@@ -12,7 +12,7 @@ public class LegacyReplenCreateTask
     public LegacyReplenCreateTask()
     {
         this.Priority = 10;
-        this.CreatedSource = WorkQueueTaskCreatedSource.ReplenTool;
+        this.CreatedSource = WorkQueueTaskCreatedSource.Web;
         this.UpdatedBy = String.Empty;
     }
     public Int32 ItemId { get; set; }

@@ -1,0 +1,144 @@
+using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.Abst.SystemTriggers.Legacy;
+using CYNOTIA.Mgr.Services.Inventories.Core;
+using CYNOTIA.Mgr.Services.UserGroups;
+using CYNOTIA.Mgr.Services.UserGroups.Models;
+using CYNOTIA.Mgr.Services.Users;
+using CYNOTIA.Mgr.Services.Users.Models;
+using CYNOTIA.Mgr.Services.ZZZLegacy;
+using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
+using ErrorOr;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+#pragma warning disable CS0618
+
+namespace CYNOTIA.Tests.Services.Legacy;
+
+// J54 ILegacyReplenishmentService on SQLite in memory (LegacyHost). Everything it does is EF LINQ;
+// nothing here needs SQL Server.
+public class LegacyReplenishmentTests
+{
+    private sealed class Replen : IDisposable
+    {
+        public LegacyHost Host { get; } = new();
+        public ILegacyReplenishmentService Svc { get; }
+        public ItemMaster Item { get; }
+        public Location Pick { get; }
+        public Location Back { get; }
+        public Location Replen1 { get; }
+        public int UserId { get; }
+        public int DeviceId { get; }
+
+        public Replen()
+        {
+            var db = Host.Db;
+            var zone = new Zone { Name = "PZ", Type = ZoneType.Pick };
+            Pick = new Location { Name = "P-01", DisplayName = "P-01", LocType = LocationType.Pick, Zone = zone, PickSequence = 1 };
+            Back = new Location { Name = "B-01", DisplayName = "B-01", LocType = LocationType.BackStock, PickSequence = 2 };
+            Replen1 = new Location { Name = "R-01", DisplayName = "R-01", LocType = LocationType.Replenish, Zone = zone, PickSequence = 3 };
+            // Pick face 10..50 with 4 on hand: the need is 50 - 4 = 46.
+            Item = new ItemMaster { ItemNumber = "SKU1", IsActive = true, PickfaceMinQuantity = 10, PickfaceMaxQuantity = 50, HomeLocation = Pick, ReplenishmentZone = zone };
+            var device = new Device { Name = "T1", LastUserName = "ann" };
+            db.AddRange(Pick, Back, Replen1, Item, device);
+            db.AddRange(new Inventory { ItemMaster = Item, Location = Pick, Quantity = 4 }, new Inventory { ItemMaster = Item, Location = Back, Quantity = 100 });
+            foreach (var p in db.ChangeTracker.Entries().SelectMany(e => e.Properties))
+                if (p.Metadata.ClrType == typeof(string) && !p.Metadata.IsNullable && p.CurrentValue == null)
+                    p.CurrentValue = string.Empty;
+            db.SaveChanges();
+            DeviceId = device.Id;
+
+            var sp = Host.Provider;
+            var groupId = ActivatorUtilities.CreateInstance<UserGroupService>(sp).CreateUserGroupAsync(new AddOrUpdateUserGroup { Name = "Replen" }).GetAwaiter().GetResult().Value;
+            UserId = sp.GetRequiredService<IUserService>().CreateAsync(new AddOrUpdateUser { UserName = "ann", Passkey = "abc1", UserGroupId = groupId }).GetAwaiter().GetResult().Value;
+            Svc = ActivatorUtilities.CreateInstance<LegacyReplenishmentService>(sp, ActivatorUtilities.CreateInstance<InventoryService>(sp));
+        }
+
+        public int Qty(Location l) => Host.Db.Inventories.AsNoTracking().Where(i => i.LocationId == l.Id).Sum(i => i.Quantity);
+
+        public void Dispose() => Host.Dispose();
+    }
+
+    [Fact]
+    public async Task J54_task_found_then_picked_and_put()
+    {
+        using var h = new Replen();
+        var svc = h.Svc;
+
+        var proposed = Assert.Single((await svc.GenerateTasksForPlannerAsync(new LegacyGetPlannerTaskOptions { NeedCalc = ReplenInventoryNeedCalculationType.Zone })).Value);
+        Assert.Equal((h.Item.Id, 46, h.Back.Id), (proposed.Id, proposed.NeededQty, proposed.RecommendedLocationId));
+
+        var taskId = (await svc.CreateTaskAsync(new LegacyReplenCreateTask { ItemId = h.Item.Id, TaskType = ReplenInventoryNeedCalculationType.Zone, LocationId = h.Back.Id, UpdatedBy = "mgr" })).Value;
+        var available = Assert.Single((await svc.GetAvailableTasksAsync(h.UserId)).Value);
+        Assert.Equal((taskId, 46, "B-01"), (available.Id, available.NeededQty, available.LocationName));
+
+        Assert.Equal(1, (await svc.AssignTasksAsync(h.UserId, h.DeviceId, [taskId])).Value);
+        Assert.True(await svc.IsAssignedTaskAsync(h.UserId, h.DeviceId));
+        var assigned = Assert.Single((await svc.GetAssignedTasksAsync(h.UserId, h.DeviceId)).Value);
+        Assert.Equal((taskId, 46), (assigned.Id, assigned.ReqQty));
+        var pickTo = (await svc.InitPickLocScanAsync(new LegacyInitPickLocScanData { UserId = h.UserId, LocName = "r-01" })).Value;
+
+        // Pick: backstock to the replenishment location; the task is gone and the host hears of it.
+        var picked = new List<ReplenishmentPickComplete>();
+        Assert.False((await svc.CommitTasksAsync(new LegacyCommitReplenTasksData
+        {
+            UserId = h.UserId, DeviceId = h.DeviceId, PickToLocationId = pickTo.Id,
+            Tasks = [new LegacyCommitReplenTaskEntity { Id = taskId, LocationId = h.Back.Id, ItemId = h.Item.Id, CommitQty = 46 }]
+        }, picked.Add)).IsError);
+        Assert.Equal((54, 46, "B-01"), (h.Qty(h.Back), h.Qty(h.Replen1), Assert.Single(picked).Location));
+        Assert.False(await h.Host.Db.ReplenishmentTasks.AnyAsync());
+
+        // Put: the replenishment location lists its stock, then it goes to the pick face.
+        var location = Assert.Single((await svc.GetReplenLocationsAsync(new LegacyGetReplenLocations { UserId = h.UserId })).Value);
+        Assert.Equal(("R-01", 1, 46), (location.Name, location.ItemCount, location.Quantity));
+        var put = Assert.Single((await svc.GetPutawayTasksAsync(new LegacyGetPutawayTasks { UserId = h.UserId, LocationName = "R-01" })).Value);
+        Assert.Equal((46, "P-01"), (put.Qty, put.HomeLocation));
+        var putTo = (await svc.GetPutawayLocationAsync(new LegacyGetPutawayLocation { UserId = h.UserId, ItemId = h.Item.Id, LocationName = "p-01" })).Value;
+        Assert.True(putTo.HasQuantityNotTrackedByLot);
+
+        var putDone = new List<ReplenishmentPutComplete>();
+        Assert.False((await svc.CompletePutAsync(new LegacyCompletePutData { UserId = h.UserId, DeviceId = h.DeviceId, FromLocId = h.Replen1.Id, ToLocId = putTo.Id, ItemId = h.Item.Id, Qty = 46 }, putDone.Add)).IsError);
+        Assert.Equal((50, 0, "P-01"), (h.Qty(h.Pick), h.Qty(h.Replen1), Assert.Single(putDone).Location));
+    }
+
+    [Fact]
+    public async Task J54_nothing_to_replenish_and_task_rules()
+    {
+        using var h = new Replen();
+        var svc = h.Svc;
+
+        Assert.Equal(ErrorType.Validation, (await svc.CreateTaskAsync(new LegacyReplenCreateTask { ItemId = h.Item.Id })).FirstError.Type);
+        Assert.Equal(ErrorType.NotFound, (await svc.CreateTaskAsync(new LegacyReplenCreateTask { ItemId = 999, UpdatedBy = "mgr" })).FirstError.Type);
+        var id = (await svc.CreateTaskAsync(new LegacyReplenCreateTask { ItemId = h.Item.Id, TaskType = ReplenInventoryNeedCalculationType.Zone, UpdatedBy = "mgr" })).Value;
+        // A second request for the same item merges into the first task; the planner then proposes nothing.
+        Assert.Equal(id, (await svc.CreateTaskAsync(new LegacyReplenCreateTask { ItemId = h.Item.Id, TaskType = ReplenInventoryNeedCalculationType.Zone, UpdatedBy = "mgr" })).Value);
+        Assert.Empty((await svc.GenerateTasksForPlannerAsync(new LegacyGetPlannerTaskOptions { NeedCalc = ReplenInventoryNeedCalculationType.Zone })).Value);
+        Assert.Equal(ErrorType.Validation, (await svc.AssignTasksAsync(h.UserId, h.DeviceId, [])).FirstError.Type);
+        Assert.Equal(ErrorType.NotFound, (await svc.AssignTasksAsync(999, h.DeviceId, [id])).FirstError.Type);
+
+        // Stock back above the minimum: nothing to replenish, and the task is dropped when listed.
+        h.Host.Db.Inventories.Add(new Inventory { ItemMasterId = h.Item.Id, LocationId = h.Pick.Id, Quantity = 40 });
+        await h.Host.Db.SaveChangesAsync();
+        Assert.Empty((await svc.GetAvailableTasksAsync(h.UserId)).Value);
+        Assert.False(await h.Host.Db.ReplenishmentTasks.AnyAsync());
+    }
+
+    [Fact]
+    public async Task J54_pick_and_put_to_a_wrong_location()
+    {
+        using var h = new Replen();
+        var svc = h.Svc;
+        var other = h.Host.Items("SKU2")[0];
+        Task<ErrorOr<Success>> Put(int from, int to, int item) => svc.CompletePutAsync(new LegacyCompletePutData { UserId = h.UserId, FromLocId = from, ToLocId = to, ItemId = item, Qty = 1 }, _ => { });
+
+        Assert.Equal(ErrorType.Conflict, (await svc.CommitTasksAsync(new LegacyCommitReplenTasksData { UserId = h.UserId, DeviceId = h.DeviceId, PickToLocationId = h.Pick.Id }, _ => { })).FirstError.Type);
+        Assert.Equal(ErrorType.Conflict, (await svc.InitPickLocScanAsync(new LegacyInitPickLocScanData { UserId = h.UserId, LocName = "P-01" })).FirstError.Type);
+        Assert.Equal(ErrorType.Conflict, (await svc.GetPutawayTasksAsync(new LegacyGetPutawayTasks { UserId = h.UserId, LocationName = "P-01" })).FirstError.Type);
+        Assert.Equal(ErrorType.Conflict, (await Put(h.Pick.Id, h.Pick.Id, h.Item.Id)).FirstError.Type);
+        // P-01 holds SKU1 and does not take several items.
+        Assert.Equal(ErrorType.Conflict, (await Put(h.Back.Id, h.Pick.Id, other.Id)).FirstError.Type);
+        Assert.Equal(ErrorType.NotFound, (await svc.GetPutawayLocationAsync(new LegacyGetPutawayLocation { UserId = h.UserId, LocationName = "NOPE" })).FirstError.Type);
+        Assert.Equal((4, 100), (h.Qty(h.Pick), h.Qty(h.Back)));
+    }
+}
