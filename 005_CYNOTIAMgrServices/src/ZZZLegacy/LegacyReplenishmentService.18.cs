@@ -168,7 +168,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 			// the location inventory is attached to the parent lot
 
 			// get the child level created date
-			var direct = loc.Inventories?.Where(i => i.CreateDateTime != null).Select(i => i.CreateDateTime).Min();
+			var direct = loc.Inventories?.Select(i => (DateTime?)i.CreateDateTime).Min();
 
 
 
@@ -183,7 +183,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 				Zone = loc.Zone?.Name ?? string.Empty,
 				Qty = loc.Inventories?.Sum(i => i.Quantity) ?? 0, // direct qty
 				CreatedDateTimeString = direct?.ToString("yyyy-MM-ddTHH:mm:ssZ") ?? string.Empty,
-				Lots = loc.Inventories?.Select(i => new LegacyReplenServiceLot
+				Lots = loc.Inventories?.Where(i => i.Lot != null).Select(i => new LegacyReplenServiceLot
 				{
 					LotNumber = i.Lot!.LotNumber,
 					ItemQty = i.Quantity,

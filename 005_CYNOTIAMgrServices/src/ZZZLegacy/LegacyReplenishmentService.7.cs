@@ -93,7 +93,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                 Zone = loc.Zone?.Name ?? string.Empty,
                 Qty = loc.Inventories?.Sum(i => i.Quantity) ?? 0,
                 CreatedDateTimeString = lpn?.ToString("yyyy-MM-ddTHH:mm:ssZ") ?? string.Empty,
-                Lots = loc.Inventories?.Select(i => new LegacyReplenServiceLot
+                Lots = loc.Inventories?.Where(i => i.Lot != null).Select(i => new LegacyReplenServiceLot
                 {
                     Id = i!.Lot!.Id,
                     LotNumber = i.Lot.LotNumber,

@@ -300,7 +300,8 @@ public partial class LegacyReplenishmentService
     }
 
     private static Expression<Func<ReplenishmentTask, bool>> TasksAreAvailable()
-        => t => t.Status == WorkQueueTaskStatus.Available && t.DeviceId == null;
+        => t => t.Status != WorkQueueTaskStatus.Hold && t.Status != WorkQueueTaskStatus.Assigned
+            && t.Status != WorkQueueTaskStatus.InProcess && t.DeviceId == null;
 
     private static Expression<Func<ReplenishmentTask, bool>> TasksArePriority() => t => t.Priority <= 5;
 

@@ -94,7 +94,9 @@ public class LegacyReplenishmentTests
         Assert.Equal(("R-01", 1, 46), (location.Name, location.ItemCount, location.Quantity));
         var put = Assert.Single((await svc.GetPutawayTasksAsync(new LegacyGetPutawayTasks { UserId = h.UserId, LocationName = "R-01" })).Value);
         Assert.Equal((46, "P-01"), (put.Qty, put.HomeLocation));
-        var putTo = (await svc.GetPutawayLocationAsync(new LegacyGetPutawayLocation { UserId = h.UserId, ItemId = h.Item.Id, LocationName = "p-01" })).Value;
+        var suggested = Assert.Single((await svc.GetAllSuggestedPutawayLocationsAsync(new LegacyGetSuggestedPutawayLocations { UserId = h.UserId, ItemId = h.Item.Id })).Value);
+        Assert.Equal(("P-01", 0), (suggested.Name, suggested.Type));
+        var putTo = (await svc.GetPutawayLocationAsync(new LegacyGetPutawayLocation { UserId = h.UserId, ItemId = h.Item.Id, LocationName = suggested.Name.ToLower() })).Value;
         Assert.True(putTo.HasQuantityNotTrackedByLot);
 
         var putDone = new List<ReplenishmentPutComplete>();
