@@ -35,13 +35,13 @@ public partial class LegacyReplenishmentService
         if (ids.Count == 0)
             return Error.Validation("General.Validation", "At least one task must be provided.");
 
-        var tasksQuery = await AvailableTasksForUserAsync(userId).ConfigureAwait(false);
-        if (tasksQuery.IsError)
-            return tasksQuery.Errors;
+        var available = await AvailableTasksForUserAsync(userId).ConfigureAwait(false);
+        if (available.IsError)
+            return available.Errors;
 
-        var user = await _userService.GetUserByIdAsync(userId).ConfigureAwait(false);
+        var (user, tasks) = available.Value;
         var now = DateTime.UtcNow;
-        return await tasksQuery.Value
+        return await tasks
             .Where(t => ids.Contains(t.Id))
             .ExecuteUpdateAsync(x => x
                 .SetProperty(t => t.DeviceId, deviceId)
@@ -60,7 +60,7 @@ public partial class LegacyReplenishmentService
         if (tasksQuery.IsError)
             return tasksQuery.Errors;
 
-        var ids = await tasksQuery.Value.Where(TasksArePriority())
+        var ids = await tasksQuery.Value.Tasks.Where(TasksArePriority())
             .OrderBy(t => t.Priority).ThenBy(t => t.Id)
             .Select(t => t.Id).Take(5)
             .ToListAsync().ConfigureAwait(false);
@@ -82,7 +82,7 @@ public partial class LegacyReplenishmentService
         if (tasksQuery.IsError)
             return tasksQuery.Errors;
 
-        var task = await tasksQuery.Value.Where(TasksHaveLocation())
+        var task = await tasksQuery.Value.Tasks.Where(TasksHaveLocation())
             .OrderBy(t => Math.Abs(t.Location!.PickSequence - origin.PickSequence))
             .ThenBy(t => t.Priority).ThenBy(t => t.Id)
             .FirstOrDefaultAsync().ConfigureAwait(false);
@@ -250,7 +250,7 @@ public partial class LegacyReplenishmentService
     /// Available tasks the user may take: the user must exist and be in a user group, and with
     /// replen pick restricted by area only tasks in the user's areas count.
     /// </summary>
-    private async Task<ErrorOr<IQueryable<ReplenishmentTask>>> AvailableTasksForUserAsync(int userId)
+    private async Task<ErrorOr<(User User, IQueryable<ReplenishmentTask> Tasks)>> AvailableTasksForUserAsync(int userId)
     {
         var user = await _userService.GetUserByIdAsync(userId).ConfigureAwait(false);
         if (user is null)
@@ -267,7 +267,7 @@ public partial class LegacyReplenishmentService
             query = query.Where(TasksInAreas(areaIds));
         }
 
-        return ErrorOrFactory.From(query);
+        return (user, query);
     }
 
     /// <summary>
