@@ -275,7 +275,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
 
             // Only lines that are finished picking, packed or verified count as short. A line
             // still being picked with a partial total is not recorded yet.
-            var isShortable = d.Status == OrderDetailStatus.Picked
+            var isShortable = d.Status == OrderDetailStatus.Complete
                 || d.Status == OrderDetailStatus.Packed
                 || d.VerifyStatus == OrderDetailVerifyStatus.Verified;
             if (!isShortable || !lineLookup.TryGetValue((d.LineNumber, d.ItemMasterId), out var ptLine))
