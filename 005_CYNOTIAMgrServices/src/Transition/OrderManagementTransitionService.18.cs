@@ -17,7 +17,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
     {
         var rows = await _db.ItemBoms
             .AsNoTracking()
-            .Where(b => b.IsActive && b.ItemMaster.FulfillmentType == FulfillmentType.Assembly)
+            .Where(b => b.IsActive && b.ItemMaster.FulfillmentType == FulfillmentType.Bundle)
             .Select(b => new
             {
                 ItemMasterId = b.ItemMasterId,

@@ -25,7 +25,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
     {
         // Computed from the raw header before coalescing, so pack state on any original detail
         // counts.
-        var hasPackActivity = header.OrderDetails.Any(od => od.ShippingBoxItems.Count > 0 || od.PackStatus != PackStatus.Unknown) ||
+        var hasPackActivity = header.OrderDetails.Any(od => od.ShippingBoxItems.Count > 0 || od.PackStatus != PackStatus.NotPacked) ||
                               header.IsPackedOrVerified ||
                               header.ShippingBoxes.Any();
 
@@ -197,26 +197,27 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
     #region OrderHeader reconciliation helpers
 
     /// <summary>
-    /// Copies each differing header field onto the order. Update stamps are written only when at
-    /// least one field changed.
+    /// Copies each differing header field onto the order (a null legacy text goes in as empty where
+    /// the order's column takes no null). Update stamps are written only when at least one field
+    /// changed.
     /// </summary>
     private static bool ReconcileSalesOrderScalars(OrderHeader header, SalesOrder so, string updatedBy)
     {
         bool changed = false;
 
         if (so.Sequence != header.Sequence) { so.Sequence = header.Sequence; changed = true; }
-        if (so.Notes != header.Notes) { so.Notes = header.Notes; changed = true; }
-        if (so.ExternalId != header.ExternalId) { so.ExternalId = header.ExternalId; changed = true; }
-        if (so.ExternalSystem != header.HostSystem) { so.ExternalSystem = header.HostSystem; changed = true; }
+        if (so.Notes != (header.Notes ?? string.Empty)) { so.Notes = header.Notes ?? string.Empty; changed = true; }
+        if (so.ExternalId != (header.ExternalId ?? string.Empty)) { so.ExternalId = header.ExternalId ?? string.Empty; changed = true; }
+        if (so.ExternalSystem != (header.HostSystem ?? string.Empty)) { so.ExternalSystem = header.HostSystem ?? string.Empty; changed = true; }
         if (so.SalesChannel != header.SalesChannel) { so.SalesChannel = header.SalesChannel; changed = true; }
-        if (so.Barcode != header.Barcode) { so.Barcode = header.Barcode; changed = true; }
+        if (so.Barcode != (header.Barcode ?? string.Empty)) { so.Barcode = header.Barcode ?? string.Empty; changed = true; }
         if (so.PlacedUtc != header.CreateDateTime) { so.PlacedUtc = header.CreateDateTime; changed = true; }
         if (so.ShipByUtc != header.ShipByDateTime) { so.ShipByUtc = header.ShipByDateTime; changed = true; }
 
-        if (so.CustomField1 != header.CustomField1) { so.CustomField1 = header.CustomField1; changed = true; }
-        if (so.CustomField2 != header.CustomField2) { so.CustomField2 = header.CustomField2; changed = true; }
-        if (so.CustomField3 != header.CustomField3) { so.CustomField3 = header.CustomField3; changed = true; }
-        if (so.CustomField4 != header.CustomField4) { so.CustomField4 = header.CustomField4; changed = true; }
+        if (so.CustomField1 != (header.CustomField1 ?? string.Empty)) { so.CustomField1 = header.CustomField1 ?? string.Empty; changed = true; }
+        if (so.CustomField2 != (header.CustomField2 ?? string.Empty)) { so.CustomField2 = header.CustomField2 ?? string.Empty; changed = true; }
+        if (so.CustomField3 != (header.CustomField3 ?? string.Empty)) { so.CustomField3 = header.CustomField3 ?? string.Empty; changed = true; }
+        if (so.CustomField4 != (header.CustomField4 ?? string.Empty)) { so.CustomField4 = header.CustomField4 ?? string.Empty; changed = true; }
         if (so.CustomField5 != header.CustomField5) { so.CustomField5 = header.CustomField5; changed = true; }
 
         if (so.ClientId != header.ClientId) { so.ClientId = header.ClientId; changed = true; }

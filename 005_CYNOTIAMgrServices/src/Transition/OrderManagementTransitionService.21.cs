@@ -49,7 +49,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
 
         // Pick ticket line ids mapped to the order line numbers of their details.
         var ptLineByDetailId = pickTicket?.PickTicketLines
-            .ToDictionary(l => l.Id, pl => orderLineNumberById[pl.OrderDetailId])
+            .ToDictionary(l => l.Id, pl => orderLineNumberById[pl.OrderLineId])
             ?? [];
 
         // Step 3: quantities reconcile before persist.
@@ -77,7 +77,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         #region Step 4: Ensure the three-way consolidation + fulfillment set
 
         // A consolidation is created only when none was passed in. One passed in is reused as is,
-        // and if it is Cancelled or Shipped the projection below is skipped.
+        // and if it is Cancelled or Completed the projection below is skipped.
         if (hasPackActivity && consolidation is null && pickTicket is not null)
         {
             var ensureResult = await this.EnsureConsolidationAndFulfillmentAsync(pickTicket, updatedBy, cancellationToken).ConfigureAwait(false);
@@ -90,12 +90,12 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
             drift = true;
         }
 
-        // Projection runs whenever there is a non-cancelled, non-shipped
+        // Projection runs whenever there is a non-cancelled, non-completed
         // consolidation to project from.
         if (consolidation is not null &&
             pickTicket is not null &&
             consolidation.Status is not (PickTicketConsolidationStatus.Cancelled or
-                                         PickTicketConsolidationStatus.Shipped))
+                                         PickTicketConsolidationStatus.Completed))
         {
             var projectResult = await this._consolidationCommandService.ProjectFromPickTicketAsync(
                 pickTicket.Id, cancellationToken).ConfigureAwait(false);

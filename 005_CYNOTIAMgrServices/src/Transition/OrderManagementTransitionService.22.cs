@@ -32,8 +32,8 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
             .GroupBy(p => p.PickTicketLineId)
             .ToDictionary(g => g.Key, g => g.ToList());
 
-        // ToDictionary throws if two details share an OrderLineId and ItemMasterId.
-        var ordersByLineAndItem = coalescedDetails.ToDictionary(d => (d.OrderLineId, d.ItemMasterId));
+        // ToDictionary throws if two details share a LineNumber and ItemMasterId.
+        var ordersByLineAndItem = coalescedDetails.ToDictionary(d => (d.LineNumber, d.ItemMasterId));
 
         var ptlLookup = BuildLineLookup(
             pickTicket.PickTicketLines,
@@ -107,7 +107,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
 
                 if (duplicateCandidates.Count > 1)
                 {
-                    this.logger.LogWarning(
+                    this._logger.LogWarning(
                         "Ambiguous pick match in transition sync for PickTicketLine {PickTicketLineId}: legacy OrderDetailPick " +
                         "(Quantity={Quantity}, UserId={UserId}) matches {MatchCount} existing Picks (Ids=[{ExistingPickIds}]). " +
                         "Lot/serial reconciliation may swap non-deterministically across runs - investigate if a legacy delete+recreate happened.",

@@ -27,9 +27,8 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
             .ToListAsync(cancellationToken).ConfigureAwait(false);
 
         var legacyBoxNumbers = header.ShippingBoxes.Select(b => b.BoxNumber).ToHashSet();
-        // Packages with no PackageNumber never match a box, so they are always deleted. ToList
-        // lets the loop remove from packages while it runs.
-        foreach (var orphan in packages.Where(p => p.PackageNumber is null || !legacyBoxNumbers.Contains(p.PackageNumber.Value)).ToList())
+        // ToList lets the loop remove from packages while it runs.
+        foreach (var orphan in packages.Where(p => !legacyBoxNumbers.Contains(p.PackageNumber)).ToList())
         {
             // Items are removed through the DbSet before their package so their rows are deleted
             // too.
@@ -45,11 +44,11 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         // With no boxes, only the deletions above apply.
         if (header.ShippingBoxes.Count == 0) return dirty;
 
-        var consolidationLineByKey = BuildLineLookup(consolidation.Lines.OfType<FulfillableConsolidationLine>(), l => (l.OrderLineNumber, l.OrderBulkNumber), "FulfillableConsolidationLine", consolidation.Id);
-        // ToDictionary throws if two details share an OrderLineNumber.
+        var consolidationLineByKey = BuildLineLookup(consolidation.Lines.OfType<FulfillableConsolidationLine>(), l => (orderLineNumberByPtlId.GetValueOrDefault(l.PickTicketLineId, l.LineNumber), (int?)l.ItemMasterId), "FulfillableConsolidationLine", consolidation.Id);
+        // Details with no consolidation line are left out.
         var orderDetailById = header.OrderDetails
-            .Where(d => d.OrderLineNumber is not null)
-            .ToDictionary(d => d.OrderLineNumber!.Value, d => consolidationLineByKey.GetValueOrDefault((d.OrderLineNumber!.Value, d.OrderBulkNumber)));
+            .Where(d => consolidationLineByKey.ContainsKey((d.LineNumber, d.ItemMasterId)))
+            .ToDictionary(d => d.Id, d => consolidationLineByKey[(d.LineNumber, d.ItemMasterId)]);
         foreach (var box in header.ShippingBoxes)
         {
             // The list includes packages added earlier in this loop, so a repeated box number

@@ -4,6 +4,8 @@ using Microsoft.Extensions.Logging;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Dom.Entities.ItemBoms;
+using CYNOTIA.Mgr.Services.Abst.Events.OrderFulfillments;
+using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
 using CYNOTIA.Mgr.Services.Items.Conversion.Models;
 using CYNOTIA.Mgr.Services.SalesOrders.Create.Models;
 using CYNOTIA.Mgr.Services.Transition.Models;
@@ -358,7 +360,7 @@ public partial class OrderManagementTransitionService
             result.TotalProcessed++;
             var moved = mapping.MappedEntityType == AreaMappedEntityType.Zone
                 ? await ApplyPhysicalZoneTransferAsync(attempt.Id, mapping, state.ZoneFacilityIds, cancellationToken).ConfigureAwait(false)
-                : await RelocatePartitionToFacilityAsync(attempt.Id, mapping, cancellationToken).ConfigureAwait(false);
+                : await RelocateLocationsTransitionPartitionsAsync(mapping, attempt.Id, cancellationToken).ConfigureAwait(false);
             if (moved > 0) result.Created++; else result.Skipped++;
         }
 
@@ -376,16 +378,6 @@ public partial class OrderManagementTransitionService
         result.CompletedUtc = DateTime.UtcNow;
         result.Duration = result.CompletedUtc - result.StartedUtc;
         return result;
-    }
-
-    /// <summary>Moves a facility-mapped partition's snapshotted locations onto the mapping's facility.</summary>
-    private async Task<int> RelocatePartitionToFacilityAsync(Guid attemptId, AreaZoneMapping mapping, CancellationToken cancellationToken)
-    {
-        if (!mapping.FacilityId.HasValue) return 0;
-        var facilityId = mapping.FacilityId.Value;
-        var ids = SnapshotPartitionLocationIds(attemptId, mapping.AreaId, mapping.SourceZoneId);
-        return await db.Locations.Where(l => ids.Contains(l.Id) && (l.FacilityId == null || l.FacilityId != facilityId))
-            .ExecuteUpdateAsync(s => s.SetProperty(l => l.FacilityId, facilityId), cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>Ids of the locations snapshotted for the attempt in one original (area, zone) partition.</summary>
@@ -438,10 +430,11 @@ public partial class OrderManagementTransitionService
         => SyncOrderHeadersCoreAsync(updatedBy, defaultOrderProcessId, defaultFacilityId, null, null, unsyncedOnly: true, cancellationToken);
 
     /// <summary>
-    /// Brings each legacy order header without a sales order of the same number into a sales order
-    /// with its lines and a pick ticket (on the default facility, in the pick ticket batch made from
-    /// its legacy batch). A full run also removes sales
-    /// orders whose header is gone and stamps the orphan sync on the current attempt.
+    /// Reconciles each legacy order header (up to the cutoff; only those without a sales order of the
+    /// same number when unsyncedOnly) into its sales order, pick ticket and, with pack activity, its
+    /// consolidation and fulfillment (ProcessSingleOrderHeaderAsync), then publishes the state
+    /// changes. A full run also removes sales orders whose header is gone and stamps the orphan sync
+    /// on the current attempt.
     /// </summary>
     private async Task<ErrorOr<SyncResult>> SyncOrderHeadersCoreAsync(string updatedBy, Guid? defaultOrderProcessId,
         Guid? defaultFacilityId, DateTime? cutoffUtc, AppSettings? preloadedSettings, bool unsyncedOnly, CancellationToken cancellationToken)
@@ -453,52 +446,50 @@ public partial class OrderManagementTransitionService
         var result = new SyncResult { RunId = Guid.NewGuid().ToString("N"), UnsyncedOnly = unsyncedOnly };
 
         var synced = db.SalesOrders.Select(so => so.OrderNumber);
-        var headers = db.OrderHeaders.AsNoTracking().Include(h => h.OrderDetails)
-            .Where(h => cutoffUtc == null || h.DateTimeRecordEntered <= cutoffUtc);
+        var headers = db.OrderHeaders.Where(h => cutoffUtc == null || h.DateTimeRecordEntered <= cutoffUtc);
         if (unsyncedOnly) headers = headers.Where(h => !synced.Contains(h.OrderNumber));
-        var syncedNumbers = await synced.ToHashSetAsync(cancellationToken).ConfigureAwait(false);
         // Legacy batches become pick ticket batches, and the legacy lot and serial numbers lots and
         // serials, before the orders come in.
         var batchCache = await BuildBatchCacheAsync(headers, updatedBy, cancellationToken).ConfigureAwait(false);
-        await BuildLotSerialCacheAsync(headers, updatedBy, cancellationToken).ConfigureAwait(false);
+        var lotSerialCache = await BuildLotSerialCacheAsync(headers, updatedBy, cancellationToken).ConfigureAwait(false)
+            ?? new LotSerialCache(new Dictionary<string, int>(), new Dictionary<string, int>());
+        var tagCache = await PreloadTagCacheAsync(cancellationToken).ConfigureAwait(false);
+        var (bundlesByNumber, bundlesByItems) = await LoadBundleCacheAsync(cancellationToken).ConfigureAwait(false);
+        var bundleCache = new BundleCache(bundlesByNumber, bundlesByItems);
+        var batchProcessMap = await GetBatchOrderProcessMapAsync(cancellationToken).ConfigureAwait(false);
+        var ptStateEvents = new List<PickTicketStateChangedEvent>();
+        var ofStateEvents = new List<OrderFulfillmentStateChangedEvent>();
 
-        foreach (var chunk in (await headers.OrderBy(h => h.Id).ToListAsync(cancellationToken).ConfigureAwait(false)).Chunk(_orderHeaderChunkSize))
+        var headerIds = await headers.OrderBy(h => h.Id).Select(h => h.Id).ToListAsync(cancellationToken).ConfigureAwait(false);
+        foreach (var chunk in headerIds.Chunk(_orderHeaderChunkSize))
         {
-            foreach (var header in chunk)
+            var loaded = await db.OrderHeaders.AsSplitQuery()
+                .Include(h => h.OrderDetails).ThenInclude(d => d.OrderDetailPicks)
+                .Include(h => h.OrderDetails).ThenInclude(d => d.OrderDetailLotSerials)
+                .Include(h => h.OrderDetails).ThenInclude(d => d.ShippingBoxItems)
+                .Include(h => h.OrderDetails).ThenInclude(d => d.ItemMaster)
+                .Include(h => h.ShippingBoxes).ThenInclude(b => b.ShippingBoxItems)
+                .Include(h => h.ShippingInfo).ThenInclude(i => i!.IntegrationStatus)
+                .Where(h => chunk.Contains(h.Id)).OrderBy(h => h.Id)
+                .ToListAsync(cancellationToken).ConfigureAwait(false);
+            foreach (var header in loaded)
             {
                 result.TotalProcessed++;
-                if (syncedNumbers.Contains(header.OrderNumber)) { result.Skipped++; continue; }
-                var usedLines = new HashSet<int>();
-                var create = await salesOrderCreateService.CreateAsync(new CreateSalesOrderWithIds
-                {
-                    OrderNumber = header.OrderNumber, ClientOrderNumber = header.ClientOrderNumber, Sequence = header.Sequence, Notes = header.Notes,
-                    ExternalId = header.ExternalId, ExternalSystem = header.HostSystem, Barcode = header.Barcode, SalesChannel = header.SalesChannel,
-                    PlacedDateTime = header.CreateDateTime, ShipByDateTime = header.ShipByDateTime, CustomField1 = header.CustomField1,
-                    CustomField2 = header.CustomField2, CustomField3 = header.CustomField3, CustomField4 = header.CustomField4,
-                    CustomField5 = header.CustomField5, ClientId = header.ClientId, OrderProcessId = processId,
-                    OrderLines = header.OrderDetails.GroupBy(d => (d.LineNumber, d.ItemMasterId)).OrderBy(g => g.Key.LineNumber)
-                        .Select(g => new CreateSalesOrderLineWithIds { ItemId = g.Key.ItemMasterId, Quantity = g.Sum(d => d.Quantity), LineNumber = usedLines.Add(g.Key.LineNumber) ? g.Key.LineNumber : null })
-                        .ToList(),
-                }, new CreateSalesOrderConfig { AutoGenerateLineNumbersOnNull = true, AutoGeneratePickTicketOnCreate = true }, updatedBy).ConfigureAwait(false);
-                if (create.IsError)
+                var processed = await ProcessSingleOrderHeaderAsync(header, updatedBy, lotSerialCache, batchCache, tagCache, bundleCache, processId,
+                    batchProcessMap, defaultFacilityId, ptStateEvents, ofStateEvents, cancellationToken).ConfigureAwait(false);
+                if (processed.IsError)
                 {
                     result.Errored++;
-                    result.FailedOrders.Add(new FailedOrderSync { OrderHeaderId = header.Id, OrderNumber = header.OrderNumber, Reason = create.FirstError.Description });
+                    result.FailedOrders.Add(new FailedOrderSync { OrderHeaderId = header.Id, OrderNumber = header.OrderNumber, Reason = processed.FirstError.Description });
                     result.UnsyncedOrders.Add(new UnsyncedOrderHeader { OrderHeaderId = header.Id, OrderNumber = header.OrderNumber });
                     continue;
                 }
-                Guid? batchId = header.BatchId is int legacyBatchId && batchCache.PickTicketBatchIdByLegacyBatchId.TryGetValue(legacyBatchId, out var b) ? b : null;
-                if (defaultFacilityId.HasValue || batchId.HasValue)
-                {
-                    await db.PickTickets.Where(pt => pt.OrderId == create.Value)
-                        .ExecuteUpdateAsync(s => s.SetProperty(pt => pt.FacilityId, pt => pt.FacilityId ?? defaultFacilityId)
-                            .SetProperty(pt => pt.BatchId, pt => batchId ?? pt.BatchId), cancellationToken).ConfigureAwait(false);
-                }
-                syncedNumbers.Add(header.OrderNumber);
-                result.Created++;
+                if (processed.Value) result.Created++; else result.Skipped++;
             }
-            logger.LogInformation("TRANSITION SYNC {RunId}: {Processed} header(s) processed, {Created} created.", result.RunId, result.TotalProcessed, result.Created);
+            logger.LogInformation("TRANSITION SYNC {RunId}: {Processed} header(s) processed, {Created} created or updated.", result.RunId, result.TotalProcessed, result.Created);
         }
+        foreach (var e in ptStateEvents) await publisher.Publish(e, cancellationToken).ConfigureAwait(false);
+        foreach (var e in ofStateEvents) await publisher.Publish(e, cancellationToken).ConfigureAwait(false);
 
         if (!unsyncedOnly)
         {

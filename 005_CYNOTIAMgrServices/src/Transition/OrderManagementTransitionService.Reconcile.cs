@@ -1,8 +1,14 @@
+using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Documents;
+using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
+using CYNOTIA.Mgr.Services.FulfillableConsolidations.Create.Models;
+using CYNOTIA.Mgr.Services.OrderFulfillments.Core;
+using CYNOTIA.Mgr.Services.PickTickets.Create.Models;
+using CYNOTIA.Mgr.Services.SalesOrders.Create.Models;
 
 namespace CYNOTIA.Mgr.Services.Transition;
 
@@ -14,6 +20,20 @@ public partial class OrderManagementTransitionService
 {
     // The reconcile pieces name the logger and the document blob store differently.
     private ILogger fkt => logger; private IDocumentBlobStore fle => documentBlobStore;
+    private IFulfillableConsolidationService _consolidationCommandService => fulfillableConsolidationService;
+    private IOrderFulfillmentService _orderFulfillmentCommandService => orderFulfillmentService;
+
+    // The reconcile pieces call the pick, package and deep-graph reconciles of .22, .23 and .21 by
+    // these names.
+    private Task<bool> ReconcilePicksAsync(IReadOnlyList<OrderDetail> coalescedDetails, IReadOnlyDictionary<Guid, int> orderLineNumberById, PickTicket pickTicket,
+        string updatedBy, LotSerialCache lotSerialCache, CancellationToken cancellationToken)
+        => SyncPickTicketLinesAsync(pickTicket, coalescedDetails, orderLineNumberById, lotSerialCache, updatedBy, cancellationToken);
+    private Task<bool> ReconcileShippingPackagesAsync(OrderHeader header, IReadOnlyList<OrderDetail> coalescedDetails, IReadOnlyDictionary<Guid, int> orderLineNumberByPtlId,
+        FulfillableConsolidation? consolidation, OrderFulfillment fulfillment, string updatedBy, CancellationToken cancellationToken)
+        => SyncShippingPackagesAsync(fulfillment, header, consolidation!, orderLineNumberByPtlId, updatedBy, cancellationToken);
+    private Task<ErrorOr<DeepGraphResult>> ReconcileDeepGraphAsync(OrderHeader header, IReadOnlyList<OrderDetail> coalescedDetails, IReadOnlyDictionary<Guid, int> orderLineNumberById,
+        PickTicket pickTicket, FulfillableConsolidation? consolidation, bool hasPackActivity, string updatedBy, LotSerialCache lotSerialCache, BatchCache batchCache, CancellationToken cancellationToken)
+        => BuildPickTicketDeepGraphAsync(coalescedDetails, orderLineNumberById, pickTicket, header, hasPackActivity, consolidation, updatedBy, batchCache, lotSerialCache, cancellationToken);
 
     /// <summary>
     /// One detail standing for several legacy details of one line: the first (lowest Id) detail's
@@ -98,6 +118,10 @@ public partial class OrderManagementTransitionService
         _ => ShipmentStatus.Pending,
     };
 
+    /// <summary>Legacy box status to package status: a complete box is a closed package, any other an open one.</summary>
+    private static ShippingPackageStatus MapPackageStatus(ShippingBoxStatus status)
+        => status == ShippingBoxStatus.Complete ? ShippingPackageStatus.Closed : ShippingPackageStatus.Open;
+
     /// <summary>The print station named by a legacy message's queue (trimmed, exact name); null when none.</summary>
     private async Task<Guid?> ResolveBackfillPrintStationIdAsync(string? queue, CancellationToken cancellationToken)
     {
@@ -113,5 +137,204 @@ public partial class OrderManagementTransitionService
         if (string.IsNullOrWhiteSpace(purposeName)) return null;
         return await db.PrinterPurposes.Where(pp => pp.Name == purposeName).Select(pp => (Guid?)pp.Id)
             .FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
+    }
+
+    /// <summary>A new sales order (with its pick ticket) from a legacy header and its coalesced details.</summary>
+    private async Task<ErrorOr<Guid>> CreateSalesOrderFromHeaderAsync(OrderHeader header, IReadOnlyList<OrderDetail> coalescedDetails, string updatedBy, Guid? orderProcessId)
+    {
+        // A line number used twice (bundle and single lines sharing it) is numbered anew.
+        var usedLines = new HashSet<int>();
+        return await salesOrderCreateService.CreateAsync(new CreateSalesOrderWithIds
+        {
+            OrderNumber = header.OrderNumber, ClientOrderNumber = header.ClientOrderNumber, Sequence = header.Sequence, Notes = header.Notes,
+            ExternalId = header.ExternalId, ExternalSystem = header.HostSystem, Barcode = header.Barcode, SalesChannel = header.SalesChannel,
+            PlacedDateTime = header.CreateDateTime, ShipByDateTime = header.ShipByDateTime, CustomField1 = header.CustomField1,
+            CustomField2 = header.CustomField2, CustomField3 = header.CustomField3, CustomField4 = header.CustomField4,
+            CustomField5 = header.CustomField5, ClientId = header.ClientId, OrderProcessId = orderProcessId,
+            OrderLines = coalescedDetails.OrderBy(d => d.LineNumber)
+                .Select(d => new CreateSalesOrderLineWithIds { ItemId = d.ItemMasterId, Quantity = d.Quantity, LineNumber = usedLines.Add(d.LineNumber) ? d.LineNumber : null })
+                .ToList(),
+        }, new CreateSalesOrderConfig { AutoGenerateLineNumbersOnNull = true, AutoGeneratePickTicketOnCreate = true }, updatedBy).ConfigureAwait(false);
+    }
+
+    /// <summary>A pick ticket over every item line of an existing sales order, loaded with its lines.</summary>
+    private async Task<ErrorOr<PickTicket>> CreatePickTicketForSalesOrderAsync(Guid salesOrderId, string updatedBy, CancellationToken cancellationToken)
+    {
+        var lines = await db.OrderLines.OfType<ItemOrderLine>().Where(ol => ol.OrderId == salesOrderId)
+            .Select(ol => new CreatePickTicketLineWithIds { LineId = ol.Id, Quantity = ol.Quantity })
+            .ToListAsync(cancellationToken).ConfigureAwait(false);
+        var created = await pickTicketCreateService.CreateAsync(new CreatePickTicketWithIds { OrderId = salesOrderId, PickTicketLines = lines },
+            new CreatePickTicketConfig(), updatedBy).ConfigureAwait(false);
+        if (created.IsError) return created.Errors;
+        return await db.PickTickets.Include(pt => pt.PickTicketLines).FirstAsync(pt => pt.Id == created.Value, cancellationToken).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Brings the order's item lines in line with the coalesced details, matched on (line number,
+    /// item): quantities follow the legacy detail and missing lines are added. Lines are not removed.
+    /// </summary>
+    private bool ReconcileOrderLines(IReadOnlyList<OrderDetail> coalescedDetails, SalesOrder so, string updatedBy)
+    {
+        var changed = false;
+        var lines = so.OrderLines.OfType<ItemOrderLine>().ToList();
+        foreach (var d in coalescedDetails)
+        {
+            var line = lines.FirstOrDefault(l => l.LineNumber == d.LineNumber && l.ItemMasterId == d.ItemMasterId);
+            if (line is null)
+            {
+                line = new ItemOrderLine
+                {
+                    OrderId = so.Id, LineNumber = so.OrderLines.Count == 0 ? d.LineNumber : Math.Max(d.LineNumber, so.OrderLines.Max(l => l.LineNumber) + 1),
+                    ItemMasterId = d.ItemMasterId, Quantity = d.Quantity, UpdatedBy = updatedBy,
+                };
+                so.OrderLines.Add(line);
+                lines.Add(line);
+                changed = true;
+            }
+            else if (line.Quantity != d.Quantity)
+            {
+                line.Quantity = d.Quantity;
+                line.UpdatedBy = updatedBy;
+                line.UpdatedDateTime = DateTime.UtcNow;
+                changed = true;
+            }
+        }
+        return changed;
+    }
+
+    /// <summary>Sets each legacy detail's pick and pack status to the one its legacy state derives.</summary>
+    private static bool ReconcileLegacyDetailStatuses(OrderHeader header)
+    {
+        var changed = false;
+        foreach (var d in header.OrderDetails)
+        {
+            var pick = DerivePickStatus(d);
+            var pack = DerivePackStatus(d);
+            if (d.PickStatus != pick) { d.PickStatus = pick; changed = true; }
+            if (d.PackStatus != pack) { d.PackStatus = pack; changed = true; }
+        }
+        return changed;
+    }
+
+    /// <summary>Legacy order status to the pick ticket status of the same meaning (an errored order is held).</summary>
+    private static PickTicketStatus DerivePickTicketStatus(OrderHeader header) => header.OrderStatus switch
+    {
+        LegacyOrderStatus.InProcess => PickTicketStatus.InProgress,
+        LegacyOrderStatus.Complete => PickTicketStatus.Complete,
+        LegacyOrderStatus.Hold or LegacyOrderStatus.Error => PickTicketStatus.OnHold,
+        _ => PickTicketStatus.Available,
+    };
+
+    /// <summary>
+    /// The transition-derived tag values of a header: each non-blank field under its prefix (gift
+    /// message and integration status from its shipping info), cut to the tag length.
+    /// </summary>
+    private static IEnumerable<string> BuildTagsFromHeader(OrderHeader header)
+    {
+        (string Prefix, string? Value)[] fields =
+        [
+            (_vendorNameTagPrefix, header.VendorName), (_eCommerceShopTagPrefix, header.ECommerceShop),
+            (_internalNotesTagPrefix, header.InternalNotes), (_giftMessageTagPrefix, header.ShippingInfo?.GiftMessage),
+            (_systemDefinedFieldTagPrefix, header.SystemDefinedField), (_integrationStatusTagPrefix, header.ShippingInfo?.IntegrationStatus?.Name),
+        ];
+        foreach (var (prefix, value) in fields)
+        {
+            if (string.IsNullOrWhiteSpace(value)) continue;
+            var tag = prefix + value.Trim();
+            yield return tag.Length > _maxTagValueLength ? tag[.._maxTagValueLength] : tag;
+        }
+    }
+
+    /// <summary>The transition-derived tags already in the database, untracked.</summary>
+    private async Task<TagCache> PreloadTagCacheAsync(CancellationToken cancellationToken)
+        => new(await db.Tags.AsNoTracking()
+            .Where(t => t.Value.StartsWith(_vendorNameTagPrefix) || t.Value.StartsWith(_eCommerceShopTagPrefix)
+                     || t.Value.StartsWith(_internalNotesTagPrefix) || t.Value.StartsWith(_giftMessageTagPrefix)
+                     || t.Value.StartsWith(_systemDefinedFieldTagPrefix) || t.Value.StartsWith(_integrationStatusTagPrefix))
+            .ToListAsync(cancellationToken).ConfigureAwait(false));
+
+    /// <summary>
+    /// A fulfillable consolidation for the pick ticket (which projects the ticket's lines onto it)
+    /// with an open fulfillment, loaded with its lines and fulfillments.
+    /// </summary>
+    private async Task<ErrorOr<FulfillableConsolidation>> EnsureConsolidationAndFulfillmentAsync(PickTicket pickTicket, string updatedBy, CancellationToken cancellationToken)
+    {
+        var created = await fulfillableConsolidationCreateService.CreateAsync(
+            new CreateFulfillableConsolidationWithIds { FacilityId = pickTicket.FacilityId, PickTicketIds = [pickTicket.Id] },
+            new CreateFulfillableConsolidationConfig(), updatedBy, cancellationToken).ConfigureAwait(false);
+        if (created.IsError) return created.Errors;
+        var fulfillment = await fulfillableConsolidationService.EnsureOpenFulfillmentAsync(created.Value, cancellationToken).ConfigureAwait(false);
+        if (fulfillment.IsError) return fulfillment.Errors;
+        return await db.FulfillableConsolidations.Include(c => c.Lines).Include(c => c.OrderFulfillments)
+            .FirstAsync(c => c.Id == created.Value, cancellationToken).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// Creates or updates the consolidation-line short of each coalesced detail that finished
+    /// packing (packed, or verified incorrect) with fewer units boxed than ordered. Matched to its
+    /// consolidation line by (line number, item). Returns true when anything was added or changed.
+    /// (The .Methods piece holds this member against another model.)
+    /// </summary>
+    private async Task<bool> ReconcilePackShortsAsync(IReadOnlyList<OrderDetail> coalescedDetails, IReadOnlyDictionary<Guid, int> orderLineNumberByPtlId,
+        FulfillableConsolidation consolidation, string updatedBy, CancellationToken cancellationToken)
+    {
+        var changed = false;
+        var cLines = consolidation.Lines.OfType<FulfillableConsolidationLine>().ToList();
+        var lookup = BuildLineLookup(cLines, l => (orderLineNumberByPtlId.GetValueOrDefault(l.PickTicketLineId, l.LineNumber), (int?)l.ItemMasterId),
+            nameof(FulfillableConsolidationLine), consolidation.Id);
+        var ptlIds = cLines.Select(l => l.PickTicketLineId).Distinct().ToList();
+        var shorts = (await db.PickTicketConsolidationLineShorts.Include(s => s.ShortsPerformed).Include(s => s.ConsolidationLines)
+            .Where(s => ptlIds.Contains(s.PickTicketLineId)).ToListAsync(cancellationToken).ConfigureAwait(false))
+            .ToDictionary(s => s.PickTicketLineId);
+
+        foreach (var od in coalescedDetails)
+        {
+            if (od.ShippingBoxItems.Count == 0) continue;
+            var shorted = od.Quantity - od.ShippingBoxItems.Sum(b => b.Quantity);
+            if (shorted <= 0) continue;
+#pragma warning disable CS0612, CS0618 // legacy statuses
+            if (!(od.Status == OrderDetailStatus.Packed || od.VerifyStatus == OrderDetailVerifyStatus.Incorrect)) continue;
+#pragma warning restore CS0612, CS0618
+            if (!lookup.TryGetValue((od.LineNumber, od.ItemMasterId), out var cLine)) continue;
+
+            if (!shorts.TryGetValue(cLine.PickTicketLineId, out var record))
+            {
+                record = new PickTicketConsolidationLineShort { PickTicketLineId = cLine.PickTicketLineId, ShortedQuantity = shorted, UpdatedBy = updatedBy };
+                record.ConsolidationLines.Add(cLine);
+                db.PickTicketConsolidationLineShorts.Add(record);
+                shorts[cLine.PickTicketLineId] = record;
+                changed = true;
+            }
+            else
+            {
+                if (record.ShortedQuantity != shorted)
+                {
+                    record.ShortedQuantity = shorted;
+                    record.UpdatedBy = updatedBy;
+                    record.UpdatedDateTime = DateTime.UtcNow;
+                    changed = true;
+                }
+                if (!record.ConsolidationLines.Any(l => l.Id == cLine.Id)) { record.ConsolidationLines.Add(cLine); changed = true; }
+            }
+            if (record.ShortsPerformed.Count == 0)
+            {
+                record.ShortsPerformed.Add(new PickTicketConsolidationLineShortPerformed { ShortedQuantity = shorted, UpdatedBy = updatedBy });
+                changed = true;
+            }
+        }
+        return changed;
+    }
+
+    /// <summary>
+    /// The order process of a header: a batched header goes to the bulk-pick process (PackOne
+    /// batches) or the compartment-pick one, falling back to the run's default.
+    /// (The .Methods piece holds this member; it is out of the build.)
+    /// </summary>
+    private static Guid? ResolveOrderProcessForHeader(OrderHeader header, BatchCache batchCache, Guid? defaultOrderProcessId, BatchOrderProcessMap batchProcessMap)
+    {
+        if (header.BatchId == null || !batchCache.BatchNameByLegacyBatchId.TryGetValue(header.BatchId.Value, out var batchName) || string.IsNullOrWhiteSpace(batchName))
+            return defaultOrderProcessId;
+        var targetId = batchName.StartsWith(_packOneBatchPrefix, StringComparison.OrdinalIgnoreCase) ? batchProcessMap.BulkId : batchProcessMap.CompartmentsId;
+        return targetId ?? defaultOrderProcessId;
     }
 }

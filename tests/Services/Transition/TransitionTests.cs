@@ -2,6 +2,7 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
 using CYNOTIA.Mgr.Services.Bundles;
 using CYNOTIA.Mgr.Services.Clients;
 using CYNOTIA.Mgr.Services.Documents;
@@ -36,9 +37,10 @@ namespace CYNOTIA.Tests.Services.Transition;
 /// <summary>
 /// J36 on the SQLite stand-in, through the services as a caller builds them: map legacy areas (and
 /// area/source-zone partitions) to facilities and zones, and run a transition attempt
-/// (OrderManagementTransitionService). Nothing on these paths needs SQL Server. What would: the
-/// transition pieces that use Dapper/SqlClient with T-SQL, and the order-header reconcile pieces
-/// left out of the build (README, "Left out of the build"), are not run here.
+/// (OrderManagementTransitionService), whose legacy-order sync is the shipped reconcile (sales
+/// order, pick ticket, picks, tags and, with pack activity, consolidation, fulfillment, packages and
+/// packs). Nothing on these paths needs SQL Server. What would: the transition pieces that use
+/// Dapper/SqlClient with T-SQL are not run here.
 /// </summary>
 public class TransitionTests
 {
@@ -64,6 +66,8 @@ public class TransitionTests
             .AddScoped<IUserGroupService, UserGroupService>().AddScoped<IItemBundleConversionService, ItemBundleConversionService>()
             .AddSingleton<IDocumentBlobStore>(new DocumentBlobStore(Path.Combine(Path.GetTempPath(), "cynotia-transition-tests")))
             .AddScoped<IOrderManagementTransitionService, OrderManagementTransitionService>();
+        // for the handlers of the pick ticket and consolidation events of the order sync
+        services.AddPickTicketBatchService().AddScoped<IAssemblyConsolidationService, AssemblyConsolidationService>();
         return services.BuildServiceProvider();
     }
 
@@ -84,8 +88,14 @@ public class TransitionTests
         ctx.Users.Add(user);
         await ctx.SaveChangesAsync();
         ctx.UserAreas.Add(new UserArea { UserId = user.Id, AreaId = s.Bulk.Id });
-        var h1 = new OrderHeader { OrderNumber = "L-1", CustomerName = "Cust", Batch = new Batch { Name = "Wave 1", Notes = "", Status = BatchStatus.InProcess } };
-        h1.OrderDetails.Add(new OrderDetail { LineNumber = 1, ItemMasterId = a.Id, Quantity = 2, OrderDetailLotSerials = { new OrderDetailLotSerial { LotNumber = "LOT-7", Quantity = 2 } } });
+        var h1 = new OrderHeader { OrderNumber = "L-1", CustomerName = "Cust", VendorName = "Acme", OrderStatus = LegacyOrderStatus.InProcess,
+            Batch = new Batch { Name = "Wave 1", Notes = "", Status = BatchStatus.InProcess } };
+        var packed = new OrderDetail { LineNumber = 1, ItemMasterId = a.Id, Quantity = 2, Status = OrderDetailStatus.Packed, OrderDetailLotSerials = { new OrderDetailLotSerial { LotNumber = "LOT-7", Quantity = 2 } } };
+        packed.OrderDetailPicks.Add(new OrderDetailPick { Quantity = 2, BatchName = "Wave 1", CartLabel = "LOT-7" });
+        h1.OrderDetails.Add(packed);
+        var box = new ShippingBox { BoxNumber = 1, Status = ShippingBoxStatus.Complete, Weight = 1.5m };
+        box.ShippingBoxItems.Add(new ShippingBoxItem { OrderDetail = packed, Quantity = 2, LotNumber = "LOT-7" });
+        h1.ShippingBoxes.Add(box);
         h1.OrderDetails.Add(new OrderDetail { LineNumber = 2, ItemMasterId = b.Id, Quantity = 1 });
         var h2 = new OrderHeader { OrderNumber = "L-2" };
         h2.OrderDetails.Add(new OrderDetail { LineNumber = 1, ItemMasterId = a.Id, Quantity = 4 });
@@ -143,6 +153,16 @@ public class TransitionTests
         var batch = ctx.PickTicketBatches.AsNoTracking().Single();
         Assert.Equal(("Wave 1", PickTicketBatchStatus.InProgress, (Guid?)batch.Id, (Guid?)null), (batch.Name, batch.Status, orders[0].PickTickets[0].BatchId, orders[1].PickTickets[0].BatchId));
         Assert.Equal("LOT-7", ctx.Lots.AsNoTracking().Single().LotNumber);
+        // L-1 in progress with its vendor tag; its packed line as a pick, and (pack activity) a
+        // consolidation and fulfillment with the legacy box as a closed package holding a pack of the lot
+        var lot = ctx.Lots.AsNoTracking().Single().Id;
+        Assert.Equal((PickTicketStatus.InProgress, PickTicketStatus.Available), (orders[0].PickTickets[0].Status, orders[1].PickTickets[0].Status));
+        Assert.Equal(["VendorName:Acme"], ctx.SalesOrders.AsNoTracking().Where(o => o.OrderNumber == "L-1").SelectMany(o => o.Tags).Select(t => t.Value).ToList());
+        Assert.Equal((2, (int?)lot), ctx.Picks.AsNoTracking().Select(p => ValueTuple.Create(p.Quantity, p.LotId)).Single());
+        var fulfillment = ctx.OrderFulfillments.AsNoTracking().Include(f => f.ShippingPackages).ThenInclude(p => p.ShippingPackageItems).Single();
+        Assert.Equal((orders[0].Id, 1, ShippingPackageStatus.Closed, 2), (fulfillment.OrderId, fulfillment.ShippingPackages.Single().PackageNumber,
+            fulfillment.ShippingPackages.Single().Status, fulfillment.ShippingPackages.Single().ShippingPackageItems.Single().Quantity));
+        Assert.Equal((2, (int?)lot, PackStatus.Packed), ctx.Packs.AsNoTracking().Select(p => ValueTuple.Create(p.Quantity, p.LotId, p.FulfillableConsolidationLine.PackStatus)).Single());
         Assert.Equal(0, (await transition.SyncUnsyncedOrderHeadersAsync("tester")).Value.TotalProcessed);
 
         // the dashboard: everything but the legacy zone's facility is ready
