@@ -11,10 +11,7 @@ using LinqKit;
 using Microsoft.EntityFrameworkCore;
 
 using CYNOTIA.Mgr.Dom.Entities;
-using CYNOTIA.Mgr.Dom.Extensions;
-using CYNOTIA.Mgr.Services.Abst.Caching;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
-using CYNOTIA.Mgr.Services.Common;
 
 namespace CYNOTIA.Mgr.Services.PickTickets.Core {
   public partial class PickTicketService : PickTicketServiceBase, IPickTicketService {
@@ -54,7 +51,7 @@ namespace CYNOTIA.Mgr.Services.PickTickets.Core {
 
       // Picks are reset before lines and facility change, and no history log is written for this
       // reset. If the reset fails, nothing else is changed.
-      var resetResult = await ResetPicksAsync(pickTicketId, updatedBy, writeHistoryLog: false).ConfigureAwait(false);
+      var resetResult = await ResetPicksAsync(pickTicketId, updatedBy).ConfigureAwait(false);
       if (resetResult.IsError)
         return resetResult.Errors;
 
