@@ -18,4 +18,10 @@ public class FulfillableOrderProcess : OrderProcess
     /// </summary>
     public Guid PackingProcessId { get; set; }
     public PackingProcess PackingProcess { get; set; }
+
+    /// <summary>
+    /// When set, a fulfillable consolidation of an order under this process can only be updated with
+    /// a facility.
+    /// </summary>
+    public bool RequireFacilityForFulfillableConsolidation { get; set; }
 }

@@ -137,17 +137,19 @@ public class ConsolidationAllocationTests
         Assert.Equal("FulfillableConsolidation.SameConsolidationCannotMerge", (await service.MergeAsync(new MergeFulfillableConsolidationsWithIds
             { SourceId = dst, DestinationId = dst, Config = new(), OverrideFields = [], OverrideLineFields = [] }, "tester")).FirstError.Code);
 
-        // update replaces the ticket set: PT-2 off, then back on by number, with notes and a facility
+        // update replaces the ticket set: PT-2 off, then back on by number; with nothing picking yet the tickets
+        // are reordered to the request's order and take the facility (the order needs its fulfillable process)
         var update = sp.GetRequiredService<IFulfillableConsolidationUpdateService>();
+        ctx.Orders.Single(o => o.Id == order.Id).OrderProcess = NewFulfillableProcess();
         ctx.Facilities.Add(new Facility { Name = "Main", IsActive = true });
         await ctx.SaveChangesAsync();
         Assert.False((await update.UpdateAsync(dst, new UpdateFulfillableConsolidationWithIds { PickTicketIds = [ticket.Id], Sequence = 2 }, new(), "tester")).IsError);
         Assert.Null(ctx.PickTickets.AsNoTracking().Single(p => p.Id == unpicked.Id).PickTicketConsolidationId);
         Assert.False((await update.UpdateAsync(dst, new UpdateFulfillableConsolidationWithNames
-            { PickTicketNumbers = ["PT-1", "PT-2"], Notes = "dock 2", Facility = "Main" }, new(), "tester")).IsError);
+            { PickTicketNumbers = ["PT-2", "PT-1"], Notes = "dock 2", Facility = "Main" }, new(), "tester")).IsError);
         ctx.ChangeTracker.Clear();
-        var updated = ctx.FulfillableConsolidations.Include(x => x.Facility).Include(x => x.PickTickets).Single(x => x.Id == dst);
-        Assert.Equal(("dock 2", "Main", 2), (updated.Notes, updated.Facility.Name, updated.PickTickets.Count));
+        Assert.Equal(["PT-2 Main", "PT-1 Main"], ctx.PickTickets.Where(p => p.PickTicketConsolidationId == dst).OrderBy(p => p.Sequence)
+            .Select(p => p.PickTicketNumber + " " + p.Facility!.Name).ToList());
         Assert.Equal("Facility.NotFound", (await update.UpdateAsync(dst, new UpdateFulfillableConsolidationWithNames { Facility = "Nowhere" }, new(), "tester")).FirstError.Code);
 
         // hold takes Available or Draft only; release takes OnHold only
@@ -161,6 +163,36 @@ public class ConsolidationAllocationTests
         Assert.False((await service.CompleteAsync(dst)).IsError);
         Assert.Equal("FulfillableConsolidation.ConsolidationTerminal", (await service.CancelAsync(dst, "late")).FirstError.Code);
         Assert.Equal("FulfillableConsolidation.NotFound", (await service.CompleteAsync(Guid.NewGuid())).FirstError.Code);
+    }
+
+    private static FulfillableOrderProcess NewFulfillableProcess() => new()
+    {
+        Name = "FP", Description = "", BgColor = "", FgColor = "", PickingProcess = new PickingProcess { Name = "Pick" }, PackingProcess = new PackingProcess { Name = "Pack" },
+    };
+
+    [Fact]
+    public async Task J33_update_needs_a_facility_when_the_process_says_so_and_reorders_only_before_picking()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (order, ticket) = await SeedPickedOrderAsync(ctx);
+        var process = NewFulfillableProcess();
+        order.OrderProcess = process;
+        ctx.Facilities.Add(new Facility { Name = "Main", IsActive = true });
+        await ctx.SaveChangesAsync();
+        var id = (await sp.GetRequiredService<IFulfillableConsolidationCreateService>().CreateAsync(new CreateFulfillableConsolidationWithIds { PickTicketIds = [ticket.Id] }, new(), "tester")).Value;
+        var update = sp.GetRequiredService<IFulfillableConsolidationUpdateService>();
+
+        // the id form resolves no facility, so a process requiring one refuses it; the named form with a facility passes
+        process.RequireFacilityForFulfillableConsolidation = true;
+        ticket.Status = PickTicketStatus.InProgress;
+        await ctx.SaveChangesAsync();
+        Assert.Equal("OrderProcess.FacilityIsRequiredForFulfillableConsolidation",
+            (await update.UpdateAsync(id, new UpdateFulfillableConsolidationWithIds { PickTicketIds = [ticket.Id] }, new(), "tester")).FirstError.Code);
+        Assert.False((await update.UpdateAsync(id, new UpdateFulfillableConsolidationWithNames { PickTicketNumbers = ["PT-1"], Facility = "Main" }, new(), "tester")).IsError);
+        // picking has started, so the ticket was not reordered onto the facility
+        ctx.ChangeTracker.Clear();
+        Assert.Equal((id, null), (ctx.PickTickets.Single().PickTicketConsolidationId, ctx.PickTickets.Single().FacilityId));
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Models;
 
 namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
@@ -48,4 +49,9 @@ public interface IFulfillableConsolidationService
     Task<ErrorOr<Success>> DeleteAsync(Guid consolidationId, string updatedBy, CancellationToken cancellationToken = default);
 
     Task<ErrorOr<Success>> DeleteAsync(IEnumerable<Guid> consolidationIds, string updatedBy, CancellationToken cancellationToken = default);
+
+    /// <summary>
+    /// The fulfillable order process of the consolidated order.
+    /// </summary>
+    Task<ErrorOr<FulfillableOrderProcess>> GetOrderProcessAsync(Guid orderId, CancellationToken cancellationToken = default);
 }

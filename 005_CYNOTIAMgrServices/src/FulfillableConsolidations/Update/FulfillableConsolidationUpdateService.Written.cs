@@ -1,107 +1,91 @@
 using ErrorOr;
-using Mediator;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.Logging;
-using CYNOTIA.Mgr.Dom;
-using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
+using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core.Models;
-using CYNOTIA.Mgr.Services.FulfillableConsolidations.Update.Models;
 
 namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Update;
 
 /// <summary>
-/// Written because the shipped FulfillableConsolidationUpdateService.cs can't be compiled (README, "Left out
-/// of the build"). As there: the set of pick tickets attached to the consolidation is replaced by exactly the
-/// requested set, detaching any not listed and attaching the new ones, in one transaction after all
-/// lookups. Here also: sequence, notes, facility and packing process are set from the request.
+/// Written: the members FulfillableConsolidationUpdateService.cs calls and nobody wrote, joined to the
+/// base's lookups where they exist under another name.
 /// </summary>
-public class FulfillableConsolidationUpdateService : FulfillableConsolidationServiceBase, IFulfillableConsolidationUpdateService
+public partial class FulfillableConsolidationUpdateService
 {
-    private readonly ILogger<FulfillableConsolidationUpdateService> _logger;
+    /// <summary>
+    /// Numbers per lookup in the ticket-number conversion.
+    /// </summary>
+    private const int MAX_RECORD_TAKE_COUNT = 100;
 
-    public FulfillableConsolidationUpdateService(ManagerContext db, IPublisher publisher, ILogger<FulfillableConsolidationUpdateService> logger)
-        : base(db, publisher)
+    private Task<ErrorOr<Facility>> GetFacilityAsync(string? name, CancellationToken cancellationToken) => ResolveFacilityAsync(new(name!), cancellationToken);
+
+    private Task<ErrorOr<PackingProcess>> GetOrderPackingProcessAsync(Guid packingProcessId, CancellationToken cancellationToken) => ResolvePackingProcessAsync(new((Guid?)packingProcessId), cancellationToken);
+
+    /// <summary>
+    /// Ticket numbers of the consolidation's order only; a number not found on that order fails the batch.
+    /// </summary>
+    private async Task<ErrorOr<List<Guid>>> ConvertPickTicketNumbersToIdsAsync(IReadOnlyCollection<string> pickTicketNumbers, Guid orderId, CancellationToken cancellationToken)
     {
-        _logger = logger;
-    }
-
-    public Task<ErrorOr<Success>> UpdateAsync(Guid consolidationId, UpdateFulfillableConsolidationWithIds data, UpdateFulfillableConsolidationConfig config, string updatedBy, CancellationToken cancellationToken = default) =>
-        ProcessUpdateAsync(consolidationId, data, new(data.FacilityId), new(data.PackingProcessId), Task.FromResult<ErrorOr<IReadOnlyList<Guid>>>(data.PickTicketIds.Distinct().ToList()), updatedBy, cancellationToken);
-
-    public Task<ErrorOr<Success>> UpdateAsync(Guid consolidationId, UpdateFulfillableConsolidationWithNames data, UpdateFulfillableConsolidationConfig config, string updatedBy, CancellationToken cancellationToken = default) =>
-        ProcessUpdateAsync(consolidationId, data, new(data.Facility ?? string.Empty), new(data.PackingProcess ?? string.Empty), ResolvePickTicketIdsByNumberAsync(data.PickTicketNumbers, cancellationToken), updatedBy, cancellationToken);
-
-    private async Task<ErrorOr<Success>> ProcessUpdateAsync(Guid consolidationId, UpdateFulfillableConsolidationBase data,
-        NameOrIdData<Guid> facilityData, NameOrIdData<Guid> packingProcessData, Task<ErrorOr<IReadOnlyList<Guid>>> pickTicketIdsTask,
-        string updatedBy, CancellationToken cancellationToken)
-    {
-        var pickTicketIds = await pickTicketIdsTask.ConfigureAwait(false);
-        if (pickTicketIds.IsError) return pickTicketIds.Errors;
-
-        var consolidation = await _db.FulfillableConsolidations
-            .FirstOrDefaultAsync(c => c.Id == consolidationId, cancellationToken).ConfigureAwait(false);
-        if (consolidation is null) return FulfillableConsolidationErrors.NotFound;
-
-        var facility = await ResolveFacilityAsync(facilityData, cancellationToken).ConfigureAwait(false);
-        if (facility.IsError) return facility.Errors;
-        var packingProcess = await ResolvePackingProcessAsync(packingProcessData, cancellationToken).ConfigureAwait(false);
-        if (packingProcess.IsError) return packingProcess.Errors;
-
-        var requested = pickTicketIds.Value;
-        var tickets = await _db.PickTickets.AsNoTracking()
-            .Where(pt => requested.Contains(pt.Id) || pt.PickTicketConsolidationId == consolidationId)
-            .Select(pt => new { pt.Id, pt.OrderId, pt.PickTicketConsolidationId })
+        var found = await _db.PickTickets.AsNoTracking()
+            .Where(pt => pt.OrderId == orderId && pickTicketNumbers.Contains(pt.PickTicketNumber))
+            .Select(pt => new { pt.Id, pt.PickTicketNumber })
             .ToListAsync(cancellationToken).ConfigureAwait(false);
 
-        // Every requested ticket must exist, belong to the consolidation's order and not sit on another one.
-        foreach (var id in requested)
+        var missing = pickTicketNumbers.Except(found.Select(f => f.PickTicketNumber)).ToArray();
+        if (missing.Length > 0)
+            return Error.NotFound("PickTicket.NotFound", "Could not find pick ticket(s) on the order: " + string.Join(", ", missing) + ".");
+
+        return found.Select(f => f.Id).ToList();
+    }
+
+    /// <summary>
+    /// The order's pick tickets can be reordered until one of them has started picking.
+    /// </summary>
+    private async Task<ErrorOr<bool>> CanReorderAsync(Guid orderId, CancellationToken cancellationToken)
+    {
+        if (!await _db.Orders.AnyAsync(o => o.Id == orderId, cancellationToken).ConfigureAwait(false))
+            return FulfillableConsolidationErrors.OrderNotFound;
+
+        return !await _db.PickTickets
+            .AnyAsync(pt => pt.OrderId == orderId && (pt.Status == PickTicketStatus.InProgress || pt.Status == PickTicketStatus.Complete), cancellationToken)
+            .ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// The requested tickets take the request's order as their sequence (1, 2, ...), the order process's
+    /// picking process and, when one is given, the facility; numbers matching no ticket are skipped. Pick
+    /// tickets carry no packing process, so the resolved one is not applied here.
+    /// </summary>
+    private async Task<ErrorOr<Success>> ReorderPickTicketsAsync(ParsedUpdateData parsedData, FulfillableOrderProcess orderProcess, Facility? facility, PackingProcess? packingProcess, string updatedBy, CancellationToken cancellationToken)
+    {
+        List<Guid> ids;
+        if (parsedData.IsNamedData)
         {
-            var pt = tickets.FirstOrDefault(t => t.Id == id);
-            if (pt is null) return FulfillableConsolidationErrors.PickTicketNotFound;
-            if (pt.OrderId != consolidation.OrderId)
-                return FulfillableConsolidationErrors.PickTicketOrderMismatch(pt.Id, pt.OrderId, consolidation.OrderId);
-            if (pt.PickTicketConsolidationId is { } other && other != consolidationId)
-                return FulfillableConsolidationErrors.PickTicketAlreadyAttached(pt.Id, other);
+            var numbers = parsedData.DataWithNames.PickTicketNumbers;
+            var tickets = await _db.PickTickets.AsNoTracking()
+                .Where(pt => numbers.Contains(pt.PickTicketNumber))
+                .Select(pt => new { pt.Id, pt.PickTicketNumber })
+                .ToListAsync(cancellationToken).ConfigureAwait(false);
+            ids = numbers.Select(n => tickets.FirstOrDefault(t => t.PickTicketNumber == n)?.Id ?? Guid.Empty).ToList();
+        }
+        else
+        {
+            ids = parsedData.DataWithIds.PickTicketIds.ToList();
         }
 
-        var toAdd = requested.Where(id => tickets.Single(t => t.Id == id).PickTicketConsolidationId != consolidationId).ToList();
-        var toRemove = tickets.Where(t => t.PickTicketConsolidationId == consolidationId && !requested.Contains(t.Id)).Select(t => t.Id).ToList();
+        var pickTickets = await _db.PickTickets.Where(pt => ids.Contains(pt.Id)).ToListAsync(cancellationToken).ConfigureAwait(false);
         var now = DateTime.UtcNow;
-
-        await using var transaction = await _db.Database.BeginTransactionAsync(cancellationToken).ConfigureAwait(false);
-        try
+        foreach (var pt in pickTickets)
         {
-            if (toRemove.Count > 0)
-                await _db.PickTickets.Where(pt => toRemove.Contains(pt.Id))
-                    .ExecuteUpdateAsync(x => x
-                        .SetProperty(pt => pt.PickTicketConsolidationId, (Guid?)null)
-                        .SetProperty(pt => pt.UpdatedBy, updatedBy)
-                        .SetProperty(pt => pt.UpdatedDateTime, now), cancellationToken).ConfigureAwait(false);
-
-            if (toAdd.Count > 0)
-                await _db.PickTickets.Where(pt => toAdd.Contains(pt.Id))
-                    .ExecuteUpdateAsync(x => x
-                        .SetProperty(pt => pt.PickTicketConsolidationId, (Guid?)consolidationId)
-                        .SetProperty(pt => pt.UpdatedBy, updatedBy)
-                        .SetProperty(pt => pt.UpdatedDateTime, now), cancellationToken).ConfigureAwait(false);
-
-            consolidation.Sequence = data.Sequence;
-            consolidation.Notes = data.Notes;
-            consolidation.FacilityId = facility.Value?.Id;
-            consolidation.PackingProcessId = packingProcess.Value?.Id;
-            consolidation.UpdatedBy = updatedBy;
-            consolidation.UpdatedDateTime = now;
-            await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
-
-            await transaction.CommitAsync(cancellationToken).ConfigureAwait(false);
-        }
-        catch (Exception ex)
-        {
-            _logger.LogError(ex, "An error occurred while updating fulfillable consolidation database transaction.");
-            await transaction.RollbackAsync(CancellationToken.None).ConfigureAwait(false);
-            return Error.Unexpected("FulfillableConsolidation.UpdateFailed", "An internal error occurred while updating the fulfillable consolidation.");
+            pt.Sequence = ids.IndexOf(pt.Id) + 1;
+            pt.PickingProcessId = orderProcess.PickingProcessId;
+            if (facility is not null)
+                pt.FacilityId = facility.Id;
+            pt.UpdatedBy = updatedBy;
+            pt.UpdatedDateTime = now;
         }
 
+        await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
         return Result.Success;
     }
 }

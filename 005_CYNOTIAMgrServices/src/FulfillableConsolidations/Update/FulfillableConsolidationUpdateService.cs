@@ -12,6 +12,7 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Update.Models;
+using CYNOTIA.Mgr.Services.OrderProcesses;
 
 namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Update;
 
@@ -19,7 +20,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Update;
 /// Replaces the set of pick tickets attached to a consolidation with exactly the requested set,
 /// detaching any not listed and attaching any new ones.
 /// </summary>
-public class FulfillableConsolidationUpdateService : FulfillableConsolidationServiceBase, IFulfillableConsolidationUpdateService {
+public partial class FulfillableConsolidationUpdateService : FulfillableConsolidationServiceBase, IFulfillableConsolidationUpdateService {
 
   private readonly ILogger<FulfillableConsolidationUpdateService> _logger;
   private readonly IFulfillableConsolidationService _consolidationService;
@@ -46,7 +47,7 @@ public class FulfillableConsolidationUpdateService : FulfillableConsolidationSer
   /// </summary>
   private async Task<ErrorOr<Success>> ProcessUpdateAsync(Guid consolidationId, UpdateFulfillableConsolidationBase data, UpdateFulfillableConsolidationConfig config, string updatedBy, CancellationToken cancellationToken) {
     var consolidation = await _db.FulfillableConsolidations
-      .FirstOrDefaultAsync(x => x.FulfillableConsolidationId == consolidationId, cancellationToken).ConfigureAwait(false);
+      .FirstOrDefaultAsync(x => x.Id == consolidationId, cancellationToken).ConfigureAwait(false);
     if (consolidation is null) {
       return CmnErrors.NotFound("id", nameof(consolidation), consolidationId.ToString());
     }
@@ -113,9 +114,9 @@ public class FulfillableConsolidationUpdateService : FulfillableConsolidationSer
     }
 
     var currentPickTickets = await _db.PickTickets
-      .Where(pt => pt.PickTicketConsolidationId == consolidation.FulfillableConsolidationId)
+      .Where(pt => pt.PickTicketConsolidationId == consolidation.Id)
       .Select(pt => new {
-        pt.PickTicketId,
+        PickTicketId = pt.Id,
         pt.OrderId,
         pt.PickTicketConsolidationId
       })
@@ -143,7 +144,7 @@ public class FulfillableConsolidationUpdateService : FulfillableConsolidationSer
         // ExecuteUpdateAsync writes straight to the database and bypasses the change tracker, so
         // tracked entities in this context are not refreshed.
         await _db.PickTickets
-          .Where(pt => toRemove.Contains(pt.PickTicketId))
+          .Where(pt => toRemove.Contains(pt.Id))
            .ExecuteUpdateAsync(x => x
              .SetProperty(pt => pt.PickTicketConsolidationId, (Guid?)null)
              .SetProperty(pt => pt.UpdatedBy, updatedBy)
@@ -153,9 +154,9 @@ public class FulfillableConsolidationUpdateService : FulfillableConsolidationSer
 
       if (toAdd.Count > 0) {
         await _db.PickTickets
-          .Where(pt => toAdd.Contains(pt.PickTicketId))
+          .Where(pt => toAdd.Contains(pt.Id))
            .ExecuteUpdateAsync(x => x
-             .SetProperty(pt => pt.PickTicketConsolidationId, consolidation.FulfillableConsolidationId)
+             .SetProperty(pt => pt.PickTicketConsolidationId, (Guid?)consolidation.Id)
              .SetProperty(pt => pt.UpdatedBy, updatedBy)
              .SetProperty(pt => pt.UpdatedDateTime, now), cancellationToken)
            .ConfigureAwait(false);
