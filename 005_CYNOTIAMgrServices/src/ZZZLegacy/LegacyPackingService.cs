@@ -10,17 +10,14 @@ using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 
 /// <summary>
-/// Legacy 3-D packing of order lines into the box configs (BoxConfig). The interface names EB-AFIT;
-/// this is a compact best-fit heuristic after it rather than its full layer search: every unit still
-/// to pack (picked minus packed) is placed, largest first, in the free cuboid of the box that fits it
-/// tightest in any of its six rotations; each placement cuts the space it used into three free
-/// cuboids (beside, in front, on top), and each orientation of the box is tried, keeping the one that
-/// holds the most volume. Boxes are filled one after another, the box config for each
+/// Legacy 3-D packing of order lines into the box configs (BoxConfig) with EB-AFIT: every unit still
+/// to pack (picked minus packed) is offered to each box config, which is filled by the EB-AFIT layer
+/// search (LegacyPackingService.EbAfit.cs). Boxes are filled one after another, the box config for each
 /// chosen by the strategy, until every unit is placed, no box holds any of the rest, or MaxBoxes is
 /// reached. Applying an allocation writes ShippingBox and ShippingBoxItem rows.
 /// </summary>
 [Obsolete("Legacy packing service using EB-AFIT algorithm.")]
-public class LegacyPackingService : ILegacyPackingService
+public partial class LegacyPackingService : ILegacyPackingService
 {
     private readonly ManagerContext _db;
 
@@ -60,7 +57,9 @@ public class LegacyPackingService : ILegacyPackingService
         var boxes = await _db.BoxConfigs.AsNoTracking().ToListAsync().ConfigureAwait(false);
         if (boxes.Count == 0) return Error.NotFound("General.NotFound", "No box configs found.");
 
-        return Enum.GetValues<BinPackingStrategy>().Select(s => Allocate(items.Value, boxes, s, options)).ToList();
+        // The strategies often offer a box config the same units: each such fill is searched once.
+        var fills = new Dictionary<(int, string), List<Placement>>();
+        return Enum.GetValues<BinPackingStrategy>().Select(s => Allocate(items.Value, boxes, s, options, fills)).ToList();
     }
 
     public async Task<ErrorOr<List<int>>> ApplyAllocationAsync(int orderHeaderId, LegacyBinAllocation allocation)
@@ -144,7 +143,8 @@ public class LegacyPackingService : ILegacyPackingService
         return items;
     }
 
-    private static LegacyBinAllocation Allocate(List<LegacyPackingItem> items, List<BoxConfig> boxes, BinPackingStrategy strategy, LegacyBinPackingOptions options)
+    private static LegacyBinAllocation Allocate(List<LegacyPackingItem> items, List<BoxConfig> boxes, BinPackingStrategy strategy, LegacyBinPackingOptions options,
+        Dictionary<(int, string), List<Placement>> cache)
     {
         var allocation = new LegacyBinAllocation { Strategy = strategy };
         // Units one by one, largest volume first; without mixing, each line is packed on its own.
@@ -154,7 +154,9 @@ public class LegacyPackingService : ILegacyPackingService
             var units = group.SelectMany(i => Enumerable.Repeat(i, i.Quantity)).OrderByDescending(i => i.Length * i.Width * i.Height).ThenBy(i => i.ItemNumber).ToList();
             while (units.Count > 0 && allocation.Bins.Count < options.MaxBoxes)
             {
-                var fills = boxes.Select(b => (Box: b, Fill: FillBox(b, units, options.MaxWeightPerBox))).Where(f => f.Fill.Count > 0).ToList();
+                var key = string.Join(",", units.Select(u => u.OrderDetailId));
+                var fills = boxes.Select(b => (Box: b, Fill: cache.TryGetValue((b.Id, key), out var fill) ? fill : cache[(b.Id, key)] = FillBox(b, units, options.MaxWeightPerBox)))
+                    .Where(f => f.Fill.Count > 0).ToList();
                 if (fills.Count == 0) break;
                 var usedTypes = allocation.Bins.Select(b => b.BoxConfigId).ToHashSet();
                 var chosen = Choose(fills, units.Count, strategy, options.PreferFewerBoxTypes ? usedTypes : []);
@@ -194,48 +196,6 @@ public class LegacyPackingService : ILegacyPackingService
     }
 
     private sealed record Placement(LegacyPackingItem Item, decimal X, decimal Y, decimal Z, decimal L, decimal W, decimal H);
-
-    private sealed record Space(decimal X, decimal Y, decimal Z, decimal L, decimal W, decimal H)
-    {
-        public decimal Volume => L * W * H;
-    }
-
-    /// <summary>Fills one box of the config with as much of the units as it holds, trying each
-    /// orientation of the box and keeping the fill with the most volume; placements are given in the
-    /// box config's own length, width and height axes. A weight limit of 0 means none.</summary>
-    private static List<Placement> FillBox(BoxConfig box, List<LegacyPackingItem> units, decimal maxWeight)
-    {
-        List<Placement> best = [];
-        foreach (var (l, w, h, map) in Orientations(box.Length, box.Width, box.Height))
-        {
-            var spaces = new List<Space> { new(0, 0, 0, l, w, h) };
-            var fill = new List<Placement>();
-            var weight = 0m;
-            foreach (var unit in units)
-            {
-                if (maxWeight > 0 && weight + unit.Weight > maxWeight) continue;
-                var fit = spaces
-                    .SelectMany(s => Orientations(unit.Length, unit.Width, unit.Height).Where(o => o.L <= s.L && o.W <= s.W && o.H <= s.H)
-                        .Select(o => (Space: s, o.L, o.W, o.H, Left: s.Volume - o.L * o.W * o.H, Gap: (s.L - o.L) + (s.W - o.W) + (s.H - o.H))))
-                    .OrderBy(f => f.Left).ThenBy(f => f.Gap).ThenBy(f => f.Space.Z).ThenBy(f => f.Space.Y).ThenBy(f => f.Space.X)
-                    .Cast<(Space Space, decimal L, decimal W, decimal H, decimal Left, decimal Gap)?>().FirstOrDefault();
-                if (fit is not { } f) continue;
-                var s = f.Space;
-                spaces.Remove(s);
-                spaces.AddRange(new[]
-                {
-                    new Space(s.X + f.L, s.Y, s.Z, s.L - f.L, s.W, s.H),
-                    new Space(s.X, s.Y + f.W, s.Z, f.L, s.W - f.W, s.H),
-                    new Space(s.X, s.Y, s.Z + f.H, f.L, f.W, s.H - f.H),
-                }.Where(n => n.L > 0 && n.W > 0 && n.H > 0));
-                fill.Add(map(new Placement(unit, s.X, s.Y, s.Z, f.L, f.W, f.H)));
-                weight += unit.Weight;
-            }
-            var (volume, bestVolume) = (fill.Sum(p => p.L * p.W * p.H), best.Sum(p => p.L * p.W * p.H));
-            if (volume > bestVolume || (volume == bestVolume && fill.Count > best.Count)) best = fill;
-        }
-        return best;
-    }
 
     /// <summary>The distinct rotations of a cuboid, each with the map taking a placement made in the
     /// rotated frame back to the original axes.</summary>

@@ -148,6 +148,32 @@ public class LegacyPackingTests
     }
 
     [Fact]
+    public async Task J56_allocation_packs_units_by_their_sizes_in_layers_not_by_volume()
+    {
+        using var p = new Packing();
+        var legacy = p.Sp.GetRequiredService<ILegacyPackingService>();
+        static bool Apart(decimal a, decimal la, decimal b, decimal lb) => a + la <= b || b + lb <= a;
+
+        // Ten 2x10x5 plates fill the small box exactly, turned and stacked in layers: every one
+        // inside the box and no two overlapping.
+        (p.Item.Length, p.Item.Width, p.Item.Height) = (2, 10, 5);
+        p.Host.Db.SaveChanges();
+        var plates = (await legacy.ComputeOptimalAllocationAsync([p.Order("ORD4", (10, 10)).OrderDetails.Single().Id])).Value;
+        Assert.Equal([("S", 10, 100m)], plates.Bins.Select(b => (b.BoxCode, b.Items.Count, b.Utilization)));
+        var items = plates.Bins[0].Items;
+        Assert.All(items, i => Assert.True(i.PositionX + i.PackedLength <= 10 && i.PositionY + i.PackedWidth <= 10 && i.PositionZ + i.PackedHeight <= 10));
+        Assert.All(items.SelectMany(a => items.Where(b => b != a), (a, b) => (a, b)), t => Assert.True(Apart(t.a.PositionX, t.a.PackedLength, t.b.PositionX, t.b.PackedLength)
+            || Apart(t.a.PositionY, t.a.PackedWidth, t.b.PositionY, t.b.PackedWidth) || Apart(t.a.PositionZ, t.a.PackedHeight, t.b.PositionZ, t.b.PackedHeight)));
+
+        // Two 6-cubes take under half the small box's volume, but only one fits in it.
+        (p.Item.Length, p.Item.Width, p.Item.Height) = (6, 6, 6);
+        p.Host.Db.SaveChanges();
+        var cubes = (await legacy.ComputeAllAllocationsAsync([p.Order("ORD5", (2, 2)).OrderDetails.Single().Id])).Value.ToDictionary(x => x.Strategy);
+        Assert.Equal([1, 1], cubes[BinPackingStrategy.PreferSmallBoxes].Bins.Select(b => b.Items.Count));
+        Assert.Equal(["L"], cubes[BinPackingStrategy.MinimizeBoxCount].Bins.Select(b => b.BoxCode));
+    }
+
+    [Fact]
     public async Task J56_pack_one_orders_batched_by_compartment_packed_out_and_unpacked()
     {
         using var p = new Packing();
