@@ -171,20 +171,26 @@ public partial class OrderManagementTransitionService
 
     /// <summary>
     /// Brings the order's item lines in line with the coalesced details, matched on (line number,
-    /// item): quantities follow the legacy detail and missing lines are added. Lines are not removed.
+    /// item), else on the item alone (a line renumbered at create): quantities follow the legacy
+    /// detail and missing lines are added. Lines are not removed.
     /// </summary>
     private bool ReconcileOrderLines(IReadOnlyList<OrderDetail> coalescedDetails, SalesOrder so, string updatedBy)
     {
         var changed = false;
         var lines = so.OrderLines.OfType<ItemOrderLine>().ToList();
+        var unmatched = coalescedDetails.Where(d => !lines.Any(l => l.LineNumber == d.LineNumber && l.ItemMasterId == d.ItemMasterId)).ToList();
+        var free = lines.Where(l => !coalescedDetails.Any(d => l.LineNumber == d.LineNumber && l.ItemMasterId == d.ItemMasterId)).ToList();
         foreach (var d in coalescedDetails)
         {
-            var line = lines.FirstOrDefault(l => l.LineNumber == d.LineNumber && l.ItemMasterId == d.ItemMasterId);
+            var line = unmatched.Contains(d)
+                ? free.FirstOrDefault(l => l.ItemMasterId == d.ItemMasterId)
+                : lines.First(l => l.LineNumber == d.LineNumber && l.ItemMasterId == d.ItemMasterId);
+            if (line is not null) free.Remove(line);
             if (line is null)
             {
                 line = new ItemOrderLine
                 {
-                    OrderId = so.Id, LineNumber = so.OrderLines.Count == 0 ? d.LineNumber : Math.Max(d.LineNumber, so.OrderLines.Max(l => l.LineNumber) + 1),
+                    OrderId = so.Id, LineNumber = so.OrderLines.Any(l => l.LineNumber == d.LineNumber) ? so.OrderLines.Max(l => l.LineNumber) + 1 : d.LineNumber,
                     ItemMasterId = d.ItemMasterId, Quantity = d.Quantity, UpdatedBy = updatedBy,
                 };
                 so.OrderLines.Add(line);

@@ -164,6 +164,9 @@ public class TransitionTests
             fulfillment.ShippingPackages.Single().Status, fulfillment.ShippingPackages.Single().ShippingPackageItems.Single().Quantity));
         Assert.Equal((2, (int?)lot, PackStatus.Packed), ctx.Packs.AsNoTracking().Select(p => ValueTuple.Create(p.Quantity, p.LotId, p.FulfillableConsolidationLine.PackStatus)).Single());
         Assert.Equal(0, (await transition.SyncUnsyncedOrderHeadersAsync("tester")).Value.TotalProcessed);
+        // a second full run finds nothing to change
+        var rerun = (await transition.SyncOrderHeadersToSalesOrdersAsync("tester", defaultFacilityId: s.Plant.Id)).Value;
+        Assert.Equal((2, 0, 2), (rerun.TotalProcessed, rerun.Created, rerun.Skipped));
 
         // the dashboard: everything but the legacy zone's facility is ready
         var dash = (await transition.GetTransitionDashboardDataAsync()).Value;
