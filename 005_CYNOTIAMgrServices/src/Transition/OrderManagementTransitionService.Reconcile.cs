@@ -193,7 +193,9 @@ public partial class OrderManagementTransitionService
                     OrderId = so.Id, LineNumber = so.OrderLines.Any(l => l.LineNumber == d.LineNumber) ? so.OrderLines.Max(l => l.LineNumber) + 1 : d.LineNumber,
                     ItemMasterId = d.ItemMasterId, Quantity = d.Quantity, UpdatedBy = updatedBy,
                 };
+                // Tracked at once, so the line has its Id for the line-number map the caller builds next.
                 so.OrderLines.Add(line);
+                db.ItemOrderLines.Add(line);
                 lines.Add(line);
                 changed = true;
             }

@@ -164,9 +164,13 @@ public class TransitionTests
             fulfillment.ShippingPackages.Single().Status, fulfillment.ShippingPackages.Single().ShippingPackageItems.Single().Quantity));
         Assert.Equal((2, (int?)lot, PackStatus.Packed), ctx.Packs.AsNoTracking().Select(p => ValueTuple.Create(p.Quantity, p.LotId, p.FulfillableConsolidationLine.PackStatus)).Single());
         Assert.Equal(0, (await transition.SyncUnsyncedOrderHeadersAsync("tester")).Value.TotalProcessed);
-        // a second full run finds nothing to change
+        // a second full run changes only what changed in the legacy orders: L-2's new lines come in
+        var l2 = ctx.OrderHeaders.Include(h => h.OrderDetails).Single(h => h.OrderNumber == "L-2");
+        foreach (var d in l2.OrderDetails.ToList()) l2.OrderDetails.Add(new OrderDetail { LineNumber = d.LineNumber + 2, ItemMasterId = d.ItemMasterId, Quantity = d.Quantity });
+        await ctx.SaveChangesAsync();
         var rerun = (await transition.SyncOrderHeadersToSalesOrdersAsync("tester", defaultFacilityId: s.Plant.Id)).Value;
-        Assert.Equal((2, 0, 2), (rerun.TotalProcessed, rerun.Created, rerun.Skipped));
+        Assert.Equal((2, 1, 1), (rerun.TotalProcessed, rerun.Created, rerun.Skipped));
+        Assert.Equal([1, 2, 3, 4], ctx.OrderLines.AsNoTracking().Where(l => l.Order.OrderNumber == "L-2").OrderBy(l => l.LineNumber).Select(l => l.LineNumber).ToList());
 
         // the dashboard: everything but the legacy zone's facility is ready
         var dash = (await transition.GetTransitionDashboardDataAsync()).Value;
