@@ -69,7 +69,7 @@ public partial class PickTicketLineService : IPickTicketLineService
 
         // A shorted line with no picks can still be reset, because its shorts have to be restored.
         // Any other line with no picks has nothing to reset.
-        if (pickTicketLine.Picks.Count == 0 && pickTicketLine.PickStatus != PickStatus.Shorted)
+        if (pickTicketLine.Picks.Count == 0 && pickTicketLine.PickStatus != PickStatus.PickedWithShortPicks)
         {
             return Error.Validation(description: $"Cannot reset picks for line {pickTicketLine.LineNumber} because there are no picks.");
         }
@@ -79,7 +79,7 @@ public partial class PickTicketLineService : IPickTicketLineService
         // consolidation is announced.
         var consolidation = pickTicketLine.ConsolidationLines.FirstOrDefault()?.Consolidation;
 
-        pickTicketLine.PickStatus      = PickStatus.Uninitialized;
+        pickTicketLine.PickStatus      = PickStatus.NotPicked;
         pickTicketLine.PickedBy        = null;
         pickTicketLine.PickingStartedUtc  = null;
         pickTicketLine.PickingCompletedUtc = null;
@@ -100,7 +100,7 @@ public partial class PickTicketLineService : IPickTicketLineService
         // match.
         _db.HistoryLogs.Add(new()
                             {
-                                Type         = HistoryLogRecordType.PickReset,
+                                Type         = HistoryLogRecordType.ResetPicks,
                                 OrderNumber  = pickTicketLine.PickTicket.PickTicketNumber,
                                 Batch        = pickTicketLine.PickTicket.Batch?.Name,
                                 ItemNumber   = pickTicketLine.ItemMaster.ItemNumber,
@@ -133,6 +133,7 @@ public partial class PickTicketLineService : IPickTicketLineService
         return Result.Success;
     }
 
+#if ASSEMBLY_PICK_GENERATION
     // pickTicketLineId expected to be an actual assembly parent pick ticket line
     public async Task<ErrorOr<Success>> GeneratePicksAsync(int locationId, Guid pickTicketLineId, bool allocateOrder, string updatedBy)
     {
@@ -230,4 +231,5 @@ public partial class PickTicketLineService : IPickTicketLineService
 
         return default;
     }
+#endif
 }

@@ -170,6 +170,32 @@ public class PickTicketTests
     }
 
     [Fact]
+    public async Task J38_resets_the_picks_of_a_line_and_restores_its_shorts()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var order = await SeedOrderAsync(ctx);
+        var lines = sp.GetRequiredService<IPickTicketLineService>();
+        var id = (await sp.GetRequiredService<IPickTicketCreateService>().CreateAsync(Ticket(order.Id, (LineId(ctx, 1), 4)), new CreatePickTicketConfig(), "tester")).Value;
+        var line = ctx.PickTicketLines.Single(l => l.PickTicketId == id);
+
+        // 3 picked and 1 shorted: the reset takes the picks and the short away and gives the 1 back to the line
+        line.PickStatus = PickStatus.PickedWithShortPicks;
+        ctx.Picks.Add(new Pick { PickTicketLineId = line.Id, Quantity = 3 });
+        ctx.PickTicketLineShorts.Add(new PickTicketLineShort { OrderLineId = LineId(ctx, 1), ShortsPerformed = [new() { ShortedQuantity = 1, PickTicketNumber = "SO-1-PT-1", PickTicketLineId = line.Id }] });
+        await ctx.SaveChangesAsync();
+
+        Assert.Equal("General.Validation", (await lines.ResetPicksAsync(line.Id, " ")).FirstError.Code);
+        Assert.Equal("General.NotFound", (await lines.ResetPicksAsync(Guid.NewGuid(), "tester")).FirstError.Code);
+        Assert.False((await lines.ResetPicksAsync(line.Id, "tester")).IsError);
+        var reset = ctx.PickTicketLines.AsNoTracking().Single(l => l.Id == line.Id);
+        Assert.Equal((PickStatus.NotPicked, 5, 0, 0), (reset.PickStatus, reset.Quantity, ctx.Picks.Count(), ctx.PickTicketLineShortsPerformed.Count()));
+        Assert.Equal(("SO-1-PT-1", "tester", "5"), ctx.HistoryLogs.Where(h => h.Type == HistoryLogRecordType.ResetPicks).Select(h => ValueTuple.Create(h.OrderNumber, h.User, h.Qty1)).Single());
+        // nothing left to reset
+        Assert.Equal("General.Validation", (await lines.ResetPicksAsync(line.Id, "tester")).FirstError.Code);
+    }
+
+    [Fact]
     public async Task J39_batches_pick_tickets_and_splits_by_batch_size()
     {
         using var ctx = TestDb.Create();
