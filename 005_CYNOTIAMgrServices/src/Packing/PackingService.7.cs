@@ -5,8 +5,10 @@ using Microsoft.Extensions.Logging;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
+#if PICK_METHOD_ASSIGNMENT_PACKING
 using CYNOTIA.Mgr.Dom.Extensions;
 using CYNOTIA.Mgr.Services.Abst.Packing;
+#endif
 
 namespace CYNOTIA.Mgr.Services.Packing;
 
@@ -65,7 +67,7 @@ public partial class PackingService : IPackingService
             .Select(sp => new
             {
                 FulfillmentOnHold = sp.OrderFulfillment.Status == OrderFulfillmentStatus.OnHold,
-                ConsolidationOnHold = sp.OrderFulfillment.FulfillableConsolidation.Status == ConsolidationStatus.OnHold
+                ConsolidationOnHold = sp.OrderFulfillment.FulfillableConsolidation.Status == PickTicketConsolidationStatus.OnHold
             })
             .FirstOrDefaultAsync()
             .ConfigureAwait(false);
@@ -85,6 +87,7 @@ public partial class PackingService : IPackingService
         return Result.Success;
     }
 
+#if PICK_METHOD_ASSIGNMENT_PACKING
     /// <summary>
     /// Packs the batch in two passes: first per consolidation for consolidate-style pick lines,
     /// then per pick ticket for located, non-consolidate lines. Returns true unless ensuring a
@@ -297,4 +300,5 @@ public partial class PackingService : IPackingService
 
         return true;
     }
+#endif
 }

@@ -209,27 +209,9 @@ public partial class PackingService : IPackingService
         return packages.IsError ? [] : packages.Value;
     }
 
-    /// <summary>
-    /// The open fulfillment the next package goes to; in single-package mode an open fulfillment
-    /// that already has a package is completed first, so a new one is opened.
-    /// </summary>
-    private async Task<ErrorOr<Guid>> ResolveFulfillmentForNewPackageAsync(Guid consolidationId, bool singlePackagePerFulfillment)
-    {
-        var open = await _db.OrderFulfillments.AsNoTracking()
-            .Where(of => of.FulfillableConsolidationId == consolidationId && of.Status != OrderFulfillmentStatus.Complete)
-            .Select(of => new { of.Id, PackageCount = of.ShippingPackages.Count })
-            .FirstOrDefaultAsync().ConfigureAwait(false);
-        if (open is not null && singlePackagePerFulfillment && open.PackageCount > 0)
-        {
-            await _db.OrderFulfillments.Where(of => of.Id == open.Id)
-                .ExecuteUpdateAsync(x => x
-                    .SetProperty(of => of.Status, OrderFulfillmentStatus.Complete)
-                    .SetProperty(of => of.CompletedUtc, DateTime.UtcNow))
-                .ConfigureAwait(false);
-        }
-
-        return await _fulfillableConsolidationService.EnsureOpenFulfillmentAsync(consolidationId).ConfigureAwait(false);
-    }
+    /// <summary>The open fulfillment the next package goes to (EnsureOpenFulfillmentAsync in PackingService.7.cs).</summary>
+    private Task<ErrorOr<Guid>> ResolveFulfillmentForNewPackageAsync(Guid consolidationId, bool singlePackagePerFulfillment)
+        => EnsureOpenFulfillmentAsync(consolidationId, singlePackagePerFulfillment);
 
     /// <summary>The given LPN, or the fulfillment number with the package number ("OF-1-2").</summary>
     private static Task<string> ResolvePackageLabelAsync(string? fulfillmentNumber, int packageNumber, string? lpn)

@@ -161,6 +161,29 @@ public class PackingTests
         Assert.Equal(HistoryLogRecordType.VerifyComplete, ctx.HistoryLogs.AsNoTracking().Single(h => h.Status == "Verified").Type);
     }
 
+    [Theory]
+    [InlineData(true, 2)]
+    [InlineData(false, 1)]
+    public async Task J44_a_single_package_packing_process_completes_the_fulfillment_before_the_next_package(bool singlePackage, int fulfillments)
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (_, deviceId, line) = SeedPickedOrder(ctx);
+        ctx.FulfillableConsolidations.Single().PackingProcess = new PackingProcess { Name = "Boxes", SinglePackagePerFulfillment = singlePackage };
+        ctx.SaveChanges();
+        ctx.ChangeTracker.Clear();
+        var packing = sp.GetRequiredService<IPackingService>();
+
+        Assert.False((await packing.CreateShippingPackageAsync(line.ConsolidationId, deviceId)).IsError);
+        var packages = (await packing.CreateShippingPackageAsync(line.ConsolidationId, deviceId)).Value;
+
+        Assert.Equal(2, packages.Count);
+        ctx.ChangeTracker.Clear();
+        var stored = ctx.OrderFulfillments.AsNoTracking().OrderBy(of => of.FulfillmentNumber).ToList();
+        Assert.Equal(fulfillments, stored.Count);
+        Assert.Equal(singlePackage ? OrderFulfillmentStatus.Complete : OrderFulfillmentStatus.Available, stored[0].Status);
+    }
+
     [Fact]
     public async Task J44_packing_refuses_more_than_was_picked_a_closed_package_and_a_held_consolidation()
     {
