@@ -10,9 +10,9 @@ using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 
 /// <summary>
-/// Members of ILegacyReplenishmentService whose only written copies (LegacyReplenishmentService.2.cs,
-/// .14.cs) are left out of the build, the shared task filters they held, and the interface names
-/// joined to the pieces that implement them under another name.
+/// Members of ILegacyReplenishmentService whose only written copies (in LegacyReplenishmentService.2.cs,
+/// .14.cs) are taken out or left out of the build, the edit distance the nearby quick assign in .2
+/// calls, and the interface names joined to the pieces that implement them under another name.
 /// </summary>
 public partial class LegacyReplenishmentService
 {
@@ -24,74 +24,6 @@ public partial class LegacyReplenishmentService
     public Task<ErrorOr<IEnumerable<LegacyReplenPutawaySuggestedLocation>>> GetEmptyPutawayLocationsAsync(LegacyGetEmptyPutawayLocations data) => GetSuggestedEmptyPutawayLocationsAsync(data);
     public Task<ErrorOr<IEnumerable<LegacyReplenPutawaySuggestedLocation>>> GetAllSuggestedPutawayLocationsAsync(LegacyGetSuggestedPutawayLocations data) => GetSuggestedFromLocationsForItemId(data);
     private Task<ReplenAggregateNeedData> GetAggregateNeedDataAsync(GetAggregateNeedData data, List<ReplenishmentTask> tasks) => GetAggregateNeedAmounts(tasks, data);
-
-    /// <summary>
-    /// Assigns the given available tasks to the device; the count can be below the number of ids
-    /// when some are no longer available or outside the user's areas.
-    /// </summary>
-    public async Task<ErrorOr<int>> AssignTasksAsync(int userId, int deviceId, IEnumerable<int> taskIds)
-    {
-        var ids = taskIds.ToList();
-        if (ids.Count == 0)
-            return Error.Validation("General.Validation", "At least one task must be provided.");
-
-        var available = await AvailableTasksForUserAsync(userId).ConfigureAwait(false);
-        if (available.IsError)
-            return available.Errors;
-
-        var (user, tasks) = available.Value;
-        var now = DateTime.UtcNow;
-        return await tasks
-            .Where(t => ids.Contains(t.Id))
-            .ExecuteUpdateAsync(x => x
-                .SetProperty(t => t.DeviceId, deviceId)
-                .SetProperty(t => t.Status, WorkQueueTaskStatus.Assigned)
-                .SetProperty(t => t.UpdatedBy, user.UserName)
-                .SetProperty(t => t.UpdatedDateTime, now))
-            .ConfigureAwait(false);
-    }
-
-    /// <summary>
-    /// Assigns up to five available priority tasks, most urgent first; returns how many.
-    /// </summary>
-    public async Task<ErrorOr<int>> QuickAssignPriorityTasksAsync(int userId, int deviceId)
-    {
-        var tasksQuery = await AvailableTasksForUserAsync(userId).ConfigureAwait(false);
-        if (tasksQuery.IsError)
-            return tasksQuery.Errors;
-
-        var ids = await tasksQuery.Value.Tasks.Where(TasksArePriority())
-            .OrderBy(t => t.Priority).ThenBy(t => t.Id)
-            .Select(t => t.Id).Take(5)
-            .ToListAsync().ConfigureAwait(false);
-        return ids.Count == 0 ? 0 : await AssignTasksAsync(userId, deviceId, ids).ConfigureAwait(false);
-    }
-
-    /// <summary>
-    /// Assigns the available task whose location is nearest, by pick sequence, to the named
-    /// location; returns the task id.
-    /// </summary>
-    public async Task<ErrorOr<int>> QuickAssignNearbyTasksAsync(int userId, int deviceId, string locationName)
-    {
-        var origin = await _db.Locations.AsNoTracking()
-            .FirstOrDefaultAsync(l => l.Name.ToUpper() == locationName.ToUpper()).ConfigureAwait(false);
-        if (origin is null)
-            return Error.NotFound("General.NotFound", "Could not find location provided.");
-
-        var tasksQuery = await AvailableTasksForUserAsync(userId).ConfigureAwait(false);
-        if (tasksQuery.IsError)
-            return tasksQuery.Errors;
-
-        var task = await tasksQuery.Value.Tasks.Where(TasksHaveLocation())
-            .OrderBy(t => Math.Abs(t.Location!.PickSequence - origin.PickSequence))
-            .ThenBy(t => t.Priority).ThenBy(t => t.Id)
-            .FirstOrDefaultAsync().ConfigureAwait(false);
-        if (task is null)
-            return Error.NotFound("General.NotFound", "Could not find any tasks.");
-
-        var assigned = await AssignTasksAsync(userId, deviceId, [task.Id]).ConfigureAwait(false);
-        return assigned.IsError ? assigned.Errors : task.Id;
-    }
 
     /// <summary>
     /// Looks up a scanned putaway location by name, within the user's areas when replen put is
@@ -135,29 +67,6 @@ public partial class LegacyReplenishmentService
                 LotCreatedDateTime = i.Lot.CreatedDateTime.ToString("MM/dd/yyyy")
             }).ToList()
         };
-    }
-
-    /// <summary>
-    /// Finds a replenishment (pick) location by name, within the user's areas when asked to.
-    /// </summary>
-    public async Task<ErrorOr<LegacyReplenPickLocation>> InitPickLocScanAsync(LegacyInitPickLocScanData data)
-    {
-        var query = _db.Locations.AsNoTracking().Where(l => l.Name.ToUpper() == data.LocName.ToUpper());
-        if (data.RestrictByArea)
-        {
-            var areaIds = await _userService.GetUserAreaIdsAsync(data.UserId).ConfigureAwait(false);
-            if (!areaIds.Any())
-                return Error.Conflict("General.Conflict", "No Areas assigned to User");
-            query = query.Where(l => l.AreaId != null && areaIds.Contains((int)l.AreaId));
-        }
-
-        var location = await query.FirstOrDefaultAsync().ConfigureAwait(false);
-        if (location is null)
-            return Error.NotFound("General.NotFound", "Location not found");
-        if (location.LocType != LocationType.Replenish)
-            return Error.Conflict("General.Conflict", "Location is not a replenishment location");
-
-        return new LegacyReplenPickLocation { Id = location.Id, Name = location.Name };
     }
 
     /// <summary>
@@ -247,69 +156,23 @@ public partial class LegacyReplenishmentService
     }
 
     /// <summary>
-    /// Available tasks the user may take: the user must exist and be in a user group, and with
-    /// replen pick restricted by area only tasks in the user's areas count.
+    /// Edit distance between two names (insertions, deletions and substitutions of one character
+    /// each), used to find the task location named most like the scanned one.
     /// </summary>
-    private async Task<ErrorOr<(User User, IQueryable<ReplenishmentTask> Tasks)>> AvailableTasksForUserAsync(int userId)
+    private static int LevenshteinDistance(string source, string target)
     {
-        var user = await _userService.GetUserByIdAsync(userId).ConfigureAwait(false);
-        if (user is null)
-            return Error.NotFound("General.NotFound", "Could not find user.");
-        if (user.UserGroup is null)
-            return Error.Conflict("General.Conflict", "User not assigned to a user group.");
-
-        var query = _db.ReplenishmentTasks.Where(TasksAreAvailable());
-        if (user.UserGroup.ReplenPickSettings.RestrictReplenPickByArea)
+        var previous = Enumerable.Range(0, target.Length + 1).ToArray();
+        for (var i = 1; i <= source.Length; i++)
         {
-            var areaIds = await _userService.GetUserAreaIdsAsync(user.Id).ConfigureAwait(false);
-            if (!areaIds.Any())
-                return Error.Conflict("General.Conflict", "Replen pick is restricted by area and the user does not belong to any areas.");
-            query = query.Where(TasksInAreas(areaIds));
-        }
-
-        return (user, query);
-    }
-
-    /// <summary>
-    /// Need below a positive min or below open orders: up to max when max is above 1, else min plus
-    /// open orders, else open orders, less what is available.
-    /// </summary>
-    private static int GetNeed(int minQty, int maxQty, int availableInventoryQty, int openOrderQty)
-    {
-        if (!((minQty > 0 && availableInventoryQty < minQty) || availableInventoryQty < openOrderQty))
-            return 0;
-        if (maxQty > 1)
-            return maxQty - availableInventoryQty;
-        return (minQty > 0 ? minQty + openOrderQty : openOrderQty) - availableInventoryQty;
-    }
-
-    private async Task<IEnumerable<LegacyReplenServiceLot>> GetExstingLots(int itemId, int locationId)
-    {
-        return await _db.Inventories
-            .Where(i => i.ItemMasterId == itemId && i.LocationId == locationId && i.LotId != null)
-            .Select(i => new LegacyReplenServiceLot
+            var current = new int[target.Length + 1];
+            current[0] = i;
+            for (var j = 1; j <= target.Length; j++)
             {
-                Id = i.LotId ?? 0,
-                ItemQty = i.Quantity,
-                LotNumber = i.Lot!.LotNumber,
-                LotExpirationDateTime = $"{i.Lot.ExpirationDate: MM/dd/yyyy}",
-                LotCreatedDateTime = i.Lot.CreatedDateTime.ToString("MM/dd/yyyy")
-            })
-            .ToListAsync()
-            .ConfigureAwait(false);
+                var cost = source[i - 1] == target[j - 1] ? 0 : 1;
+                current[j] = Math.Min(Math.Min(current[j - 1] + 1, previous[j] + 1), previous[j - 1] + cost);
+            }
+            previous = current;
+        }
+        return previous[target.Length];
     }
-
-    private static Expression<Func<ReplenishmentTask, bool>> TasksAreAvailable()
-        => t => t.Status != WorkQueueTaskStatus.Hold && t.Status != WorkQueueTaskStatus.Assigned
-            && t.Status != WorkQueueTaskStatus.InProcess && t.DeviceId == null;
-
-    private static Expression<Func<ReplenishmentTask, bool>> TasksArePriority() => t => t.Priority <= 5;
-
-    private static Expression<Func<ReplenishmentTask, bool>> TasksHaveLocation() => t => t.LocationId != null;
-
-    private static Expression<Func<ReplenishmentTask, bool>> TasksInAreas(IEnumerable<int> areaIds)
-        => t => t.Location != null && t.Location.AreaId != null && areaIds.Contains((int)t.Location.AreaId);
-
-    private static Expression<Func<ReplenishmentTask, bool>> TasksAreAssignedTo(int deviceId)
-        => t => t.Status != WorkQueueTaskStatus.InProcess && t.DeviceId == deviceId;
 }

@@ -143,4 +143,20 @@ public class LegacyReplenishmentTests
         Assert.Equal(ErrorType.NotFound, (await svc.GetPutawayLocationAsync(new LegacyGetPutawayLocation { UserId = h.UserId, LocationName = "NOPE" })).FirstError.Type);
         Assert.Equal((4, 100), (h.Qty(h.Pick), h.Qty(h.Back)));
     }
+
+    [Fact]
+    public async Task J54_quick_assign_takes_the_task_at_the_location_named_most_like_the_scan()
+    {
+        using var h = new Replen();
+        var svc = h.Svc;
+        var other = h.Host.Items("SKU2")[0];
+        var atBack = (await svc.CreateTaskAsync(new LegacyReplenCreateTask { ItemId = h.Item.Id, TaskType = ReplenInventoryNeedCalculationType.Zone, LocationId = h.Back.Id, UpdatedBy = "mgr" })).Value;
+        var atReplen = (await svc.CreateTaskAsync(new LegacyReplenCreateTask { ItemId = other.Id, TaskType = ReplenInventoryNeedCalculationType.Zone, LocationId = h.Replen1.Id, Priority = 3, UpdatedBy = "mgr" })).Value;
+
+        // "R-02" is one edit from R-01 and two from B-01; the priority task is then already taken.
+        Assert.Equal(atReplen, (await svc.QuickAssignNearbyTasksAsync(h.UserId, h.DeviceId, "R-02")).Value);
+        Assert.Equal(0, (await svc.QuickAssignPriorityTasksAsync(h.UserId, h.DeviceId)).Value);
+        Assert.Equal(atBack, (await svc.QuickAssignNearbyTasksAsync(h.UserId, h.DeviceId, "R-02")).Value);
+        Assert.Equal(ErrorType.NotFound, (await svc.QuickAssignNearbyTasksAsync(h.UserId, h.DeviceId, "R-02")).FirstError.Type);
+    }
 }
