@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using ErrorOr;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
-using CYNOTIA.Cmn.Exceptions;
 using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom.Entities;
 
@@ -21,14 +20,12 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 /// Safe to delete once no callers remain (grep for ILegacyReplenishmentService).
 /// </para>
 /// </summary>
-[Obsolete(
-    "Use ReplenishmentService for the new (Facility-based, FulfillableConsolidationLine-driven) replenishment flow.")]
 public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 {
     /// <summary>
     /// Assigns nearby replenishment tasks to a user based on the user's location and the availability of tasks in their pick area.
     /// </summary>
-    public async Task<ErrorOr<int>> AssignNearbyReplenishmentTasksAsync(string? deviceId, int userId,
+    public async Task<ErrorOr<int>> AssignNearbyReplenishmentTasksAsync(int? deviceId, int userId,
         string locationName)
     {
         // Matching is case-insensitive because both sides are upper-cased; if several locations
@@ -218,7 +215,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         // Returns 0 rather than an error when tasks exist but none were selected.
         if (toAssignTaskIds.Count > 0)
         {
-            // One timestamp is taken so that DateAssigned and DateModified get the same value.
+            // One timestamp is taken for the update.
             var now = DateTime.UtcNow;
 
             // Contains becomes an SQL IN filter, so each matching row is updated once even if an
@@ -227,10 +224,9 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
             var rows =
                 await _db.ReplenishmentTasks.Where(q => toAssignTaskIds.Contains(q.Id))
                     .ExecuteUpdateAsync(setters => setters
-                        .SetProperty(b => b.AssignedUser, userId)
-                        .SetProperty(b => b.AssignedDeviceId, deviceId)
-                        .SetProperty(b => b.DateAssigned, now)
-                        .SetProperty(b => b.DateModified, now)
+                        .SetProperty(b => b.UpdatedBy, user.UserName)
+                        .SetProperty(b => b.DeviceId, deviceId)
+                        .SetProperty(b => b.UpdatedDateTime, now)
                     ).ConfigureAwait(false);
 
             return rows;

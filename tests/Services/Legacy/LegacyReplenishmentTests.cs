@@ -159,4 +159,16 @@ public class LegacyReplenishmentTests
         Assert.Equal(atBack, (await svc.QuickAssignNearbyTasksAsync(h.UserId, h.DeviceId, "R-02")).Value);
         Assert.Equal(ErrorType.NotFound, (await svc.QuickAssignNearbyTasksAsync(h.UserId, h.DeviceId, "R-02")).FirstError.Type);
     }
+
+    [Fact]
+    public async Task J54_nearby_tasks_in_the_scanned_row_go_to_the_device()
+    {
+        using var h = new Replen();
+        var svc = (LegacyReplenishmentService)h.Svc;
+        var taskId = (await svc.CreateTaskAsync(new LegacyReplenCreateTask { ItemId = h.Item.Id, TaskType = ReplenInventoryNeedCalculationType.Zone, LocationId = h.Back.Id, UpdatedBy = "mgr" })).Value;
+
+        Assert.Equal(1, (await svc.AssignNearbyReplenishmentTasksAsync(h.DeviceId, h.UserId, "p-01")).Value);
+        Assert.Equal((int?)h.DeviceId, (await h.Host.Db.ReplenishmentTasks.AsNoTracking().SingleAsync(t => t.Id == taskId)).DeviceId);
+        Assert.Equal(ErrorType.NotFound, (await svc.AssignNearbyReplenishmentTasksAsync(h.DeviceId, h.UserId, "NOPE")).FirstError.Type);
+    }
 }
