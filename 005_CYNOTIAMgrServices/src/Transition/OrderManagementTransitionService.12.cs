@@ -85,7 +85,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
                 ItemMasterId = kv.Key,
                 ItemNumber = itemsById.TryGetValue(kv.Key, out var info) ? info.ItemNumber : string.Empty,
                 ItemDescription = itemsById.TryGetValue(kv.Key, out var desc) ? (desc.ItemDescription ?? "") : "",
-                UnitQty = kv.Value,
+                SuggestedQuantity = kv.Value,
             }).ToList()
         };
     }

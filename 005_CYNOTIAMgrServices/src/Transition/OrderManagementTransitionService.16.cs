@@ -66,13 +66,14 @@ public partial class OrderManagementTransitionService
                     .OrderBy(kv => kv.Key)
                     .Select(kv => new BundleSuggestionComponent
                     {
-                        ComponentItemNumber = itemsById.TryGetValue(kv.Key, out var item)
+                        ItemMasterId = kv.Key,
+                        ItemNumber = itemsById.TryGetValue(kv.Key, out var item)
                             ? item.ItemNumber
                             : null,
-                        ComponentItemDescription = itemsById.TryGetValue(kv.Key, out item)
+                        ItemDescription = itemsById.TryGetValue(kv.Key, out item)
                             ? item.ItemDescription
                             : null,
-                        CompositionQty = kv.Value
+                        SuggestedQuantity = kv.Value
                     })
                     .ToList()
             });
@@ -81,30 +82,5 @@ public partial class OrderManagementTransitionService
         // The most frequent compositions come first. The sort is stable, so ties keep their
         // grouping order.
         return suggestions.OrderByDescending(s => s.OrderCount).ToList();
-    }
-
-    public async Task<ErrorOr<List<ZoneMappingItem>>> GetZoneMappingAsync(
-        CancellationToken cancellationToken = default)
-    {
-        List<Zone> zones = await _df.ExecuteAsync(_context =>
-            _context.Zones.AsNoTracking().Where(z => !z.IsDeleted).ToListAsync(cancellationToken));
-        List<ZoneMappingItem> result = new List<ZoneMappingItem>(zones.Count);
-        foreach (Zone z in zones)
-        {
-            // Each zone is resolved separately. An unmapped zone still appears, with null
-            // warehouse and zone.
-            WmsZoneMapping? mapping = await WmsZoneMappingService
-                .ResolveAsync(_df, z.Id, cancellationToken)
-                .ConfigureAwait(false);
-            result.Add(new ZoneMappingItem
-            {
-                ZoneId = z.Id,
-                ZoneName = z.Name,
-                WmsWarehouse = mapping?.Warehouse,
-                WmsZone = mapping?.Zone
-            });
-        }
-
-        return result;
     }
 }

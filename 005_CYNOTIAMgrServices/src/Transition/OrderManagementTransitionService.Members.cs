@@ -602,81 +602,7 @@ public partial class OrderManagementTransitionService
     }
 
     /// <inheritdoc />
-    public async Task<IReadOnlyList<BundleSuggestion>> GetBundleSuggestionsAsync(CancellationToken cancellationToken = default)
-    {
-        // Legacy orders holding two or more items; orders with the same items in the same ratio form
-        // one suggestion.
-        var rows = await db.OrderDetails.AsNoTracking().Where(d => d.Quantity > 0)
-            .Select(d => new { d.OrderHeaderId, d.ItemMasterId, d.Quantity })
-            .ToListAsync(cancellationToken).ConfigureAwait(false);
-        var groups = rows.GroupBy(r => r.OrderHeaderId)
-            .Select(g => g.GroupBy(r => r.ItemMasterId).ToDictionary(x => x.Key, x => x.Sum(r => r.Quantity)))
-            .Where(c => c.Count >= 2)
-            .Select(c => { var gcd = c.Values.Aggregate(Gcd); return c.ToDictionary(kv => kv.Key, kv => kv.Value / gcd); })
-            .GroupBy(c => string.Join(",", c.OrderBy(kv => kv.Key).Select(kv => $"{kv.Key}:{kv.Value}")))
-            .ToList();
-        if (groups.Count == 0) return [];
-
-        var ids = groups.SelectMany(g => g.First().Keys).Distinct().ToList();
-        var items = await db.ItemMasters.AsNoTracking().Where(i => ids.Contains(i.Id))
-            .ToDictionaryAsync(i => i.Id, i => (i.ItemNumber, i.ItemDescription), cancellationToken).ConfigureAwait(false);
-        var bundles = await db.ItemBoms.AsNoTracking().Where(b => b.IsActive && b.FacilityId == null)
-            .Select(b => new { b.ItemMaster.ItemNumber, Items = b.Versions.Where(v => v.Status == ItemBomVersionStatus.Active).SelectMany(v => v.Components).Select(c => c.ItemMasterId).ToList() })
-            .ToListAsync(cancellationToken).ConfigureAwait(false);
-
-        return groups.Select(g =>
-        {
-            var unit = g.First();
-            return new BundleSuggestion
-            {
-                OrderCount = g.Count(),
-                ExistingBundleItemNumber = bundles.FirstOrDefault(b => b.Items.ToHashSet().SetEquals(unit.Keys))?.ItemNumber,
-                Components = unit.OrderBy(kv => kv.Key).Select(kv => new BundleSuggestionComponent
-                {
-                    ItemMasterId = kv.Key,
-                    ItemNumber = items.GetValueOrDefault(kv.Key).ItemNumber ?? string.Empty,
-                    ItemDescription = items.GetValueOrDefault(kv.Key).ItemDescription ?? string.Empty,
-                    SuggestedQuantity = kv.Value,
-                }).ToList(),
-            };
-        }).OrderByDescending(s => s.OrderCount).ToList();
-
-        static int Gcd(int a, int b) { while (b != 0) (a, b) = (b, a % b); return a == 0 ? 1 : a; }
-    }
-
-    /// <inheritdoc />
-    public async Task<ErrorOr<BundleSuggestion>> CreateBundleFromSuggestionAsync(CreateBundleFromSuggestionRequest request, CancellationToken cancellationToken = default)
-    {
-        if (string.IsNullOrWhiteSpace(request.Name)) return Error.Validation("General.Validation", "A bundle name is required.");
-        if (request.Components.Count < 2) return Error.Validation("General.Validation", "A bundle must have at least two components.");
-        if (request.Components.Any(c => c.Quantity <= 0)) return Error.Validation("General.Validation", "Component quantities must be greater than zero.");
-        var name = request.Name.Trim();
-        if (await db.ItemMasters.AnyAsync(i => i.ItemNumber == name, cancellationToken).ConfigureAwait(false))
-            return Error.Conflict("General.Conflict", $"An item with number '{name}' already exists.");
-        var ids = request.Components.Select(c => c.ItemMasterId).ToList();
-        var items = await db.ItemMasters.AsNoTracking().Where(i => ids.Contains(i.Id))
-            .ToDictionaryAsync(i => i.Id, cancellationToken).ConfigureAwait(false);
-        if (items.Count != ids.Distinct().Count()) return Error.NotFound("General.NotFound", "A component item was not found.");
-
-        db.ItemMasters.Add(new ItemMaster { ItemNumber = name, ItemDescription = name, UpdatedBy = "OPERATIONS" });
-        await db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
-        var result = await ConvertItemsToFulfillmentTypeAsync([new KitConversionInput
-        {
-            ItemNumber = name,
-            Components = request.Components.Select(c => new BomConversionComponentInput { ItemNumber = items[c.ItemMasterId].ItemNumber, Quantity = c.Quantity }).ToList(),
-        }], FulfillmentType.Bundle, "OPERATIONS", cancellationToken).ConfigureAwait(false);
-        if (result.IsError) return result.Errors;
-
-        return new BundleSuggestion
-        {
-            ExistingBundleItemNumber = name,
-            Components = request.Components.Select(c => new BundleSuggestionComponent
-            {
-                ItemMasterId = c.ItemMasterId, ItemNumber = items[c.ItemMasterId].ItemNumber,
-                ItemDescription = items[c.ItemMasterId].ItemDescription ?? string.Empty, SuggestedQuantity = c.Quantity,
-            }).ToList(),
-        };
-    }
+    public Task<IReadOnlyList<BundleSuggestion>> GetBundleSuggestionsAsync(CancellationToken cancellationToken = default) => SuggestBundlesAsync(cancellationToken);
 
     #endregion
 
@@ -772,6 +698,9 @@ public partial class OrderManagementTransitionService
         BatchStatus.Hold => PickTicketBatchStatus.OnHold,
         _ => PickTicketBatchStatus.Available,
     };
+
+    // The save timeout of the auto-bundle pass (.Methods); no piece gives its value.
+    private const int _DB_SAVE_CHANGES_TIMEOUT_SECONDS = 300;
 
     // BuildLotSerialCacheAsync (.20) calls the lot/serial get-or-create of .15 by these names.
     private Task<IReadOnlyDictionary<string, int>> EnsureLotsAsync(List<string> lotNumbers, string updatedBy, CancellationToken cancellationToken) => GetOrCreateLotsAsync(lotNumbers, updatedBy, cancellationToken);

@@ -65,7 +65,7 @@ namespace CYNOTIA.Mgr.Services.Transition
                 if (shorted <= 0) continue;
 
                 // Only Short or Discrepancy details count as real shorts.
-                if (!(od.Status == OrderDetailStatus.Short || od.VerifyStatus == OrderDetailVerifyStatus.Discrepancy)) continue;
+                if (!(od.Status == OrderDetailStatus.Packed || od.VerifyStatus == OrderDetailVerifyStatus.Incorrect)) continue;
 
                 // Details with no consolidation line under the same (line number, item) key are
                 // left alone.
@@ -193,7 +193,7 @@ namespace CYNOTIA.Mgr.Services.Transition
             // Components come from the active versions of every BOM on the item, not only the
             // facility-independent BOM that qualified it.
             var rows = await fku.ItemMasters.AsNoTracking()
-                .Where(i => !i.ExplicitSerialization)
+                .Where(i => !i.RequireSerialNumber)
                 .Where(i => i.ItemBoms.Any(b => b.FacilityId == null && b.IsActive && b.Versions.Any(v => v.Status == ItemBomVersionStatus.Active)))
                 .Select(i => new
                 {
@@ -257,10 +257,10 @@ namespace CYNOTIA.Mgr.Services.Transition
         /// over the same item set are returned only once.
         /// </summary>
         private async Task<List<Dictionary<int, int>>> ScanMultiSkuCompositionsAsync(
-            IQueryable<OrderHeader> headerScope,
-            CancellationToken cancellationToken)
+            IQueryable<OrderHeader>? headerScope = null,
+            CancellationToken cancellationToken = default)
         {
-            var detailRows = await headerScope
+            var detailRows = await (headerScope ?? fku.OrderHeaders)
                 .SelectMany(h => h.OrderDetails)
                 .Select(d => new { d.OrderHeaderId, d.ItemMasterId, d.Quantity })
                 .Where(r => r.Quantity > 0)
@@ -319,92 +319,6 @@ namespace CYNOTIA.Mgr.Services.Transition
         }
 
         /// <summary>
-        /// Suggests bundle compositions to an Admin/Operations user. This is
-        /// intentionally read-only: callers may preview or tweak the suggestion before
-        /// explicitly calling CreateBundleFromSuggestionAsync to materialize a bundle ItemMaster.
-        /// The returned suggestion carries the comma-separated spec of component items
-        /// and quantities plus an audit note.
-        /// </summary>
-        public async Task<IReadOnlyList<BundleSuggestion>> GetBundleSuggestionsAsync(
-            CancellationToken cancellationToken = default)
-        {
-            var headerScope = fku.OrderHeaders
-                .Include(h => h.OrderDetails).ThenInclude(d => d.ShippingBoxItems)
-                .Where(h => h.Warehouse.WarehouseTypeId == 1)
-                .Where(h => h.TransactionType.Id == (int)SaleTransactionType.Sale &&
-                            h.TransactionType.IsActive);
-
-            var multiSku = await ScanMultiSkuCompositionsAsync(
-                    headerScope,
-                    cancellationToken)
-                .ConfigureAwait(false);
-
-            // The digest is sorted so the signature does not depend on scan order.
-            var scanDigest = multiSku.Select(ReducedRatioSignature).OrderBy(s => s).ToList();
-            var signature = ComputeGlobalRecordSignature(
-                [$"BUNDLE-SUGGESTION-V2={scanDigest.Count}"],
-                scanDigest);
-
-            // With no compositions a single placeholder with no components is still returned, so
-            // callers never get an empty list.
-            if (multiSku.Count == 0)
-            {
-                return [new BundleSuggestion(
-                    $"BUND-SAMPLE{signature}",
-                    0,
-                    [],
-                    $"0 candidate compositions for signature BUND-SAMPLE{signature}")];
-            }
-
-            // One composition → a single suggestion.
-            if (multiSku.Count == 1)
-            {
-                // A single vector comes back unchanged, so {5:6, 9:3} is suggested as
-                // BUND-5:6,9:3, not reduced to 5:2,9:1.
-                var primitiveVector = GcdUnit(multiSku);
-                var composition = string.Join(",",
-                    primitiveVector.OrderBy(kv => kv.Key).Select(kv => $"{kv.Key}:{kv.Value}"));
-                var bundleName = $"BUND-{composition}";
-                // Components are parsed back from the spec, and each quantity stays as the text
-                // after the colon. This lone suggestion carries index 1.
-                return [new BundleSuggestion(
-                    bundleName,
-                    1,
-                    composition.Split(',')
-                        .Select(spec => spec.Trim())
-                        .Where(spec => spec.Count(ch => ch == ':') == 1)
-                        .Select(spec => new MaterializeBundleComponent(
-                            int.Parse(spec[..spec.IndexOf(':')]),
-                            spec[(spec.IndexOf(':') + 1)..]))
-                        .ToList(),
-                    $"Suggested bundle {bundleName} from 1 candidate composition for signature {signature}")];
-            }
-
-            // Multiple compositions → return independent suggestions so the caller
-            // can pick, preview, and remix before materializing individually.
-            var primitiveVectors = multiSku.Select(v => GcdUnit([v])).ToList();
-
-            // Indexes are zero-based here, while the note shows them one-based.
-            return primitiveVectors.Select((v, index) =>
-            {
-                var composition = string.Join(",",
-                    v.OrderBy(kv => kv.Key).Select(kv => $"{kv.Key}:{kv.Value}"));
-                var bundleName = $"BUND-{composition}";
-                return new BundleSuggestion(
-                    bundleName,
-                    index,
-                    composition.Split(',')
-                        .Select(spec => spec.Trim())
-                        .Where(spec => spec.Count(ch => ch == ':') == 1)
-                        .Select(spec => new MaterializeBundleComponent(
-                            int.Parse(spec[..spec.IndexOf(':')]),
-                            spec[(spec.IndexOf(':') + 1)..]))
-                        .ToList(),
-                    $"Suggested bundle {bundleName} from candidate composition #{index + 1} of {multiSku.Count} found");
-            }).ToList();
-        }
-
-        /// <summary>
         /// gcd-reduces an incoming sweep vector so its smallest representation is
         /// canonical. Prevents {A:6, B:3} from being a different signature than {A:2, B:1}.
         /// </summary>
@@ -453,6 +367,7 @@ namespace CYNOTIA.Mgr.Services.Transition
             CancellationToken cancellationToken)
         {
             var created = new List<CreatedAutoBundle>();
+            var kits = new List<ItemMaster>();
 
             // Detect compositions in this run first — no DB writes until a miss is found.
             var scan = await ScanMultiSkuCompositionsAsync(
@@ -477,14 +392,13 @@ namespace CYNOTIA.Mgr.Services.Transition
                 var bundleName = $"BUND-{composition}";
 
                 var kit = BuildAutoBundleItem(bundleName, unit.ToDictionary(kv => kv.Key, kv => (decimal)kv.Value));
-                kit.CreatedBy = "OPERATIONS";
                 kit.UpdatedBy = "OPERATIONS";
                 fku.ItemMasters.Add(kit);
 
-                created.Add(new CreatedAutoBundle(kit, string.Empty));
+                kits.Add(kit);
             }
 
-            if (created.Count == 0) return created;
+            if (kits.Count == 0) return created;
 
             using var saveTtl = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(_DB_SAVE_CHANGES_TIMEOUT_SECONDS));
             var token = cancellationToken == default
@@ -494,9 +408,12 @@ namespace CYNOTIA.Mgr.Services.Transition
             // indexing runs afterwards.
             await fku.SaveChangesAsync(token).ConfigureAwait(false);
 
-            foreach (var entry in created)
+            // The component items' numbers and descriptions for the report.
+            var componentIds = kits.SelectMany(k => k.ItemBoms).SelectMany(b => b.Versions).SelectMany(v => v.Components).Select(c => c.ItemMasterId).Distinct().ToList();
+            var componentItems = await fku.ItemMasters.AsNoTracking().Where(i => componentIds.Contains(i.Id))
+                .ToDictionaryAsync(i => i.Id, cancellationToken).ConfigureAwait(false);
+            foreach (var kit in kits)
             {
-                var kit = entry.Kit;
                 // Quantities are read back from the in-memory BOM graph built by
                 // BuildAutoBundleItem, without the positive-quantity filter the loader applies.
                 var perKit = kit.ItemBoms
@@ -511,6 +428,11 @@ namespace CYNOTIA.Mgr.Services.Transition
                 index(
                     new BundleCache.BundleInfo(kit.Id, kit.ItemNumber, perKit),
                     kit.ItemNumber);
+                created.Add(new CreatedAutoBundle
+                {
+                    ItemNumber = kit.ItemNumber,
+                    Components = perKit.Select(kv => new CreatedAutoBundleComponent { ItemNumber = componentItems[kv.Key].ItemNumber, ItemDescription = componentItems[kv.Key].ItemDescription ?? string.Empty, QuantityPerBundle = kv.Value }).ToList(),
+                });
             }
 
             return created;
@@ -529,9 +451,9 @@ namespace CYNOTIA.Mgr.Services.Transition
             {
                 ItemNumber = itemNumber,
                 ItemDescription = "Auto-generated transition bundle",
-                CreatedSource = ItemCreatedSource.OrderImport,
-                FulfillmentType = FulfillmentType.Wholesale,
-                MakeBuyPolicy = MakeBuyPolicy.Buy,
+                CreatedSource = ItemCreatedSource.BundleTransition,
+                FulfillmentType = FulfillmentType.Bundle,
+                MakeBuyPolicy = MakeBuyPolicy.BuyOnly,
                 IsActive = true,
                 NonInventoryItem = true,
             };
@@ -550,6 +472,7 @@ namespace CYNOTIA.Mgr.Services.Transition
                 Status = ItemBomVersionStatus.Active,
                 OutputQuantity = 1,
                 Yield = 1.0m,
+                Notes = string.Empty,
             };
             bom.Versions.Add(version);
 
@@ -589,59 +512,6 @@ namespace CYNOTIA.Mgr.Services.Transition
             return max + 1;
         }
 
-        /// <summary>
-        /// Pre-loads the batch ID → name mapping for every legacy BatchId
-        /// referenced by the orders in scope, filtered to the distinct batch ids
-        /// present rather than loading the full batch table.
-        /// </summary>
-        private async Task<BatchCache> PreloadBatchCacheAsync(string updatedBy, IQueryable<OrderHeader> headerScope, CancellationToken cancellationToken)
-        {
-            var distinctBatchIds = await headerScope
-                .Where(h => h.BatchId != null)
-                .Select(h => h.BatchId!.Value)
-                .Distinct()
-                .ToListAsync(cancellationToken)
-                .ConfigureAwait(false);
-
-            var batchRecords = await fku.Batches.AsNoTracking()
-                .Where(b => b.BatchId != null && distinctBatchIds.Contains(b.BatchId.Value))
-                .Select(b => new { b.BatchId, b.Name })
-                .ToListAsync(cancellationToken)
-                .ConfigureAwait(false);
-
-            // Batches with a blank name are dropped, so their orders fall back to the default
-            // process. ToDictionary throws if two batches share a BatchId.
-            var batchNameByLegacyBatchId = batchRecords
-                .Where(b => b.BatchId != null && !string.IsNullOrWhiteSpace(b.Name))
-                .ToDictionary(
-                    b => b.BatchId!.Value,
-                    b => b.Name!);
-
-            return new BatchCache(batchNameByLegacyBatchId);
-        }
-
-        /// <summary>
-        /// Looks up the active BULK and COMPARTMENTS order processes used to route
-        /// orders by batch name.
-        /// </summary>
-        private async Task<BatchOrderProcessMap> ResolveBatchOrderProcessMapAsync(CancellationToken cancellationToken)
-        {
-            // The cast to Guid? makes a missing process come back as null rather than Guid.Empty.
-            var bulkId = await fku.OrderProcesses.AsNoTracking()
-                .Where(opm => opm.DeletedBy == null && opm.IsActive && opm.Code == "BULK")
-                .Select(opm => (System.Nullable<System.Guid>)opm.Id)
-                .FirstOrDefaultAsync(cancellationToken)
-                .ConfigureAwait(false);
-
-            var compartmentsId = await fku.OrderProcesses.AsNoTracking()
-                .Where(opm => opm.DeletedBy == null && opm.IsActive && opm.Code == "COMPARTMENTS")
-                .Select(opm => (System.Nullable<System.Guid>)opm.Id)
-                .FirstOrDefaultAsync(cancellationToken)
-                .ConfigureAwait(false);
-
-            return new BatchOrderProcessMap(bulkId, compartmentsId);
-        }
-
         private static System.Nullable<System.Guid> ResolveOrderProcessForHeader(
             OrderHeader header,
             BatchCache batchCache,
@@ -660,178 +530,6 @@ namespace CYNOTIA.Mgr.Services.Transition
 
             // If the target process was not found, the run's default is used.
             return targetId ?? defaultOrderProcessId;
-        }
-
-        /// <summary>
-        /// Pre-loads every Lot and Serial referenced by the orders in scope, creating
-        /// the missing ones. Lot natural key: (LotNumber, ItemMasterId, BusinessPartyId).
-        /// Serial natural key: SerialNumber. Orders without LotNumber or SerialNumber
-        /// contribute nothing.
-        /// </summary>
-        private async Task<LotSerialCache> PreloadLotSerialCacheAsync(string updatedBy, IQueryable<OrderHeader> headerScope, CancellationToken cancellationToken)
-        {
-            var lotRows = await headerScope
-                .Where(h => h.LotNumber != null && h.LotNumber != "")
-                .Select(h => new
-                {
-                    LotNumber = h.LotNumber!,
-                    h.ItemMasterId,
-                    h.BusinessPartyId,
-                    h.OrderDateUtc,
-                })
-                .ToListAsync(cancellationToken)
-                .ConfigureAwait(false);
-
-            // The same lot appears many times across the run. Dedupe by natural key,
-            // keeping the row with the earliest OrderDateUtc per key.
-            var distinctLotRows = lotRows
-                .GroupBy(r => (r.LotNumber, r.ItemMasterId, r.BusinessPartyId))
-                .Select(g => g.OrderBy(r => r.OrderDateUtc).First())
-                .ToList();
-
-            var distinctLotNumbers = distinctLotRows.Select(r => r.LotNumber).Distinct().ToList();
-            var existingLots = await fku.ItemMovementsLots.AsNoTracking()
-                .Where(l => distinctLotNumbers.Contains(l.LotNumber))
-                .Select(l => new
-                {
-                    l.LotNumber,
-                    l.ItemMasterId,
-                    l.BusinessPartyId,
-                    l.Id
-                })
-                .ToListAsync(cancellationToken)
-                .ConfigureAwait(false);
-
-            // A lot number is inserted only when no existing lot has that number, whatever its
-            // item or party. A number already used for another item gets no new row, and no key
-            // for this row's item and party.
-            var lotNumbersToInsert = distinctLotRows
-                .Select(r => r.LotNumber)
-                .Where(lotNumber => !existingLots.Any(l => string.Equals(l.LotNumber, lotNumber, System.StringComparison.Ordinal)))
-                .Distinct()
-                .ToList();
-
-            // EnsureLotsAsync commits its own transaction, so new lots stay persisted even if
-            // later steps of the run fail.
-            var newLotIdsByNaturalKey = lotNumbersToInsert.Any()
-                ? await EnsureLotsAsync(lotNumbersToInsert, updatedBy, cancellationToken)
-                : new Dictionary<string, int>(System.StringComparer.Ordinal);
-
-            // Where existing lots repeat one key, the first Id is used.
-            var lotIdsByNaturalKey = existingLots
-                .GroupBy(l => (l.LotNumber, l.ItemMasterId, l.BusinessPartyId))
-                .ToDictionary(g => g.Key, g => g.First().Id);
-            foreach (var kvp in newLotIdsByNaturalKey)
-                lotIdsByNaturalKey[(kvp.Key, 0, 0)] = kvp.Value;
-
-            var serialRows = await headerScope
-                .Where(h => h.SerialNumber != null && h.SerialNumber != "")
-                .Select(h => new { SerialNumber = h.SerialNumber!, h.ItemMasterId })
-                .ToListAsync(cancellationToken)
-                .ConfigureAwait(false);
-
-            // Same dedupe for serials, so the cache fill and the EnsureSerialsAsync
-            // insert list both see each serial number once.
-            var distinctSerialRows = serialRows
-                .GroupBy(r => r.SerialNumber)
-                .Select(g => g.First())
-                .ToList();
-
-            var distinctSerialNumbers = distinctSerialRows.Select(r => r.SerialNumber).Distinct().ToList();
-            var existingSerials = await fku.ItemMovementsSerials.AsNoTracking()
-                .Where(s => distinctSerialNumbers.Contains(s.SerialNumber))
-                .Select(s => new { s.SerialNumber, s.Id })
-                .ToListAsync(cancellationToken)
-                .ConfigureAwait(false);
-
-            // Serials are matched by number only, and ItemMasterId plays no part in the key.
-            var serialNumbersToInsert = distinctSerialRows
-                .Select(r => r.SerialNumber)
-                .Where(serialNumber => !existingSerials.Any(s => string.Equals(s.SerialNumber, serialNumber, System.StringComparison.Ordinal)))
-                .Distinct()
-                .ToList();
-
-            var newSerialIdsByNaturalKey = serialNumbersToInsert.Any()
-                ? await EnsureSerialsAsync(serialNumbersToInsert, updatedBy, cancellationToken)
-                : new Dictionary<string, int>(System.StringComparer.Ordinal);
-
-            var serialIdsByNaturalKey = existingSerials
-                .GroupBy(s => s.SerialNumber)
-                .ToDictionary(g => g.Key, g => g.First().Id);
-            // Ids of newly inserted serials replace any already held for the same number.
-            foreach (var kvp in newSerialIdsByNaturalKey)
-                serialIdsByNaturalKey[kvp.Key] = kvp.Value;
-
-            return new LotSerialCache(lotIdsByNaturalKey, serialIdsByNaturalKey);
-        }
-
-        /// <summary>
-        /// Inserts new ItemMovementsLot rows (LotProcessed = true — legacy lots are
-        /// historical) and reads back their assigned IDs inside one transaction.
-        /// </summary>
-        private async Task<IReadOnlyDictionary<string, int>> EnsureLotsAsync(List<string> lotNumbers, string updatedBy, CancellationToken cancellationToken)
-        {
-            // SaveChangesAsync below persists every pending change on the context, not only these
-            // lots, and all of it is committed in this transaction.
-            fku.ItemMovementsLots.AddRange(lotNumbers.Select(lotNumber => new ItemMovementsLot
-            {
-                LotNumber = lotNumber,
-                LotProcessed = true,
-                UpdatedBy = updatedBy,
-                CreatedDateTime = DateTime.UtcNow,
-                UpdatedDateTime = DateTime.UtcNow
-            }));
-
-            await using var transaction = await fku.Database.BeginTransactionAsync(cancellationToken).ConfigureAwait(false);
-            using var saveTtl = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(_DB_SAVE_CHANGES_TIMEOUT_SECONDS));
-            var saveToken = cancellationToken == default
-                ? saveTtl.Token
-                : CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, saveTtl.Token).Token;
-            await fku.SaveChangesAsync(saveToken).ConfigureAwait(false);
-
-            // The read-back matches by lot number only. ToDictionary throws if a number now has
-            // more than one row.
-            var ids = await fku.ItemMovementsLots
-                .Where(l => lotNumbers.Contains(l.LotNumber))
-                .Select(l => new { l.LotNumber, l.Id })
-                .ToListAsync(cancellationToken)
-                .ConfigureAwait(false);
-
-            // The commit uses the caller's token, not the save timeout.
-            await transaction.CommitAsync(cancellationToken).ConfigureAwait(false);
-
-            return ids.ToDictionary(l => l.LotNumber, l => l.Id);
-        }
-
-        private async Task<IReadOnlyDictionary<string, int>> EnsureSerialsAsync(List<string> serialNumbers, string updatedBy, CancellationToken cancellationToken)
-        {
-            // As in EnsureLotsAsync, the save persists every pending change on the context, and
-            // the read-back throws if a number has more than one row.
-            fku.ItemMovementsSerials.AddRange(serialNumbers.Select(serialNumber => new ItemMovementsSerial
-            {
-                SerialNumber = serialNumber,
-                Status = (int)SerialStatus.Normal,
-                CreatedDateTime = DateTime.UtcNow,
-                UpdatedDateTime = DateTime.UtcNow,
-                UpdatedBy = updatedBy
-            }));
-
-            await using var transaction = await fku.Database.BeginTransactionAsync(cancellationToken).ConfigureAwait(false);
-            using var saveTtl2 = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(_DB_SAVE_CHANGES_TIMEOUT_SECONDS));
-            var saveToken = cancellationToken == default
-                ? saveTtl2.Token
-                : CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, saveTtl2.Token).Token;
-            await fku.SaveChangesAsync(saveToken).ConfigureAwait(false);
-
-            var ids = await fku.ItemMovementsSerials
-                .Where(s => serialNumbers.Contains(s.SerialNumber))
-                .Select(s => new { s.SerialNumber, s.Id })
-                .ToListAsync(cancellationToken)
-                .ConfigureAwait(false);
-
-            await transaction.CommitAsync(cancellationToken).ConfigureAwait(false);
-
-            return ids.ToDictionary(s => s.SerialNumber, s => s.Id);
         }
     }
 }

@@ -253,14 +253,6 @@ public partial class OrderManagementTransitionService
         }
     }
 
-    /// <summary>The transition-derived tags already in the database, untracked.</summary>
-    private async Task<TagCache> PreloadTagCacheAsync(CancellationToken cancellationToken)
-        => new(await db.Tags.AsNoTracking()
-            .Where(t => t.Value.StartsWith(_vendorNameTagPrefix) || t.Value.StartsWith(_eCommerceShopTagPrefix)
-                     || t.Value.StartsWith(_internalNotesTagPrefix) || t.Value.StartsWith(_giftMessageTagPrefix)
-                     || t.Value.StartsWith(_systemDefinedFieldTagPrefix) || t.Value.StartsWith(_integrationStatusTagPrefix))
-            .ToListAsync(cancellationToken).ConfigureAwait(false));
-
     /// <summary>
     /// A fulfillable consolidation for the pick ticket (which projects the ticket's lines onto it)
     /// with an open fulfillment, loaded with its lines and fulfillments.
@@ -275,74 +267,5 @@ public partial class OrderManagementTransitionService
         if (fulfillment.IsError) return fulfillment.Errors;
         return await db.FulfillableConsolidations.Include(c => c.Lines).Include(c => c.OrderFulfillments)
             .FirstAsync(c => c.Id == created.Value, cancellationToken).ConfigureAwait(false);
-    }
-
-    /// <summary>
-    /// Creates or updates the consolidation-line short of each coalesced detail that finished
-    /// packing (packed, or verified incorrect) with fewer units boxed than ordered. Matched to its
-    /// consolidation line by (line number, item). Returns true when anything was added or changed.
-    /// (The .Methods piece holds this member against another model.)
-    /// </summary>
-    private async Task<bool> ReconcilePackShortsAsync(IReadOnlyList<OrderDetail> coalescedDetails, IReadOnlyDictionary<Guid, int> orderLineNumberByPtlId,
-        FulfillableConsolidation consolidation, string updatedBy, CancellationToken cancellationToken)
-    {
-        var changed = false;
-        var cLines = consolidation.Lines.OfType<FulfillableConsolidationLine>().ToList();
-        var lookup = BuildLineLookup(cLines, l => (orderLineNumberByPtlId.GetValueOrDefault(l.PickTicketLineId, l.LineNumber), (int?)l.ItemMasterId),
-            nameof(FulfillableConsolidationLine), consolidation.Id);
-        var ptlIds = cLines.Select(l => l.PickTicketLineId).Distinct().ToList();
-        var shorts = (await db.PickTicketConsolidationLineShorts.Include(s => s.ShortsPerformed).Include(s => s.ConsolidationLines)
-            .Where(s => ptlIds.Contains(s.PickTicketLineId)).ToListAsync(cancellationToken).ConfigureAwait(false))
-            .ToDictionary(s => s.PickTicketLineId);
-
-        foreach (var od in coalescedDetails)
-        {
-            if (od.ShippingBoxItems.Count == 0) continue;
-            var shorted = od.Quantity - od.ShippingBoxItems.Sum(b => b.Quantity);
-            if (shorted <= 0) continue;
-#pragma warning disable CS0612, CS0618 // legacy statuses
-            if (!(od.Status == OrderDetailStatus.Packed || od.VerifyStatus == OrderDetailVerifyStatus.Incorrect)) continue;
-#pragma warning restore CS0612, CS0618
-            if (!lookup.TryGetValue((od.LineNumber, od.ItemMasterId), out var cLine)) continue;
-
-            if (!shorts.TryGetValue(cLine.PickTicketLineId, out var record))
-            {
-                record = new PickTicketConsolidationLineShort { PickTicketLineId = cLine.PickTicketLineId, ShortedQuantity = shorted, UpdatedBy = updatedBy };
-                record.ConsolidationLines.Add(cLine);
-                db.PickTicketConsolidationLineShorts.Add(record);
-                shorts[cLine.PickTicketLineId] = record;
-                changed = true;
-            }
-            else
-            {
-                if (record.ShortedQuantity != shorted)
-                {
-                    record.ShortedQuantity = shorted;
-                    record.UpdatedBy = updatedBy;
-                    record.UpdatedDateTime = DateTime.UtcNow;
-                    changed = true;
-                }
-                if (!record.ConsolidationLines.Any(l => l.Id == cLine.Id)) { record.ConsolidationLines.Add(cLine); changed = true; }
-            }
-            if (record.ShortsPerformed.Count == 0)
-            {
-                record.ShortsPerformed.Add(new PickTicketConsolidationLineShortPerformed { ShortedQuantity = shorted, UpdatedBy = updatedBy });
-                changed = true;
-            }
-        }
-        return changed;
-    }
-
-    /// <summary>
-    /// The order process of a header: a batched header goes to the bulk-pick process (PackOne
-    /// batches) or the compartment-pick one, falling back to the run's default.
-    /// (The .Methods piece holds this member; it is out of the build.)
-    /// </summary>
-    private static Guid? ResolveOrderProcessForHeader(OrderHeader header, BatchCache batchCache, Guid? defaultOrderProcessId, BatchOrderProcessMap batchProcessMap)
-    {
-        if (header.BatchId == null || !batchCache.BatchNameByLegacyBatchId.TryGetValue(header.BatchId.Value, out var batchName) || string.IsNullOrWhiteSpace(batchName))
-            return defaultOrderProcessId;
-        var targetId = batchName.StartsWith(_packOneBatchPrefix, StringComparison.OrdinalIgnoreCase) ? batchProcessMap.BulkId : batchProcessMap.CompartmentsId;
-        return targetId ?? defaultOrderProcessId;
     }
 }

@@ -178,9 +178,6 @@ public class TransitionTests
         Assert.Equal((2, 2, 0, 0, 1), (dash.TotalOrderHeaders, dash.OrderHeadersMatchedToSalesOrders, dash.UnsyncedOrderHeaders, dash.UnmappedPartitions, dash.ZonesWithoutFacility));
         Assert.Equal(["1 zone(s) have no facility."], dash.Preflight.UnmetConditions);
         Assert.Equal("Transition.PreflightFailed", (await transition.GoLiveAsync("tester")).FirstError.Code);
-        // one suggested bundle: A and B at 2:1 in both orders, over the same items as the migrated kit
-        var suggestion = (await transition.GetBundleSuggestionsAsync()).Single();
-        Assert.Equal((2, "KIT-1", "A", 2), (suggestion.OrderCount, suggestion.ExistingBundleItemNumber, suggestion.Components[0].ItemNumber, suggestion.Components[0].SuggestedQuantity));
 
         Assert.Equal(0, (await transition.MapZoneToFacilityAsync(s.Legacy.Id, s.Plant.Id, false, "tester")).Value.LocationsUpdated);
         Assert.False((await transition.GoLiveAsync("tester")).IsError);
@@ -238,6 +235,16 @@ public class TransitionTests
         Assert.Equal(TransitionStatus.Cancelled, ctx.OrderManagementTransitionAttempts.AsNoTracking().Single().Status);
         // a new attempt may start again
         Assert.False((await transition.CreateAttemptAsync("tester")).IsError);
+
+        // bundle suggestions from the legacy orders (A:2 B:1 and A:4 B:2 share one ratio, the one scanned
+        // first stands for both; B alone at 1 beside another item), none over an existing bundle; A:2 B:1
+        // taken as bundle AB (it divides A:4 B:2), which then matches
+        static string Spec(BundleSuggestion x) => $"{x.ExistingBundleItemNumber}|" + string.Join(",", x.Components.Select(c => $"{c.ItemNumber}:{c.SuggestedQuantity}"));
+        Assert.Equal(["|A:4,B:2", "|B:1"], (await transition.GetBundleSuggestionsAsync()).Select(Spec).Order());
+        var ab = new CreateBundleFromSuggestionRequest { Name = " AB ", Components = [new() { ItemMasterId = ctx.ItemMasters.Single(i => i.ItemNumber == "A").Id, Quantity = 2 }, new() { ItemMasterId = ctx.ItemMasters.Single(i => i.ItemNumber == "B").Id, Quantity = 1 }] };
+        Assert.Equal("AB|A:2,B:1", Spec((await transition.CreateBundleFromSuggestionAsync(ab)).Value));
+        Assert.Equal("General.Conflict", (await transition.CreateBundleFromSuggestionAsync(ab)).FirstError.Code);
+        Assert.Equal(["|B:1", "AB|A:4,B:2"], (await transition.GetBundleSuggestionsAsync()).Select(Spec).Order());
     }
 
     private sealed record Seed(Area Bulk, Area Pick, Zone Legacy, Facility Plant, Zone Target);
