@@ -608,16 +608,8 @@ public partial class OrderManagementTransitionService
 
     #region Cancellation cleanup
 
-    /// <summary>
-    /// Removes the pick ticket batches no pick ticket uses any more (PackOne batches and those the
-    /// order sync made from legacy batches).
-    /// </summary>
-    private async Task DeleteOrphanPickTicketBatchesAsync(CancellationToken cancellationToken)
-    {
-        await db.PickTicketBatches
-            .Where(b => !db.PickTickets.Any(pt => pt.BatchId == b.Id))
-            .ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
-    }
+    // The cancellation cleanup (.cs) calls the batch cleanup of .13 by this name.
+    private Task DeleteOrphanPickTicketBatchesAsync(CancellationToken cancellationToken) => ClearPickTicketBatchesAsync(cancellationToken);
 
     /// <summary>Removes the bundle items the transition generated (BUND-AUTO-###) and their BOMs.</summary>
     private async Task RevertItemBundleMigrationAsync(CancellationToken cancellationToken)
