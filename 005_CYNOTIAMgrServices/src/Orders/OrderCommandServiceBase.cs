@@ -322,6 +322,79 @@ public abstract class OrderCommandServiceBase : OrderServiceBase
     }
 
     /// <summary>
+    /// Adds one line to an order that is not complete, then recalculates the order's statuses.
+    /// </summary>
+    private protected async Task<ErrorOr<IEnumerable<Guid>>> ProcessCreateLineAsync<TOrder>(
+        Guid orderId, OrderLineRequest request, string? createdBy, Func<TOrder, Guid?> facilityOf, IItemOrderLineFactory itemOrderLineFactory)
+        where TOrder : Order
+    {
+        if (string.IsNullOrWhiteSpace(createdBy))
+        {
+            return Error.Validation("General.Validation", "Created by can't be blank.");
+        }
+
+        var order = await _db.Set<TOrder>().FirstOrDefaultAsync(o => o.Id == orderId).ConfigureAwait(false);
+        if (order is null)
+        {
+            return Error.NotFound("General.NotFound", "Can't find order.");
+        }
+
+        if (order.Status == OrderStatus.Complete)
+        {
+            return Error.Conflict("General.Conflict", $"Order {order.OrderNumber} is complete and can't take new lines.");
+        }
+
+        var lineNumber = await NextLineNumberAsync(order.Id, request.LineNumber).ConfigureAwait(false);
+        if (lineNumber.IsError)
+        {
+            return lineNumber.Errors;
+        }
+
+        ItemMaster? item = null;
+        if (request.Kind == OrderLineKind.Item)
+        {
+            if (request.ItemNumber is null)
+            {
+                var items = await LoadItemsByIdAsync([request.ItemId ?? 0]).ConfigureAwait(false);
+                if (items.IsError)
+                {
+                    return items.Errors;
+                }
+
+                item = items.Value.Values.Single();
+            }
+            else
+            {
+                var items = await LoadItemsByNumberAsync([request.ItemNumber]).ConfigureAwait(false);
+                if (items.IsError)
+                {
+                    return items.Errors;
+                }
+
+                item = items.Value.Values.Single();
+            }
+        }
+
+        var line = await BuildLineAsync(order.Id, lineNumber.Value, request, item, facilityOf(order), itemOrderLineFactory, createdBy).ConfigureAwait(false);
+        if (line.IsError)
+        {
+            return line.Errors;
+        }
+
+        _db.OrderLines.Add(line.Value);
+        Touch(order, createdBy);
+        await _db.SaveChangesAsync().ConfigureAwait(false);
+
+        var recalculated = await RecalculateStatusesCoreAsync([order.Id], true).ConfigureAwait(false);
+        if (recalculated.IsError)
+        {
+            return recalculated.Errors;
+        }
+
+        return new[] { line.Value.Id };
+    }
+
+    /// <summary>
     /// The next line number of an existing order, or the requested one when it is free.
     /// </summary>
     protected async Task<ErrorOr<int>> NextLineNumberAsync(Guid orderId, int? requested)

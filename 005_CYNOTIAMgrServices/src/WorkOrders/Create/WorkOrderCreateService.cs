@@ -170,7 +170,7 @@ public class WorkOrderCreateService : OrderCommandServiceBase, IWorkOrderCreateS
         var request = new OrderLineRequest(dataLine.LineNumber, dataLine.Quantity, dataLine.Kind, dataLine.ItemId, null, dataLine.Description,
             dataLine.Amount, dataLine.Currency, dataLine.Notes, dataLine.ExternalId, dataLine.BgColor, dataLine.FgColor, dataLine.KitConfigurationId);
 
-        return await ProcessCreateLineAsync(orderId, request, createdBy).ConfigureAwait(false);
+        return await ProcessCreateLineAsync<WorkOrder>(orderId, request, createdBy, o => o.FacilityId, _itemOrderLineFactory).ConfigureAwait(false);
     }
 
     /// <inheritdoc />
@@ -190,7 +190,7 @@ public class WorkOrderCreateService : OrderCommandServiceBase, IWorkOrderCreateS
         var request = new OrderLineRequest(dataLine.LineNumber, dataLine.Quantity, OrderLineKind.Item, null, dataLine.ItemNumber ?? string.Empty,
             null, null, null, dataLine.Notes, dataLine.ExternalId, dataLine.BgColor, dataLine.FgColor, dataLine.KitConfigurationId);
 
-        return await ProcessCreateLineAsync(orderId.Value, request, createdBy).ConfigureAwait(false);
+        return await ProcessCreateLineAsync<WorkOrder>(orderId.Value, request, createdBy, o => o.FacilityId, _itemOrderLineFactory).ConfigureAwait(false);
     }
 
     private static ErrorOr<Success> Check(CreateWorkOrderBase data, CreateWorkOrderConfig config, string createdBy)
@@ -402,73 +402,5 @@ public class WorkOrderCreateService : OrderCommandServiceBase, IWorkOrderCreateS
 
         run.UpdatedBy = createdBy;
         run.UpdatedDateTime = now;
-    }
-
-    private async Task<ErrorOr<IEnumerable<Guid>>> ProcessCreateLineAsync(Guid orderId, OrderLineRequest request, string createdBy)
-    {
-        if (string.IsNullOrWhiteSpace(createdBy))
-        {
-            return Error.Validation("General.Validation", "Created by can't be blank.");
-        }
-
-        var order = await _db.WorkOrders.FirstOrDefaultAsync(o => o.Id == orderId).ConfigureAwait(false);
-        if (order is null)
-        {
-            return Error.NotFound("General.NotFound", "Can't find order.");
-        }
-
-        if (order.Status == OrderStatus.Complete)
-        {
-            return Error.Conflict("General.Conflict", $"Order {order.OrderNumber} is complete and can't take new lines.");
-        }
-
-        var lineNumber = await NextLineNumberAsync(order.Id, request.LineNumber).ConfigureAwait(false);
-        if (lineNumber.IsError)
-        {
-            return lineNumber.Errors;
-        }
-
-        ItemMaster? item = null;
-        if (request.Kind == OrderLineKind.Item)
-        {
-            if (request.ItemNumber is null)
-            {
-                var items = await LoadItemsByIdAsync([request.ItemId ?? 0]).ConfigureAwait(false);
-                if (items.IsError)
-                {
-                    return items.Errors;
-                }
-
-                item = items.Value.Values.Single();
-            }
-            else
-            {
-                var items = await LoadItemsByNumberAsync([request.ItemNumber]).ConfigureAwait(false);
-                if (items.IsError)
-                {
-                    return items.Errors;
-                }
-
-                item = items.Value.Values.Single();
-            }
-        }
-
-        var line = await BuildLineAsync(order.Id, lineNumber.Value, request, item, order.FacilityId, _itemOrderLineFactory, createdBy).ConfigureAwait(false);
-        if (line.IsError)
-        {
-            return line.Errors;
-        }
-
-        _db.OrderLines.Add(line.Value);
-        Touch(order, createdBy);
-        await _db.SaveChangesAsync().ConfigureAwait(false);
-
-        var recalculated = await RecalculateStatusesCoreAsync([order.Id], true).ConfigureAwait(false);
-        if (recalculated.IsError)
-        {
-            return recalculated.Errors;
-        }
-
-        return new[] { line.Value.Id };
     }
 }
