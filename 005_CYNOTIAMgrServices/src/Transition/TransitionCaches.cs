@@ -87,9 +87,3 @@ public sealed class PartitionUserSyncState
     public HashSet<(int UserId, Guid FacilityId)> HeldUserFacilities { get; init; } = [];
     public HashSet<(int UserId, int ZoneId)> HeldUserZones { get; init; } = [];
 }
-
-/// <summary>The zones still without a facility, for the zone mapping step.</summary>
-public sealed class ZoneMappingSessionInfo
-{
-    public List<ZoneMappingItem> UnmappedZones { get; init; } = [];
-}
