@@ -101,6 +101,19 @@ public class InventoryServicesTests
         Assert.Equal(3, await host.Db.HistoryLogs.CountAsync(h => h.Type == HistoryLogRecordType.MoveComplete));
     }
 
+    [Fact]
+    public async Task J24_movement_report_counts_an_import_by_the_units_it_added()
+    {
+        using var host = new ItemsHost();
+        var item = host.Items("IMP")[0];
+        var inventory = host.Get<IInventoryService>();
+        Assert.False((await inventory.AddInventoryAsync(Add(item.Id, host.L1.Id, 5))).IsError);
+        Assert.False((await inventory.ImportInventoryAsync(new ImportInventory { ItemNumber = "IMP", Location = "L1", Quantity = 2, UpdatedBy = "ann" })).IsError);
+
+        var movement = (await host.Get<IInventoryMovementReportingService>().GetInventoryMovementAsync(new ReportInventoryMovementFormData { ItemNumber = "IMP" })).Value;
+        Assert.Equal(2, movement.TotalUnitsIn);
+    }
+
     private static HistoryLog H(HistoryLogRecordType type, string? qty, string? to = null, int daysAgo = 1) =>
         new() { Type = type, ItemNumber = "R1", Location1 = "L1", Location2 = to, Qty1 = qty, RecordDateTime = DateTime.UtcNow.AddDays(-daysAgo) };
 

@@ -62,6 +62,10 @@ public class InventoryMovementReportingService : IInventoryMovementReportingServ
         foreach (var h in logs)
         {
             var quantity = int.TryParse(h.Qty1, out var q) ? q : 0;
+            // ImportInventoryAsync writes InventoryAdd with Qty1 the new on-hand total and Qty2 the
+            // prior one; the other writers put the quantity moved in Qty1.
+            if (h.Type == HistoryLogRecordType.InventoryAdd && int.TryParse(h.Qty2, out var prior))
+                quantity -= prior;
             var isIn = _inTypes.Contains(h.Type);
             var isOut = _outTypes.Contains(h.Type);
             report.Rows.Add(new InventoryMovementRow
