@@ -165,9 +165,9 @@ public partial class CycleCountService : ICycleCountService
             List<Inventory> filteredLocationInventory = [];
             if (countTarget == CycleCountTarget.Item)
             {
-                // An item count adds a zero entry for each inventory row matching a submitted
-                // item. A blank submitted lot matches every lot of that item.
-                filteredLocationInventory = location.Inventories.Where(i => itemLotKVPs.Any(k => k.Key == i.ItemMasterId && (string.IsNullOrWhiteSpace(k.Value) || i.Lot?.LotNumber == k.Value))).ToList();
+                // An item count adds a zero entry for each inventory row of a submitted item that
+                // no submitted count matched. A blank submitted lot matches every lot of that item.
+                filteredLocationInventory = location.Inventories.Where(i => itemLotKVPs.Any(k => k.Key == i.ItemMasterId) && !data.Counts.Any(c => c.ItemId == i.ItemMasterId && (string.IsNullOrWhiteSpace(c.LotNumber) || i.Lot?.LotNumber == c.LotNumber))).ToList();
             }
             else
             {

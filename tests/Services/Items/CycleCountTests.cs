@@ -135,6 +135,18 @@ public class CycleCountTests
     }
 
     [Fact]
+    public async Task J25_picker_count_of_all_on_hand_records_one_count_and_keeps_the_stock()
+    {
+        using var host = new ItemsHost();
+        var (counts, userId, deviceId, item) = await SetUp(host);
+
+        Assert.False((await counts.CountByPickerAsync(new CountByPicker { LocationId = host.L1.Id, ItemId = item.Id, UserId = userId, DeviceId = deviceId, QuantityCounted = 10 })).IsError);
+        var recorded = Assert.Single(await counts.GetAllFirstCountsAsync());
+        Assert.False((await counts.ApplyCountsAsync([recorded.Id], "lead", _ => { }, _ => { })).IsError);
+        Assert.Equal(10, OnHand(host, item));
+    }
+
+    [Fact]
     public async Task J25_count_that_finds_a_difference_shows_in_the_accuracy_report()
     {
         using var host = new ItemsHost();
