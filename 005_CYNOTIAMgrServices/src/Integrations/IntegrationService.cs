@@ -414,6 +414,7 @@ public class IntegrationService(ManagerContext db) : IIntegrationService
         var appConnection = new IntegrationAppConnection
                             {
                                 Name                   = data.Name,
+                                BaseUrl                = data.BaseUrl,
                                 Type                   = data.Type,
                                 IntegrationDefinitionId = data.IntegrationDefinitionId,
                                 UpdatedBy              = updatedBy,

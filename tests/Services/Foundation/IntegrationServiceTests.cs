@@ -45,4 +45,15 @@ public class IntegrationServiceTests
         Assert.False((await integrations.DeleteAsync(id)).IsError);
         Assert.Equal(NotFound, Err(await integrations.GetIntegrationAsync(id)));
     }
+
+    [Fact]
+    public async Task Created_app_connection_keeps_its_base_url()
+    {
+        using var host = new CallerHost();
+        var integrations = host.Get<IIntegrationService>();
+        var integrationId = (await integrations.CreateAsync(new AddOrUpdateIntegration { Name = "shop" }, "ann")).Value;
+
+        var appId = (await integrations.CreateAppConnectionAsync(new AddOrUpdateAppConnection { Name = "api", BaseUrl = "https://shop.example", IntegrationDefinitionId = integrationId }, "ann")).Value;
+        Assert.Equal("https://shop.example", (await host.Db.IntegrationAppConnections.AsNoTracking().SingleAsync(a => a.Id == appId)).BaseUrl);
+    }
 }
