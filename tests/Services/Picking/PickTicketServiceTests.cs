@@ -131,4 +131,19 @@ public class PickTicketServiceTests
         Assert.Equal("General.Conflict", (await service.HoldAsync(t2, "tester")).FirstError.Code);
         Assert.Equal("General.Conflict", (await service.DeleteAsync(t2)).FirstError.Code);
     }
+
+    [Fact]
+    public async Task J37_merges_two_pick_tickets_of_one_order()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (t1, t2) = await SeedAsync(ctx, sp);
+        var data = new MergePickTicketsWithIds { SourceId = t1, DestinationId = t2, OverrideFields = ["Notes"], OverrideLineFields = ["PickLocationId"] };
+
+        var merged = await sp.GetRequiredService<IPickTicketService>().MergePickTicketsAsync(data, "tester");
+
+        Assert.False(merged.IsError, merged.IsError ? merged.FirstError.Description : null);
+        Assert.Equal((t2, 4), ctx.PickTicketLines.AsNoTracking().Select(l => ValueTuple.Create(l.PickTicketId, l.Quantity)).Single());
+        Assert.False(ctx.PickTickets.Any(pt => pt.Id == t1));
+    }
 }

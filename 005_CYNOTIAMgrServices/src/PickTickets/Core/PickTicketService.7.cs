@@ -109,7 +109,8 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
         // merge lines
         var lineResults = new List<(PickTicketLine Line, PickTicketLine Source)>();
-        foreach (PickTicketLine srcLine in source.PickTicketLines)
+        // A copy is walked: the line service removes each merged source line from this context.
+        foreach (PickTicketLine srcLine in source.PickTicketLines.ToList())
         {
             // Whether PickLocationId is among the overridden line fields is passed to the match
             // rule, so it decides which destination lines count as matches.
