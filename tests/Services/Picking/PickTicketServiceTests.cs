@@ -146,4 +146,21 @@ public class PickTicketServiceTests
         Assert.Equal((t2, 4), ctx.PickTicketLines.AsNoTracking().Select(l => ValueTuple.Create(l.PickTicketId, l.Quantity)).Single());
         Assert.False(ctx.PickTickets.Any(pt => pt.Id == t1));
     }
+
+    [Fact]
+    public async Task J37_staging_onto_a_cart_that_holds_lines_is_refused()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (t1, t2) = await SeedAsync(ctx, sp);
+        var cart = new Cart { Label = "CART-2", StagingLocation = "" };
+        ctx.Carts.Add(cart);
+        ctx.PickTicketLines.Single(l => l.PickTicketId == t2).CurrentCart = cart;
+        ctx.Picks.Add(new Pick { PickTicketLineId = ctx.PickTicketLines.Single(l => l.PickTicketId == t1).Id, Quantity = 1, LpnNumber = "" });
+        await ctx.SaveChangesAsync();
+
+        var staged = await sp.GetRequiredService<IPickTicketService>().StagePicksToCartAsync(t1, cart.Id, false, "tester");
+
+        Assert.Equal("General.Conflict", staged.IsError ? staged.FirstError.Code : "accepted");
+    }
 }

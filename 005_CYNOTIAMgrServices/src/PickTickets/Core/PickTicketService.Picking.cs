@@ -60,8 +60,8 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
             return Error.NotFound("General.NotFound", "Can't find cart.");
         }
 
-        // Emptiness is checked on the order details currently on the cart.
-        if (cart.CurrentCartOrderDetails.Count > 0)
+        // Emptiness is checked on the pick ticket lines currently on the cart.
+        if (cart.CurrentCartPickTicketLines?.Count > 0)
         {
             return Error.Conflict("General.Conflict", $"Cart {cart.Label} is not empty.");
         }
