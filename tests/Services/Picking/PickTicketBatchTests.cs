@@ -91,6 +91,20 @@ public class PickTicketBatchTests
     }
 
     [Fact]
+    public async Task J39_puts_the_lines_of_a_batch_on_a_device_in_a_new_request()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (batchId, _) = await SeedAsync(ctx, sp, 2, 2);
+        var deviceId = ctx.Devices.Single().Id;
+        ctx.ChangeTracker.Clear(); // a new request: nothing tracked yet
+
+        Assert.False((await sp.GetRequiredService<IPickTicketBatchService>().AssignPickTicketsToDeviceAsync(batchId, deviceId)).IsError);
+
+        Assert.Equal([deviceId, deviceId], ctx.PickTicketLines.AsNoTracking().Select(l => l.DeviceId ?? 0).ToList());
+    }
+
+    [Fact]
     public async Task J39_batch_status_recalculated_after_its_tickets_complete()
     {
         using var ctx = TestDb.Create();

@@ -527,7 +527,7 @@ public partial class PickTicketBatchService : IPickTicketBatchService
     public async Task<ErrorOr<Success>> AssignPickTicketsToDeviceAsync(Guid batchId, int deviceId)
     {
         var batch = await _db.PickTicketBatches
-            .Include(b => b.PickTickets)
+            .Include(b => b.PickTickets).ThenInclude(pt => pt.PickTicketLines)
             .FirstOrDefaultAsync(b => b.Id == batchId)
             .ConfigureAwait(false);
 
