@@ -1,4 +1,5 @@
 using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.AssemblyConsolidations.Core;
 using CYNOTIA.Mgr.Services.Bundles;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
 using CYNOTIA.Mgr.Services.Inventories.Core;
@@ -16,8 +17,10 @@ namespace CYNOTIA.Tests;
 
 /// <summary>
 /// The generated mediator finds PickTicketBatchStatusRecalculationHandler, which answers every
-/// pick ticket and batch state event; a host that publishes them calls this to give it
-/// IPickTicketBatchService and what that needs (kept where the host already registered one).
+/// pick ticket and batch state event, and ProjectPickTicketIntoConsolidationHandler, which answers
+/// a completed pick ticket; a host that publishes them calls this to give them
+/// IPickTicketBatchService, the consolidation services and what those need (kept where the host
+/// already registered one).
 /// </summary>
 public static class BatchHandlerServices
 {
@@ -26,6 +29,7 @@ public static class BatchHandlerServices
         services.TryAddScoped<IPickTicketBatchService, PickTicketBatchService>();
         services.TryAddScoped<IPickTicketService, PickTicketService>();
         services.TryAddScoped<IFulfillableConsolidationService, FulfillableConsolidationService>();
+        services.TryAddScoped<IAssemblyConsolidationService, AssemblyConsolidationService>();
         services.TryAddScoped<IAppSettingsService, AppSettingsService>();
         services.TryAddScoped<IInventoryService, InventoryService>();
         services.TryAddScoped<ILocationService, LocationService>();

@@ -163,4 +163,20 @@ public class PickTicketServiceTests
 
         Assert.Equal("General.Conflict", staged.IsError ? staged.FirstError.Code : "accepted");
     }
+
+    [Fact]
+    public async Task J40_completing_a_pick_ticket_projects_it_into_its_consolidation()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (t1, _) = await SeedAsync(ctx, sp);
+        var ticket = ctx.PickTickets.Include(pt => pt.PickTicketLines).Single(pt => pt.Id == t1);
+        ticket.PickTicketConsolidation = new FulfillableConsolidation { OrderId = ticket.OrderId, ConsolidationNumber = 1, PickTicketConsolidationNumber = "C1", Notes = "" };
+        ctx.Picks.Add(new Pick { PickTicketLineId = ticket.PickTicketLines.Single().Id, Quantity = 2, LpnNumber = "" });
+        await ctx.SaveChangesAsync();
+
+        Assert.False((await sp.GetRequiredService<IPickTicketService>().CompletePickTicketAsync(t1, "tester")).IsError);
+
+        Assert.Equal(2, ctx.FulfillableConsolidationLines.AsNoTracking().Single().Quantity);
+    }
 }

@@ -212,6 +212,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         
         await _publisher.Publish(new PickTicketStateChangedEvent(pickTicket.Id, pickTicket.OrderId, pickTicket.BatchId))
             .ConfigureAwait(false);
+        await _publisher.Publish(new PickTicketCompletedEvent(pickTicket.Id, pickTicket.BatchId)).ConfigureAwait(false);
         
         return new Success();
     }
