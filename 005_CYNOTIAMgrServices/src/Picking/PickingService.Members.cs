@@ -231,7 +231,7 @@ public partial class PickingService : IPickingService
 
         var linesQuery = _db.PickTicketLines
             .Include(l => l.Picks)
-            .Include(l => l.PickTicket)
+            .Include(l => l.PickTicket).ThenInclude(pt => pt!.Batch)
             .Include(l => l.ItemMaster)
             .Include(l => l.PickLocation)
             .Include(l => l.Device)
@@ -313,9 +313,7 @@ public partial class PickingService : IPickingService
         });
         await _db.SaveChangesAsync().ConfigureAwait(false);
 
-        await _publisher.Publish(new PickTicketStateChangedEvent(pickTicket.Id, pickTicket.OrderId, pickTicket.BatchId)).ConfigureAwait(false);
-
-        return new PickingCompleteResponse
+        var response = new PickingCompleteResponse
         {
             PickTicketId = pickTicket.Id,
             LineId = line.Id,
@@ -323,6 +321,70 @@ public partial class PickingService : IPickingService
             ExpectedQuantity = line.Quantity,
             PickStatus = (int)line.PickStatus,
         };
+
+        // As SplitShortedQuantitiesToNewPickTicketAsync does: with no open line left the ticket is
+        // complete, and its batch once no ticket of the batch has one; the host is told of each.
+        response.PickTicketIsPickedComplete = await PickTicketIsPickedComplete(pickTicket.Id).ConfigureAwait(false);
+        if (response.PickTicketIsPickedComplete)
+        {
+            pickTicket.Status = PickTicketStatus.Complete;
+            pickTicket.CompletedUtc = now;
+            // Lines of a batched ticket stay active until the whole batch completes.
+            if (pickTicket.BatchId == null)
+            {
+                await _db.PickTicketLines.Where(l => l.PickTicketId == pickTicket.Id)
+                    .ExecuteUpdateAsync(s => s.SetProperty(l => l.PickActive, false)).ConfigureAwait(false);
+            }
+
+            data.PickTicketCompleteHostTrigger?.Invoke(pickTicket.Id);
+            _db.HistoryLogs.Add(new HistoryLog
+            {
+                Type = HistoryLogRecordType.PickTicketCompleted,
+                OrderNumber = pickTicket.PickTicketNumber,
+                Batch = pickTicket.Batch?.Name,
+                DateTime1 = now,
+                RecordDateTime = now,
+                Device = line.Device?.Name ?? string.Empty,
+                User = user.UserName ?? string.Empty,
+                CartLabel = cart?.Label ?? string.Empty,
+                CustomField1 = pickTicket.CustomField1,
+                CustomField2 = pickTicket.CustomField2,
+                CustomField3 = pickTicket.CustomField3,
+                CustomField4 = pickTicket.CustomField4,
+                CustomField5 = pickTicket.CustomField5?.ToString() ?? string.Empty,
+            });
+            await _db.SaveChangesAsync().ConfigureAwait(false);
+
+            if (pickTicket.Batch is { } batch)
+            {
+                response.BatchIsPickedComplete = await BatchIsPickedComplete(batch.Id).ConfigureAwait(false);
+                if (response.BatchIsPickedComplete)
+                {
+                    batch.Status = PickTicketBatchStatus.Complete;
+                    await _db.PickTicketLines.Where(l => l.PickTicket!.BatchId == batch.Id && l.PickActive)
+                        .ExecuteUpdateAsync(s => s.SetProperty(l => l.PickActive, false)).ConfigureAwait(false);
+
+                    var deviceName = line.Device?.Name ?? string.Empty;
+                    data.BatchCompleteHostTrigger?.Invoke(batch.Id, deviceName);
+                    _db.HistoryLogs.Add(new HistoryLog
+                    {
+                        Type = HistoryLogRecordType.BatchComplete,
+                        Batch = batch.Name,
+                        DateTime1 = now,
+                        RecordDateTime = now,
+                        Device = deviceName,
+                        User = user.UserName,
+                        CartLabel = cart?.Label ?? string.Empty,
+                    });
+                    await _db.SaveChangesAsync().ConfigureAwait(false);
+                }
+            }
+        }
+
+        await _publisher.Publish(new PickTicketStateChangedEvent(pickTicket.Id, pickTicket.OrderId, pickTicket.BatchId)).ConfigureAwait(false);
+        await _salesOrderService.RecalculateAllStatusesForOrdersAsync([pickTicket.OrderId]).ConfigureAwait(false);
+
+        return response;
     }
 
     /// <summary>True when no line of the pick ticket is still open for picking.</summary>

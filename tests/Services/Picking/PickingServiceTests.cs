@@ -123,7 +123,6 @@ public class PickingServiceTests
         Assert.False(picked.IsError);
         Assert.Equal((3, 3, (int)PickStatus.Picked), (picked.Value.PickedQuantity, picked.Value.ExpectedQuantity, picked.Value.PickStatus));
         Assert.Equal(7, w.Stock());
-        Assert.Equal(PickTicketStatus.InProgress, w.Db.PickTickets.AsNoTracking().Single().Status);
         var log = w.Db.HistoryLogs.AsNoTracking().Single(h => h.Type == HistoryLogRecordType.PickComplete);
         Assert.Equal(("CART-1", "A-01", "3"), (log.CartLabel, log.Location1, log.Qty1));
     }
@@ -142,6 +141,28 @@ public class PickingServiceTests
         Assert.Equal(2, w.Db.PickTicketLineShortsPerformed.AsNoTracking().Single().ShortedQuantity);
         Assert.Equal("2", w.Db.HistoryLogs.AsNoTracking().Single(h => h.Type == HistoryLogRecordType.ShortPickPerformed).Qty1);
         Assert.Equal(9, w.Stock());
+    }
+
+    [Fact]
+    public async Task J41_picking_the_last_line_completes_the_ticket_its_batch_and_the_order()
+    {
+        var w = await SeedAsync();
+        var batch = new PickTicketBatch { Name = "B1", Status = PickTicketBatchStatus.InProgress };
+        w.Db.PickTickets.Single().Batch = batch;
+        await w.Db.SaveChangesAsync();
+        w.Db.ChangeTracker.Clear();
+        var triggered = new List<string>();
+        var pick = w.Pick(3);
+        pick.PickTicketCompleteHostTrigger = id => triggered.Add($"ticket {id == w.PickTicketId}");
+        pick.BatchCompleteHostTrigger = (id, device) => triggered.Add($"batch {id == batch.Id} {device}");
+
+        var picked = (await w.Picking.CompletePickAsync(pick)).Value;
+
+        Assert.Equal((true, true), (picked.PickTicketIsPickedComplete, picked.BatchIsPickedComplete));
+        Assert.Equal(["ticket True", "batch True GUN-1"], triggered);
+        Assert.Equal((PickTicketStatus.Complete, PickTicketBatchStatus.Complete), (w.Db.PickTickets.AsNoTracking().Single().Status, w.Db.PickTicketBatches.AsNoTracking().Single().Status));
+        var order = w.Db.Orders.AsNoTracking().Single();
+        Assert.Equal((OrderStatus.InProgress, true), (order.Status, order.PickingCompletedUtc != null));
     }
 
     [Theory]
