@@ -131,4 +131,52 @@ public class PickTicketServiceTests
         Assert.Equal("General.Conflict", (await service.HoldAsync(t2, "tester")).FirstError.Code);
         Assert.Equal("General.Conflict", (await service.DeleteAsync(t2)).FirstError.Code);
     }
+
+    [Fact]
+    public async Task J37_merges_two_pick_tickets_of_one_order()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (t1, t2) = await SeedAsync(ctx, sp);
+        var data = new MergePickTicketsWithIds { SourceId = t1, DestinationId = t2, OverrideFields = ["Notes"], OverrideLineFields = ["PickLocationId"] };
+
+        var merged = await sp.GetRequiredService<IPickTicketService>().MergePickTicketsAsync(data, "tester");
+
+        Assert.False(merged.IsError, merged.IsError ? merged.FirstError.Description : null);
+        Assert.Equal((t2, 4), ctx.PickTicketLines.AsNoTracking().Select(l => ValueTuple.Create(l.PickTicketId, l.Quantity)).Single());
+        Assert.False(ctx.PickTickets.Any(pt => pt.Id == t1));
+    }
+
+    [Fact]
+    public async Task J37_staging_onto_a_cart_that_holds_lines_is_refused()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (t1, t2) = await SeedAsync(ctx, sp);
+        var cart = new Cart { Label = "CART-2", StagingLocation = "" };
+        ctx.Carts.Add(cart);
+        ctx.PickTicketLines.Single(l => l.PickTicketId == t2).CurrentCart = cart;
+        ctx.Picks.Add(new Pick { PickTicketLineId = ctx.PickTicketLines.Single(l => l.PickTicketId == t1).Id, Quantity = 1, LpnNumber = "" });
+        await ctx.SaveChangesAsync();
+
+        var staged = await sp.GetRequiredService<IPickTicketService>().StagePicksToCartAsync(t1, cart.Id, false, "tester");
+
+        Assert.Equal("General.Conflict", staged.IsError ? staged.FirstError.Code : "accepted");
+    }
+
+    [Fact]
+    public async Task J40_completing_a_pick_ticket_projects_it_into_its_consolidation()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (t1, _) = await SeedAsync(ctx, sp);
+        var ticket = ctx.PickTickets.Include(pt => pt.PickTicketLines).Single(pt => pt.Id == t1);
+        ticket.PickTicketConsolidation = new FulfillableConsolidation { OrderId = ticket.OrderId, ConsolidationNumber = 1, PickTicketConsolidationNumber = "C1", Notes = "" };
+        ctx.Picks.Add(new Pick { PickTicketLineId = ticket.PickTicketLines.Single().Id, Quantity = 2, LpnNumber = "" });
+        await ctx.SaveChangesAsync();
+
+        Assert.False((await sp.GetRequiredService<IPickTicketService>().CompletePickTicketAsync(t1, "tester")).IsError);
+
+        Assert.Equal(2, ctx.FulfillableConsolidationLines.AsNoTracking().Single().Quantity);
+    }
 }
