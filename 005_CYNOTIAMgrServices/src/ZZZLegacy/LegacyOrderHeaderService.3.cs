@@ -11,7 +11,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
     public async Task CompleteOrder(int id, Action<OrderComplete> orderCompleteAction, Action<PickComplete> pickCompleteAction, string? user = null)
     {
         var oh = await _db.OrderHeaders
-                    .Include(oh => oh.Batch).Include(oh => oh.Area).Include(oh => oh.Client).Include(oh => oh.CartCompartment).Include(oh => oh.CartType)
+                    .Include(oh => oh.Batch!).ThenInclude(b => b.OrderHeaders).Include(oh => oh.Area).Include(oh => oh.Client).Include(oh => oh.CartCompartment).Include(oh => oh.CartType)
                     .Include(oh => oh.OrderDetails)
                     .Include(oh => oh.OrderDetails).ThenInclude(od => od.ItemMaster)
                     .Include(oh => oh.OrderDetails).ThenInclude(od => od.CurrentCart)

@@ -122,6 +122,24 @@ public class LegacyOrderHeaderTests
     }
 
     [Fact]
+    public async Task Completing_one_order_leaves_its_batch_open_while_another_order_is_open()
+    {
+        using var host = new LegacyHost();
+        host.Items("A");
+        var batch = new Batch { Name = "B1", Notes = "", CreateDateTime = DateTime.UtcNow };
+        host.Db.Batches.Add(batch);
+        host.Db.SaveChanges();
+        var ids = await host.OrdersAsync("A", "SO-1", "SO-2");
+        foreach (var o in host.Db.OrderHeaders) o.BatchId = batch.Id;
+        host.Db.SaveChanges();
+        host.Db.ChangeTracker.Clear(); // a new request: nothing of the batch is tracked yet
+
+        await Service(host).CompleteOrderAsync(ids[1], "boss", _ => { }, _ => { });
+
+        Assert.Equal(BatchStatus.Available, host.Db.Batches.AsNoTracking().Single().Status);
+    }
+
+    [Fact]
     public async Task Delete_refuses_an_order_on_a_batch_and_deletes_one_that_is_not()
     {
         using var host = new LegacyHost();
