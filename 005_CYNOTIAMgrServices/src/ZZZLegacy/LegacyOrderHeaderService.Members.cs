@@ -34,7 +34,7 @@ public partial class LegacyOrderHeaderService(ManagerContext db, IAppSettingsSer
         CompleteOrder(id, orderCompleteAction, pickCompleteAction, users);
 
     public Task<bool> RemoveFromBatchAsync(int id, Action<IEnumerable<int>> orderLockAction, Action<BatchComplete> completeBatchAction) =>
-        CompleteOrderAsync(id, orderLockAction, completeBatchAction);
+        RemoveFromBatchAsync(id, string.Empty, orderLockAction, completeBatchAction);
 
     public Task<bool> RemoveFromBatchAsync(int id, string user, Action<IEnumerable<int>> orderLockAction, Action<BatchComplete> completeBatchAction, bool raiseBatchComplete = true) =>
         AdvanceOrderAsync(id, raiseBatchComplete, user, orderLockAction, completeBatchAction);

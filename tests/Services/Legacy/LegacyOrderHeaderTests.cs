@@ -140,6 +140,24 @@ public class LegacyOrderHeaderTests
     }
 
     [Fact]
+    public async Task Removing_an_order_from_its_batch_without_a_user_writes_no_completion()
+    {
+        using var host = new LegacyHost();
+        host.Items("A");
+        var batch = new Batch { Name = "B1", Notes = "", CreateDateTime = DateTime.UtcNow };
+        host.Db.Batches.Add(batch);
+        host.Db.SaveChanges();
+        var id = (await host.OrdersAsync("A", "SO-1"))[0];
+        host.Db.OrderHeaders.Single().BatchId = batch.Id;
+        host.Db.SaveChanges();
+
+        Assert.True(await Service(host).RemoveFromBatchAsync(id, _ => { }, _ => { }));
+
+        Assert.Equal([HistoryLogRecordType.OrderCreated, HistoryLogRecordType.ResetPicks, HistoryLogRecordType.RemoveFromBatch],
+            host.Db.HistoryLogs.OrderBy(h => h.Id).Select(h => h.Type));
+    }
+
+    [Fact]
     public async Task Delete_refuses_an_order_on_a_batch_and_deletes_one_that_is_not()
     {
         using var host = new LegacyHost();
