@@ -81,6 +81,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         User? user = await _db.Users.AsNoTracking().FirstOrDefaultAsync(u => u.Id == data.UserId).ConfigureAwait(false);
 
         List<ReplenishmentPickComplete> pickCompleteMessages = new();
+        List<Error> moveErrors = new();
 
         foreach (var task in data.Tasks)
         {
@@ -103,10 +104,10 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 
             bool success = false;
             // A failed move leaves success false and the task is skipped without a log row or host
-            // message; the loop continues and the method still returns Success.
+            // message and kept; the loop continues and the method returns the move errors at the end.
             moveInventory.Switch(
                 _ => { success = true; },
-                _ => { return; });
+                errors => { moveErrors.AddRange(errors); taskIds.Remove(task.Id); });
 
                 if (success)
                 {
@@ -156,9 +157,9 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         // earlier and its own persistence is not governed by this call.
         await _db.SaveChangesAsync().ConfigureAwait(false);
 
-        // Task rows are deleted by id for every id in the request, including tasks whose move
-        // failed; the delete runs after SaveChangesAsync, so a failure here leaves the history
-        // logs written but the tasks still present.
+        // Task rows are deleted by id for every id in the request except tasks whose move failed;
+        // the delete runs after SaveChangesAsync, so a failure here leaves the history logs
+        // written but the tasks still present.
         await _db.ReplenishmentTasks.Where((t) => taskIds.Contains(t.Id))
             .ExecuteDeleteAsync().ConfigureAwait(false);
 
@@ -169,7 +170,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
             pickCompleteHostTrigger(bc);
         }
 
-        return new Success();
+        return moveErrors.Count > 0 ? moveErrors : new Success();
     }
 
     private readonly record struct GetAggregateBackstockData(ReplenInventoryNeedCalculationType NeedCalc,
@@ -284,8 +285,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 
         bool success = false;
 
-        // On a failed move the method still returns Success with no log and no host message, so
-        // callers cannot tell this apart from a completed put.
+        // On a failed move the method returns the move's errors with no log and no host message.
         moveInventory.Switch(
             _ => { success = true; },
             _ => { return; });
@@ -342,7 +342,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
             });
         }
 
-        return new Success();
+        return moveInventory;
 
     }
 

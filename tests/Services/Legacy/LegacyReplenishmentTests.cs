@@ -145,6 +145,25 @@ public class LegacyReplenishmentTests
     }
 
     [Fact]
+    public async Task J54_a_move_that_fails_is_reported_and_its_task_kept()
+    {
+        using var h = new Replen();
+        var svc = h.Svc;
+        var taskId = (await svc.CreateTaskAsync(new LegacyReplenCreateTask { ItemId = h.Item.Id, TaskType = ReplenInventoryNeedCalculationType.Zone, LocationId = h.Back.Id, UpdatedBy = "mgr" })).Value;
+
+        // B-01 holds 100 and R-01 nothing: neither move can be made.
+        var commit = await svc.CommitTasksAsync(new LegacyCommitReplenTasksData
+        {
+            UserId = h.UserId, DeviceId = h.DeviceId, PickToLocationId = h.Replen1.Id,
+            Tasks = [new LegacyCommitReplenTaskEntity { Id = taskId, LocationId = h.Back.Id, ItemId = h.Item.Id, CommitQty = 500 }]
+        }, _ => { });
+        var put = await svc.CompletePutAsync(new LegacyCompletePutData { UserId = h.UserId, DeviceId = h.DeviceId, FromLocId = h.Replen1.Id, ToLocId = h.Pick.Id, ItemId = h.Item.Id, Qty = 50 }, _ => { });
+
+        Assert.Equal((true, true), (commit.IsError, put.IsError));
+        Assert.True(await h.Host.Db.ReplenishmentTasks.AnyAsync(t => t.Id == taskId));
+    }
+
+    [Fact]
     public async Task J54_quick_assign_takes_the_task_at_the_location_named_most_like_the_scan()
     {
         using var h = new Replen();
