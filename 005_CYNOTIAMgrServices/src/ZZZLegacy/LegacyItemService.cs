@@ -2,6 +2,8 @@ using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Services.ItemAliases;
+using CYNOTIA.Mgr.Services.ItemAliases.Models;
 using CYNOTIA.Mgr.Services.Items.Models;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Enums;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
@@ -12,10 +14,10 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 
 /// <summary>
 ///     This is used for legacy web APIs only. Items are matched by item number; home location,
-///     zones and client are looked up by name.
+///     dedicated locations, zones and client are looked up by name.
 /// </summary>
 [Obsolete("This is used for legacy web APIs only.")]
-public class LegacyItemService(ManagerContext db) : ILegacyItemService
+public class LegacyItemService(ManagerContext db, IItemAliasService itemAliasService) : ILegacyItemService
 {
 	public Task<ItemMaster?> LookupItemAsync(string itemNumber, bool track = false)
 	{
@@ -47,7 +49,7 @@ public class LegacyItemService(ManagerContext db) : ILegacyItemService
 
 		db.ItemMasters.Add(item);
 		await db.SaveChangesAsync().ConfigureAwait(false);
-		return LegacyImportResponse.Success("Item {0} added.", itemMaster.ItemNumber);
+		return await ImportAliasesAsync(itemMaster, item).ConfigureAwait(false) ?? LegacyImportResponse.Success("Item {0} added.", itemMaster.ItemNumber);
 	}
 
 	public async Task<LegacyImportResponse> AddOrUpdateItemAsync(LegacyImportItemMaster itemMaster)
@@ -88,7 +90,7 @@ public class LegacyItemService(ManagerContext db) : ILegacyItemService
 		}
 
 		await db.SaveChangesAsync().ConfigureAwait(false);
-		return LegacyImportResponse.Success("Item {0} updated.", foundItem.ItemNumber);
+		return await ImportAliasesAsync(itemMaster, foundItem).ConfigureAwait(false) ?? LegacyImportResponse.Success("Item {0} updated.", foundItem.ItemNumber);
 	}
 
 	public Task<LegacyImportResponse> UpdateItemAsync(LegacyImportItemMaster itemMaster)
@@ -262,6 +264,29 @@ public class LegacyItemService(ManagerContext db) : ILegacyItemService
 			item.ClientId = client.Id;
 		}
 
+		// The dedicated locations replace the item's, as IItemUpdateService does.
+		List<Location> dedicated = new();
+
+		foreach (string name in (source.DedicatedLocations ?? []).Where(n => !string.IsNullOrWhiteSpace(n)))
+		{
+			Location? location = await db.Locations.FirstOrDefaultAsync(l => l.Name == name).ConfigureAwait(false);
+
+			if (location == null)
+			{
+				return LegacyImportResponse.Error("Location {0} not found.", name);
+			}
+
+			dedicated.Add(location);
+		}
+
+		if (item.Id > 0)
+		{
+			await db.Entry(item).Collection(i => i.DedicatedLocations).LoadAsync().ConfigureAwait(false);
+		}
+
+		item.DedicatedLocations.Clear();
+		dedicated.ForEach(item.DedicatedLocations.Add);
+
 		item.Category = source.Category;
 		item.SubCategory = source.Subcategory;
 		item.ItemDescription = source.ItemDescription;
@@ -294,6 +319,23 @@ public class LegacyItemService(ManagerContext db) : ILegacyItemService
 		item.Value = source.Value ?? item.Value;
 		item.IsHazardous = source.IsHazardous;
 		item.IsActive = source.IsActive;
+		return null;
+	}
+
+	// Links the alias values to the saved item through the item alias import, which reuses an
+	// alias of the same value and leaves a link already there as it is.
+	private async Task<LegacyImportResponse?> ImportAliasesAsync(LegacyImportItemMaster source, ItemMaster item)
+	{
+		foreach (ItemAliasImport alias in (source.ItemAliasValues ?? []).Where(a => !string.IsNullOrWhiteSpace(a.Value)))
+		{
+			ErrorOr<Success> linked = await itemAliasService.ImportAsync(new ImportItemAlias { Value = alias.Value, ItemNumber = item.ItemNumber, Description = alias.Description, Quantity = alias.Quantity }).ConfigureAwait(false);
+
+			if (linked.IsError)
+			{
+				return LegacyImportResponse.Error("Alias {0}: {1}", alias.Value, linked.FirstError.Description);
+			}
+		}
+
 		return null;
 	}
 }

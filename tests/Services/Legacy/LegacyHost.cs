@@ -1,6 +1,7 @@
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.AppSetting;
+using CYNOTIA.Mgr.Services.ItemAliases;
 using CYNOTIA.Mgr.Services.Locations;
 using CYNOTIA.Mgr.Services.Users;
 using CYNOTIA.Mgr.Services.ZZZLegacy;
@@ -34,7 +35,8 @@ public sealed class LegacyHost : IDisposable
             .AddScoped<IUserService, UserService>().AddScoped<ILegacyOrderService, LegacyOrderService>()
             .AddScoped<ILegacyOrderDetailService, LegacyOrderDetailService>()
             .AddScoped<ILegacyNewBatchService, LegacyNewBatchService>().AddScoped<ILegacyBatchService, LegacyBatchService>()
-            .AddScoped<ILegacyCellPickService, LegacyCellPickService>();
+            .AddScoped<ILegacyCellPickService, LegacyCellPickService>()
+            .AddScoped<IItemAliasService, ItemAliasService>().AddScoped<ILegacyItemService, LegacyItemService>();
         if (allocation is null) services.AddScoped<ILegacyAllocationService, LegacyAllocationHostDefinedService>();
         else services.AddScoped(typeof(ILegacyAllocationService), allocation);
         Provider = services.BuildServiceProvider();

@@ -1,5 +1,6 @@
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Services.ZZZLegacy;
+using CYNOTIA.Mgr.Services.ZZZLegacy.Enums;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
@@ -168,7 +169,7 @@ public class LegacyInventoryTests
     public async Task Item_is_added_updated_checked_and_deleted()
     {
         using var host = new LegacyHost();
-        var items = new LegacyItemService(host.Db);
+        var items = host.Get<ILegacyItemService>();
         Locations(host, "HOME");
 
         Assert.Equal(0, (await items.AddItemAsync(new LegacyImportItemMaster { ItemNumber = "SKU1", ItemDescription = "first", HomeLocation = "HOME", IsActive = true })).ErrorCode);
@@ -192,5 +193,24 @@ public class LegacyInventoryTests
         Assert.Equal(0, (await items.DeleteItemAsync(importedId, "tester")).ErrorCode);
         Assert.Equal(0, (await items.DeleteAllItemsAsync("tester")).ErrorCode);
         Assert.Equal("SKU1", host.Db.ItemMasters.AsNoTracking().Single().ItemNumber);
+    }
+
+    [Fact]
+    public async Task Item_import_stores_its_aliases_and_dedicated_locations()
+    {
+        using var host = new LegacyHost();
+        var items = host.Get<ILegacyItemService>();
+        Locations(host, "D-01", "D-02");
+        LegacyImportItemMaster Import(string dedicated) =>
+            new() { ItemNumber = "SKU1", IsActive = true, ItemAliasValues = [new() { Value = "UPC-A", Quantity = 1 }], DedicatedLocations = [dedicated] };
+
+        Assert.Equal(0, (await items.AddItemAsync(Import("D-01"))).ErrorCode);
+        Assert.Equal(LegacyItemCheckResult.Alias, await items.CheckForItemAsync("UPC-A"));
+        Assert.Equal(["D-01"], host.Db.ItemMasters.AsNoTracking().SelectMany(i => i.DedicatedLocations).Select(l => l.Name));
+
+        host.Db.ChangeTracker.Clear();
+        Assert.Equal(0, (await items.AddOrUpdateItemAsync(Import("D-02"))).ErrorCode);
+        Assert.Equal(["D-02"], host.Db.ItemMasters.AsNoTracking().SelectMany(i => i.DedicatedLocations).Select(l => l.Name));
+        Assert.Equal(1, host.Db.ItemMetadata.Count());
     }
 }
