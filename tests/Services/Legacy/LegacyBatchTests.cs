@@ -10,7 +10,9 @@ using Microsoft.EntityFrameworkCore;
 namespace CYNOTIA.Tests.Services.Legacy;
 
 /// <summary>J52 legacy batches and cell pick on the SQLite stand-in (allocation: the host-defined
-/// strategy). ILegacyBatchService.GetBatchBuildRowsAsync reads a SQL view and needs SQL Server.</summary>
+/// strategy). ILegacyBatchService.GetBatchBuildRowsAsync reads a SQL view and needs SQL Server;
+/// ILegacyNewBatchService.GetOpenBatchCompartmentsAsync filters on CartType.Cols/Rows, which the model
+/// ignores, so it translates on no provider.</summary>
 public class LegacyBatchTests
 {
     [Fact]
