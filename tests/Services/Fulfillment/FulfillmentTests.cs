@@ -33,6 +33,7 @@ public class FulfillmentTests
         services.AddScoped<IFulfillmentRoutingPlanService, FulfillmentRoutingPlanService>();
         services.AddScoped<IAllocationProcessService, AllocationProcessService>();
         services.AddScoped<IOrderFulfillmentService, OrderFulfillmentService>();
+        services.AddSalesOrderService();
         return services.BuildServiceProvider();
     }
 
@@ -167,6 +168,35 @@ public class FulfillmentTests
         // PackingCompleteHistoryLogHandler answers OrderFulfillmentCompletedEvent: the newest closed package names device and user
         var log = TestDb.Second(ctx).HistoryLogs.Single(h => h.Type == HistoryLogRecordType.PackingComplete);
         Assert.Equal(("SO-1-OF-1", "D2", "bob"), (log.OrderNumber, log.Device, log.User));
+    }
+
+    [Fact]
+    public async Task J32_reset_packs_removes_the_packs_and_package_items_and_unpacks_the_lines()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var order = NewOrder<SalesOrder>("SO-1");
+        var fulfillment = NewFulfillment(order, 1, "");
+        var item = new ItemMaster { ItemNumber = "SKU1" };
+        var line = new FulfillableConsolidationLine
+        {
+            Consolidation = fulfillment.FulfillableConsolidation, ItemMaster = item, LineNumber = 1, Quantity = 2, Notes = "", BgColor = "", FgColor = "",
+            PackStatus = PackStatus.Packed, PickTicketLine = new PickTicketLine
+            {
+                LineNumber = 1, Quantity = 2, ItemMaster = item, PickTicket = new PickTicket { PickTicketNumber = "PT-1", Order = order },
+                OrderLine = new ItemOrderLine { LineNumber = 1, Quantity = 2, ItemMaster = item, Order = order },
+            },
+        };
+        var package = new ShippingPackage { OrderFulfillment = fulfillment };
+        package.ShippingPackageItems.Add(new ShippingPackageItem { FulfillableConsolidationLine = line, Quantity = 2 });
+        line.Packs.Add(new Pack { Quantity = 2, LpnNumber = "", ShippingPackage = package });
+        ctx.AddRange(fulfillment, line, package);
+        await ctx.SaveChangesAsync();
+
+        Assert.False((await sp.GetRequiredService<IOrderFulfillmentService>().ResetPacksAsync(fulfillment.Id, "tester")).IsError);
+
+        using var fresh = TestDb.Second(ctx);
+        Assert.Equal((0, 0, PackStatus.NotPacked), (fresh.Packs.Count(), fresh.ShippingPackageItems.Count(), fresh.FulfillableConsolidationLines.Single().PackStatus));
     }
 
     [Fact]

@@ -29,6 +29,7 @@ public class OrderFulfillmentCreateUpdateTests
         services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
         services.AddScoped<ITagService, TagService>();
         services.AddScoped<IOrderFulfillmentService, OrderFulfillmentService>();
+        services.AddSalesOrderService();
         services.AddScoped<IOrderFulfillmentCreateService, OrderFulfillmentCreateService>();
         services.AddScoped<IOrderFulfillmentUpdateService, OrderFulfillmentUpdateService>();
         return services.BuildServiceProvider();

@@ -46,6 +46,7 @@ public class PackingTests
         services.AddScoped<IFulfillableConsolidationCreateService, FulfillableConsolidationCreateService>();
         services.AddScoped<IAssemblyConsolidationService, AssemblyConsolidationService>();
         services.AddScoped<IOrderFulfillmentService, OrderFulfillmentService>();
+        services.AddSalesOrderService();
         services.AddScoped<IPackShortService, PackShortService>();
         services.AddScoped<IPackOneService, PackOneService>();
         services.AddScoped<IPrintJobService, PrintJobService>();

@@ -2,13 +2,16 @@ using CYNOTIA.Mgr.Services.AppSetting;
 using CYNOTIA.Mgr.Services.Bundles;
 using CYNOTIA.Mgr.Services.FulfillableConsolidations.Core;
 using CYNOTIA.Mgr.Services.Inventories.Core;
+using CYNOTIA.Mgr.Services.Clients;
 using CYNOTIA.Mgr.Services.ItemBoms;
 using CYNOTIA.Mgr.Services.Locations;
 using CYNOTIA.Mgr.Services.OrderFulfillments.Core;
+using CYNOTIA.Mgr.Services.OrderProcesses;
 using CYNOTIA.Mgr.Services.PickTicketBatches.Core;
 using CYNOTIA.Mgr.Services.PickTicketLines;
 using CYNOTIA.Mgr.Services.PickTickets.Core;
 using CYNOTIA.Mgr.Services.PrintJobs;
+using CYNOTIA.Mgr.Services.SalesOrders.Core;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 
@@ -36,6 +39,18 @@ public static class BatchHandlerServices
         services.TryAddScoped<IItemBomService, ItemBomService>();
         services.TryAddScoped<IPrintJobService, PrintJobService>();
         services.TryAddScoped<IOrderFulfillmentService, OrderFulfillmentService>();
+        return services.AddSalesOrderService();
+    }
+
+    /// <summary>OrderFulfillmentService resets packs through ISalesOrderService: a host that builds it calls this.</summary>
+    public static IServiceCollection AddSalesOrderService(this IServiceCollection services)
+    {
+        services.TryAddScoped<ISalesOrderService, SalesOrderService>();
+        services.TryAddScoped<IAppSettingsService, AppSettingsService>();
+        services.TryAddScoped<IOrderProcessService, OrderProcessService>();
+        services.TryAddScoped<IClientService, ClientService>();
+        services.TryAddScoped<IInventoryService, InventoryService>();
+        services.TryAddScoped<ILocationService, LocationService>();
         return services;
     }
 }

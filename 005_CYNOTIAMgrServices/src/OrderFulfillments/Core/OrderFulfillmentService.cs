@@ -6,6 +6,7 @@ using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst.Events.OrderFulfillments;
 using CYNOTIA.Mgr.Services.OrderFulfillments.Core.Models;
+using CYNOTIA.Mgr.Services.SalesOrders.Core;
 
 namespace CYNOTIA.Mgr.Services.OrderFulfillments.Core;
 
@@ -18,11 +19,13 @@ public class OrderFulfillmentService : IOrderFulfillmentService
 {
     private readonly ManagerContext _db;
     private readonly IPublisher _publisher;
+    private readonly ISalesOrderService _salesOrderService;
 
-    public OrderFulfillmentService(ManagerContext db, IPublisher publisher)
+    public OrderFulfillmentService(ManagerContext db, IPublisher publisher, ISalesOrderService salesOrderService)
     {
         _db = db;
         _publisher = publisher;
+        _salesOrderService = salesOrderService;
     }
 
     private static Error NotFound => Error.NotFound("General.NotFound", "Can't find order fulfillment.");
@@ -67,25 +70,13 @@ public class OrderFulfillmentService : IOrderFulfillmentService
     public Task<ErrorOr<Success>> ClearCustomFieldAsync(Guid fulfillmentId, string customField) =>
         SetCustomFieldValueAsync(fulfillmentId, customField, null);
 
-    /// <summary>Clears the device on every line of the fulfillment's consolidation.</summary>
+    /// <summary>The full reset of the sales order service: packs and package items removed, lines not packed.</summary>
     public async Task<ErrorOr<Success>> ResetPacksAsync(Guid fulfillmentId, string updatedBy)
     {
         if (string.IsNullOrWhiteSpace(updatedBy))
             return UserRequired;
 
-        var fulfillment = await _db.OrderFulfillments
-            .Include(f => f.FulfillableConsolidation).ThenInclude(c => c.Lines)
-            .FirstOrDefaultAsync(f => f.Id == fulfillmentId).ConfigureAwait(false);
-        if (fulfillment is null)
-            return NotFound;
-
-        foreach (var line in fulfillment.FulfillableConsolidation.Lines)
-            line.DeviceId = null;
-
-        fulfillment.UpdatedBy = updatedBy;
-        fulfillment.UpdatedDateTime = DateTime.UtcNow;
-        await _db.SaveChangesAsync().ConfigureAwait(false);
-        return Result.Success;
+        return await _salesOrderService.ResetSingleOrderFulfillmentPacksAsync(fulfillmentId, updatedBy).ConfigureAwait(false);
     }
 
     public async Task<ErrorOr<Success>> MergeFulfillmentsAsync(MergeFulfillmentsWithNames data, string updatedBy)
