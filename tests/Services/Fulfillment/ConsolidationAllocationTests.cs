@@ -165,6 +165,23 @@ public class ConsolidationAllocationTests
         Assert.Equal("FulfillableConsolidation.NotFound", (await service.CompleteAsync(Guid.NewGuid())).FirstError.Code);
     }
 
+    [Fact]
+    public async Task J33_complete_and_cancel_decide_on_the_stored_status_not_the_one_this_scope_tracks()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (_, ticket) = await SeedPickedOrderAsync(ctx);
+        // this scope keeps the created row (Draft) tracked; the recalculation stored Available
+        var id = (await sp.GetRequiredService<IFulfillableConsolidationCreateService>().CreateAsync(new CreateFulfillableConsolidationWithIds { PickTicketIds = [ticket.Id] }, new(), "tester")).Value;
+        using var otherCtx = TestDb.Second(ctx);
+        using var other = Build(otherCtx);
+        Assert.False((await other.GetRequiredService<IFulfillableConsolidationService>().CompleteAsync(id)).IsError);
+
+        var service = sp.GetRequiredService<IFulfillableConsolidationService>();
+        Assert.Equal("FulfillableConsolidation.ConsolidationTerminal", (await service.CancelAsync(id, "late")).FirstError.Code);
+        Assert.Equal("FulfillableConsolidation.ConsolidationTerminal", (await service.CompleteAsync(id)).FirstError.Code);
+    }
+
     private static FulfillableOrderProcess NewFulfillableProcess() => new()
     {
         Name = "FP", Description = "", BgColor = "", FgColor = "", PickingProcess = new PickingProcess { Name = "Pick" }, PackingProcess = new PackingProcess { Name = "Pack" },

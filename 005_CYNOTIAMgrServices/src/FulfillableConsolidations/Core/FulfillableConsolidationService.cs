@@ -97,6 +97,9 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
                 .FirstOrDefaultAsync(c => c.Id == consolidationId, cancellationToken).ConfigureAwait(false);
             if (consolidation == null)
                 return FulfillableConsolidationErrors.NotFound;
+            // Status changes go out through ExecuteUpdateAsync, so a row this scope already tracks may
+            // hold an old status: the decision is taken on the one stored.
+            await _db.Entry(consolidation).ReloadAsync(cancellationToken).ConfigureAwait(false);
 
             if (consolidation.Status is PickTicketConsolidationStatus.Completed or PickTicketConsolidationStatus.Cancelled)
                 return FulfillableConsolidationErrors.ConsolidationTerminal(consolidationId, consolidation.Status);
@@ -120,6 +123,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
                 .FirstOrDefaultAsync(c => c.Id == consolidationId, cancellationToken).ConfigureAwait(false);
             if (consolidation == null)
                 return FulfillableConsolidationErrors.NotFound;
+            await _db.Entry(consolidation).ReloadAsync(cancellationToken).ConfigureAwait(false);
 
             if (consolidation.Status is PickTicketConsolidationStatus.Completed or PickTicketConsolidationStatus.Cancelled)
                 return FulfillableConsolidationErrors.ConsolidationTerminal(consolidationId, consolidation.Status);
