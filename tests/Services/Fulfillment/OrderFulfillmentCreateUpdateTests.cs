@@ -138,6 +138,19 @@ public class OrderFulfillmentCreateUpdateTests
     }
 
     [Fact]
+    public async Task J32_a_fulfillment_created_on_hold_is_stored_on_hold()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (_, consolidation, _) = await SeedAsync(ctx);
+
+        var id = await sp.GetRequiredService<IOrderFulfillmentCreateService>().CreateAsync(
+            new CreateOrderFulfillmentWithIds { FulfillableConsolidationId = consolidation.Id }, new CreateOrderFulfillmentConfig { OnHold = true }, "tester");
+
+        Assert.Equal(OrderFulfillmentStatus.OnHold, TestDb.Second(ctx).OrderFulfillments.Single(f => f.Id == id.Value).Status);
+    }
+
+    [Fact]
     public async Task J32_create_and_update_errors()
     {
         using var ctx = TestDb.Create();

@@ -45,7 +45,7 @@ public class OrderFulfillmentCreateService : IOrderFulfillmentCreateService
             return Error.Validation("General.Validation",
                                     "FulfillableConsolidationId is required.");
 
-        return await ProcessCreateAsync(data.FulfillableConsolidationId, data, createdBy).ConfigureAwait(false);
+        return await ProcessCreateAsync(data.FulfillableConsolidationId, data, config, createdBy).ConfigureAwait(false);
     }
 
     public async Task<ErrorOr<Guid>> CreateAsync(CreateOrderFulfillmentWithNames data,
@@ -72,11 +72,11 @@ public class OrderFulfillmentCreateService : IOrderFulfillmentCreateService
             return Error.NotFound("General.NotFound",
                                   $"Could not find fulfillable consolidation '{data.PickTicketConsolidationNumber}'.");
 
-        return await ProcessCreateAsync(consolidationId.Value, data, createdBy).ConfigureAwait(false);
+        return await ProcessCreateAsync(consolidationId.Value, data, config, createdBy).ConfigureAwait(false);
     }
 
     private async Task<ErrorOr<Guid>> ProcessCreateAsync(Guid consolidationId, CreateOrderFulfillmentBase data,
-                                                        string createdBy)
+                                                        CreateOrderFulfillmentConfig config, string createdBy)
     {
         // Only the fields that get copied are projected. The row is re-read even on the number
         // path, so both paths check existence and status the same way.
@@ -121,7 +121,7 @@ public class OrderFulfillmentCreateService : IOrderFulfillmentCreateService
             FulfillableConsolidationId = consolidationId,
             FulfillmentNumber = fulfillmentSequence,
             OrderFulfillmentNumber = $"{consolidation.OrderNumber}-OF-{fulfillmentSequence}",
-            Status = OrderFulfillmentStatus.Available,
+            Status = config.OnHold ? OrderFulfillmentStatus.OnHold : OrderFulfillmentStatus.Available,
             Sequence = consolidation.Sequence,
             Notes = consolidation.Notes,
 
