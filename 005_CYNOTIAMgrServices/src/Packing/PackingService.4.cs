@@ -108,12 +108,12 @@ public partial class PackingService : IPackingService
             return Error.Conflict("General.Conflict", "Consolidation is already being packed on another device.");
         }
 
-        // Update the PackActive flag on the fulfillable lines to true
+        // Claim the open lines for this device: DeviceId and PackActive (the lock is read by DeviceId)
         await _db.FulfillableConsolidationLines
             .Where(l => l.ConsolidationId == consolidationId && l.PackStatus != PackStatus.Packed
                                                              && l.PackStatus != PackStatus.PackedWithShortPacks)
             .ExecuteUpdateAsync(
-                x => x.SetProperty(
+                x => x.SetProperty(l => l.DeviceId, data.DeviceId).SetProperty(
                     l => l.PackActive, true),
                 CancellationToken.None)
             .ConfigureAwait(false);

@@ -162,6 +162,22 @@ public class PackingTests
         Assert.Equal(HistoryLogRecordType.VerifyComplete, ctx.HistoryLogs.AsNoTracking().Single(h => h.Status == "Verified").Type);
     }
 
+    [Fact]
+    public async Task J44_entering_packing_locks_the_lines_to_the_device_so_another_device_gets_no_package()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (userId, deviceId, line) = SeedPickedOrder(ctx);
+        var other = new Device { Name = "Bench 2" };
+        Seed(ctx, other);
+        var packing = sp.GetRequiredService<IPackingService>();
+
+        Assert.False((await packing.GetPackingConsolidationLinesAsync(new GetPackingConsolidationLinesRequest
+            { UserId = userId, DeviceId = deviceId, ConsolidationId = line.ConsolidationId })).IsError);
+
+        Assert.Equal("General.Conflict", (await packing.CreateShippingPackageAsync(line.ConsolidationId, other.Id)).FirstError.Code);
+    }
+
     [Theory]
     [InlineData(true, 2)]
     [InlineData(false, 1)]
