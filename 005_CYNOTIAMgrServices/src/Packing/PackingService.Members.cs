@@ -3,6 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.Abst.Events.OrderFulfillments;
 using CYNOTIA.Mgr.Services.Abst.Events.PickTicketConsolidations;
 using CYNOTIA.Mgr.Services.Abst.Events.ShippingPackages;
 using CYNOTIA.Mgr.Services.Abst.SystemTriggers;
@@ -443,6 +444,7 @@ public partial class PackingService : IPackingService
         await _db.SaveChangesAsync().ConfigureAwait(false);
         await RecalculateShippingPackageNetWeightAsync(package).ConfigureAwait(false);
         await _db.SaveChangesAsync().ConfigureAwait(false);
+        await _publisher.Publish(new OrderFulfillmentStateChangedEvent(package.OrderFulfillmentId, package.OrderFulfillment.OrderId)).ConfigureAwait(false);
         await _publisher.Publish(new PickTicketConsolidationStateChangedEvent(consolidationId, PickTicketConsolidationType.Fulfillable)).ConfigureAwait(false);
         return await PackagesOfConsolidationAsync(consolidationId).ConfigureAwait(false);
     }

@@ -178,6 +178,22 @@ public class PackingTests
         Assert.Equal("General.Conflict", (await packing.CreateShippingPackageAsync(line.ConsolidationId, other.Id)).FirstError.Code);
     }
 
+    [Fact]
+    public async Task J44_packing_a_package_interactively_moves_the_fulfillment_to_in_progress()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (userId, deviceId, line) = SeedPickedOrder(ctx);
+        var packing = sp.GetRequiredService<IPackingService>();
+        var packageId = await EnterPackingAsync(packing, userId, deviceId, line.ConsolidationId);
+
+        Assert.False((await packing.PackConsolidationLinesAsync(deviceId, userId, packageId,
+            [new PackConsolidationLineRequest { ConsolidationLineId = line.Id, QuantityToPack = 2 }])).IsError);
+        Assert.False((await packing.CloseShippingPackageAsync(packageId, "packer")).IsError);
+
+        Assert.Equal(OrderFulfillmentStatus.InProgress, TestDb.Second(ctx).OrderFulfillments.Single().Status);
+    }
+
     [Theory]
     [InlineData(true, 2)]
     [InlineData(false, 1)]
