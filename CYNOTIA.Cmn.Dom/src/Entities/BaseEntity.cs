@@ -8,6 +8,9 @@ public abstract class BaseEntity
     protected BaseEntity()
     {
         UpdatedBy = string.Empty;
+        // A new row carries its creation time unless the caller sets one; a row read from the
+        // database gets the stored value over it.
+        CreatedDateTime = DateTime.UtcNow;
     }
 
     public DateTime CreatedDateTime { get; set; }

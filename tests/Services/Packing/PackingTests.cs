@@ -13,6 +13,7 @@ using CYNOTIA.Mgr.Services.Packing.Models;
 using CYNOTIA.Mgr.Services.PackOne;
 using CYNOTIA.Mgr.Services.PackShorts;
 using CYNOTIA.Mgr.Services.PrintJobs;
+using CYNOTIA.Mgr.Services.Reporting.PickPackTracking.Sources;
 using CYNOTIA.Mgr.Services.ShippingPackages;
 using CYNOTIA.Mgr.Services.Tags;
 using CYNOTIA.Mgr.Services.Users;
@@ -54,6 +55,7 @@ public class PackingTests
         services.AddScoped<IShippingPackageUpdateService, ShippingPackageUpdateService>();
         services.AddSingleton<IDocumentBlobStore>(new DocumentBlobStore(Path.Combine(Path.GetTempPath(), "cynotia-packing-blobs")));
         services.AddScoped<IPackingService, PackingService>();
+        services.AddScoped<IPickPackTrackerLaborSource, PickPackTrackerLaborSource>();
         return services.BuildServiceProvider();
     }
 
@@ -192,6 +194,19 @@ public class PackingTests
         Assert.False((await packing.CloseShippingPackageAsync(packageId, "packer")).IsError);
 
         Assert.Equal(OrderFulfillmentStatus.InProgress, TestDb.Second(ctx).OrderFulfillments.Single().Status);
+    }
+
+    [Fact]
+    public async Task J50_the_tracker_labor_counts_the_packs_auto_pack_stores()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (userId, _, line) = SeedPickedOrder(ctx);
+        Assert.False((await sp.GetRequiredService<IPackingService>().AutoPackAllAsync([line.ConsolidationId], ctx.Devices.AsNoTracking().Single(), userId)).IsError);
+
+        var labor = (await sp.GetRequiredService<IPickPackTrackerLaborSource>().GetLaborAsync(new(), DateTime.UtcNow.AddHours(-1), DateTime.UtcNow)).Value;
+
+        Assert.Equal(("packer", "Bench 1", "Pack", 2), (labor.Single().User, labor.Single().Device, labor.Single().Scope, labor.Single().Units));
     }
 
     [Theory]
