@@ -29,6 +29,7 @@ public class OrderFulfillmentCreateUpdateTests
         services.AddMediator((MediatorOptions o) => o.ServiceLifetime = ServiceLifetime.Scoped);
         services.AddScoped<ITagService, TagService>();
         services.AddScoped<IOrderFulfillmentService, OrderFulfillmentService>();
+        services.AddSalesOrderService();
         services.AddScoped<IOrderFulfillmentCreateService, OrderFulfillmentCreateService>();
         services.AddScoped<IOrderFulfillmentUpdateService, OrderFulfillmentUpdateService>();
         return services.BuildServiceProvider();
@@ -134,6 +135,19 @@ public class OrderFulfillmentCreateUpdateTests
             var f = db.OrderFulfillments.Single(x => x.Id == id.Value);
             Assert.Equal((9, "order notes", "cf1", OrderFulfillmentStatus.InProgress), (f.Sequence, f.Notes, f.CustomField1, f.Status));
         }
+    }
+
+    [Fact]
+    public async Task J32_a_fulfillment_created_on_hold_is_stored_on_hold()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (_, consolidation, _) = await SeedAsync(ctx);
+
+        var id = await sp.GetRequiredService<IOrderFulfillmentCreateService>().CreateAsync(
+            new CreateOrderFulfillmentWithIds { FulfillableConsolidationId = consolidation.Id }, new CreateOrderFulfillmentConfig { OnHold = true }, "tester");
+
+        Assert.Equal(OrderFulfillmentStatus.OnHold, TestDb.Second(ctx).OrderFulfillments.Single(f => f.Id == id.Value).Status);
     }
 
     [Fact]

@@ -13,6 +13,7 @@ using CYNOTIA.Mgr.Services.Packing.Models;
 using CYNOTIA.Mgr.Services.PackOne;
 using CYNOTIA.Mgr.Services.PackShorts;
 using CYNOTIA.Mgr.Services.PrintJobs;
+using CYNOTIA.Mgr.Services.Reporting.PickPackTracking.Sources;
 using CYNOTIA.Mgr.Services.ShippingPackages;
 using CYNOTIA.Mgr.Services.Tags;
 using CYNOTIA.Mgr.Services.Users;
@@ -46,6 +47,7 @@ public class PackingTests
         services.AddScoped<IFulfillableConsolidationCreateService, FulfillableConsolidationCreateService>();
         services.AddScoped<IAssemblyConsolidationService, AssemblyConsolidationService>();
         services.AddScoped<IOrderFulfillmentService, OrderFulfillmentService>();
+        services.AddSalesOrderService();
         services.AddScoped<IPackShortService, PackShortService>();
         services.AddScoped<IPackOneService, PackOneService>();
         services.AddScoped<IPrintJobService, PrintJobService>();
@@ -53,6 +55,7 @@ public class PackingTests
         services.AddScoped<IShippingPackageUpdateService, ShippingPackageUpdateService>();
         services.AddSingleton<IDocumentBlobStore>(new DocumentBlobStore(Path.Combine(Path.GetTempPath(), "cynotia-packing-blobs")));
         services.AddScoped<IPackingService, PackingService>();
+        services.AddScoped<IPickPackTrackerLaborSource, PickPackTrackerLaborSource>();
         return services.BuildServiceProvider();
     }
 
@@ -159,6 +162,51 @@ public class PackingTests
         Assert.Equal(("AutoPack-C1", ShippingPackageStatus.Closed, 3.0m, 2), (package.Label, package.Status, package.NetWeight, package.ShippingPackageItems.Single().Quantity));
         Assert.Equal("packer", ctx.FulfillableConsolidationLines.AsNoTracking().Single().PackedBy);
         Assert.Equal(HistoryLogRecordType.VerifyComplete, ctx.HistoryLogs.AsNoTracking().Single(h => h.Status == "Verified").Type);
+    }
+
+    [Fact]
+    public async Task J44_entering_packing_locks_the_lines_to_the_device_so_another_device_gets_no_package()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (userId, deviceId, line) = SeedPickedOrder(ctx);
+        var other = new Device { Name = "Bench 2" };
+        Seed(ctx, other);
+        var packing = sp.GetRequiredService<IPackingService>();
+
+        Assert.False((await packing.GetPackingConsolidationLinesAsync(new GetPackingConsolidationLinesRequest
+            { UserId = userId, DeviceId = deviceId, ConsolidationId = line.ConsolidationId })).IsError);
+
+        Assert.Equal("General.Conflict", (await packing.CreateShippingPackageAsync(line.ConsolidationId, other.Id)).FirstError.Code);
+    }
+
+    [Fact]
+    public async Task J44_packing_a_package_interactively_moves_the_fulfillment_to_in_progress()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (userId, deviceId, line) = SeedPickedOrder(ctx);
+        var packing = sp.GetRequiredService<IPackingService>();
+        var packageId = await EnterPackingAsync(packing, userId, deviceId, line.ConsolidationId);
+
+        Assert.False((await packing.PackConsolidationLinesAsync(deviceId, userId, packageId,
+            [new PackConsolidationLineRequest { ConsolidationLineId = line.Id, QuantityToPack = 2 }])).IsError);
+        Assert.False((await packing.CloseShippingPackageAsync(packageId, "packer")).IsError);
+
+        Assert.Equal(OrderFulfillmentStatus.InProgress, TestDb.Second(ctx).OrderFulfillments.Single().Status);
+    }
+
+    [Fact]
+    public async Task J50_the_tracker_labor_counts_the_packs_auto_pack_stores()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (userId, _, line) = SeedPickedOrder(ctx);
+        Assert.False((await sp.GetRequiredService<IPackingService>().AutoPackAllAsync([line.ConsolidationId], ctx.Devices.AsNoTracking().Single(), userId)).IsError);
+
+        var labor = (await sp.GetRequiredService<IPickPackTrackerLaborSource>().GetLaborAsync(new(), DateTime.UtcNow.AddHours(-1), DateTime.UtcNow)).Value;
+
+        Assert.Equal(("packer", "Bench 1", "Pack", 2), (labor.Single().User, labor.Single().Device, labor.Single().Scope, labor.Single().Units));
     }
 
     [Theory]
