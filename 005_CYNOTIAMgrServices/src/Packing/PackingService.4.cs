@@ -102,8 +102,8 @@ public partial class PackingService : IPackingService
             return Error.NotFound("General.NotFound", "Could not find consolidation.");
         }
 
-        // Check if any of the fulfillable lines are already active in my pack
-        if (lines.Any(x => x.PackActive))
+        // Check if any of the fulfillable lines are already active on another device
+        if (lines.Any(x => x.PackActive && x.DeviceId != data.DeviceId))
         {
             return Error.Conflict("General.Conflict", "Consolidation is already being packed on another device.");
         }

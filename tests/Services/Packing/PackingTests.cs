@@ -165,7 +165,7 @@ public class PackingTests
     }
 
     [Fact]
-    public async Task J44_entering_packing_locks_the_lines_to_the_device_so_another_device_gets_no_package()
+    public async Task J44_entering_packing_locks_the_lines_to_the_device_so_another_device_gets_no_package_and_the_same_device_reenters()
     {
         using var ctx = TestDb.Create();
         using var sp = Build(ctx);
@@ -178,6 +178,8 @@ public class PackingTests
             { UserId = userId, DeviceId = deviceId, ConsolidationId = line.ConsolidationId })).IsError);
 
         Assert.Equal("General.Conflict", (await packing.CreateShippingPackageAsync(line.ConsolidationId, other.Id)).FirstError.Code);
+        Assert.False((await packing.GetPackingConsolidationLinesAsync(new GetPackingConsolidationLinesRequest
+            { UserId = userId, DeviceId = deviceId, ConsolidationId = line.ConsolidationId })).IsError);
     }
 
     [Fact]
@@ -244,10 +246,6 @@ public class PackingTests
         var tooMany = new PackConsolidationLineRequest { ConsolidationLineId = line.Id, QuantityToPack = 3 };
         Assert.Equal("General.Validation", (await packing.PackConsolidationLinesAsync(deviceId, userId, packageId, [tooMany])).FirstError.Code);
         Assert.False(ctx.Packs.Any());
-
-        // The lines stay locked to packing, so a second entry is refused.
-        var again = new GetPackingConsolidationLinesRequest { UserId = userId, DeviceId = deviceId, ConsolidationId = line.ConsolidationId };
-        Assert.Equal("General.Conflict", (await packing.GetPackingConsolidationLinesAsync(again)).FirstError.Code);
 
         Assert.False((await packing.CloseShippingPackageAsync(packageId, "packer")).IsError);
         var one = new PackConsolidationLineRequest { ConsolidationLineId = line.Id, QuantityToPack = 1 };
