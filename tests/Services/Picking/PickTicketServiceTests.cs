@@ -138,12 +138,17 @@ public class PickTicketServiceTests
         using var ctx = TestDb.Create();
         using var sp = Build(ctx);
         var (t1, t2) = await SeedAsync(ctx, sp);
+        // t1 also holds a line of a second order line (3 x SKU2), which no line of t2 matches
+        var order = ctx.Orders.Single();
+        var sku2 = new ItemOrderLine { OrderId = order.Id, LineNumber = 2, Quantity = 3, ItemMaster = new ItemMaster { ItemNumber = "SKU2" } };
+        ctx.PickTicketLines.Add(new PickTicketLine { PickTicketId = t1, OrderLine = sku2, ItemMaster = sku2.ItemMaster, LineNumber = 2, Quantity = 3 });
+        await ctx.SaveChangesAsync();
         var data = new MergePickTicketsWithIds { SourceId = t1, DestinationId = t2, OverrideFields = ["Notes"], OverrideLineFields = ["PickLocationId"] };
 
         var merged = await sp.GetRequiredService<IPickTicketService>().MergePickTicketsAsync(data, "tester");
 
         Assert.False(merged.IsError, merged.IsError ? merged.FirstError.Description : null);
-        Assert.Equal((t2, 4), ctx.PickTicketLines.AsNoTracking().Select(l => ValueTuple.Create(l.PickTicketId, l.Quantity)).Single());
+        Assert.Equal([(t2, "SKU1", 4), (t2, "SKU2", 3)], ctx.PickTicketLines.AsNoTracking().OrderBy(l => l.LineNumber).Select(l => ValueTuple.Create(l.PickTicketId, l.ItemMaster.ItemNumber, l.Quantity)).ToList());
         Assert.False(ctx.PickTickets.Any(pt => pt.Id == t1));
     }
 

@@ -184,6 +184,12 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
             return false;
         }
 
+        // Only lines of the same order line are combined.
+        if (source.OrderLineId != dest.OrderLineId)
+        {
+            return false;
+        }
+
         // Serialized lines cannot be combined.
         if (source.SerialId != null || dest.SerialId != null)
         {
