@@ -382,6 +382,8 @@ public partial class PickingService : IPickingService
         }
 
         await _publisher.Publish(new PickTicketStateChangedEvent(pickTicket.Id, pickTicket.OrderId, pickTicket.BatchId)).ConfigureAwait(false);
+        if (response.PickTicketIsPickedComplete)
+            await _publisher.Publish(new PickTicketCompletedEvent(pickTicket.Id, pickTicket.BatchId)).ConfigureAwait(false);
         await _salesOrderService.RecalculateAllStatusesForOrdersAsync([pickTicket.OrderId]).ConfigureAwait(false);
 
         return response;

@@ -144,11 +144,13 @@ public class PickingServiceTests
     }
 
     [Fact]
-    public async Task J41_picking_the_last_line_completes_the_ticket_its_batch_and_the_order()
+    public async Task J41_picking_the_last_line_completes_the_ticket_its_batch_and_the_order_and_projects_the_ticket()
     {
         var w = await SeedAsync();
         var batch = new PickTicketBatch { Name = "B1", Status = PickTicketBatchStatus.InProgress };
-        w.Db.PickTickets.Single().Batch = batch;
+        var ticket = w.Db.PickTickets.Single();
+        ticket.Batch = batch;
+        ticket.PickTicketConsolidation = new FulfillableConsolidation { OrderId = ticket.OrderId, ConsolidationNumber = 1, PickTicketConsolidationNumber = "C1", Notes = "" };
         await w.Db.SaveChangesAsync();
         w.Db.ChangeTracker.Clear();
         var triggered = new List<string>();
@@ -163,6 +165,7 @@ public class PickingServiceTests
         Assert.Equal((PickTicketStatus.Complete, PickTicketBatchStatus.Complete), (w.Db.PickTickets.AsNoTracking().Single().Status, w.Db.PickTicketBatches.AsNoTracking().Single().Status));
         var order = w.Db.Orders.AsNoTracking().Single();
         Assert.Equal((OrderStatus.InProgress, true), (order.Status, order.PickingCompletedUtc != null));
+        Assert.Equal(3, w.Db.FulfillableConsolidationLines.AsNoTracking().Single().Quantity);
     }
 
     [Theory]
