@@ -19,8 +19,7 @@ namespace CYNOTIA.Tests.Services.Picking;
 
 /// <summary>
 /// J39, IPickTicketBatchService and PickTicketBatchStatusRecalculationHandler (found by the generated
-/// mediator) on the SQLite stand-in. Needs SQL Server (not run here): ResetPicksAsync resets each
-/// ticket through the stored procedure uspPickTicketResetPicks; GetOpenBatchCompartmentsAsync
+/// mediator) on the SQLite stand-in. Needs SQL Server (not run here): GetOpenBatchCompartmentsAsync
 /// translates to SQL APPLY, which SQLite refuses.
 /// </summary>
 public class PickTicketBatchTests
@@ -208,5 +207,19 @@ public class PickTicketBatchTests
         await ctx.SaveChangesAsync();
         Assert.Equal("General.Validation", Code(await service.AssignPickTicketsToDeviceAsync(batchId, ctx.Devices.Single().Id)));
         Assert.Equal(2, ctx.PickTicketBatches.Count());
+    }
+
+    [Fact]
+    public async Task J39_resets_the_picks_of_every_ticket_on_a_batch()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (batchId, _) = await SeedAsync(ctx, sp, 2, 2);
+        ctx.Picks.AddRange(ctx.PickTicketLines.ToList().Select(l => new Pick { PickTicketLineId = l.Id, Quantity = 1, LpnNumber = "" }));
+        await ctx.SaveChangesAsync();
+
+        Assert.False((await sp.GetRequiredService<IPickTicketBatchService>().ResetPicksAsync(batchId, "tester")).IsError);
+
+        Assert.Empty(ctx.Picks.AsNoTracking());
     }
 }

@@ -24,9 +24,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace CYNOTIA.Tests.Services.Picking;
 
 /// <summary>
-/// J37, PickTicketService, on the SQLite stand-in. Needs SQL Server (not run here): ResetPicksAsync
-/// (and RemoveFromBatchAsync, which calls it) runs the stored procedure uspPickTicketResetPicks,
-/// ChangeFacilityAsync runs PickTicketChangeInboundFacility.
+/// J37, PickTicketService, on the SQLite stand-in, including RemoveFromBatchAsync, which resets
+/// picks. Needs SQL Server (not run here): ChangeFacilityAsync runs PickTicketChangeInboundFacility.
 /// </summary>
 public class PickTicketServiceTests
 {
@@ -183,5 +182,21 @@ public class PickTicketServiceTests
         Assert.False((await sp.GetRequiredService<IPickTicketService>().CompletePickTicketAsync(t1, "tester")).IsError);
 
         Assert.Equal(2, ctx.FulfillableConsolidationLines.AsNoTracking().Single().Quantity);
+    }
+
+    [Fact]
+    public async Task J37_removing_a_pick_ticket_from_its_batch_resets_its_picks()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (t1, _) = await SeedAsync(ctx, sp);
+        await sp.GetRequiredService<IPickTicketBatchCreateService>().CreateAsync(new CreatePickTicketBatchWithIds { PickTicketIds = [t1] }, "tester");
+        ctx.Picks.Add(new Pick { PickTicketLineId = ctx.PickTicketLines.Single(l => l.PickTicketId == t1).Id, Quantity = 1, LpnNumber = "" });
+        await ctx.SaveChangesAsync();
+
+        Assert.False((await sp.GetRequiredService<IPickTicketService>().RemoveFromBatchAsync(t1, "tester")).IsError);
+
+        Assert.Null(ctx.PickTickets.AsNoTracking().Single(pt => pt.Id == t1).BatchId);
+        Assert.Empty(ctx.Picks.AsNoTracking());
     }
 }

@@ -27,9 +27,9 @@ namespace CYNOTIA.Tests.Services.Picking;
 
 /// <summary>
 /// J37–J39 on the SQLite stand-in, through the services as a caller builds them.
-/// Needs SQL Server (not run here): PickTicketService's reset picks and facility change call the
-/// stored procedures uspPickTicketResetPicks and PickTicketChangeInboundFacility, and
-/// IPickTicketBatchReportingService reads the SQL view PickTicketBatchBuildView.
+/// Needs SQL Server (not run here): PickTicketService's facility change calls the stored procedure
+/// PickTicketChangeInboundFacility, and IPickTicketBatchReportingService reads the SQL view
+/// PickTicketBatchBuildView.
 /// </summary>
 public class PickTicketTests
 {

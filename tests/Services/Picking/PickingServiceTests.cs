@@ -15,6 +15,7 @@ using CYNOTIA.Mgr.Services.Picking;
 using CYNOTIA.Mgr.Services.Picking.Enums;
 using CYNOTIA.Mgr.Services.Picking.Models;
 using CYNOTIA.Mgr.Services.PickTicketLines;
+using CYNOTIA.Mgr.Services.PickTickets.Core;
 using CYNOTIA.Mgr.Services.PickTickets.Create;
 using CYNOTIA.Mgr.Services.SalesOrders.Core;
 using CYNOTIA.Mgr.Services.Tags;
@@ -28,8 +29,9 @@ namespace CYNOTIA.Tests.Services.Picking;
 
 /// <summary>
 /// J41 through IPickingService on the SQLite stand-in: a device takes a pick ticket, picks a line
-/// into a cart, shorts a pick; over-pick and a wrong location scanned are refused. Nothing on these
-/// paths needs SQL Server.
+/// into a cart, shorts a pick; over-pick and a wrong location scanned are refused. J37 through
+/// IPickTicketService: the picked ticket's picks are reset off the device, by unpicking to its
+/// location. Nothing on these paths needs SQL Server.
 /// </summary>
 public class PickingServiceTests
 {
@@ -189,5 +191,23 @@ public class PickingServiceTests
         Assert.Equal(mistake == "another device" ? ErrorType.Conflict : ErrorType.Validation, result.FirstError.Type);
         Assert.Equal(10, w.Stock());
         Assert.Empty(w.Db.Picks.AsNoTracking());
+    }
+
+    [Fact]
+    public async Task J37_picks_are_reset_only_off_the_device_and_unpicking_puts_the_stock_back()
+    {
+        var w = await SeedAsync();
+        Assert.False((await w.Picking.CompletePickAsync(w.Pick(2))).IsError);
+        var tickets = w.Provider.GetRequiredService<IPickTicketService>();
+
+        var refused = await tickets.ResetPicksAsync(w.PickTicketId, "picker");
+        Assert.Equal((ErrorType.Validation, "Cannot reset picks for pick ticket SO-1-PT-1 because it is active on a device."), (refused.FirstError.Type, refused.FirstError.Description));
+        Assert.False((await tickets.RemoveFromDeviceAsync(w.PickTicketId)).IsError);
+        var unpicked = await tickets.UnpickToLocationAsync(w.PickTicketId, false, w.PickLocationId, false, "picker");
+
+        Assert.False(unpicked.IsError, unpicked.IsError ? unpicked.FirstError.Description : null);
+        Assert.Equal((PickTicketStatus.Available, PickStatus.NotPicked), (w.Db.PickTickets.AsNoTracking().Single().Status, w.Db.PickTicketLines.AsNoTracking().Single().PickStatus));
+        Assert.Empty(w.Db.Picks.AsNoTracking());
+        Assert.Equal(10, w.Stock());
     }
 }

@@ -373,8 +373,8 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
                         || pickTicket.Status == PickTicketStatus.InProgress
                         || pickTicket.Status == PickTicketStatus.InProgress;
 
-        // The flags and resetPacks are collected here but not passed to the stored procedure,
-        // which receives only the ticket id and user.
+        // The flags are collected here but not passed on; ResetPicksForPickTicketAsync receives
+        // the ticket id, the user and resetPacks.
         var sql = new
                   {
                       PickTicketId = pickTicketId,
@@ -383,11 +383,8 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
                       updatedBy
                   };
 
-        // Interpolated ExecuteSqlAsync turns each value into a database parameter, not inline
-        // text.
-        await _db.Database
-                 .ExecuteSqlAsync($"""EXEC [dbo].[uspPickTicketResetPicks] {sql.PickTicketId}, {sql.updatedBy}""")
-                 .ConfigureAwait(false);
+        var reset = await ResetPicksForPickTicketAsync(pickTicketId, updatedBy, resetPacks).ConfigureAwait(false);
+        if (reset.IsError) { return reset.Errors; }
 
         await _publisher.Publish(new PickTicketStateChangedEvent(pickTicket.Id, pickTicket.OrderId, pickTicket.BatchId)).ConfigureAwait(false);
 
