@@ -24,8 +24,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace CYNOTIA.Tests.Services.Picking;
 
 /// <summary>
-/// J37, PickTicketService, on the SQLite stand-in, including RemoveFromBatchAsync, which resets
-/// picks. Needs SQL Server (not run here): ChangeFacilityAsync runs PickTicketChangeInboundFacility.
+/// J37, PickTicketService, on the SQLite stand-in, including RemoveFromBatchAsync and
+/// ChangeFacilityAsync, which reset picks. Nothing on these paths needs SQL Server.
 /// </summary>
 public class PickTicketServiceTests
 {
@@ -198,5 +198,25 @@ public class PickTicketServiceTests
 
         Assert.Null(ctx.PickTickets.AsNoTracking().Single(pt => pt.Id == t1).BatchId);
         Assert.Empty(ctx.Picks.AsNoTracking());
+    }
+
+    [Fact]
+    public async Task J37_changing_the_facility_of_a_pick_ticket_clears_its_pick_locations()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (t1, _) = await SeedAsync(ctx, sp);
+        var north = new Facility { Name = "North" };
+        ctx.Facilities.Add(north);
+        ctx.PickTicketLines.Single(l => l.PickTicketId == t1).PickLocation = new Location { Name = "A-01", DisplayName = "A-01", Facility = new Facility { Name = "South" } };
+        await ctx.SaveChangesAsync();
+        var service = sp.GetRequiredService<IPickTicketService>();
+
+        var unknown = await service.ChangeFacilityAsync(t1, Guid.NewGuid(), "tester");
+        Assert.Equal(("General.NotFound", "Can't find facility."), (unknown.FirstError.Code, unknown.FirstError.Description));
+        Assert.False((await service.ChangeFacilityAsync(t1, north.Id, "tester")).IsError);
+
+        Assert.Equal(north.Id, ctx.PickTickets.AsNoTracking().Single(pt => pt.Id == t1).FacilityId);
+        Assert.Null(ctx.PickTicketLines.AsNoTracking().Single(l => l.PickTicketId == t1).PickLocationId);
     }
 }

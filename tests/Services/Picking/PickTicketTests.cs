@@ -27,8 +27,7 @@ namespace CYNOTIA.Tests.Services.Picking;
 
 /// <summary>
 /// J37–J39 on the SQLite stand-in, through the services as a caller builds them.
-/// Needs SQL Server (not run here): PickTicketService's facility change calls the stored procedure
-/// PickTicketChangeInboundFacility, and IPickTicketBatchReportingService reads the SQL view
+/// Needs SQL Server (not run here): IPickTicketBatchReportingService reads the SQL view
 /// PickTicketBatchBuildView.
 /// </summary>
 public class PickTicketTests

@@ -408,15 +408,16 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         // as already active.
         if (pickTicket.Status > PickTicketStatus.Available) { return Error.Conflict("General.Conflict", "Cannot change the facility of a Pick Ticket that is already active."); }
         if (pickTicket.PickTicketLines.Any(ptl => ptl.PickActive)) { return Error.Conflict("General.Conflict", "Cannot change the facility of a Pick Ticket that is active on a device."); }
-        // Moving to the ticket's current facility succeeds before the facility lookup, so no
-        // procedure runs and nothing is checked.
+        // Moving to the ticket's current facility succeeds before the facility lookup, so nothing
+        // is moved and nothing is checked.
         if (pickTicket.FacilityId == newFacilityId) { return Result.Success; }
 
         var facilityExists = await _db.Facilities.AnyAsync(f => f.Id == newFacilityId).ConfigureAwait(false);
         if (facilityExists is false) { return Error.NotFound("General.NotFound", "Can't find facility."); }
 
-        // The stored procedure does the whole move. No event is published here.
-        await _db.Database.ExecuteSqlAsync($"EXEC [dbo].[PickTicketChangeInboundFacility] {pickTicketId}, {newFacilityId}, {updatedBy}").ConfigureAwait(false);
+        // MoveToFacilityAsync does the whole move and publishes the state event.
+        var moved = await MoveToFacilityAsync(pickTicketId, newFacilityId, updatedBy).ConfigureAwait(false);
+        if (moved.IsError) { return moved.Errors; }
 
         return Result.Success;
     }

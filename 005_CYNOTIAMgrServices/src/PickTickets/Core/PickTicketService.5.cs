@@ -49,8 +49,8 @@ namespace CYNOTIA.Mgr.Services.PickTickets.Core {
       if (!destinationFacility.IsActive)
         return Error.Validation("General.Validation", $"Facility '{destinationFacility.Name}' is not active.");
 
-      // Picks are reset before lines and facility change, and no history log is written for this
-      // reset. If the reset fails, nothing else is changed.
+      // Picks are reset before lines and facility change. If the reset fails, nothing else is
+      // changed.
       var resetResult = await ResetPicksAsync(pickTicketId, updatedBy).ConfigureAwait(false);
       if (resetResult.IsError)
         return resetResult.Errors;
