@@ -24,9 +24,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace CYNOTIA.Tests.Services.Picking;
 
 /// <summary>
-/// J37, PickTicketService, on the SQLite stand-in. Needs SQL Server (not run here): ResetPicksAsync
-/// (and RemoveFromBatchAsync, which calls it) runs the stored procedure uspPickTicketResetPicks,
-/// ChangeFacilityAsync runs PickTicketChangeInboundFacility.
+/// J37, PickTicketService, on the SQLite stand-in, including RemoveFromBatchAsync and
+/// ChangeFacilityAsync, which reset picks. Nothing on these paths needs SQL Server.
 /// </summary>
 public class PickTicketServiceTests
 {
@@ -183,5 +182,41 @@ public class PickTicketServiceTests
         Assert.False((await sp.GetRequiredService<IPickTicketService>().CompletePickTicketAsync(t1, "tester")).IsError);
 
         Assert.Equal(2, ctx.FulfillableConsolidationLines.AsNoTracking().Single().Quantity);
+    }
+
+    [Fact]
+    public async Task J37_removing_a_pick_ticket_from_its_batch_resets_its_picks()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (t1, _) = await SeedAsync(ctx, sp);
+        await sp.GetRequiredService<IPickTicketBatchCreateService>().CreateAsync(new CreatePickTicketBatchWithIds { PickTicketIds = [t1] }, "tester");
+        ctx.Picks.Add(new Pick { PickTicketLineId = ctx.PickTicketLines.Single(l => l.PickTicketId == t1).Id, Quantity = 1, LpnNumber = "" });
+        await ctx.SaveChangesAsync();
+
+        Assert.False((await sp.GetRequiredService<IPickTicketService>().RemoveFromBatchAsync(t1, "tester")).IsError);
+
+        Assert.Null(ctx.PickTickets.AsNoTracking().Single(pt => pt.Id == t1).BatchId);
+        Assert.Empty(ctx.Picks.AsNoTracking());
+    }
+
+    [Fact]
+    public async Task J37_changing_the_facility_of_a_pick_ticket_clears_its_pick_locations()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (t1, _) = await SeedAsync(ctx, sp);
+        var north = new Facility { Name = "North" };
+        ctx.Facilities.Add(north);
+        ctx.PickTicketLines.Single(l => l.PickTicketId == t1).PickLocation = new Location { Name = "A-01", DisplayName = "A-01", Facility = new Facility { Name = "South" } };
+        await ctx.SaveChangesAsync();
+        var service = sp.GetRequiredService<IPickTicketService>();
+
+        var unknown = await service.ChangeFacilityAsync(t1, Guid.NewGuid(), "tester");
+        Assert.Equal(("General.NotFound", "Can't find facility."), (unknown.FirstError.Code, unknown.FirstError.Description));
+        Assert.False((await service.ChangeFacilityAsync(t1, north.Id, "tester")).IsError);
+
+        Assert.Equal(north.Id, ctx.PickTickets.AsNoTracking().Single(pt => pt.Id == t1).FacilityId);
+        Assert.Null(ctx.PickTicketLines.AsNoTracking().Single(l => l.PickTicketId == t1).PickLocationId);
     }
 }

@@ -27,9 +27,8 @@ namespace CYNOTIA.Tests.Services.Picking;
 
 /// <summary>
 /// J37–J39 on the SQLite stand-in, through the services as a caller builds them.
-/// Needs SQL Server (not run here): PickTicketService's reset picks and facility change call the
-/// stored procedures uspPickTicketResetPicks and PickTicketChangeInboundFacility, and
-/// IPickTicketBatchReportingService reads the SQL view PickTicketBatchBuildView.
+/// Needs SQL Server (not run here): IPickTicketBatchReportingService reads the SQL view
+/// PickTicketBatchBuildView.
 /// </summary>
 public class PickTicketTests
 {

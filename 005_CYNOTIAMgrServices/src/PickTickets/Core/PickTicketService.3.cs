@@ -373,8 +373,8 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
                         || pickTicket.Status == PickTicketStatus.InProgress
                         || pickTicket.Status == PickTicketStatus.InProgress;
 
-        // The flags and resetPacks are collected here but not passed to the stored procedure,
-        // which receives only the ticket id and user.
+        // The flags are collected here but not passed on; ResetPicksForPickTicketAsync receives
+        // the ticket id, the user and resetPacks.
         var sql = new
                   {
                       PickTicketId = pickTicketId,
@@ -383,11 +383,8 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
                       updatedBy
                   };
 
-        // Interpolated ExecuteSqlAsync turns each value into a database parameter, not inline
-        // text.
-        await _db.Database
-                 .ExecuteSqlAsync($"""EXEC [dbo].[uspPickTicketResetPicks] {sql.PickTicketId}, {sql.updatedBy}""")
-                 .ConfigureAwait(false);
+        var reset = await ResetPicksForPickTicketAsync(pickTicketId, updatedBy, resetPacks).ConfigureAwait(false);
+        if (reset.IsError) { return reset.Errors; }
 
         await _publisher.Publish(new PickTicketStateChangedEvent(pickTicket.Id, pickTicket.OrderId, pickTicket.BatchId)).ConfigureAwait(false);
 
@@ -411,15 +408,16 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         // as already active.
         if (pickTicket.Status > PickTicketStatus.Available) { return Error.Conflict("General.Conflict", "Cannot change the facility of a Pick Ticket that is already active."); }
         if (pickTicket.PickTicketLines.Any(ptl => ptl.PickActive)) { return Error.Conflict("General.Conflict", "Cannot change the facility of a Pick Ticket that is active on a device."); }
-        // Moving to the ticket's current facility succeeds before the facility lookup, so no
-        // procedure runs and nothing is checked.
+        // Moving to the ticket's current facility succeeds before the facility lookup, so nothing
+        // is moved and nothing is checked.
         if (pickTicket.FacilityId == newFacilityId) { return Result.Success; }
 
         var facilityExists = await _db.Facilities.AnyAsync(f => f.Id == newFacilityId).ConfigureAwait(false);
         if (facilityExists is false) { return Error.NotFound("General.NotFound", "Can't find facility."); }
 
-        // The stored procedure does the whole move. No event is published here.
-        await _db.Database.ExecuteSqlAsync($"EXEC [dbo].[PickTicketChangeInboundFacility] {pickTicketId}, {newFacilityId}, {updatedBy}").ConfigureAwait(false);
+        // MoveToFacilityAsync does the whole move and publishes the state event.
+        var moved = await MoveToFacilityAsync(pickTicketId, newFacilityId, updatedBy).ConfigureAwait(false);
+        if (moved.IsError) { return moved.Errors; }
 
         return Result.Success;
     }
