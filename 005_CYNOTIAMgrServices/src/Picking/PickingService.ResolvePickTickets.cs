@@ -15,7 +15,7 @@ public partial class PickingService : IPickingService
 {
 public async Task<ErrorOr<Success>> PickExceptionSplitLinesToNewPickTicketAsync(List<PickExceptionLine> pickExceptionLines, bool splitPartialPicks, int userId)
 {
-    return Result.Success;
+    return await DiscardPickAsync(pickExceptionLines, userId, splitPartialPicks).ConfigureAwait(false);
 }
 
     private async Task<IEnumerable<PickTicket>> ResolveBatchForPickTicketsAsync(

@@ -91,7 +91,7 @@ public class PickingServiceTests
         var line = new PickTicketLine { OrderLine = orderLine, ItemMaster = item, LineNumber = 1, Quantity = 3, PickLocation = pickLocation };
         var ticket = new PickTicket
         {
-            PickTicketNumber = "SO-1-PT-1", Order = order, Facility = facility, Status = PickTicketStatus.Available,
+            PickTicketNumber = "SO-1-PT-1", TicketNumber = 1, Order = order, Facility = facility, Status = PickTicketStatus.Available,
             PickingProcess = new PickingProcess { Name = "Single", PickMethod = PickMethod.Single },
         };
         ticket.PickTicketLines.Add(line);
@@ -166,6 +166,19 @@ public class PickingServiceTests
         var order = w.Db.Orders.AsNoTracking().Single();
         Assert.Equal((OrderStatus.InProgress, true), (order.Status, order.PickingCompletedUtc != null));
         Assert.Equal(3, w.Db.FulfillableConsolidationLines.AsNoTracking().Single().Quantity);
+    }
+
+    [Fact]
+    public async Task J41_splitting_exception_lines_moves_a_line_named_by_ticket_item_and_location_to_a_new_pick_ticket()
+    {
+        var w = await SeedAsync();
+        Assert.Equal(ErrorType.NotFound, (await w.Picking.PickExceptionSplitLinesToNewPickTicketAsync([new() { LineId = Guid.NewGuid() }], false, w.UserId)).FirstError.Type);
+
+        var split = await w.Picking.PickExceptionSplitLinesToNewPickTicketAsync([new() { PickTicketId = w.PickTicketId, ItemId = w.ItemId, CurrentLocationId = w.PickLocationId }], false, w.UserId);
+
+        Assert.False(split.IsError);
+        var line = w.Db.PickTicketLines.AsNoTracking().Include(l => l.PickTicket).Single();
+        Assert.Equal(("SO-1-PT-2", 3, PickStatus.NotPicked), (line.PickTicket.PickTicketNumber, line.Quantity, line.PickStatus));
     }
 
     [Theory]
