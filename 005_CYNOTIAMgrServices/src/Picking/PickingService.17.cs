@@ -25,7 +25,7 @@ public partial class PickingService : IPickingService
         List<Error> errors = [];
         var pickTicketsToPotentiallyDeleteIds = new HashSet<Guid>();
         Dictionary<Guid, List<Guid>> orderLineIds = [];
-        Dictionary<Guid, (Guid pickTicketId, Guid lineId)> orderAndPickTicketIdsPartialLines = [];
+        Dictionary<Guid, (Guid pickTicketId, Guid lineId, int? deviceId)> orderAndPickTicketIdsPartialLines = [];
         foreach (var exceptionLine in pickExceptionLines)
         {
             // Statuses 2 and 3 are excluded by raw value, so only lines not in those states are
@@ -50,7 +50,8 @@ public partial class PickingService : IPickingService
                     OrderId = l.PickTicket.OrderId,
                     PickTicketId = l.PickTicketId,
                     LineId = l.Id,
-                    l.PickStatus
+                    l.PickStatus,
+                    l.DeviceId
                 })
                 .ToArrayAsync()
                 .ConfigureAwait(false);
@@ -67,7 +68,7 @@ public partial class PickingService : IPickingService
                         // Keyed by order, so a later in-process line of the same order overwrites
                         // an earlier one and only the last is split.
                         orderAndPickTicketIdsPartialLines[pickTicket.OrderId] =
-                            (pickTicket.PickTicketId, pickTicket.LineId);
+                            (pickTicket.PickTicketId, pickTicket.LineId, pickTicket.DeviceId);
                     }
                     else
                     {
@@ -95,7 +96,8 @@ public partial class PickingService : IPickingService
                 {
                     PickTicketId = kvp.Value.Item1,
                     LineId = kvp.Value.Item2,
-                    UserId = userId
+                    UserId = userId,
+                    DeviceId = kvp.Value.Item3 ?? 0
                 });
 
                 if (result.IsError)

@@ -181,6 +181,19 @@ public class PickingServiceTests
         Assert.Equal(("SO-1-PT-2", 3, PickStatus.NotPicked), (line.PickTicket.PickTicketNumber, line.Quantity, line.PickStatus));
     }
 
+    [Fact]
+    public async Task J41_splitting_a_partly_picked_exception_line_closes_it_at_what_was_picked_and_leaves_the_rest_open()
+    {
+        var w = await SeedAsync();
+        Assert.False((await w.Picking.CompletePickAsync(w.Pick(1))).IsError);
+
+        var split = await w.Picking.PickExceptionSplitLinesToNewPickTicketAsync([new() { LineId = w.LineId }], true, w.UserId);
+
+        Assert.False(split.IsError, split.IsError ? split.FirstError.Description : null);
+        var lines = w.Db.PickTicketLines.AsNoTracking().OrderBy(l => l.PickStatus).ToList();
+        Assert.Equal([(2, PickStatus.NotPicked), (1, PickStatus.Picked)], lines.Select(l => (l.Quantity, l.PickStatus)));
+    }
+
     [Theory]
     [InlineData("over-pick")]
     [InlineData("wrong location")]
