@@ -9,6 +9,7 @@ using Mediator;
 using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
 using CYNOTIA.Mgr.Services.Picking.Models;
 
 namespace CYNOTIA.Mgr.Services.Picking;
@@ -212,6 +213,7 @@ public partial class PickingService : IPickingService
                 });
 
                 await _db.SaveChangesAsync().ConfigureAwait(false);
+                await _publisher.Publish(new PickTicketCompletedEvent(line.PickTicketId, line.PickTicket.BatchId)).ConfigureAwait(false);
                 if (line.PickTicket.BatchId != null)
                 {
                     Guid batchId = (Guid)line.PickTicket.BatchId;

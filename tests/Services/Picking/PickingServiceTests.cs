@@ -168,6 +168,29 @@ public class PickingServiceTests
         Assert.Equal(3, w.Db.FulfillableConsolidationLines.AsNoTracking().Single().Quantity);
     }
 
+    [Fact]
+    public async Task J41_splitting_the_short_of_the_last_open_line_completes_the_ticket_and_projects_it()
+    {
+        var w = await SeedAsync();
+        var ticket = w.Db.PickTickets.Include(t => t.PickTicketLines).Single();
+        ticket.PickTicketLines.Single().Quantity = 2;
+        var line2 = new PickTicketLine { OrderLine = new ItemOrderLine { OrderId = ticket.OrderId, ItemMasterId = w.ItemId, LineNumber = 2, Quantity = 1 }, ItemMasterId = w.ItemId, LineNumber = 2, Quantity = 1, PickLocationId = w.PickLocationId, DeviceId = w.DeviceId, PickActive = true };
+        ticket.PickTicketLines.Add(line2);
+        ticket.PickTicketConsolidation = new FulfillableConsolidation { OrderId = ticket.OrderId, ConsolidationNumber = 1, PickTicketConsolidationNumber = "C1", Notes = "" };
+        await w.Db.SaveChangesAsync();
+        w.Db.ChangeTracker.Clear();
+        var pick2 = w.Pick(1);
+        pick2.LineId = line2.Id;
+        Assert.False((await w.Picking.CompletePickAsync(w.Pick(1))).IsError);
+        Assert.False((await w.Picking.CompletePickAsync(pick2)).IsError);
+
+        var split = await w.Picking.SplitShortedQuantitiesToNewPickTicketAsync(new SplitShortedLinesToPickTicket { LineIds = [w.LineId], UserId = w.UserId, DeviceId = w.DeviceId });
+
+        Assert.True(split.Value.PickTicketIsPickedComplete);
+        var c = w.Db.FulfillableConsolidations.AsNoTracking().Include(x => x.Lines).Single();
+        Assert.Equal((PickTicketConsolidationStatus.Available, 2), (c.Status, c.Lines.Count));
+    }
+
     [Theory]
     [InlineData("over-pick")]
     [InlineData("wrong location")]
