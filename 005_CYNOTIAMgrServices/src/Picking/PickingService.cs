@@ -213,7 +213,6 @@ public partial class PickingService : IPickingService
                 });
 
                 await _db.SaveChangesAsync().ConfigureAwait(false);
-                await _publisher.Publish(new PickTicketCompletedEvent(line.PickTicketId, line.PickTicket.BatchId)).ConfigureAwait(false);
                 if (line.PickTicket.BatchId != null)
                 {
                     Guid batchId = (Guid)line.PickTicket.BatchId;
@@ -225,6 +224,7 @@ public partial class PickingService : IPickingService
                             .ExecuteUpdateAsync(x => x
                                 .SetProperty(od => od.Status, PickTicketBatchStatus.Complete)
                             ).ConfigureAwait(false);
+                        line.PickTicket.Batch?.Status = PickTicketBatchStatus.Complete;
                         // set deactive record
                         await _db.PickTicketLines.Where(ptl => ptl.PickTicket.BatchId == batchId && ptl.PickActive)
                         .ExecuteUpdateAsync(x => x
@@ -247,6 +247,7 @@ public partial class PickingService : IPickingService
                         await _db.SaveChangesAsync().ConfigureAwait(false);
                     }
                 }
+                await _publisher.Publish(new PickTicketCompletedEvent(line.PickTicketId, line.PickTicket.BatchId)).ConfigureAwait(false);
             }
         }
 

@@ -177,6 +177,7 @@ public class PickingServiceTests
         var line2 = new PickTicketLine { OrderLine = new ItemOrderLine { OrderId = ticket.OrderId, ItemMasterId = w.ItemId, LineNumber = 2, Quantity = 1 }, ItemMasterId = w.ItemId, LineNumber = 2, Quantity = 1, PickLocationId = w.PickLocationId, DeviceId = w.DeviceId, PickActive = true };
         ticket.PickTicketLines.Add(line2);
         ticket.PickTicketConsolidation = new FulfillableConsolidation { OrderId = ticket.OrderId, ConsolidationNumber = 1, PickTicketConsolidationNumber = "C1", Notes = "" };
+        ticket.Batch = new PickTicketBatch { Name = "B1", Status = PickTicketBatchStatus.InProgress };
         await w.Db.SaveChangesAsync();
         w.Db.ChangeTracker.Clear();
         var pick2 = w.Pick(1);
@@ -189,6 +190,7 @@ public class PickingServiceTests
         Assert.True(split.Value.PickTicketIsPickedComplete);
         var c = w.Db.FulfillableConsolidations.AsNoTracking().Include(x => x.Lines).Single();
         Assert.Equal((PickTicketConsolidationStatus.Available, 2), (c.Status, c.Lines.Count));
+        Assert.Single(w.Db.HistoryLogs.AsNoTracking().Where(h => h.Type == HistoryLogRecordType.BatchComplete));
     }
 
     [Theory]
