@@ -9,6 +9,7 @@ using Mediator;
 using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Services.Abst.Events.PickTickets;
 using CYNOTIA.Mgr.Services.Picking.Models;
 
 namespace CYNOTIA.Mgr.Services.Picking;
@@ -223,6 +224,7 @@ public partial class PickingService : IPickingService
                             .ExecuteUpdateAsync(x => x
                                 .SetProperty(od => od.Status, PickTicketBatchStatus.Complete)
                             ).ConfigureAwait(false);
+                        line.PickTicket.Batch?.Status = PickTicketBatchStatus.Complete;
                         // set deactive record
                         await _db.PickTicketLines.Where(ptl => ptl.PickTicket.BatchId == batchId && ptl.PickActive)
                         .ExecuteUpdateAsync(x => x
@@ -245,6 +247,7 @@ public partial class PickingService : IPickingService
                         await _db.SaveChangesAsync().ConfigureAwait(false);
                     }
                 }
+                await _publisher.Publish(new PickTicketCompletedEvent(line.PickTicketId, line.PickTicket.BatchId)).ConfigureAwait(false);
             }
         }
 
