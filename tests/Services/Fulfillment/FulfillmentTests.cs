@@ -150,6 +150,21 @@ public class FulfillmentTests
         },
     };
 
+    /// <summary>A packed consolidation line of 2 x SKU1 on the fulfillment's consolidation, picked on ticket PT-1.</summary>
+    private static FulfillableConsolidationLine NewPackedLine(SalesOrder order, OrderFulfillment fulfillment)
+    {
+        var item = new ItemMaster { ItemNumber = "SKU1" };
+        return new FulfillableConsolidationLine
+        {
+            Consolidation = fulfillment.FulfillableConsolidation, ItemMaster = item, LineNumber = 1, Quantity = 2, Notes = "", BgColor = "", FgColor = "",
+            PackStatus = PackStatus.Packed, PickTicketLine = new PickTicketLine
+            {
+                LineNumber = 1, Quantity = 2, ItemMaster = item, PickTicket = new PickTicket { PickTicketNumber = "PT-1", Order = order },
+                OrderLine = new ItemOrderLine { LineNumber = 1, Quantity = 2, ItemMaster = item, Order = order },
+            },
+        };
+    }
+
     [Fact]
     public async Task J32_completing_a_fulfillment_logs_packing_complete_from_its_last_closed_package_through_the_mediator()
     {
@@ -177,16 +192,7 @@ public class FulfillmentTests
         using var sp = Build(ctx);
         var order = NewOrder<SalesOrder>("SO-1");
         var fulfillment = NewFulfillment(order, 1, "");
-        var item = new ItemMaster { ItemNumber = "SKU1" };
-        var line = new FulfillableConsolidationLine
-        {
-            Consolidation = fulfillment.FulfillableConsolidation, ItemMaster = item, LineNumber = 1, Quantity = 2, Notes = "", BgColor = "", FgColor = "",
-            PackStatus = PackStatus.Packed, PickTicketLine = new PickTicketLine
-            {
-                LineNumber = 1, Quantity = 2, ItemMaster = item, PickTicket = new PickTicket { PickTicketNumber = "PT-1", Order = order },
-                OrderLine = new ItemOrderLine { LineNumber = 1, Quantity = 2, ItemMaster = item, Order = order },
-            },
-        };
+        var line = NewPackedLine(order, fulfillment);
         var package = new ShippingPackage { OrderFulfillment = fulfillment };
         package.ShippingPackageItems.Add(new ShippingPackageItem { FulfillableConsolidationLine = line, Quantity = 2 });
         line.Packs.Add(new Pack { Quantity = 2, LpnNumber = "", ShippingPackage = package });
@@ -197,6 +203,8 @@ public class FulfillmentTests
 
         using var fresh = TestDb.Second(ctx);
         Assert.Equal((0, 0, PackStatus.NotPacked), (fresh.Packs.Count(), fresh.ShippingPackageItems.Count(), fresh.FulfillableConsolidationLines.Single().PackStatus));
+        // the emptied package is kept, and the recalculation on the reset's event leaves the fulfillment Available
+        Assert.Equal((1, OrderFulfillmentStatus.Available), (fresh.ShippingPackages.Count(), fresh.OrderFulfillments.Single().Status));
     }
 
     [Fact]
@@ -209,8 +217,9 @@ public class FulfillmentTests
         var destination = NewFulfillment(order, 2, "gate 4");
         ctx.AddRange(source, destination);
         await ctx.SaveChangesAsync();
-        ctx.Add(new ShippingPackage { OrderFulfillmentId = source.Id });
+        ctx.Add(new ShippingPackage { OrderFulfillmentId = source.Id, ShippingPackageItems = { new() { FulfillableConsolidationLine = NewPackedLine(order, source), Quantity = 2 } } });
         await ctx.SaveChangesAsync();
+        ctx.ChangeTracker.Clear();
         var service = sp.GetRequiredService<IOrderFulfillmentService>();
 
         Assert.Equal("General.Validation", (await service.MergeFulfillmentsAsync(
@@ -219,7 +228,7 @@ public class FulfillmentTests
             new MergeFulfillmentsWithNames { SourceFulfillmentNumber = "SO-1-OF-1", DestinationFulfillmentNumber = "SO-1-OF-2" }, "tester");
 
         // the merge publishes OrderFulfillmentStateChangedEvent; OrderFulfillmentStatusRecalculationHandler
-        // (found by the generated AddMediator) moves the destination, now holding the package, to InProgress
+        // (found by the generated AddMediator) moves the destination, now holding the packed package, to InProgress
         Assert.False(merged.IsError);
         using var fresh = TestDb.Second(ctx);
         var left = fresh.OrderFulfillments.Include(f => f.ShippingPackages).Single();

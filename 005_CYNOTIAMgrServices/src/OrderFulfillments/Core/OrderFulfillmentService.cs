@@ -158,8 +158,9 @@ public class OrderFulfillmentService : IOrderFulfillmentService
         RecalculateAllStatusesForFulfillmentsAsync([fulfillmentId]);
 
     /// <summary>
-    /// Held and complete fulfillments keep their status; otherwise a fulfillment with packages is
-    /// InProgress (stamping InProgressUtc once) and one without is Available.
+    /// Held and complete fulfillments keep their status; otherwise a fulfillment with packed items in
+    /// its packages is InProgress (stamping InProgressUtc once) and one without (no packages, or only
+    /// the emptied ones a pack reset keeps) is Available.
     /// </summary>
     public async Task<ErrorOr<Success>> RecalculateAllStatusesForFulfillmentsAsync(IEnumerable<Guid> fulfillmentIds)
     {
@@ -169,7 +170,7 @@ public class OrderFulfillmentService : IOrderFulfillmentService
 
         foreach (var f in fulfillments.Where(f => f.Status is OrderFulfillmentStatus.Available or OrderFulfillmentStatus.InProgress))
         {
-            if (f.ShippingPackages.Count > 0)
+            if (await _db.ShippingPackageItems.AnyAsync(i => i.ShippingPackage.OrderFulfillmentId == f.Id).ConfigureAwait(false))
             {
                 f.Status = OrderFulfillmentStatus.InProgress;
                 f.InProgressUtc ??= DateTime.UtcNow;
