@@ -62,6 +62,17 @@ public class PatchApplierTests
     }
 
     [Fact]
+    public void Provided_null_for_a_non_nullable_value_is_a_validation_error()
+    {
+        PatchTarget entity = Stored();
+
+        ErrorOr<bool> result = PatchApplier.Apply(new PatchRequest { Qty = null }, entity, ["Qty"]);
+
+        Assert.True(result.IsError);
+        Assert.Equal(3, entity.Qty);
+    }
+
+    [Fact]
     public void Value_of_the_wrong_type_is_a_validation_error_naming_the_expected_type()
     {
         PatchTarget entity = Stored();

@@ -34,7 +34,7 @@ public static class PatchApplier
                 var sourceValue = mapping.SourceProperty.GetValue(source);
 
                 // A provided field whose value is null counts as an explicit clear and is written
-                // to the entity as null.
+                // to the entity as null; a non-nullable value-type property rejects it instead.
                 if (sourceValue is null)
                 {
                     bool isNullable = Nullable.GetUnderlyingType(mapping.EntityProperty.PropertyType) != null;
@@ -44,6 +44,11 @@ public static class PatchApplier
                     }
                     else
                     {
+                        if (mapping.EntityProperty.PropertyType.IsValueType)
+                        {
+                            string nullMessage = $"Field '{fieldName}' does not accept a null value.";
+                            return Error.Validation("General.Validation", nullMessage);
+                        }
                         mapping.EntityProperty.SetValue(entity, null);
                     }
 
