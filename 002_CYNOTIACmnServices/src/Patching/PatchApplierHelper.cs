@@ -36,6 +36,7 @@ internal class PatchConfigurationRegistry
     public static PatchConfigurationRegistry Instance => _instance.Value;
 
     private readonly Dictionary<(Type source, Type entity), object> _configurations = new();
+    private readonly Dictionary<(Type source, Type entity), Exception> _failures = new();
     private readonly object _lock = new();
 
     private PatchConfigurationRegistry()
@@ -61,7 +62,7 @@ internal class PatchConfigurationRegistry
         try
         {
             // GetTypes can throw on assemblies that fail to load, so the whole scan of an assembly
-            // is wrapped and a failure drops every configuration in it.
+            // is wrapped and a failure to read its types drops every configuration in it.
             var configurationTypes = assembly.GetTypes()
                 .Where(t => !t.IsAbstract && !t.IsInterface)
                 .Select(t => new { Type = t, Interface = t.GetInterfaces()
@@ -73,7 +74,15 @@ internal class PatchConfigurationRegistry
             {
                 // Only the first matching IPatchConfiguration interface on a class is used; a
                 // class that implements several pairs registers just one.
-                ApplyConfiguration(item.Type, item.Interface!);
+                try
+                {
+                    ApplyConfiguration(item.Type, item.Interface!);
+                }
+                catch (Exception ex)
+                {
+                    var pair = item.Interface!.GetGenericArguments();
+                    _failures[(pair[0], pair[1])] = ex.InnerException ?? ex;
+                }
             }
         }
         catch
@@ -163,6 +172,12 @@ internal class PatchConfigurationRegistry
             if (_configurations.TryGetValue(key, out config))
             {
                 return config;
+            }
+
+            if (_failures.TryGetValue(key, out var failure))
+            {
+                throw new InvalidOperationException(
+                    $"Patch configuration for {sourceType.Name} -> {entityType.Name} failed to build.", failure);
             }
 
             // Reached when neither assembly of the pair holds a configuration for it.
