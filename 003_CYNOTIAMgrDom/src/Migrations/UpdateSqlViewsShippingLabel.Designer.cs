@@ -24,7 +24,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                             pt.BatchId,
                             ct.Name AS CartType,
                             CASE WHEN ptl.PickStatus NOT IN (2,3,4) THEN COALESCE(d.Name, 'Unassigned') ELSE NULL END AS DeviceName,
-                            ROW_NUMBER() OVER (PARTITION BY pt.BatchId, CASE WHEN ptl.PickStatus NOT IN (2,3,4) THEN ptl.DeviceId ELSE NULL END ORDER BY COALESCE(d.Name, 'Unassigned')) AS seq_Device,
+                            ROW_NUMBER() OVER (PARTITION BY pt.BatchId, ct.Name, CASE WHEN ptl.PickStatus NOT IN (2,3,4) THEN ptl.DeviceId ELSE NULL END ORDER BY COALESCE(d.Name, 'Unassigned')) AS seq_Device,
                             CASE WHEN ptl.PickStatus NOT IN (2,3,4) THEN
                                     CASE WHEN zl.Name = 'UNKNOWN' THEN 'Unknown'
                                         WHEN zl.Name IS NULL THEN 'Not Allocated'
@@ -37,7 +37,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                                         WHEN zz.Name IS NULL THEN '003'
                                         ELSE zz.Name END
                                     ELSE NULL END AS ZoneNameSort,
-                            ROW_NUMBER() OVER (PARTITION BY pt.BatchId, CASE WHEN ptl.PickStatus NOT IN (2,3,4) THEN
+                            ROW_NUMBER() OVER (PARTITION BY pt.BatchId, ct.Name, CASE WHEN ptl.PickStatus NOT IN (2,3,4) THEN
                                                                                     CASE WHEN zl.Name = 'UNKNOWN' THEN 'Unknown'
                                                                                         WHEN zl.Name IS NULL THEN 'Not Allocated'
                                                                                         WHEN zz.Name IS NULL THEN 'No Zone'
@@ -50,29 +50,29 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                             CAST(ptl.PickActive AS INT) AS pickActive,
                             f.Id AS FacilityId,
                             ROW_NUMBER() OVER (
-                                PARTITION BY pt.BatchId, f.Id
+                                PARTITION BY pt.BatchId, ct.Name, f.Id
                                 ORDER BY f.Id
                             ) AS seq_FacilityId,
                             f.Name AS FacilityName,
                             pp.PickMethod,
                             ROW_NUMBER() OVER (
-                                PARTITION BY pt.BatchId, pp.PickMethod
+                                PARTITION BY pt.BatchId, ct.Name, pp.PickMethod
                                 ORDER BY pp.PickMethod
                             ) AS seq_PickMethod,
                             pp.Id AS PickingProcessId,
                             ROW_NUMBER() OVER (
-                                PARTITION BY pt.BatchId, pp.Id
+                                PARTITION BY pt.BatchId, ct.Name, pp.Id
                                 ORDER BY pp.Id
                             ) AS seq_PickingProcessId,
                             im.Category,
                             ROW_NUMBER() OVER (
-                                PARTITION BY pt.BatchId, im.Category
+                                PARTITION BY pt.BatchId, ct.Name, im.Category
                                 ORDER BY im.Category
                             ) AS seq_ItemCategory,
                             im.Id AS ItemMasterId,
                             im.ItemNumber,
                             ROW_NUMBER() OVER (
-                                PARTITION BY pt.BatchId, im.Id
+                                PARTITION BY pt.BatchId, ct.Name, im.Id
                                 ORDER BY im.ItemNumber
                             ) AS seq_ItemNumber,
                             im.ItemDescription
