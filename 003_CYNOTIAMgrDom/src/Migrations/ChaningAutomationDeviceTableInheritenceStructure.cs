@@ -27,6 +27,7 @@ public partial class ChaningAutomationDeviceTableInheritenceStructure : Migratio
 		migrationBuilder.RenameColumn(
 			name: "UNMANNED_MOBILE_DEVICE_ID",
 			table: "UNMANNED_MOBILE_DEVICE",
+			schema: "Mgr",
 			newName: "AUTOMATION_DEVICE_ID");
 
 		migrationBuilder.RenameTable(
@@ -37,6 +38,7 @@ public partial class ChaningAutomationDeviceTableInheritenceStructure : Migratio
 		migrationBuilder.RenameColumn(
 			name: "MODBUS_LOG_ID",
 			table: "MODBUS_LOGBOOK_ENTRY",
+			schema: "Mgr",
 			newName: "MODBUS_LOGBOOK_ENTRY_ID");
 
 		// The log's UNMANNED_MOBILE_DEVICE_ID column keeps its name; only the principal key
@@ -44,6 +46,7 @@ public partial class ChaningAutomationDeviceTableInheritenceStructure : Migratio
 		migrationBuilder.AddForeignKey(
 			name: "FK_MODBUS_LOGBOOK_ENTRY_UNMANNED_MOBILE_DEVICE_UNMANNED_MOBILE_DEVICE_ID",
 			table: "MODBUS_LOGBOOK_ENTRY",
+			schema: "Mgr",
 			column: "UNMANNED_MOBILE_DEVICE_ID",
 			principalTable: "UNMANNED_MOBILE_DEVICE",
 			principalColumn: "AUTOMATION_DEVICE_ID",
@@ -58,7 +61,8 @@ public partial class ChaningAutomationDeviceTableInheritenceStructure : Migratio
 		// pointing at it.
 		migrationBuilder.DropForeignKey(
 			name: "FK_MODBUS_LOGBOOK_ENTRY_UNMANNED_MOBILE_DEVICE_UNMANNED_MOBILE_DEVICE_ID",
-			table: "MODBUS_LOGBOOK_ENTRY");
+			table: "MODBUS_LOGBOOK_ENTRY",
+			schema: "Mgr");
 
 		// With no new schema given, the table goes back to the default schema.
 		migrationBuilder.RenameTable(
