@@ -164,9 +164,9 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                             PARTITION BY
                                 i.ItemMasterId, z.EnableReplenishment
                             ORDER BY
-                                CASE WHEN @locationSelectType = 0 THEN 1 ELSE 0 END, i.Quantity ASC,
-                                CASE WHEN @locationSelectType = 1 THEN 1 ELSE 0 END, i.CreateDateTime ASC,
-                                CASE WHEN @locationSelectType = 2 THEN 1 ELSE 0 END, lot.LotNumber ASC
+                                CASE WHEN @locationSelectType = 0 THEN i.Quantity ELSE NULL END ASC,
+                                CASE WHEN @locationSelectType = 1 THEN i.CreateDateTime ELSE NULL END ASC,
+                                CASE WHEN @locationSelectType = 2 THEN lot.LotNumber ELSE NULL END ASC
                         ) AS locRow
                     FROM
                         dbo.ItemMasters im
