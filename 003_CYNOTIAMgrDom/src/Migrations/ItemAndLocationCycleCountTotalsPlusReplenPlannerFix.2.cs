@@ -284,7 +284,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                 END AS NeededQty,
                 CASE
                     WHEN MinQty <= 1 THEN LEAST(OpenOrderQty - PickfaceQty, BackstockQty)
-                    WHEN MaxQty <= 1 THEN LEAST(MinQty + OpenOrderQty, BackstockQty)
+                    WHEN MaxQty <= 1 THEN LEAST(MinQty - PickfaceQty + OpenOrderQty, BackstockQty)
                     ELSE LEAST(MaxQty - PickfaceQty, BackstockQty) 
                 END AS SuggestedReplenQty,
                 BackstockLocations AS SuggestedLocations,
@@ -339,7 +339,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                 AND
                 (CASE
                     WHEN MinQty <= 1 THEN LEAST(OpenOrderQty - PickfaceQty, BackstockQty)
-                    WHEN MaxQty <= 1 THEN LEAST(MinQty + OpenOrderQty, BackstockQty)
+                    WHEN MaxQty <= 1 THEN LEAST(MinQty - PickfaceQty + OpenOrderQty, BackstockQty)
                     ELSE LEAST(MaxQty - PickfaceQty, BackstockQty) 
                 END - QueuedQty) > 0
             )

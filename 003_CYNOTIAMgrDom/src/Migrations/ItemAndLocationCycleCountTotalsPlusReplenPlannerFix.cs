@@ -182,9 +182,9 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                             PARTITION BY
                                 i.ItemMasterId, z.EnableReplenishment
                             ORDER BY
-                                CASE WHEN @locationSelectType = 0 THEN 1 ELSE 0 END, i.Quantity ASC,
-                                CASE WHEN @locationSelectType = 1 THEN 1 ELSE 0 END, i.CreateDateTime ASC,
-                                CASE WHEN @locationSelectType = 2 THEN 1 ELSE 0 END, lot.LotNumber ASC
+                                CASE WHEN @locationSelectType = 0 THEN i.Quantity END ASC,
+                                CASE WHEN @locationSelectType = 1 THEN i.CreateDateTime END ASC,
+                                CASE WHEN @locationSelectType = 2 THEN lot.LotNumber END ASC
                         ) AS locRow
                     FROM
                         dbo.ItemMasters im
@@ -302,7 +302,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                 END AS NeededQty,
                 CASE
                     WHEN MinQty <= 1 THEN LEAST(OpenOrderQty - PickfaceQty, BackstockQty)
-                    WHEN MaxQty <= 1 THEN LEAST(MinQty + OpenOrderQty, BackstockQty)
+                    WHEN MaxQty <= 1 THEN LEAST(MinQty - PickfaceQty + OpenOrderQty, BackstockQty)
                     ELSE LEAST(MaxQty - PickfaceQty, BackstockQty) 
                 END AS SuggestedReplenQty,
                 BackstockLocations AS SuggestedLocations,
@@ -357,7 +357,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                 AND
                 (CASE
                     WHEN MinQty <= 1 THEN LEAST(OpenOrderQty - PickfaceQty, BackstockQty)
-                    WHEN MaxQty <= 1 THEN LEAST(MinQty + OpenOrderQty, BackstockQty)
+                    WHEN MaxQty <= 1 THEN LEAST(MinQty - PickfaceQty + OpenOrderQty, BackstockQty)
                     ELSE LEAST(MaxQty - PickfaceQty, BackstockQty) 
                 END - QueuedQty) > 0
             )
@@ -516,9 +516,9 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                             PARTITION BY
                                 i.ItemMasterId, z.EnableReplenishment
                             ORDER BY
-                                CASE WHEN @locationSelectType = 0 THEN 1 ELSE 0 END, i.Quantity ASC,
-                                CASE WHEN @locationSelectType = 1 THEN 1 ELSE 0 END, i.CreateDateTime ASC,
-                                CASE WHEN @locationSelectType = 2 THEN 1 ELSE 0 END, lot.LotNumber ASC
+                                CASE WHEN @locationSelectType = 0 THEN i.Quantity END ASC,
+                                CASE WHEN @locationSelectType = 1 THEN i.CreateDateTime END ASC,
+                                CASE WHEN @locationSelectType = 2 THEN lot.LotNumber END ASC
                         ) AS locRow
                     FROM
                         dbo.ItemMasters im
@@ -636,7 +636,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                 END AS NeededQty,
                 CASE
                     WHEN MinQty <= 1 THEN LEAST(OpenOrderQty - PickfaceQty, BackstockQty)
-                    WHEN MaxQty <= 1 THEN LEAST(MinQty + OpenOrderQty, BackstockQty)
+                    WHEN MaxQty <= 1 THEN LEAST(MinQty - PickfaceQty + OpenOrderQty, BackstockQty)
                     ELSE LEAST(MaxQty - PickfaceQty, BackstockQty) 
                 END AS SuggestedReplenQty,
                 BackstockLocations AS SuggestedLocations,
@@ -691,7 +691,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                 AND
                 (CASE
                     WHEN MinQty <= 1 THEN LEAST(OpenOrderQty - PickfaceQty, BackstockQty)
-                    WHEN MaxQty <= 1 THEN LEAST(MinQty + OpenOrderQty, BackstockQty)
+                    WHEN MaxQty <= 1 THEN LEAST(MinQty - PickfaceQty + OpenOrderQty, BackstockQty)
                     ELSE LEAST(MaxQty - PickfaceQty, BackstockQty) 
                 END - QueuedQty) > 0
             )
