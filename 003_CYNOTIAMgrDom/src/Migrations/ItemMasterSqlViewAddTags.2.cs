@@ -42,7 +42,7 @@ WITH ItemTaggings AS (
 SELECT
 	im.[Id] [ItemMasterId],
 	im.[IsStockItem],
-	im.[StatusId] [ProductionStatusId],
+	im.[StatusId],
 	pst.Name [ProductionStatus],
 	igt2.Id [MajorGroupId],
 	igt2.Name [MajorGroup],
@@ -135,7 +135,7 @@ WITH ItemTaggings AS (
 SELECT
 	im.[Id] [ItemMasterId],
 	im.[IsStockItem],
-	im.[StatusId] [ProductionStatusId],
+	im.[StatusId],
 	pst.Name [ProductionStatus],
 	igt2.Id [MajorGroupId],
 	igt2.Name [MajorGroup],
