@@ -49,8 +49,8 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                            OR (m.pocket_block_id IS NULL AND o.pocket_block_id IS NULL))
                       AND (m.back_placket_block_id = o.back_placket_block_id
                            OR (m.back_placket_block_id IS NULL AND o.back_placket_block_id IS NULL))
-                      AND (m.pico_sleeve_block_id = o.pico_sleeve_block_id
-                           OR (m.pico_sleeve_block_id IS NULL AND o.pico_sleeve_block_id IS NULL))
+                      AND (m.pico_sleeves_block_id = o.pico_sleeves_block_id
+                           OR (m.pico_sleeves_block_id IS NULL AND o.pico_sleeves_block_id IS NULL))
                   WHERE o.core_fit_master_id IS NULL
                     AND m.status != 'DELETED';");
 
