@@ -8,7 +8,6 @@ using CYNOTIA.Mgr.Dom;
 
 namespace CYNOTIA.Mgr.Dom.Migrations
 {
-    [DbContext(typeof(ManagerContext))]
     partial class ManagerContextModelSnapshot : ModelSnapshot
     {
     }
