@@ -615,10 +615,10 @@ GO
                 GO
                 ");
             // Drops OrderFulfillmentsView and recreates OrderFulfillmentSummaryView. The
-            // pickTickets CTE LEFT JOINs fulfillment lines to pick tickets, and PickTicketCount is
-            // COUNT(*) over those joined rows. That gives one row per fulfillment line, or a
-            // single row when a fulfillment has no lines. For example, three fulfillment lines
-            // drawn from the same pick ticket give a count of 3. Batch names are first made
+            // pickTickets CTE LEFT JOINs fulfillment lines to pick tickets, and PickTicketCount
+            // counts the distinct pick tickets among those joined rows. A fulfillment with no
+            // lines gives a count of 0. For example, three fulfillment lines
+            // drawn from the same pick ticket give a count of 1. Batch names are first made
             // distinct per fulfillment in orderFulfillmentBatch, so each batch is named once. Rows
             // with no batch are dropped by the inner JOIN in batchNames. The print job and package
             // counts are correlated subqueries, so they return 0 rather than NULL. A
@@ -692,7 +692,7 @@ GO
                 pickTicketCounts AS (
                     SELECT
                         pt.OrderFulfillmentId,
-                        COUNT(*) AS PickTicketCount
+                        COUNT(DISTINCT pt.PickTicketId) AS PickTicketCount
                     FROM pickTickets pt
                     GROUP BY pt.OrderFulfillmentId
                 ),
