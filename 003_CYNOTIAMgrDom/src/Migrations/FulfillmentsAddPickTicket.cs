@@ -234,14 +234,10 @@ namespace CYNOTIA.Mgr.Dom.Migrations
         {
             // Restores the previous OrderFulfillmentsView, which has no PickTicketNumbers column
             // and whose pickTickets CTE does not select PickTicketNumber. It uses the same
-            // drop-then-create pair of GO batches as Up. Here PickTicketCount is COUNT(*) over the
-            // pickTickets rows, so it counts one per fulfilment line rather than one per distinct
-            // ticket, including lines with no ticket. A fulfilment with no lines still has its
-            // single LEFT JOIN row and reports 1. Using the earlier example of lines on tickets 7,
-            // 7, 9 plus one unpicked line, this version reports 4 where Up reports 2. All other
-            // CTEs and output columns match Up, so only the pick ticket columns change on
-            // rollback. Code that reads PickTicketNumbers will fail against the view once this has
-            // run.
+            // drop-then-create pair of GO batches as Up. PickTicketCount counts distinct tickets, as
+            // in Up. All other CTEs and output columns match Up, so only the pick ticket columns
+            // change on rollback. Code that reads PickTicketNumbers will fail against the view
+            // once this has run.
             migrationBuilder.Sql(@"
             DROP VIEW IF EXISTS [dbo].[OrderFulfillmentsView]
             GO
@@ -311,7 +307,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
             pickTicketCounts AS (
                 SELECT
                     pt.OrderFulfillmentId,
-                    COUNT(*) AS PickTicketCount
+                    COUNT(DISTINCT pt.PickTicketId) AS PickTicketCount
                 FROM pickTickets pt
                 GROUP BY pt.OrderFulfillmentId
             ),

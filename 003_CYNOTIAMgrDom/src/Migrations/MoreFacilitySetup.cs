@@ -649,7 +649,7 @@ pickTickets AS (
 pickTicketCounts AS (
     SELECT
         pt.OrderFulfillmentId,
-        COUNT(*) AS PickTicketCount
+        COUNT(DISTINCT pt.PickTicketId) AS PickTicketCount
     FROM pickTickets pt
     GROUP BY pt.OrderFulfillmentId
 ),
