@@ -25,15 +25,21 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                 name: "IX_PickingProcesses_AllocationProcessId",
                 table: "PickingProcesses");
 
-            migrationBuilder.DropColumn(
-                name: "AllocationProcessId",
-                table: "PickingProcesses");
-
             migrationBuilder.AddColumn<Guid>(
                 name: "AllocationProcessId",
                 table: "PickTickets",
                 type: "uniqueidentifier",
                 nullable: true);
+
+            migrationBuilder.Sql(@"
+            UPDATE pt
+            SET pt.AllocationProcessId = pp.AllocationProcessId
+            FROM dbo.PickTickets pt
+                JOIN dbo.PickingProcesses pp ON pt.PickingProcessId = pp.Id");
+
+            migrationBuilder.DropColumn(
+                name: "AllocationProcessId",
+                table: "PickingProcesses");
 
             migrationBuilder.AddColumn<Guid>(
                 name: "AllocationProcessId",
