@@ -645,7 +645,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
             WHERE o.[Type] = 0                    -- SalesOrder
                 AND o.Status IN (0)               -- Available
                 AND pt.Status IN (0)              -- Available
-                AND (pp.PickMethod IN (0, 2) OR o.OrderProcessId IS NULL) -- None / Bulk
+                AND (pp.PickMethod IN (0, 2) OR pt.PickingProcessId IS NULL) -- None / Bulk
                 AND pt.BatchId IS NULL
             GO");
         }
