@@ -804,7 +804,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                 pickTicketCounts AS (
                     SELECT
                         pt.OrderFulfillmentId,
-                        COUNT(*) AS PickTicketCount
+                        COUNT(DISTINCT pt.PickTicketId) AS PickTicketCount
                     FROM pickTickets pt
                     GROUP BY pt.OrderFulfillmentId
                 ),
