@@ -147,6 +147,11 @@ public class AssemblyConsolidationCreateService : AssemblyConsolidationServiceBa
         var transaction = ownTransaction
             ? await _db.Database.BeginTransactionAsync(cancellationToken).ConfigureAwait(false)
             : null;
+        const string savepointName = "AssemblyConsolidationCreate";
+        if (!ownTransaction)
+        {
+            await _db.Database.CurrentTransaction!.CreateSavepointAsync(savepointName, cancellationToken).ConfigureAwait(false);
+        }
 
         ErrorOr<Guid> result = default;
         Exception? ex = null;
@@ -238,8 +243,13 @@ public class AssemblyConsolidationCreateService : AssemblyConsolidationServiceBa
                 }
 
                 // Commit happens only when every projection succeeded; an error result skips the
-                // commit, and disposing an uncommitted transaction rolls back the header, history
-                // log and ticket links together.
+                // commit, and disposing an uncommitted transaction (or rolling back to the savepoint
+                // in a caller's transaction) undoes the header, history log and ticket links together.
+                if (result.IsError && !ownTransaction)
+                {
+                    await _db.Database.CurrentTransaction!.RollbackToSavepointAsync(savepointName, cancellationToken).ConfigureAwait(false);
+                }
+
                 if (result.IsError == false)
                 {
                     if (transaction != null)
