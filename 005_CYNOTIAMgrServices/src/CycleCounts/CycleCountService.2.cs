@@ -239,7 +239,7 @@ public partial class CycleCountService : ICycleCountService
                 var locations = locationsForTasks.Skip(currentDeviceTaskCount).Take(moreTasksCount).ToList();
                 // The locations taken for this queue are removed, so later queues and the tablet
                 // distribution never see them again.
-                locationsForTasks.RemoveRange(currentDeviceTaskCount, moreTasksCount);
+                locationsForTasks.RemoveRange(Math.Min(currentDeviceTaskCount, locationsForTasks.Count), locations.Count);
                 foreach (var location in locations)
                 {
                     await _cycleCountTaskService.CreateAsync(workQueue.Id, location, req.CycleCountRequestId, updateCtx, logger: null).ConfigureAwait(false);
@@ -255,7 +255,7 @@ public partial class CycleCountService : ICycleCountService
 
                 var locationsToProcess = locationsToProcessRes.Value;
                 var locations = locationsForTasks.Take(locationsToProcess).ToList();
-                locationsForTasks.RemoveRange(0, locationsToProcess);
+                locationsForTasks.RemoveRange(0, locations.Count);
                 foreach (var location in locations)
                 {
                     await _cycleCountTaskService.CreateAsync(workQueue.Id, location, req.CycleCountRequestId, updateCtx, logger: null).ConfigureAwait(false);
@@ -395,7 +395,7 @@ public partial class CycleCountService : ICycleCountService
         // Otherwise they come from all active cycle-count tablets, in priority order.
         if (wqtDevicesRes != null && wqtDevicesRes.Count() > 0)
         {
-            var deptQuery = _db.Departments.AsNoTracking().AsQueryable();
+            var deptQuery = _db.Departments.AsNoTracking().Include(d => d.Device).AsQueryable();
             var deptIds = await _tabletDeviceService.GetWorkQueueDepartmentIdsAsync(req.WorkQueueId).ConfigureAwait(false);
             foreach (var deptId in deptIds)
             {
