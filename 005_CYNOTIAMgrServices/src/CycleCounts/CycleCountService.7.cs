@@ -166,8 +166,8 @@ public partial class CycleCountService : ICycleCountService
             }
 
             // The nearer side wins. For example, with the origin at 40, a task at 37 beats one at
-            // 44, so up to five tasks below are taken. On equal distances this step adds nothing.
-            if (closestMinDist < closestMaxDist)
+            // 44, so up to five tasks below are taken. On equal distances the tasks below are taken.
+            if (closestMinDist <= closestMaxDist)
             {
                 var tasks = minData.Select(t => t.Id).Take(5);
                 toAssignTaskIds.AddRange(tasks);

@@ -202,9 +202,8 @@ public partial class ReplenishmentService
                 }
 
                 // This compares the gap to the nearest task below the origin with the gap to the
-                // nearest task above it. When the gaps are equal, neither branch adds anything
-                // here.
-                if (aboveSequence < belowSequence)
+                // nearest task above it. When the gaps are equal, the tasks below are taken.
+                if (aboveSequence <= belowSequence)
                 {
                     // get 5 of our locations that are below us
                     var selectedIds = alocToBelow.Select(t => t.Id)
