@@ -45,7 +45,11 @@ namespace CYNOTIA.Mgr.Services.Inventories.Core
                 var lot = await _db.Lots.FirstOrDefaultAsync(l => l.LotNumber == lotNumber).ConfigureAwait(false);
                 if (lot == null) {
                     var created = DateTime.UtcNow;
-                    lot = new Lot { LotNumber = lotNumber, UpdatedBy = data.UpdatedBy, ExpirationDate = string.IsNullOrEmpty(data.LotExpirationDateTime) ? null : DateTime.Parse(data.LotExpirationDateTime).ToUniversalTime(), UpdatedDateTime = created, CreatedDateTime = created };
+                    var expiration = created;
+                    if (!string.IsNullOrEmpty(data.LotExpirationDateTime) && !DateTime.TryParse(data.LotExpirationDateTime, out expiration)) {
+                        return Error.Validation(description: "Lot expiration date is not valid.");
+                    }
+                    lot = new Lot { LotNumber = lotNumber, UpdatedBy = data.UpdatedBy, ExpirationDate = string.IsNullOrEmpty(data.LotExpirationDateTime) ? null : expiration.ToUniversalTime(), UpdatedDateTime = created, CreatedDateTime = created };
                     _db.Lots.Add(lot);
                     await _db.SaveChangesAsync().ConfigureAwait(false);
                 }

@@ -35,10 +35,10 @@ namespace CYNOTIA.Mgr.Services.Inventories.Core {
             var appSettings = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
             var lotRequired = await _db.ItemMasters.AsNoTracking().Where(i => i.Id == itemId).Select(i => i.RequireLotNumber).FirstOrDefaultAsync().ConfigureAwait(false);
             var query = _db.Inventories.AsNoTracking().Where(i => i.LocationId == locationId && i.ItemMasterId == itemId);
-            // The lot filter applies only when the item requires lots and TrackInventory is on.
+            // The lot filter applies only when the item requires lots and TrackLotInventory is on.
             // Otherwise all lots are summed, including null-lot rows. An unknown item reads
             // RequireLotNumber as false, so it is never lot-filtered.
-            if (appSettings != null && appSettings.TrackInventory && lotRequired) {
+            if (appSettings != null && appSettings.TrackLotInventory && lotRequired) {
                 query = query.Where(i => i.LotId == lotId);
             }
 
@@ -85,7 +85,11 @@ namespace CYNOTIA.Mgr.Services.Inventories.Core {
                     var now = DateTime.UtcNow;
                     // An empty expiration string makes the new lot expire at its creation time,
                     // not leave the date unset.
-                    lot = new Lot { LotNumber = data.LotNumber, UpdatedBy = data.UpdatedBy, ExpirationDate = data.LotExpirationDateTime != string.Empty ? DateTime.Parse(data.LotExpirationDateTime).ToUniversalTime() : now, UpdatedDateTime = now, CreatedDateTime = now };
+                    var expiration = now;
+                    if (data.LotExpirationDateTime != string.Empty && !DateTime.TryParse(data.LotExpirationDateTime, out expiration)) {
+                        return Error.Validation(description: "Lot expiration date is not valid.");
+                    }
+                    lot = new Lot { LotNumber = data.LotNumber, UpdatedBy = data.UpdatedBy, ExpirationDate = data.LotExpirationDateTime != string.Empty ? expiration.ToUniversalTime() : now, UpdatedDateTime = now, CreatedDateTime = now };
                     _db.Lots.Add(lot);
                     // The lot is saved at once so lot.Id is filled in for the inventory row. The
                     // lot stays in the database even if a later step in this method returns an
@@ -499,7 +503,11 @@ namespace CYNOTIA.Mgr.Services.Inventories.Core {
                 if (lot == null) {
                     // No lot found... create it
                     var now = DateTime.UtcNow;
-                    lot = new Lot { LotNumber = data.LotNumber, UpdatedBy = data.UpdatedBy, ExpirationDate = data.LotExpirationDateTime != string.Empty ? DateTime.Parse(data.LotExpirationDateTime).ToUniversalTime() : now, UpdatedDateTime = now, CreatedDateTime = now };
+                    var expiration = now;
+                    if (data.LotExpirationDateTime != string.Empty && !DateTime.TryParse(data.LotExpirationDateTime, out expiration)) {
+                        return Error.Validation(description: "Lot expiration date is not valid.");
+                    }
+                    lot = new Lot { LotNumber = data.LotNumber, UpdatedBy = data.UpdatedBy, ExpirationDate = data.LotExpirationDateTime != string.Empty ? expiration.ToUniversalTime() : now, UpdatedDateTime = now, CreatedDateTime = now };
                     _db.Lots.Add(lot);
                     // The lot is created and saved here, before any stock changes. It stays even
                     // if the move later fails.
