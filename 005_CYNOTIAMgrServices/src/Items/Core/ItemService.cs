@@ -250,8 +250,8 @@ public partial class ItemService(
                 {
                     var im = itemMetadataList.Where(im => im.ItemAliasId == alias.Id)
                                              .FirstOrDefault();
-                    var qty = im.Quantity;
-                    var description = im.Description;
+                    var qty = im is null ? 1 : im.Quantity;
+                    var description = im?.Description;
                     await _itemAliasService.LinkAliasToItemsAsync(alias.Id, itemIds, qty, description).ConfigureAwait(false);
                 }
             }
@@ -645,6 +645,7 @@ public partial class ItemService(
     public async Task<ErrorOr<Success>> SetAssignableLocationForItemAsync(int itemId, int locationId, AssignableLocationType locationType)
     {
         var item = await _db.ItemMasters
+            .Include(im => im.DedicatedLocations)
             .Where(im => im.Id == itemId)
             .FirstOrDefaultAsync().ConfigureAwait(false);
 
@@ -695,9 +696,12 @@ public partial class ItemService(
         }
         else if (locationType == AssignableLocationType.Dedicated)
         {
-            // DedicatedLocations is not included in the item query above, so the collection is not
-            // loaded before the location is added. No duplicate check is made here.
-            item.DedicatedLocations.Add(location);
+            // DedicatedLocations is included in the item query above, so the location is added
+            // only when it is not already linked.
+            if (!item.DedicatedLocations.Any(dl => dl.Id == location.Id))
+            {
+                item.DedicatedLocations.Add(location);
+            }
         }
         else if (locationType == AssignableLocationType.Preferred)
         {
