@@ -208,14 +208,14 @@ public class ItemCreateService : ItemServiceBase, IItemCreateService
   /// </summary>
   public async Task<ErrorOr<IReadOnlyList<int>>> CreateStubsAsync(CreateStubItems data)
   {
-    // Stubs are never prefixed: the numbers are only checked with the client Id, and then saved
-    // exactly as supplied.
+    // Stub numbers are finalized with the client Id, so they get the same prefix as normal items.
     var finalizeResult = await FinalizeItemNumbersAsync(data.ItemNumbers, new NameOrIdData(data.ClientId)).ConfigureAwait(false);
     if (finalizeResult.IsError)
       return finalizeResult.Errors;
+    var finalizedNumbers = finalizeResult.Value.ToArray();
 
-    // The duplicate check runs on the raw stub numbers, which are also the numbers saved.
-    var duplicatesCheck = await HasDuplicatesAsync(data.ItemNumbers).ConfigureAwait(false);
+    // The duplicate check runs on the finalized stub numbers, which are also the numbers saved.
+    var duplicatesCheck = await HasDuplicatesAsync(finalizedNumbers).ConfigureAwait(false);
     if (duplicatesCheck.IsError)
       return duplicatesCheck.Errors;
     if (duplicatesCheck.Value.HasDuplicates)
@@ -223,7 +223,7 @@ public class ItemCreateService : ItemServiceBase, IItemCreateService
 
     var now = DateTime.UtcNow;
 
-    var itemMasters = data.ItemNumbers.Select(itemNumber => new ItemMaster
+    var itemMasters = finalizedNumbers.Select(itemNumber => new ItemMaster
     {
       ItemNumber = itemNumber,
       IsActive = true,
