@@ -110,7 +110,12 @@ public abstract class OrderServiceBase
             return Error.Validation("General.Validation", $"Order process '{orderProcess.Name}' is not {expectedTypeDescription}.");
         }
 
-        return orderProcess!;
+        if (orderProcess is null)
+        {
+            return Error.Validation("General.Validation", "Order process is required.");
+        }
+
+        return orderProcess;
     }
 
     /// <summary>
