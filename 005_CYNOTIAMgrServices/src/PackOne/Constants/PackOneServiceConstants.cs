@@ -3,10 +3,9 @@ namespace CYNOTIA.Mgr.Services.PackOne.Constants;
 internal static class PackOneServiceConstants
 {
     /// <summary>
-    /// Joined by scanned value within one batch; rows come back smallest quantity first. Because
-    /// aliases are inner-joined, an item linked to no alias never matches, even by item number. An
-    /// item matched by item number returns one row per alias, so three aliases give three rows for
-    /// that line.
+    /// Joined by scanned value within one batch; rows come back smallest quantity first. Aliases
+    /// are checked with EXISTS, so an item linked to no alias still matches by item number, and
+    /// each order line comes back once however many aliases its item has.
     /// </summary>
     public static readonly string PackOutScanSql = @"
             SELECT oh.Id AS OrderId, od.Quantity
@@ -14,10 +13,12 @@ internal static class PackOneServiceConstants
             INNER JOIN dbo.OrderHeaders AS oh ON oh.BatchId = b.Id
             INNER JOIN dbo.OrderDetails AS od ON od.OrderHeaderId = oh.Id
             INNER JOIN dbo.ItemMasters AS im ON im.Id = od.ItemMasterId
-            INNER JOIN dbo.ItemAliasItemMaster AS iaim ON iaim.ItemMastersId = im.Id
-            INNER JOIN dbo.ItemAliases AS ia ON ia.Id = iaim.ItemAliasesId
             WHERE
                 b.Id = @batchId AND
-                (im.ItemNumber = @data OR ia.Value = @data)
+                (im.ItemNumber = @data OR EXISTS (
+                    SELECT 1
+                    FROM dbo.ItemAliasItemMaster AS iaim
+                    INNER JOIN dbo.ItemAliases AS ia ON ia.Id = iaim.ItemAliasesId
+                    WHERE iaim.ItemMastersId = im.Id AND ia.Value = @data))
             ORDER BY od.Quantity;";
 }
