@@ -176,6 +176,23 @@ public partial class PackingService : IPackingService
 
             foreach (var consolidationAssignment in consolidationAssignments)
             {
+                // One package per fulfillment: close a fulfillment that already holds a package
+                // and move on to a fresh open one before packing the next assignment.
+                if (consolidatePack == false)
+                {
+                    var nextFulfillment = await EnsureOpenFulfillmentAsync(consolidationId, true)
+                        .ConfigureAwait(false);
+                    if (nextFulfillment.IsError)
+                    {
+                        _logger.LogError("Failed to ensure open fulfillment for consolidation: {ConsolidationId}",
+                            consolidationId);
+                        return nextFulfillment.Errors;
+                    }
+
+                    fulfillment = await _fulfillableConsolidationService.GetOpenFulfillmentIdAsync(consolidationId)
+                        .ConfigureAwait(false);
+                }
+
                 Guid completedPackageId;
 
                 // The pick ticket id is used as the package id passed to Pack.
