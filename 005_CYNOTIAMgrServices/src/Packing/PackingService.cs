@@ -117,7 +117,7 @@ public partial class PackingService : IPackingService
         // name rather than failing.
         User? userEntity = await this._userService.GetUserByIdAsync(userId).ConfigureAwait(false);
 
-        // Split queries keep the four line includes from multiplying rows into one wide cartesian
+        // Split queries keep the line includes from multiplying rows into one wide cartesian
         // join.
         FulfillableConsolidation[] matchingConsolidations = await this._db.FulfillableConsolidations
             .AsSplitQuery()
@@ -129,6 +129,10 @@ public partial class PackingService : IPackingService
             .Include(c => c.Lines)
             .ThenInclude(l => l.PickTicketLine)
             .ThenInclude(ptl => ptl.OrderLine)
+            .Include(c => c.Lines)
+            .ThenInclude(l => l.Lot)
+            .Include(c => c.Lines)
+            .ThenInclude(l => l.Serial)
             .Where(c => consolidationIds.Contains(c.Id))
             .ToArrayAsync()
             .ConfigureAwait(false);

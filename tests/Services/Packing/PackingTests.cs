@@ -154,12 +154,15 @@ public class PackingTests
         var (userId, deviceId, line) = SeedPickedOrder(ctx);
         var packing = sp.GetRequiredService<IPackingService>();
         var device = ctx.Devices.AsNoTracking().Single();
+        var lot = new Lot { LotNumber = "LOT-7" };
+        Seed(ctx, lot);
+        ctx.FulfillableConsolidationLines.ExecuteUpdate(s => s.SetProperty(l => l.LotId, lot.Id));
 
         Assert.False((await packing.AutoPackAllAsync([line.ConsolidationId], device, userId)).IsError);
 
         ctx.ChangeTracker.Clear();
         var package = ctx.ShippingPackages.AsNoTracking().Include(p => p.ShippingPackageItems).Single();
-        Assert.Equal(("AutoPack-C1", ShippingPackageStatus.Closed, 3.0m, 2), (package.Label, package.Status, package.NetWeight, package.ShippingPackageItems.Single().Quantity));
+        Assert.Equal(("AutoPack-C1", ShippingPackageStatus.Closed, 3.0m, 2, "LOT-7"), (package.Label, package.Status, package.NetWeight, package.ShippingPackageItems.Single().Quantity, package.ShippingPackageItems.Single().LotNumber));
         Assert.Equal("packer", ctx.FulfillableConsolidationLines.AsNoTracking().Single().PackedBy);
         Assert.Equal(HistoryLogRecordType.VerifyComplete, ctx.HistoryLogs.AsNoTracking().Single(h => h.Status == "Verified").Type);
     }
