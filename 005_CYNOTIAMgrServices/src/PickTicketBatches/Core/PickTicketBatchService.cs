@@ -317,12 +317,11 @@ public partial class PickTicketBatchService : IPickTicketBatchService
             .ToHashSetAsync()
             .ConfigureAwait(false);
 
-        var availableCartCompartments = await _db.PickTicketBatches
-            .Include(o => o.PickTickets)
-            .ThenInclude(o => o.CartType.CartCompartments)
-            .Where(o => requestedPickTicketIds.Contains(o.PickTickets.First().Id))
-            .SelectMany(o => o.PickTickets.First().CartType.CartCompartments)
+        var availableCartCompartments = await _db.PickTickets
+            .Where(pt => requestedPickTicketIds.Contains(pt.Id) && pt.CartType != null)
+            .SelectMany(pt => pt.CartType.CartCompartments)
             .Where(cc => !occupiedCompartmentIds.Contains(cc.Id))
+            .Distinct()
             .ToArrayAsync()
             .ConfigureAwait(false);
 
@@ -403,6 +402,9 @@ public partial class PickTicketBatchService : IPickTicketBatchService
                 }
             }
 
+            await _db.HistoryLogs.AddRangeAsync(historyLogs).ConfigureAwait(false);
+            await _db.SaveChangesAsync().ConfigureAwait(false);
+
             return errors.Count == 0 ? Result.Success : errors;
         }
 
@@ -414,6 +416,12 @@ public partial class PickTicketBatchService : IPickTicketBatchService
             // compartment.
             foreach (var tempCartType in pickTicket.TempCartTypes)
             {
+                if (availableIdx >= availableCartCompartments.Length)
+                {
+                    errors.Add(Error.Validation("General.Validation", $"There are no cart compartments available for allocation on batch {batch.Name}"));
+                    break;
+                }
+
                 var result = await _pickTicketService.AssignToBatchAsync(pickTicket.Id, batchId);
 
                 if (result.IsError)
@@ -448,6 +456,9 @@ public partial class PickTicketBatchService : IPickTicketBatchService
                 availableIdx++;
             }
         }
+
+        await _db.HistoryLogs.AddRangeAsync(historyLogs).ConfigureAwait(false);
+        await _db.SaveChangesAsync().ConfigureAwait(false);
 
         return errors.Count == 0 ? Result.Success : errors;
     }
