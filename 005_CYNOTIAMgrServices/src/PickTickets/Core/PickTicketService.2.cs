@@ -58,13 +58,13 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
             var pickedQuantity = line.Picks.Sum(p => p.Quantity);
             // Requested minus picked, e.g. 10 requested and 7 picked gives 3. A shortfall record
-            // is written for every line, even one with 0 shorted or a negative value when more was
-            // picked than requested.
+            // is written only when this is above zero, so fully picked or over-picked lines get
+            // none.
             var shortedQuantity = line.Quantity - pickedQuantity;
             
             // An order line that already has a short reuses it, so repeated shortfalls on the same
             // order line gather under one short.
-            if (line.OrderLine.Short is not null)
+            if (shortedQuantity > 0 && line.OrderLine.Short is not null)
             {
                 // A short already set on the line is kept; it is taken from the order line only
                 // when none is set.
@@ -81,7 +81,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
                 };
                 _db.PickTicketLineShortsPerformed.Add(shortPerformed);
             }
-            else
+            else if (shortedQuantity > 0)
             {
                 var lineShort = new PickTicketLineShort
                 {
