@@ -45,6 +45,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         // an active line. The caller gets this list back instead of an error, so one bad id never
         // fails the batch.
         var skippedPickTickets = new List<Guid>();
+        var heldPickTickets = new List<PickTicket>();
 
         if (string.IsNullOrWhiteSpace(updatedBy)) { return Error.Validation("General.Validation", "User associated with the operation can't be blank."); }
 
@@ -76,12 +77,17 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
             ApplyHold(pickTicket, updatedBy);
 
-            // Events are published inside the loop, before the single save below. Handlers can run
-            // before the hold is stored, and if the save throws, the events have already gone out.
-            await _publisher.Publish(new PickTicketStateChangedEvent(pickTicket.Id, pickTicket.OrderId, pickTicket.BatchId)).ConfigureAwait(false);
+            // Events are collected here and published only after the single save below, so
+            // handlers see the held status.
+            heldPickTickets.Add(pickTicket);
         }
 
         await _db.SaveChangesAsync().ConfigureAwait(false);
+
+        foreach (var pickTicket in heldPickTickets)
+        {
+            await _publisher.Publish(new PickTicketStateChangedEvent(pickTicket.Id, pickTicket.OrderId, pickTicket.BatchId)).ConfigureAwait(false);
+        }
 
         return skippedPickTickets;
     }
@@ -113,6 +119,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
     public async Task<ErrorOr<IReadOnlyList<Guid>>> ReleaseAsync(IReadOnlyList<Guid> pickTicketIds, string updatedBy)
     {
         var skippedPickTickets = new List<Guid>();
+        var releasedPickTickets = new List<PickTicket>();
 
         if (string.IsNullOrWhiteSpace(updatedBy)) { return Error.Validation("General.Validation", "User associated with the operation can't be blank."); }
 
@@ -139,14 +146,19 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
             }
 
             pickTicket.Status = PickTicketStatus.Available;
-            // As in the bulk hold, events are published before the one save at the end of the
+            // As in the bulk hold, events are published after the one save at the end of the
             // method.
-            await _publisher.Publish(new PickTicketStateChangedEvent(pickTicket.Id, pickTicket.OrderId, pickTicket.BatchId)).ConfigureAwait(false);
+            releasedPickTickets.Add(pickTicket);
 
             AddReleaseHistoryLog(pickTicket, updatedBy);
         }
 
         await _db.SaveChangesAsync().ConfigureAwait(false);
+
+        foreach (var pickTicket in releasedPickTickets)
+        {
+            await _publisher.Publish(new PickTicketStateChangedEvent(pickTicket.Id, pickTicket.OrderId, pickTicket.BatchId)).ConfigureAwait(false);
+        }
 
         return skippedPickTickets;
     }
@@ -321,6 +333,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 
         // The batch id is kept before it is cleared, because the batch event at the end needs it.
         var batchId = pickTicket.BatchId;
+        var batchName = pickTicket.Batch?.Name;
 
         pickTicket.BatchId = null;
         pickTicket.CartCompartmentId = null;
@@ -341,7 +354,7 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
             DateTime1 = date,
             RecordDateTime = date,
             User = updatedBy,
-            Batch = pickTicket.Batch?.Name
+            Batch = batchName
         });
 
         await _db.SaveChangesAsync().ConfigureAwait(false);
