@@ -12,6 +12,11 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
 {
     public async Task<ErrorOr<Success>> MergeWithIdsAsync(MergePickTicketsWithIds data, string? updatedBy)
     {
+        if (Equals(data.ParentId, data.OtherId))
+        {
+            return Error.Validation(description: "A pick ticket cannot be merged with itself.");
+        }
+
         // Get the parent and other entities from the repository
         var parentPickTicket = await PickTicketRepository.GetByIdAsync(data.ParentId, includeDetails: true).ConfigureAwait(false);
         // Both tickets are loaded with details so that Lines is filled for matching.
