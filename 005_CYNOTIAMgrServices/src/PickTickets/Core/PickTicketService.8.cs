@@ -84,6 +84,12 @@ public partial class PickTicketService : PickTicketServiceBase, IPickTicketServi
         // survives the reset, the next check still refuses.
         if ((lineWithPacks || packInUse) && resetPacks)
         {
+            if (lineWithAssemblyConsumptions)
+            {
+                return Error.Validation("General.Validation",
+                    $"Cannot reset picks for pick ticket {pickTicket.PickTicketNumber} because its related consolidation has started assembly.");
+            }
+
             var resetResult = await ResetRelatedPacksAsync(pickTicket.Id, updatedBy).ConfigureAwait(false);
             if (resetResult.IsError) return resetResult.Errors;
 
