@@ -97,10 +97,14 @@ public class PickTicketTests
         Assert.Equal(order.OrderProcess!.PickingProcessId, ticket.PickingProcessId);
         Assert.Equal(3, ticket.PickTicketLines.Single().Quantity);
 
-        // by names, on hold: the next ticket number
+        // by names, on hold: the next ticket number; the line keeps the order line's lot
+        var lot = new Lot { LotNumber = "L1" };
+        ctx.ItemOrderLines.Single(l => l.LineNumber == 2).Lot = lot;
+        await ctx.SaveChangesAsync();
         var named = new CreatePickTicketWithNames { OrderNumber = "SO-1", PickTicketLines = [new() { LineNumber = 2, Quantity = 1 }] };
         var id2 = (await create.CreateAsync(named, new CreatePickTicketConfig { OnHold = true }, "tester")).Value;
         Assert.Equal(("SO-1-PT-2", PickTicketStatus.OnHold), ctx.PickTickets.Where(pt => pt.Id == id2).Select(pt => ValueTuple.Create(pt.PickTicketNumber, pt.Status)).Single());
+        Assert.Equal(lot.Id, ctx.PickTicketLines.AsNoTracking().Single(l => l.PickTicketId == id2).LotId);
 
         // full update replacing the lines: line 1 to 5, line 2 added; then a patch of the notes
         var update = sp.GetRequiredService<IPickTicketUpdateService>();

@@ -273,9 +273,13 @@ public class PickTicketCreateService : PickTicketServiceBase, IPickTicketCreateS
             .ResolveAndAttachAsync(pickTicket.Tags, data.Tags, createdBy)
             .ConfigureAwait(false);
 
+        await using var transaction = _db.Database.CurrentTransaction is null
+            ? await _db.Database.BeginTransactionAsync().ConfigureAwait(false)
+            : null;
+
         _db.PickTickets.Add(pickTicket);
-        // The ticket is saved before its lines exist, so a failure while creating lines leaves a
-        // ticket without those lines and with no events published.
+        // The ticket is saved before its lines exist, inside a transaction that is committed only
+        // once the lines are created, so a failure while creating lines keeps no ticket.
         await _db.SaveChangesAsync().ConfigureAwait(false);
 
         // tags don't go through the tag service: the order's tag assignments are copied
@@ -313,7 +317,23 @@ public class PickTicketCreateService : PickTicketServiceBase, IPickTicketCreateS
 
         if (pickTicketLineCreateResult.IsError)
         {
+            if (transaction is not null)
+            {
+                await transaction.RollbackAsync().ConfigureAwait(false);
+                // The rolled-back ticket and what was queued for it leave the context, so a later
+                // save does not write lines for a ticket that is not there.
+                foreach (var entry in _db.ChangeTracker.Entries().Where(e => e.Entity == pickTicket || e.State == EntityState.Added).ToList())
+                {
+                    entry.State = EntityState.Detached;
+                }
+            }
+
             return pickTicketLineCreateResult.Errors;
+        }
+
+        if (transaction is not null)
+        {
+            await transaction.CommitAsync().ConfigureAwait(false);
         }
 
         // Events are published only after lines were created without error.
@@ -666,6 +686,8 @@ public class PickTicketCreateService : PickTicketServiceBase, IPickTicketCreateS
                     OrderLineId = itemOrderLine.Id,
                     PickTicketId = pickTicketId,
                     ItemMasterId = itemMasterId,
+                    LotId = itemOrderLine.LotId,
+                    SerialId = itemOrderLine.SerialId,
                     PickLocationId = pickLocationId,
                     DeviceId = deviceId
                 };
