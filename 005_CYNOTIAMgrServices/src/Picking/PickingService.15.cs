@@ -129,7 +129,10 @@ public partial class PickingService : IPickingService
                     .ExecuteUpdateAsync(x => x
                         .SetProperty(ptl => ptl.DeviceId,   _ => deviceId)
                         .SetProperty(ptl => ptl.AssignedAt, _ => DateTime.Now)
-                        .SetProperty(ptl => ptl.PickStatus, _ => PickStatus.Processing))
+                        .SetProperty(ptl => ptl.PickStatus, ptl =>
+                            ptl.PickStatus == PickStatus.Picked || ptl.PickStatus == PickStatus.Skipped
+                                ? ptl.PickStatus
+                                : PickStatus.Processing))
                     .ConfigureAwait(false);
 
                 await _db.PickTickets
