@@ -65,9 +65,8 @@ public partial class PickingService : IPickingService
                 {
                     if (pickTicket.PickStatus == PickStatus.PartiallyPicked && splitPartialPicks)
                     {
-                        // Keyed by order, so a later in-process line of the same order overwrites
-                        // an earlier one and only the last is split.
-                        orderAndPickTicketIdsPartialLines[pickTicket.OrderId] =
+                        // Keyed by line, so every in-process line of the same order is split.
+                        orderAndPickTicketIdsPartialLines[pickTicket.LineId] =
                             (pickTicket.PickTicketId, pickTicket.LineId, pickTicket.DeviceId);
                     }
                     else

@@ -197,6 +197,27 @@ public class PickingServiceTests
     }
 
     [Fact]
+    public async Task J41_splitting_two_partly_picked_exception_lines_of_one_order_splits_both()
+    {
+        var w = await SeedAsync();
+        var ticket = w.Db.PickTickets.Include(t => t.PickTicketLines).Single();
+        var line2 = new PickTicketLine { OrderLine = new ItemOrderLine { OrderId = ticket.OrderId, ItemMasterId = w.ItemId, LineNumber = 2, Quantity = 2 }, ItemMasterId = w.ItemId, LineNumber = 2, Quantity = 2, PickLocationId = w.PickLocationId, DeviceId = w.DeviceId };
+        ticket.PickTicketLines.Add(line2);
+        await w.Db.SaveChangesAsync();
+        w.Db.ChangeTracker.Clear();
+        var pick2 = w.Pick(1);
+        pick2.LineId = line2.Id;
+        Assert.False((await w.Picking.CompletePickAsync(w.Pick(1))).IsError);
+        Assert.False((await w.Picking.CompletePickAsync(pick2)).IsError);
+
+        var split = await w.Picking.PickExceptionSplitLinesToNewPickTicketAsync([new() { LineId = w.LineId }, new() { LineId = line2.Id }], true, w.UserId);
+
+        Assert.False(split.IsError, split.IsError ? split.FirstError.Description : null);
+        Assert.Equal([(1, PickStatus.NotPicked), (2, PickStatus.NotPicked), (1, PickStatus.Picked), (1, PickStatus.Picked)],
+            w.Db.PickTicketLines.AsNoTracking().OrderBy(l => l.PickStatus).ThenBy(l => l.Quantity).Select(l => ValueTuple.Create(l.Quantity, l.PickStatus)).ToList());
+    }
+
+    [Fact]
     public async Task J41_splitting_the_short_of_the_last_open_line_completes_the_ticket_and_projects_it()
     {
         var w = await SeedAsync();
