@@ -65,10 +65,10 @@ public partial class PickingService : IPickingService
         // Deviceless orders are for all devices, otherwise assemblies are specific to device only
         if (data.DeviceId != null)
         {
-            // With a device, a ticket qualifies if any line is for that device; without one, only
-            // tickets with at least one deviceless line qualify.
+            // With a device, a ticket qualifies if any line is for that device or deviceless;
+            // without one, only tickets with at least one deviceless line qualify.
             pickTicketQuery = pickTicketQuery
-                .Where(pt => pt.PickTicketLines.Any(od => od.DeviceId == data.DeviceId));
+                .Where(pt => pt.PickTicketLines.Any(od => od.DeviceId == data.DeviceId || od.DeviceId == null));
         }
         else
         {
