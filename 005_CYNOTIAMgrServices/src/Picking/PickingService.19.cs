@@ -61,7 +61,7 @@ public partial class PickingService : IPickingService
             var remainingQty = line.Quantity - pickedQty;
 
             // The new line keeps the line number, order line, item and location, and starts Open
-            // and active. CurrentCartId is not set on it.
+            // and active. CurrentCartId is set to the new cart.
             var remainingLine = new PickTicketLine
             {
                 LineNumber = line.LineNumber,
@@ -71,6 +71,7 @@ public partial class PickingService : IPickingService
                 PickStatus = PickStatus.NotPicked,
                 ItemMasterId = line.ItemMasterId,
                 PickLocationId = line.PickLocationId,
+                CurrentCartId = cartId,
                 PickActive = true
             };
             _db.PickTicketLines.Add(remainingLine);
