@@ -285,7 +285,7 @@ public partial class PickingService : IPickingService
             var firstLine = pickTickets.SelectMany(pt => pt.PickTicketLines).FirstOrDefault(l => l.CurrentCartId.HasValue);
 
             // Single pick tickets cannot be part of a batch, so $$BatchId$$ is not available.
-            if (response.PickTickets is null || !response.PickTickets.Any())
+            if (!pickTicketResponses.Any())
             {
                 return Error.NotFound("General.NotFound", "No pick tickets Found.");
             }
