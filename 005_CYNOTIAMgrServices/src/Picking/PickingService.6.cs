@@ -217,6 +217,8 @@ public partial class PickingService : IPickingService
             }
         }
 
+        await _db.SaveChangesAsync();
+
         // Publish state changed event to all consumers
         await _publisher.Publish(new PickTicketStateChangedEvent(pickTicketId, orderId, batchId));
 

@@ -194,6 +194,7 @@ public class PickingServiceTests
         Assert.False(split.IsError, split.IsError ? split.FirstError.Description : null);
         var lines = w.Db.PickTicketLines.AsNoTracking().OrderBy(l => l.PickStatus).ToList();
         Assert.Equal([(2, PickStatus.NotPicked), (1, PickStatus.Picked)], lines.Select(l => (l.Quantity, l.PickStatus)));
+        Assert.Equal(["1", "1"], w.Db.HistoryLogs.AsNoTracking().Where(h => h.Type == HistoryLogRecordType.PickComplete).Select(h => h.Qty1).ToList()); // the pick and the split
     }
 
     [Fact]
