@@ -106,6 +106,15 @@ public partial class PickingService : IPickingService {
         lockCart: true,
         appSettings.TrackLotInventory ).ConfigureAwait(false);
       tickets.AddRange( batchResponses );
+
+      // Extract cart info from lines (consistent with single path)
+      PickTicketLineResponse? batchLineWithCart = tickets
+        .SelectMany( t => t.Lines )
+        .FirstOrDefault( line => line.CartId.HasValue );
+      if ( batchLineWithCart is not null ) {
+        batchCartId = batchLineWithCart.CartId;
+        batchCartLabel = batchLineWithCart.CartLabel;
+      }
     }
 
     // Use Batch if batch exists, otherwise Pick Ticket
