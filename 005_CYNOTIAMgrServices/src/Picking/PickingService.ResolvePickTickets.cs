@@ -80,7 +80,7 @@ public async Task<ErrorOr<Success>> PickExceptionSplitLinesToNewPickTicketAsync(
     }
     else if (!string.IsNullOrEmpty(batchName))
     {
-        batchQuery = batchQuery.Where(pt => pt.Batch.Name.ToUpper() == batchName);
+        batchQuery = batchQuery.Where(pt => pt.Batch.Name.ToUpper() == batchName.ToUpper());
     }
     
     // Refine resolution parameters to available, unresolved batches
