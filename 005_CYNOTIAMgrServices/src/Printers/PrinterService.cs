@@ -72,7 +72,7 @@ public class PrinterService : IPrinterService
 
         if (printerPurposeId == null)
         {
-            var purpose = new PrinterPurpose { Name = data.PrinterPurpose };
+            var purpose = new PrinterPurpose { Name = data.PrinterPurpose.Trim() };
             _db.PrinterPurposes.Add(purpose);
 
             // Saved straight away so the new purpose has its Id before the printer points at it;
@@ -135,7 +135,7 @@ public class PrinterService : IPrinterService
 
         if (printerPurposeId == null)
         {
-            var purpose = new PrinterPurpose { Name = data.PrinterPurpose };
+            var purpose = new PrinterPurpose { Name = data.PrinterPurpose.Trim() };
             _db.PrinterPurposes.Add(purpose);
 
             await _db.SaveChangesAsync().ConfigureAwait(false);
