@@ -168,6 +168,8 @@ public class ProductionRunTests
         var c1Consumption = host.Fresh().AssemblyConsumptions.Single(c => c.ItemMasterId == host.C1.Id).Id;
         Assert.False((await service.DeleteConsumptionAsync(c1Consumption, 2, null, "assembler")).IsError);
         Assert.Equal(2, host.Fresh().AssemblyConsumptions.Single(c => c.Id == c1Consumption).Quantity);
+        Assert.False((await service.DeleteConsumptionAsync(c1Consumption, null, null, "assembler")).IsError);
+        Assert.Equal((2, 8), (host.Fresh().AssemblyConsumptions.Single(c => c.Id == c1Consumption).Quantity, host.OnHand(host.Stock, host.C1)));
         ErrorAssert.Fails(await service.DeleteAsync(run), "ProductionRun.HasProductionActivity");
         ErrorAssert.Fails(await service.DeleteLineAsync(line), "ProductionRun.LineHasActivity");
     }

@@ -62,9 +62,15 @@ public partial class ProductionRunService : ProductionRunServiceBase, IProductio
         }
         else
         {
-            // With no quantity given, the whole consumption is released and the unallocated check
-            // is not run.
-            releaseQty = consumption.Quantity;
+            // With no quantity given, the whole consumption is requested, clamped to what is still
+            // unallocated.
+            var unallocated = await ComputeUnallocatedQuantityAsync(runLine, consumption, cancellationToken)
+                .ConfigureAwait(false);
+
+            if (unallocated.IsError)
+                return unallocated.Errors;
+
+            releaseQty = Math.Clamp(consumption.Quantity, 0, unallocated.Value);
         }
 
         // A release that comes to zero returns success and writes nothing.
