@@ -182,12 +182,25 @@ public class PoUpdateService : IPoUpdateService
         if (existing == null)
             return Error.NotFound("General.NotFound", $"Could not find PO '{poNumber}'.");
 
+        var originalFacilityId = existing.FacilityId;
+
         // The applier's boolean result says whether anything changed; the database is written only
         // when it is true.
         var result = PatchApplier.Apply(data, existing, providedFields);
 
         if (result.IsError)
             return result.Errors;
+
+        if (existing.FacilityId.HasValue && existing.FacilityId != originalFacilityId)
+        {
+            var facilityId = existing.FacilityId.Value;
+            var facilityExists = await _db.Facilities.AnyAsync(f => f.Id == facilityId && f.IsActive).ConfigureAwait(false);
+            if (!facilityExists)
+            {
+                _db.Entry(existing).State = EntityState.Detached;
+                return Error.NotFound("General.NotFound", "Could not find facility to associate with PO.");
+            }
+        }
 
         if (result.Value)
             await _db.SaveChangesAsync().ConfigureAwait(false);
