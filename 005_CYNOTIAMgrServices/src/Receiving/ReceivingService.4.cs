@@ -97,7 +97,7 @@ public partial class ReceivingService : IReceivingService
 							LotNumber = rcp.LotNumber,
 							ExpirationDate = appSettings.DefaultLotExpirationToCreatedDate
 								? now
-								: (rcp.LotExpirationDateTime != string.Empty
+								: (!string.IsNullOrEmpty(rcp.LotExpirationDateTime)
 									? DateTime.Parse(rcp.LotExpirationDateTime).ToUniversalTime()
 									: now),
 							CreatedDateTime = now,
