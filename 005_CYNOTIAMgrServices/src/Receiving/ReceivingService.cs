@@ -163,10 +163,9 @@ namespace CYNOTIA.Mgr.Services.Receiving
                         receiptsByItem.Remove(detail.ItemMasterId);
                         poDetails[detail] = receiptsByItemNew[detail.ItemMasterId];
                     }
-                    else
                     {
-                        // Only lines with no receipts in this request add their earlier received
-                        // and putaway quantities to the order totals used for the status.
+                        // Every line adds its earlier received and putaway quantities to the
+                        // order totals used for the status.
                         foreach (var detailReceipt in detail.PoDetailReceipts)
                         {
                             receivedPoQty += detailReceipt.ReceivedQuantity;
@@ -377,6 +376,8 @@ namespace CYNOTIA.Mgr.Services.Receiving
                             UserId = user.Id,
                             UpdatedBy = user.UserName
                         });
+                        if (putawayResult.IsError)
+                            return putawayResult.Errors;
 
                         // The putaway history row also records the line's host Id in Attributes.
                         _db.HistoryLogs.Add(new()
