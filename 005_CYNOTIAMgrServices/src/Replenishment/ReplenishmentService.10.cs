@@ -58,7 +58,8 @@ public partial class ReplenishmentService : IReplenishmentService
                 return ReplenishmentErrors.ItemNotFound;
             }
 
-            if (!item.HomeLocationId.HasValue)
+            if (data.SelectionType is ReplenPutawayEmptyLocationSelectionType.Home &&
+                !item.HomeLocationId.HasValue)
             {
                 return ReplenishmentErrors.ItemHomeLocationMissing;
             }

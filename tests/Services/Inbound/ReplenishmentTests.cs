@@ -212,5 +212,9 @@ public class ReplenishmentTests
         Assert.Equal("B-01", Assert.Single((await svc.GetLocationOverrideInventoryAsync(new GetLocationOverrideInventoryData { UserId = h.UserId, ItemNumber = "SKU1" })).Value).LocationName);
         Assert.Equal("Replenishment.OriginLocationNotFound", (await svc.GetEmptyPutawayLocationsAsync(new GetEmptyPutawayLocations { UserId = h.UserId, SelectionType = CYNOTIA.Mgr.Services.Replenishment.Enums.ReplenPutawayEmptyLocationSelectionType.Proximity, OriginLocation = "NOPE" })).FirstError.Code);
         Assert.Empty((await svc.GetEmptyPutawayLocationsAsync(new GetEmptyPutawayLocations { UserId = h.UserId, ItemId = h.Item.Id })).Value);
+        // zone mode needs no home location
+        h.Item.HomeLocation = null;
+        await h.Db.SaveChangesAsync();
+        Assert.Empty((await svc.GetEmptyPutawayLocationsAsync(new GetEmptyPutawayLocations { UserId = h.UserId, ItemId = h.Item.Id, SelectionType = CYNOTIA.Mgr.Services.Replenishment.Enums.ReplenPutawayEmptyLocationSelectionType.Zone })).Value);
     }
 }
