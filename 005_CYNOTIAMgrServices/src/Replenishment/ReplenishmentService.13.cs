@@ -58,6 +58,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                 .Include(i => i.ItemMaster)
                 .ThenInclude(im => im!.ItemMetadataList)
                 .Include(i => i.ItemMaster).ThenInclude(im => im!.HomeLocation)
+                .Include(i => i.ItemMaster).ThenInclude(im => im!.ReplenishmentZone)
                 .Where(i => i.LocationId == location.Id);
 
             //Get the zone ids for the user and apply to query.
