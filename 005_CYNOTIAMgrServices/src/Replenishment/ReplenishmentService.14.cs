@@ -59,15 +59,16 @@ namespace CYNOTIA.Mgr.Services.Replenishment
             }
 
             // Keeps active locations in replenishable zones that hold active stock owned by the
-            // replenishment user. A null ZoneId admits every zone; a ZoneId given with or without
-            // a WarehouseId narrows to that one zone.
+            // replenishment user. A null ZoneId and WarehouseId admit every zone; a ZoneId given with or without
+            // a WarehouseId narrows to that one zone; a WarehouseId without a ZoneId narrows to
+            // that warehouse's zones.
             var query = _uow.Locations
                 .GetQueryable()
                 .Where(l =>
                     l.Active &&
                     l.Zone.Replenish &&
                     l.Inventories.Any(i => i.Active && i.UserId == replenUser.Id) &&
-                    (data.ZoneId == null ||
+                    ((data.ZoneId == null && data.WarehouseId == null) ||
                      (data.WarehouseId == null && l.ZoneId == data.ZoneId) ||
                      (data.WarehouseId != null && data.ZoneId != null && l.ZoneId == data.ZoneId) ||
                      (data.WarehouseId != null && data.ZoneId == null && zoneIds != null &&
@@ -225,8 +226,6 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                     CreateUpdateUser = createUpdateUser!,
                     CompletedDate = null,
                     ItemMasterId = itemMaster.Id,
-                    DestinationLocationId =  emptyLoc!.Id,
-                    DestinationLocationName = emptyLoc.Name,
                     ItemNumber = itemNumber,
                     OperationMode = OperationMode.PUTAWAY,
                     QuantityNeeded = palletQty,
@@ -237,6 +236,11 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                 // A task without a reserve slot is stored as InActive rather than Active.
                 if(emptyLoc == null) 
                     repTask.Status  = ReplenStatus.InActive.ToString();
+                else
+                {
+                    repTask.DestinationLocationId =  emptyLoc.Id;
+                    repTask.DestinationLocationName = emptyLoc.Name;
+                }
                 
                 _uow.ReplenishmentTasks.Add(repTask);
                 
