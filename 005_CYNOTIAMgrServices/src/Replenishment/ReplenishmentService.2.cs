@@ -81,7 +81,8 @@ public partial class ReplenishmentService : IReplenishmentService
                     { 
                         g.Key, 
                         Inventory = g
-                            .OrderBy(i => i.CreateDateTime)
+                            .OrderByDescending(i => i.Quantity)
+                            .ThenBy(i => i.CreateDateTime)
                             .ToArray()
                     })
                     .ToDictionaryAsync(g => g.Key, g => g.Inventory)
