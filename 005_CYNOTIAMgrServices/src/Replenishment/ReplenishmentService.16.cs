@@ -130,12 +130,13 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                 if (priority == null)
                     priority = (int)ReplenPutawayLocationType.Existing;
 
+                var itemInventories = l.Inventories?.Where(i => i.ItemMasterId == item.Id).ToList();
+
                 // Get the earliest/ min expiry date from current inventories
-                DateTime? minExpiryDate = l.Inventories?.Where(i => i.Lot != null && i.Lot.ExpirationDate != null)
+                DateTime? minExpiryDate = itemInventories?.Where(i => i.Lot != null && i.Lot.ExpirationDate != null)
                                                         .Select(i => i.Lot?.ExpirationDate).Min();
 
-                // Quantity, lots and expiry cover all inventory in the location, not only rows of
-                // this item.
+                // Quantity, lots and expiry cover only this item's rows in the location.
                 var locationResult = new ReplenPutawaySuggestedLocation() 
                 { 
                     Id = l.Id,    
@@ -144,9 +145,9 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                     Name = l.Name,
                     Zone = l.Zone?.Name ?? string.Empty,
                     PickSeq = l.PickSequence,
-                    Quantity = l.Inventories?.Sum(i => i.Quantity) ?? 0,
+                    Quantity = itemInventories?.Sum(i => i.Quantity) ?? 0,
                     CreatedDateTimeString = minExpiryDate?.ToString("yyyy-MM-ddTHH:mm:ssZ") ?? string.Empty,
-                    Lots = l.Inventories?.Select(i => new ReplenInventoryLot
+                    Lots = itemInventories?.Select(i => new ReplenInventoryLot
                     {
                         Id = i.Lot?.Id ?? 0,
                         LotNumber = i.Lot?.LotNumber ?? string.Empty,

@@ -115,7 +115,11 @@ public partial class ReplenishmentService(
             {
                 // The cast to DateTime? makes Min return null when no row has positive quantity,
                 // rather than throwing on an empty sequence; null becomes an empty string below.
-                var createdAt = location.Inventories?
+                var itemInventories = location.Inventories?
+                    .Where(inv => inv.ItemMasterId == itemMaster.Id)
+                    .ToList();
+
+                var createdAt = itemInventories?
                     .Where(inv => inv.Quantity > 0)
                     .Min(inv => (DateTime?)inv.CreateDateTime);
 
@@ -127,9 +131,9 @@ public partial class ReplenishmentService(
                     Name = location.Name,
                     PickSeq = location.PickSequence,
                     Zone = location.Zone?.Name ?? string.Empty,
-                    Quantity = location.Inventories?.Sum(inv => inv.Quantity) ?? 0,
+                    Quantity = itemInventories?.Sum(inv => inv.Quantity) ?? 0,
                     CreatedDateTimeString = createdAt?.ToString("yyyy-MM-ddTHH:mm:ssZ") ?? string.Empty,
-                    Lots = [.. location.Inventories?.Select(inv => new ReplenInventoryLot
+                    Lots = [.. itemInventories?.Select(inv => new ReplenInventoryLot
                     {
                         Id = inv.Lot?.Id ?? 0,
                         LotNumber = inv.Lot?.LotNumber ?? string.Empty,
