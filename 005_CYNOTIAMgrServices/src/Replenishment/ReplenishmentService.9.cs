@@ -53,6 +53,10 @@ namespace CYNOTIA.Mgr.Services.Replenishment
             if (appSettings.PutawayCloseToPickArea == false &&
                 appSettings.PutawayCloseToConsolAreaAtWave == false
             ) {
+                if (itemMaster is null) {
+                    return Error.Failure(code: nameof(ItemMaster), description: "Error has occured. Item master not found");
+                }
+
                 Location? pickSeclocation = await ctx.Location
                     .Where(l => EF.Functions.Like(l.WarehouseCode, $"%{warehouseCode}%")
                         && l.ItemNumber == itemMaster.Number
@@ -79,7 +83,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                         .Where(
                             l => EF.Functions.Like(l.WarehouseCode, $"%{warehouseCode}%") &&
                                 l.ItemNumber == itemMaster.Number!.Trim() &&
-                                EF.Functions.Like(l.Name, $"{data.ItemNumber}-{pickSeclocation.Description!.Substring(0, 8)}-%") &&
+                                EF.Functions.Like(l.Name, $"{data.ItemNumber}-{pickSeclocation.Description!.Substring(0, Math.Min(8, pickSeclocation.Description.Length))}-%") &&
                                 EF.Functions.Like(l.Status, $"%{EntityStatus.LocationActive}%") &&
                                 EF.Functions.Like(l.Zone, "%PSEC%")
                         )
