@@ -21,9 +21,9 @@ internal static class TrackerRiskCalculator
         DateTime nowUtc)
     {
         var startedAge = MinutesSince(startedUtc, nowUtc);
-        // Idle age is measured from last activity only; an order with a start date but no activity
-        // has an idle age of 0 while still counting as having a date.
-        var idleAge = MinutesSince(lastActivityUtc, nowUtc);
+        // Idle age is measured from last activity, falling back to the start date when an order
+        // has no recorded activity.
+        var idleAge = MinutesSince(lastActivityUtc ?? startedUtc, nowUtc);
 
         // A ship-by equal to now is not yet past the deadline; only a strictly earlier time
         // counts.
