@@ -114,8 +114,18 @@ public class ShippingPackageUpdateService : IShippingPackageUpdateService
             return applied.Errors;
         }
 
-        // This path does not repeat the negative-value checks done in UpdateAsync, and it does not
-        // set UpdatedBy.
+        // The same negative-value checks as UpdateAsync run on the patched values. This path does
+        // not set UpdatedBy.
+        if (existing.Length < 0 || existing.Width < 0 || existing.Height < 0)
+        {
+            return ShippingPackageErrors.NegativeDimensions;
+        }
+
+        if (existing.NetWeight < 0 || existing.TareWeight < 0)
+        {
+            return ShippingPackageErrors.NegativeWeight;
+        }
+
         if (applied.Value)
         {
             existing.UpdatedDateTime = DateTime.UtcNow;
