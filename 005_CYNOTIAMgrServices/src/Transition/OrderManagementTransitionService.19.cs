@@ -64,7 +64,8 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         // logical batch created more than once across versions). Pick the row
         // whose id we report back to caches.
         var distinctLegacyByName = rawBatches
-                .GroupBy(b => b.Name, StringComparer.OrdinalIgnoreCase)
+                .Where(b => b.Name != null)
+                .GroupBy(b => b.Name!, StringComparer.OrdinalIgnoreCase)
                 .ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
 
         List<string> legacyNames = distinctLegacyByName.Keys.ToList();
@@ -156,8 +157,12 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         // 4) build legacy-int-id -> cynotia-Guid mapping
         foreach (var legacy in rawBatches)
         {
-            // Every legacy id is mapped, duplicates included, so ids 7 and 12 both named "B-01"
+            // Every named legacy id is mapped, duplicates included, so ids 7 and 12 both named "B-01"
             // resolve to the same batch Guid.
+            if (legacy.Name == null)
+            {
+                continue;
+            }
             legacyIdToName[legacy.Id] = legacy.Name!;
             if (cynotiaByName.TryGetValue(legacy.Name!, out Guid cynotiaId))
             {
