@@ -36,10 +36,10 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         var ptlById = pickTicket?.PickTicketLines.ToDictionary(l => l.Id);
         var ptLookup = pickTicket == null
             ? null
-            : BuildLineLookup(pickTicket.PickTicketLines, l => (l.LineNumber, l.ItemMasterId), "PickTicketLine", pickTicket.Id);
+            : BuildLineLookup(pickTicket.PickTicketLines, l => (orderLineNumberById.GetValueOrDefault(l.OrderLineId, l.LineNumber), l.ItemMasterId), "PickTicketLine", pickTicket.Id);
         var consLookup = consolidation == null
             ? null
-            : BuildLineLookup(consolidation.Lines.OfType<FulfillableConsolidationLine>(), l => (l.LineNumber, l.ItemMasterId), "FulfillableConsolidationLine", consolidation.Id);
+            : BuildLineLookup(consolidation.Lines.OfType<FulfillableConsolidationLine>(), l => (ptlById != null && ptlById.TryGetValue(l.PickTicketLineId, out var line) ? orderLineNumberById.GetValueOrDefault(line.OrderLineId, l.LineNumber) : l.LineNumber, l.ItemMasterId), "FulfillableConsolidationLine", consolidation.Id);
 
         foreach (var d in details)
         {
