@@ -290,9 +290,8 @@ namespace CYNOTIA.Mgr.Services.Transition
                 // Covers pre-coalesced/multi-order imports where each ItemMaster appears once.
                 if (details.Count >= 2)
                 {
-                    // ToDictionary throws if one order has the same ItemMasterId on two lines, so
-                    // this vector relies on coalesced details.
-                    var vector = details.ToDictionary(d => d.ItemMasterId, d => d.Quantity);
+                    // Lines repeating an ItemMasterId within one order are summed into one entry.
+                    var vector = details.GroupBy(d => d.ItemMasterId).ToDictionary(g => g.Key, g => g.Sum(d => d.Quantity));
                     compositions.Add(vector);
                 }
             }

@@ -171,6 +171,8 @@ public class TransitionTests
         var rerun = (await transition.SyncOrderHeadersToSalesOrdersAsync("tester", defaultFacilityId: s.Plant.Id)).Value;
         Assert.Equal((2, 1, 1), (rerun.TotalProcessed, rerun.Created, rerun.Skipped));
         Assert.Equal([1, 2, 3, 4], ctx.OrderLines.AsNoTracking().Where(l => l.Order.OrderNumber == "L-2").OrderBy(l => l.LineNumber).Select(l => l.LineNumber).ToList());
+        // bundle suggestions still come, with L-2 now holding each item on two lines (summed: A:8 B:4)
+        Assert.Equal(["A:8,B:4", "B:1"], (await transition.GetBundleSuggestionsAsync()).Select(x => string.Join(",", x.Components.Select(c => $"{c.ItemNumber}:{c.SuggestedQuantity}"))).Order());
 
         // the dashboard: everything but the legacy zone's facility is ready
         var dash = (await transition.GetTransitionDashboardDataAsync()).Value;
