@@ -160,6 +160,17 @@ public class LegacyPackingPrintingTests
         var message = db.PrintMessages.Single(pm => pm.SourcePrintJobId == jobId);
         Assert.Equal(("Label 1", "OF-1", DocumentType.PDF), (message.DocumentName, message.ReferenceNumber, message.DocumentType));
 
+        // A later change whose download fails keeps the document data the message holds
+        var jobs = sp.GetRequiredService<IPrintJobService>();
+        doc.DataUrl = await sp.GetRequiredService<IDocumentBlobStore>().UploadAsync(doc.Id, [1, 2], "pdf");
+        db.SaveChanges();
+        Assert.False((await jobs.ReprintAsync(jobId, null)).IsError);
+        doc.DataUrl = "blob://none";
+        db.SaveChanges();
+        Assert.False((await jobs.ReprintAsync(jobId, null)).IsError);
+        db.ChangeTracker.Clear();
+        Assert.Equal("AQI=", db.PrintMessages.Single(pm => pm.SourcePrintJobId == jobId).DocumentData);
+
         // OldPrintingCoordinator: the old agent marks the message printed, the job follows; removal deletes the job
         var printing = sp.GetRequiredService<ILegacyPrintingService>();
         Assert.Equal(0, (await printing.MarkPrintJobPrintedAsync(message.Id)).ErrorCode);

@@ -44,13 +44,13 @@ public sealed class PrintJobChangedHandler : INotificationHandler<PrintJobChange
       // printer with that same name. Null when the station, purpose, assignment or matching name
       // is missing.
       int? resolvedPrinterId = await ResolveLegacyPrinterIdAsync(printJob.AssignedPrintStationId, purposeName, cancellationToken).ConfigureAwait(false);
-      // Legacy messages hold document data inline as Base64, so the stored file is downloaded and
-      // encoded here.
-      string? resolvedDocumentData = await DownloadDocumentDataAsync(printJob.Document.DataUrl).ConfigureAwait(false);
 
       PrintMessage? printMessage = await _db.PrintMessages
          .FirstOrDefaultAsync(pm => pm.SourcePrintJobId == printJob.Id, cancellationToken)
          .ConfigureAwait(false);
+      // Legacy messages hold document data inline as Base64, so the stored file is downloaded and
+      // encoded here; a failed download keeps the data the message already holds.
+      string? resolvedDocumentData = await DownloadDocumentDataAsync(printJob.Document.DataUrl, printMessage?.DocumentData).ConfigureAwait(false);
 
       // Repeated changes update the existing message instead of adding a second one for the same
       // job.
@@ -118,7 +118,7 @@ public sealed class PrintJobChangedHandler : INotificationHandler<PrintJobChange
          .ConfigureAwait(false);
    }
 
-   private async Task<string?> DownloadDocumentDataAsync(string? dataUrl)
+   private async Task<string?> DownloadDocumentDataAsync(string? dataUrl, string? heldData)
    {
       if (string.IsNullOrEmpty(dataUrl))
          return null;
@@ -130,7 +130,7 @@ public sealed class PrintJobChangedHandler : INotificationHandler<PrintJobChange
       }
       catch
       {
-         return null;
+         return heldData;
       }
 
       return bytes == null ? null : Convert.ToBase64String(bytes);
