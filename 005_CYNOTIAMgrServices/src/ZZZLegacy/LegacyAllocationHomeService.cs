@@ -164,6 +164,7 @@ public class LegacyAllocationHomeService : LegacyAllocationServiceBase, ILegacyA
 
             var onLines = new List<OrderDetail>();
             var unknowns = new List<int>();
+            var allocatedLineIds = new List<int>();
             
             foreach (var item in itemToOrderLineMap)
             {
@@ -286,6 +287,8 @@ public class LegacyAllocationHomeService : LegacyAllocationServiceBase, ILegacyA
                         unknowns.Add(orderDetail.Id);
                     }
                 }
+
+                allocatedLineIds.AddRange(item.LineIds);
             }
             
             // wherever we weren't able the assign a location, we gotta assign to the dummy unknown so the allocation remains a distinct list.
@@ -304,9 +307,9 @@ public class LegacyAllocationHomeService : LegacyAllocationServiceBase, ILegacyA
                 // Split-off lines go through the same allocation with the same locations. Each
                 // pass either places a remainder fully, splits it again against the next stock, or
                 // sends it to the unknown location.
-                await DoAllocateOrderLinesAsync(ids, locIds);
+                allocatedLineIds.AddRange(await DoAllocateOrderLinesAsync(ids, locIds));
             }
 
-            return Array.Empty<int>();
+            return allocatedLineIds;
         }
 }

@@ -401,6 +401,8 @@ public class LegacyAllocationInventoryByAreaAndPickSeqService : LegacyAllocation
 
         List<int> unknowns = [];
 
+        List<int> allocatedLines = [];
+
         // AsNoTracking is used because this query only reads ids. Status 0 additionally limits the
         // pass to lines in that status.
         var orderLinesGroupedByMasterFile = (await _db.OrderDetails
@@ -548,6 +550,9 @@ public class LegacyAllocationInventoryByAreaAndPickSeqService : LegacyAllocation
                 {
                     unknowns.Add(orderLine.Id);
                 }
+
+                // Add line to allocated lines
+                allocatedLines.Add(orderLineId);
             }
         }
 
@@ -566,12 +571,12 @@ public class LegacyAllocationInventoryByAreaAndPickSeqService : LegacyAllocation
         {
             var outstanding = remainingLines.Select(od => od.Id).ToList();
 
-            // The recursive result is thrown away. This overload always returns an empty sequence
-            // whatever it allocated.
-            await DoAllocateOrderLinesAsync(outstanding, locIds);
+            // The ids returned by the nested pass are appended to this pass's result.
+            var moreLines = await DoAllocateOrderLinesAsync(outstanding, locIds);
+            allocatedLines.AddRange(moreLines);
         }
 
-        return [];
+        return allocatedLines;
     }
 
 }

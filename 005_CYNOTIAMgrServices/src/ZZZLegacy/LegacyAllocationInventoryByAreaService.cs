@@ -319,8 +319,8 @@ public  class LegacyAllocationInventoryByAreaService : LegacyAllocationServiceBa
 
     }
     /// <summary>
-    /// Always returns an empty list, including after a successful run, so callers get no Ids from
-    /// this path.
+    /// Returns the Ids of the lines it ran, with those of the split-off lines from the recursive
+    /// passes.
     /// </summary>
     private async Task<IEnumerable<int>> DoAllocateOrderLinesAsync(IEnumerable<int> lineIds, List<int> locIds)
     {
@@ -328,6 +328,7 @@ public  class LegacyAllocationInventoryByAreaService : LegacyAllocationServiceBa
         {
 
             var allocated = new List<int>();
+            var loop = new List<int>();
 
             int dummyLocId = await _locationService.GetUnknownLocationIdAsync().ConfigureAwait(false);
 
@@ -455,6 +456,7 @@ public  class LegacyAllocationInventoryByAreaService : LegacyAllocationServiceBa
 
                         if (od.PickLocationId == null || od.PickLocationId == dummyLocId)
                             unknowns.Add(od.Id);
+                        loop.Add(lineId);
                     
 
 
@@ -470,10 +472,10 @@ public  class LegacyAllocationInventoryByAreaService : LegacyAllocationServiceBa
             if (allocated.Any())
             {
                 // Remainder lines from splits are allocated by recursion against the same
-                // locations. The result of that call is discarded.
-                await DoAllocateOrderLinesAsync(allocated, locIds);
+                // locations. Their Ids are appended to the result.
+                loop.AddRange(await DoAllocateOrderLinesAsync(allocated, locIds));
             }
-            return Array.Empty<int>();
+            return loop;
         }
         catch (Exception ex)
         {

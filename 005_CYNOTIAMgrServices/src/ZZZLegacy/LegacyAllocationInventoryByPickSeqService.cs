@@ -368,7 +368,8 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
         }
 
         /// <summary>
-        /// Always returns an empty sequence. Callers learn the outcome only from the stored lines.
+        /// Returns the Ids of the lines it ran, with those of the split-off lines from the recursive
+        /// passes.
         /// </summary>
         private async Task<IEnumerable<int>> DoAllocateOrderLinesAsync(IEnumerable<int> lineIds, List<int> locIds)
         {
@@ -391,6 +392,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
 
             var relevantOrderLines2 = new List<OrderDetail>();
             var unknowns = new List<int>();
+            var allocatedOrderLines = new List<int>();
             foreach (var group in relevantOrderLinesByItemMasterId)
             {
                 // Get the available inventory for the current ItemMasterId
@@ -514,6 +516,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                     {
                         unknowns.Add(orderLine.Id);
                     }
+                    allocatedOrderLines.Add(lineId);
                 }
             }
 
@@ -528,10 +531,10 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
             {
                 var ids2 = relevantOrderLines2.Select(od => od.Id).ToList();
                 // Split-off lines are allocated recursively against the same locations. The result
-                // is not used, and each pass recurses only when it made a split.
-                await DoAllocateOrderLinesAsync(ids2, locIds);
+                // is appended, and each pass recurses only when it made a split.
+                allocatedOrderLines.AddRange(await DoAllocateOrderLinesAsync(ids2, locIds));
             }
-            return Array.Empty<int>();
+            return allocatedOrderLines;
         }
     }
 }

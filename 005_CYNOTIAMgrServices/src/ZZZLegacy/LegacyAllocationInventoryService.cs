@@ -311,8 +311,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
         }
 
         /// <summary>
-        /// Unlike the other variants, this only takes lines with Status 0 and it always returns an
-        /// empty list, so callers never learn which lines ran.
+        /// Unlike the other variants, this only takes lines with Status 0.
         /// </summary>
         private async Task<IEnumerable<int>> DoAllocateOrderLinesAsync(IEnumerable<int> lineIds, List<int> locIds)
         {
@@ -335,6 +334,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
 
             var newLines = new List<OrderDetail>();
             var unknowns = new List<int>();
+            var ret = new List<int>(); // return lines ran
 
             foreach (var kvp in groupedLines)
             {
@@ -441,6 +441,8 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                     {
                         unknowns.Add(line.Id);
                     }
+
+                    ret.Add(orderLineId);
                 }
             }
 
@@ -458,11 +460,11 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
             {
                 var newlineIds = newLines.Select(od => od.Id).ToList();
                 // Split lines go through this method again with the same locations, and its result
-                // is ignored.
-                await DoAllocateOrderLinesAsync(newlineIds, locIds);
+                // is appended.
+                ret.AddRange(await DoAllocateOrderLinesAsync(newlineIds, locIds));
             }
 
-            return [];
+            return ret;
         }
     }
 }

@@ -615,8 +615,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
         }
 
         /// <summary>
-        /// Allocation limited to the given locations. It returns an empty result in every case, so
-        /// callers cannot read the allocated IDs from it.
+        /// Allocation limited to the given locations.
         /// </summary>
         public override async Task<IEnumerable<int>> AllocateOrderLinesAsync(IEnumerable<int> lineIds, List<int> locIds)
         {
@@ -650,6 +649,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                 .GroupBy(od => od.ItemMasterId).Select(g => new { ItemMasterId = g.Key, LineIds = g.Select(od => od.Id) })
                 .ToListAsync();
             var unknowns = new List<int>();
+            var rtn = new List<int>();
 
             foreach(var kvp in itemInventoriesMap)
             {
@@ -775,6 +775,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                     // Mark the line as unknown
                     if (l.PickLocationId == null || l.PickLocationId == dummyLocId)
                         unknowns.Add(l.Id);
+                    rtn.Add(l.Id);
                 }
             }
 
@@ -793,10 +794,9 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                 var newLineIds = newOrderLines.Select(od => od.Id).ToList();
                 // Remainders are allocated against the same locIds. Recursion stops when a pass
                 // makes no split.
-                await DoAllocateOrderLinesAsync(newLineIds, locIds);
+                rtn.AddRange(await DoAllocateOrderLinesAsync(newLineIds, locIds));
             }
-            // Always empty, whatever was allocated.
-            return Array.Empty<int>();
+            return rtn;
         }
     }
 }
