@@ -273,6 +273,7 @@ public class LegacyAllocationHomeService : LegacyAllocationServiceBase, ILegacyA
                         catch (Exception e)
                         {
                             _logger.LogError(e, "Allocation Error");
+                            throw;
                         }
                     }
 

@@ -168,6 +168,7 @@ public class LegacyAllocationInventoryByAreaAndPickSeqService : LegacyAllocation
                             catch (Exception ex)
                             {
                                 _logger.LogError(ex, "Allocation Error");
+                                throw;
                             }
                         }
 
@@ -334,6 +335,7 @@ public class LegacyAllocationInventoryByAreaAndPickSeqService : LegacyAllocation
                             catch (Exception ex)
                             {
                                 _logger.LogError(ex, "Allocation Error");
+                                throw;
                             }
                         }
 
@@ -533,6 +535,7 @@ public class LegacyAllocationInventoryByAreaAndPickSeqService : LegacyAllocation
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Allocation Error");
+                        throw;
                     }
                 }
 

@@ -132,10 +132,10 @@ public  class LegacyAllocationInventoryByAreaService : LegacyAllocationServiceBa
                         }
                         catch (Exception ex)
                         {
-                            // A failure on one stock row is logged and the next row is tried, so a
-                            // single bad row does not stop the line.
+                            // A failure on one stock row is logged and ends the whole call, so a
+                            // split is never left half done.
                             _logger.LogError(ex, "Allocation Error");
-                            // Ignore
+                            throw;
                         }
                     }
 
@@ -272,7 +272,7 @@ public  class LegacyAllocationInventoryByAreaService : LegacyAllocationServiceBa
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Allocation Error");
-                            // Ignore
+                            throw;
                         }
                     }
 
@@ -439,7 +439,7 @@ public  class LegacyAllocationInventoryByAreaService : LegacyAllocationServiceBa
                             catch (Exception ex)
                             {
                                 _logger.LogError(ex, "Allocation Error");
-                                // Ignore
+                                throw;
                             }
                         }
 

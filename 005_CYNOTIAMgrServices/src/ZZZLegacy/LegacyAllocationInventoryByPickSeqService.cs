@@ -152,11 +152,11 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             }
                             catch (Exception ex)
                             {
-                                // A failure on one stock record is logged and the next record is
-                                // tried with whatever quantity remains.
+                                // A failure on one stock record is logged and ends the whole call,
+                                // so a split is never left half done.
                                 _logger.LogError(ex, "Allocation Error");
-                                // Continue to the next inventory if allocation fails
-                                continue;
+                                // Stop the allocation if it fails
+                                throw;
                             }
                         }
                         // Persists this line's location and quantity changes before the unknown
@@ -310,8 +310,8 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             catch (Exception ex)
                             {
                                 _logger.LogError(ex, "Allocation Error");
-                                // Continue to the next inventory if allocation fails
-                                continue;
+                                // Stop the allocation if it fails
+                                throw;
                             }
                         }
                         // Persists this line's changes before its location is checked against the
@@ -503,8 +503,8 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Allocation Error");
-                            // Continue to the next inventory if allocation fails
-                            continue;
+                            // Stop the allocation if it fails
+                            throw;
                         }
                     }
                     await _db.SaveChangesAsync();

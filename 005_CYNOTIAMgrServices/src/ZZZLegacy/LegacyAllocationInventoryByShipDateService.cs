@@ -92,8 +92,8 @@ public class LegacyAllocationInventoryByShipDateService(
                     //We go until the line quantity become zero, at which time we update the order line?
                     foreach (var currInv in invRecs)
                     {
-                        // A failure on one inventory record is logged and the loop moves on to the
-                        // next record for the same line.
+                        // A failure on one inventory record is logged and ends the whole call, so a
+                        // split is never left half done.
                         try
                         {
                             if (currInv.Quantity <= 0)
@@ -166,6 +166,7 @@ public class LegacyAllocationInventoryByShipDateService(
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Allocation Error");
+                            throw;
                         }
                     }
                     // Saves the location and quantity changes for this line before the next line
@@ -344,6 +345,7 @@ public class LegacyAllocationInventoryByShipDateService(
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Allocation Error");
+                            throw;
                         }
                     }
 
@@ -549,6 +551,7 @@ public class LegacyAllocationInventoryByShipDateService(
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Allocation Error");
+                        throw;
                     }
                 }
 

@@ -121,6 +121,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             catch (Exception err)
                             {
                                 _logger.LogError(err, "Allocation Error");
+                                throw;
                             }
                         }
 
@@ -257,6 +258,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             catch (Exception err)
                             {
                                 _logger.LogError(err, "Error processing order line modificaitons."); // this is unlikely to occur - likely means invalid product or otherwise bad code
+                                throw;
                             }
                         }
 
@@ -428,6 +430,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         catch (Exception err)
                         {
                             _logger.LogError(err, "Allocation Error");
+                            throw;
                         }
                     }
 

@@ -195,10 +195,10 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             }
                             catch (Exception ex)
                             {
-                                // A failure on one location is logged and the loop moves on to the
-                                // next location, so a line can end this loop with partial
-                                // in-memory changes.
+                                // A failure on one location is logged and ends the whole call, so a
+                                // split is never left half done.
                                 _logger.LogError(ex, "Allocation Error");
+                                throw;
                             }
                         }
 
@@ -285,6 +285,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                                 catch (Exception ex)
                                 {
                                     _logger.LogError(ex, "Allocation Error");
+                                    throw;
                                 }
                             }
 
@@ -473,9 +474,9 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             }
                             catch (Exception ex)
                             {
-                                // One failing location is logged, and the loop tries the next
-                                // location.
+                                // One failing location is logged and ends the whole call.
                                 _logger.LogError(ex, "Allocation Error");
+                                throw;
                             }
                         }
 
@@ -561,6 +562,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                                 catch (Exception ex)
                                 {
                                     _logger.LogError(ex, "Allocation Error");
+                                    throw;
                                 }
                             }
 
@@ -759,8 +761,9 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         }
                         catch (Exception ex)
                         {
-                            // A failing location is logged, and the next location is tried.
+                            // A failing location is logged and ends the whole call.
                             _logger.LogError(ex, "Allocation Error");
+                            throw;
                         }
                     }
 
