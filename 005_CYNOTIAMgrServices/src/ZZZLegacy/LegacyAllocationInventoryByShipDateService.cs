@@ -431,6 +431,7 @@ public class LegacyAllocationInventoryByShipDateService(
 
         var newOrderLines = new List<OrderDetail>();
         var unknowns = new List<int>();
+        var allocatedIds = new List<int>();
 
         // Inventory is read once per item, not once per line, and then refreshed after each line.
         for (int i = 0; i < allOrderLines.Length; i++)
@@ -568,6 +569,10 @@ public class LegacyAllocationInventoryByShipDateService(
                 {
                     unknowns.Add(orderLine.Id);
                 }
+                else
+                {
+                    allocatedIds.Add(orderLine.Id);
+                }
             }
         }
 
@@ -593,13 +598,12 @@ public class LegacyAllocationInventoryByShipDateService(
                 .ToList();
 
             // The split-off lines are allocated against the same location list. The ids it returns
-            // are not used.
-            await DoAllocateOrderLinesAsync(newLineIds, locIds);
+            // are added to this call's result.
+            allocatedIds.AddRange(await DoAllocateOrderLinesAsync(newLineIds, locIds));
         }
 
-        // Every path of this method returns an empty sequence, so callers receive no allocated ids
-        // from it.
-        return Array.Empty<int>();
+        // Returns the ids of lines that were given stock from these locations.
+        return allocatedIds;
     }
 
 }
