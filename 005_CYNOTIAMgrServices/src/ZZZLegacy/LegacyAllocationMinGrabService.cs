@@ -205,10 +205,10 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         // Try allocating only the remaining quantity in the best-fit location, skip lines that are allocatable
                         if (!fullyAllocated)
                         {
-                            // Re-read from the database, which drops the in-memory reservations
-                            // made for earlier lines.
-                            inventories = GetAllAvailableInventories([orderLine.ItemMasterId], null).Where(i => i.Quantity > 0).ToList();
-                            var bestFitAllocation = inventories.Where(i => !i.PickLast)
+                            // Reads a separate list from the database for this line, so the list
+                            // holding the in-memory reservations is kept for the next line.
+                            var lineInventories = GetAllAvailableInventories([orderLine.ItemMasterId], null).Where(i => i.Quantity > 0).ToList();
+                            var bestFitAllocation = lineInventories.Where(i => !i.PickLast)
                                 .OrderBy(i => i.AllocationSequence)
                                 .ThenByDescending(i => i.Quantity).ToList();
                             // Deferred query that lists locations able to cover the whole
@@ -221,7 +221,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                                 continue;
 
                             // Allocate multiple locations
-                            var allocations = inventories.OrderBy(i => i.AllocationSequence)
+                            var allocations = lineInventories.OrderBy(i => i.AllocationSequence)
                                                                .ThenByDescending(i => i.Quantity).ToList();
                             // Unlike the first pass, pick-last stock is included here.
                             foreach (var inv in allocations)
@@ -290,11 +290,11 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             }
 
                             // Try allocating only the remaining quantity in the best-fit location, skip lines that are allocatable
-                            inventories = GetAllAvailableInventories([orderLine.ItemMasterId], null).Where(i => i.Quantity > 0).ToList();
+                            lineInventories = GetAllAvailableInventories([orderLine.ItemMasterId], null).Where(i => i.Quantity > 0).ToList();
 
                             // If any stock remains for the item, the line is skipped without being
                             // marked or returned.
-                            if (inventories.OrderBy(i => i.AllocationSequence)
+                            if (lineInventories.OrderBy(i => i.AllocationSequence)
                                                                .ThenByDescending(i => i.Quantity).ToList().Any())
                                 continue;
                         }
@@ -307,6 +307,9 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         rtn.Add(orderLineId);
                     }
                 }
+
+                // Save Allocations
+                _db.SaveChanges();
 
                 // Lines that got no real location are written back to the unknown location. This
                 // makes them match the pending filter on a later run.
@@ -484,8 +487,8 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         if (!fullyAllocated)
                         {
                             // Fresh read without the in-memory reservations.
-                            inventories = (await GetAllAvailableInventoriesAsync([l.ItemMasterId], null).ConfigureAwait(false)).Where(i => i.Quantity > 0).ToList();
-                            allocationSequence = inventories.Where(i => !i.PickLast)
+                            var lineInventories = (await GetAllAvailableInventoriesAsync([l.ItemMasterId], null).ConfigureAwait(false)).Where(i => i.Quantity > 0).ToList();
+                            allocationSequence = lineInventories.Where(i => !i.PickLast)
                                 .OrderBy(i => i.AllocationSequence)
                                 .ThenByDescending(i => i.Quantity).ToList();
 
@@ -499,7 +502,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             }
 
                             // Allocate multiple locations
-                            var allocations = inventories.OrderBy(i => i.AllocationSequence)
+                            var allocations = lineInventories.OrderBy(i => i.AllocationSequence)
                                                                .ThenByDescending(i => i.Quantity).ToList();
                             // Pick-last stock is allowed in this second pass.
                             foreach (var inv in allocations)
@@ -567,11 +570,11 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             }
 
                             // Fresh read to decide whether the line is left as it is.
-                            inventories = (await GetAllAvailableInventoriesAsync([l.ItemMasterId], null).ConfigureAwait(false)).Where(i => i.Quantity > 0).ToList();
+                            lineInventories = (await GetAllAvailableInventoriesAsync([l.ItemMasterId], null).ConfigureAwait(false)).Where(i => i.Quantity > 0).ToList();
 
                             // With any stock left the line is skipped, and is reported only if it
                             // has a real location.
-                            if (inventories.OrderBy(i => i.AllocationSequence)
+                            if (lineInventories.OrderBy(i => i.AllocationSequence)
                                                                .ThenByDescending(i => i.Quantity).ToList().Any())
                             {
                                 if (l.PickLocationId != null && l.PickLocationId != unknownId)
@@ -588,6 +591,9 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         rtn.Add(orderLineId);
                     }
                 }
+
+                // Save Allocations
+                await _db.SaveChangesAsync().ConfigureAwait(false);
 
                 // Unplaced lines are stored with the unknown location so later runs pick them up
                 // again.

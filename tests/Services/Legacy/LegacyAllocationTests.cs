@@ -71,4 +71,22 @@ public class LegacyAllocationTests
         await host.Get<ILegacyAllocationService>().AllocateOrderAsync(order);
         Assert.Equal([l1.Id], PickLocations(host, order));
     }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task Min_grab_strategy_saves_whole_fit_lines_and_gives_the_next_line_other_stock(bool async)
+    {
+        var (host, _, l1, l2, _) = Seed<LegacyAllocationMinGrabService>(3, 5);
+        using var _h = host;
+        foreach (var (number, qty) in new[] { ("O1", 5), ("O2", 2) })
+            Assert.False((await host.Get<ILegacyOrderService>().ImportAsync(new() { OrderNumber = number, OrderLines = [new() { ItemNumber = "A", Quantity = qty }] })).IsError);
+        var lines = host.Db.OrderDetails.OrderBy(d => d.Id).Select(d => d.Id).ToList();
+        var allocation = host.Get<ILegacyAllocationService>();
+
+        if (async) await allocation.AllocateOrderLinesAsync(lines);
+        else allocation.AllocateOrderLines(lines);
+
+        Assert.Equal<(int, int?)>([(5, l2.Id), (2, l1.Id)], host.Db.OrderDetails.AsNoTracking().OrderBy(d => d.Id).AsEnumerable().Select(d => (d.Quantity, d.PickLocationId)));
+    }
 }
