@@ -197,6 +197,11 @@ public class LegacyNewBatchService : ILegacyNewBatchService
             return Error.NotFound("General.NotFound", "Could not find orders.");
         }
 
+        if (orders.Count > cartType.CartCompartments.Count)
+        {
+            return Error.Conflict("General.Conflict", "Cart type does not have enough compartments for the orders.");
+        }
+
         ErrorOr<int> createEmptyBatchResponse = await CreateEmptyBatchAsync(BatchType.PackOne)
             .ConfigureAwait(false);
 
@@ -444,7 +449,7 @@ public class LegacyNewBatchService : ILegacyNewBatchService
             {
                 // Used compartments are removed from the full list, so the free ones remain in
                 // ascending Sequence.
-                List<CartCompartment> usedCompartments = batch.OrderHeaders.Select(o => o.CartCompartment).OrderBy(c => c.Sequence).ToList();
+                List<CartCompartment> usedCompartments = batch.OrderHeaders.Select(o => o.CartCompartment).Where(c => c != null).OrderBy(c => c.Sequence).ToList();
                 List<CartCompartment> allCompartments = first.CartType.CartCompartments.OrderBy(c => c.Sequence).ToList();
                 foreach (var cu in usedCompartments)
                 {
