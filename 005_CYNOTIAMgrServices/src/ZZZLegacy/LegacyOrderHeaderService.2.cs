@@ -67,10 +67,10 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
         // All content records are written in a single save after the loop.
         await _db.SaveChangesAsync().ConfigureAwait(false);
 
-        // The lock is cleared on the tracked entity here but only persisted by a later
-        // SaveChangesAsync, which runs only on the Picked path. For other statuses the cleared
-        // lock is not saved by this method.
+        // The lock is cleared on the tracked entity here. On the Complete path it is persisted by
+        // the SaveChangesAsync below; for other statuses it is saved right away.
         order.OrderLock = false; // Release all batch picking locks.
+        if (order.OrderStatus != LegacyOrderStatus.Complete) await _db.SaveChangesAsync().ConfigureAwait(false);
 
         PackingComplete packingCompleteTrigger = null;
 
