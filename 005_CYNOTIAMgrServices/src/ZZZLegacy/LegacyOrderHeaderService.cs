@@ -137,7 +137,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
 
         if (!string.IsNullOrEmpty(data.IntegrationStatus))
         {
-            integrationStatus = await _db.IntegrationStatuses.Where(s => s.Name == data.IntegrationStatus).Select(s => s.Id).FirstOrDefaultAsync().ConfigureAwait(false);
+            integrationStatus = await _db.IntegrationStatuses.Where(s => s.Name == data.IntegrationStatus).Select(s => (int?)s.Id).FirstOrDefaultAsync().ConfigureAwait(false);
         }
 
         var shippingInfo = new ShippingInfo()

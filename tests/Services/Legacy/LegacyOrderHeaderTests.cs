@@ -41,6 +41,18 @@ public class LegacyOrderHeaderTests
         Assert.Equal(HistoryLogRecordType.OrderCreated, host.Db.HistoryLogs.Single().Type);
     }
 
+    [Fact]
+    public async Task Added_order_with_an_unknown_integration_status_is_saved_without_one()
+    {
+        using var host = new LegacyHost();
+        host.Items("A");
+        var order = Order("SO-1", ("A", 1));
+        order.IntegrationStatus = "Unknown status";
+
+        Assert.Equal(0, (await Service(host).AddOrderAsync(order)).ErrorCode);
+        Assert.Null(host.Db.ShippingInfos.AsNoTracking().Single().IntegrationStatusId);
+    }
+
     [Theory]
     [InlineData("nolines", 1, "No order lines in order")]
     [InlineData("zero", 1, "One or more invalid detail lines: Zero or Negative Quantity")]
