@@ -28,6 +28,9 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
             .Where(dd => openStatuses.Contains(dd.Status))
             .Where(dd => dd.UoM == data.UoM);
 
+        if (data.Item != null)
+            query = query.Where(dd => dd.ItemId == data.Item.Id);
+
         // Lot and expiration filters apply only to Lot items; a null expiration matches any
         // expiration.
         if (data.Item?.Type == ItemType.Lot)
@@ -105,9 +108,8 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 
         var to       = _mastersCYNOTIAContext.Locations;
         var hasBays  = to.Any(l => l.LocationType == LocationType.Bay);
-        // A location counts as empty only if no location at all holds a positive quantity, because
-        // the subquery ranges over every location's items and not over l's own.
-        var emptyTo  = to.Where(l => !to.SelectMany(t => t.LocationItems).Any(li => li.Quantity > 0));
+        // A location counts as empty only if none of its own items holds a positive quantity.
+        var emptyTo  = to.Where(l => !l.LocationItems.Any(li => li.Quantity > 0));
 
         var locationWithoutBaysList = emptyTo
             .Where(l => l.LocationType == LocationType.BFR || l.LocationType == LocationType.LPN)
@@ -116,19 +118,19 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
             .Select(l => l.Id);
 
         var locationWithBaysList = to
-            .Where(l => l.LocationType == LocationType.Bay && !to.SelectMany(t => t.LocationItems).Any(li => li.Quantity > 0))
+            .Where(l => l.LocationType == LocationType.Bay && !l.LocationItems.Any(li => li.Quantity > 0))
             .Where(l => l.FacilityId == settings.FacilityId)
             .Select(l => l.Id);
 
         // Bays are used only when the context has any Bay location; otherwise BFR and LPN
         // locations below "ZZZZ" and not named XFER are used.
         var emptyListAsync = hasBays
-            ? locationWithBaysList.ToListAsync()
-            : locationWithoutBaysList.ToListAsync();
+            ? await locationWithBaysList.ToListAsync().ConfigureAwait(false)
+            : await locationWithoutBaysList.ToListAsync().ConfigureAwait(false);
 
-        // .Result blocks until the id list is loaded, and the ids are then matched back against
+        // The id list is loaded first, and the ids are then matched back against
         // Locations.
-        var emptyListLocations = to.Where(l => emptyListAsync.Result.Contains(l.Id));
+        var emptyListLocations = to.Where(l => emptyListAsync.Contains(l.Id));
         _logger.LogInformation("{LogPrefix} -- bypassing {Count} busy locations.", logPrefix, to.Where(l => !emptyTo.Contains(l)).Count());
 
         var (itemNumber, expirationDateStr) = (data.ItemNumber ?? "(null)", expirationDate?.ToString("yyyy-MM-dd") ?? "(null)");
@@ -157,10 +159,10 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                 _ => throw new InvalidOperationException($"missing case for {permissionValue.Key}")
             }).SelectMany(types => types);
 
-        // item2 is looked up by the raw item number, while the earlier lookup used the qualified
-        // AsAbsolute form.
+        // item2 is looked up by the qualified AsAbsolute form, as in the earlier lookup.
+        var absoluteItemNumber = !string.IsNullOrEmpty(data.ItemNumber) ? WannaQualifier(data.ItemNumber).AsAbsolute : null;
         var item2 = !string.IsNullOrEmpty(data.ItemNumber)
-            ? await _mastersCYNOTIAContext.ItemMasters.FirstOrDefaultAsync(i => i.ItemNumber == data.ItemNumber).ConfigureAwait(false)
+            ? await _mastersCYNOTIAContext.ItemMasters.FirstOrDefaultAsync(i => i.ItemNumber == absoluteItemNumber).ConfigureAwait(false)
             : null;
 
         var filteredLocationsOrError = emptyListLocations.Where(l => allowedTypes.Contains(l.LocationType))?.ToList();
@@ -217,7 +219,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         {
             // The held consolidation is matched by the item from data.ItemNumber, not by the
             // location, so every blocked location in one call resolves to the same consolidation.
-            var mcp = imageBlockPrps.FirstOrDefault(p => p.ItemId == item2!.Id)!;
+            var mcp = item2 == null ? null : imageBlockPrps.FirstOrDefault(p => p.ItemId == item2.Id);
             if (mcp == null) continue;
             
             // The consolidator is looked up with the consolidation's Id, so the two records share
