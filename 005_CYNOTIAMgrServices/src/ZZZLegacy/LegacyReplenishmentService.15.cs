@@ -66,6 +66,8 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                 .ThenInclude(im => im.ItemMetadataList)
             .Include(i => i.ItemMaster)
                 .ThenInclude(im => im.HomeLocation)
+            .Include(i => i.ItemMaster)
+                .ThenInclude(im => im.ReplenishmentZone)
             .Where(i => i.LocationId == location!.Id);
 
         // Stays empty when area restriction is off, and the same value is passed to the need
