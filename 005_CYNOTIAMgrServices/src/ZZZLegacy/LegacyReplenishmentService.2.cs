@@ -191,6 +191,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         // Ordering by Priority then Id keeps ties stable, so equal distances pick the lowest
         // priority then lowest Id.
         var tasks = await tasksQuery
+            .Include(q => q.Location)
             .OrderBy(q => q.Priority)
             .ThenBy(q => q.Id)
             .ToListAsync()
@@ -215,6 +216,11 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         {
             // Failed to assign task, error
             return assignTaskErr;
+        }
+
+        if (assignTaskErr.Value == 0)
+        {
+            return Error.Conflict("General.Conflict", "Could not assign task.");
         }
 
         // Success, no error
@@ -268,6 +274,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
             .ConfigureAwait(false);
         var items = await _db.ItemMasters
             .Include(i => i.ItemPreferencesReplen)
+            .Include(i => i.ItemPreferencesConsolidate)
             .Where(i => eligibleItemIds.Contains(i.Id))
             .ToListAsync()
             .ConfigureAwait(false);
@@ -459,6 +466,10 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                                     if (!taskFound && sortAssigning > 0)
                                     {
                                         sortAssigning--;
+                                    }
+                                    else if (!taskFound)
+                                    {
+                                        break;
                                     }
 
                                     currentTask = 0;
@@ -940,7 +951,10 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                 break;
         }
 
-        var location = await query.Where(l => l.Name.ToLower() == data.LocationName.ToLower())
+        var location = await query
+            .Include(l => l.Inventories)
+                .ThenInclude(i => i.Item.InventoryMetrics)
+            .Where(l => l.Name.ToLower() == data.LocationName.ToLower())
             .FirstOrDefaultAsync()
             .ConfigureAwait(false);
 
