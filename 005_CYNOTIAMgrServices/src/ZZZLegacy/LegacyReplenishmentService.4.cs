@@ -74,7 +74,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         .Select(g => new
                         {
                             Key = g.Key,
-                            Inventory = g.OrderBy(i => i.Quantity).ToArray()
+                            Inventory = g.OrderByDescending(i => i.Quantity).ToArray()
                         })
                         .ToDictionaryAsync(g => g.Key, g => g.Inventory)
                         .ConfigureAwait(false);
