@@ -32,14 +32,18 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 
 			var orderAreaDict = await _orderDetailService.GetTotalOpenOrderLineQtyForItemsByAreasAsync(itemIds, data.UserAreaIds, true).ConfigureAwait(false);
 
-			// Reads Value without checking for an error; on failure the ErrorOr value is not a
+			// Checks for an error before reading Value; on failure the ErrorOr value is not a
 			// dictionary of sums.
+			if (orderAreaDict.IsError)
+				throw new InvalidOperationException(orderAreaDict.FirstError.Description);
 			openOrderSums = orderAreaDict.Value;
 		}
 		else
 		{
 			var openOrderSum = await _orderDetailService.GetTotalOpenOrderLineQtyForItemsAsync(itemIds, true).ConfigureAwait(false);
 
+			if (openOrderSum.IsError)
+				throw new InvalidOperationException(openOrderSum.FirstError.Description);
 			openOrderSums = openOrderSum.Value;
 		}
 
