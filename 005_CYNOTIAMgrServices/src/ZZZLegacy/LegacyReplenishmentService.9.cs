@@ -30,6 +30,8 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
             .Include(rt => rt.ItemMaster)
             .Include(rt => rt.Location)
             .ThenInclude(l => l!.Zone)
+            .Include(rt => rt.Location)
+            .ThenInclude(l => l!.Inventories)
             .Where(TasksAreAssignedTo(deviceId));
 
         // Stays empty when area restriction is off; the need calculation receives it together with

@@ -76,7 +76,7 @@ public class LegacyReplenishmentTests
         Assert.Equal(1, (await svc.AssignTasksAsync(h.UserId, h.DeviceId, [taskId])).Value);
         Assert.True(await svc.IsAssignedTaskAsync(h.UserId, h.DeviceId));
         var assigned = Assert.Single((await svc.GetAssignedTasksAsync(h.UserId, h.DeviceId)).Value);
-        Assert.Equal((taskId, 46), (assigned.Id, assigned.ReqQty));
+        Assert.Equal((taskId, 46, 100), (assigned.Id, assigned.ReqQty, assigned.QtyNotTrackedByLot));
         var pickTo = (await svc.InitPickLocScanAsync(new LegacyInitPickLocScanData { UserId = h.UserId, LocName = "r-01" })).Value;
 
         // Pick: backstock to the replenishment location; the task is gone and the host hears of it.
