@@ -120,7 +120,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 
       // Grouping on a constant folds every matching row into one group so the three counts come
       // from a single query. With no matching rows there is no group, so FirstOrDefault gives null
-      // and the empty case ends up as the failure below rather than zero counts.
+      // and the empty case is reported as zero counts below.
       var info = await tasksQuery
          .GroupBy(q => true)
          .Select(g => new LegacyAvailableReplenTaskInfo
@@ -133,7 +133,12 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 
       if (info is null)
       {
-         return Error.Failure("General.Failure", "Could not calculate available task information.");
+         return new LegacyAvailableReplenTaskInfo
+         {
+            TotalAvailableTasks = 0,
+            TotalPriorityTasks = 0,
+            TotalLocationAssignedTasks = 0
+         };
       }
 
       return info;

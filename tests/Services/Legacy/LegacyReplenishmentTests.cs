@@ -124,6 +124,7 @@ public class LegacyReplenishmentTests
         await h.Host.Db.SaveChangesAsync();
         Assert.Empty((await svc.GetAvailableTasksAsync(h.UserId)).Value);
         Assert.False(await h.Host.Db.ReplenishmentTasks.AnyAsync());
+        Assert.Equal(0, (await svc.GetInfoForAvailableTasksAsync(h.UserId)).Value.TotalAvailableTasks);
     }
 
     [Fact]
