@@ -118,12 +118,19 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
                 if (line.CurrentCartId != null)
                 {
                     var cart = line.CurrentCart!;
+                    var cartLines = _db.Entry(cart).Collection(c => c.CurrentCartOrderDetails);
+
+                    if (!cartLines.IsLoaded)
+                    {
+                        await cartLines.LoadAsync().ConfigureAwait(false);
+                    }
                     
                     line.PreviousCartId = line.CurrentCartId;
                     line.CurrentCartId = null; //Line is no longer in the cart it was.
+                    cart.CurrentCartOrderDetails.Remove(line);
 
-                    // Checked after CurrentCartId is cleared; the count relies on the cart's
-                    // tracked collection reflecting that change.
+                    // Checked after the line is removed from the cart's fully loaded collection,
+                    // so the count reflects only the lines still in the cart.
                     if (cart.CurrentCartOrderDetails.Count == 0)
                     {
                         //If the cart is emptied, clear the staging location
