@@ -191,6 +191,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
             var shippingBox = await _db.ShippingBoxes
                 .Include(sb => sb.ShippingBoxItems)
                 .ThenInclude(sbi => sbi.OrderDetail)
+                .ThenInclude(od => od.OrderDetailPicks)
                 .Include(sb => sb.OrderHeader)
                 .ThenInclude(oh => oh.ShippingBoxes)
                 .FirstOrDefaultAsync(b => b.Id == shippingBoxId).ConfigureAwait(false);
