@@ -50,13 +50,13 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
             foreach (OrderDetail detail in orderDetails)
             {
                 int pickedQty = detail.OrderDetailPicks.Sum(odp => odp.Quantity);
-                int packedQty = Enumerable.Sum(
-                    from sbi in shippingBox.ShippingBoxItems
-                    where sbi.OrderDetailId == detail.Id
-                    select sbi.Quantity);
+                int packedQty = await _db.ShippingBoxItems
+                    .Where(sbi => sbi.OrderDetailId == detail.Id)
+                    .SumAsync(sbi => sbi.Quantity)
+                    .ConfigureAwait(false);
 
-                // Quantity still to pack is everything picked minus what this box already holds
-                // for the line; a line already fully packed here, or over-packed, gives zero or
+                // Quantity still to pack is everything picked minus what the order's boxes already
+                // hold for the line; a line already fully packed, or over-packed, gives zero or
                 // less and is skipped.
                 int toPackQty = pickedQty - packedQty;
                 if (toPackQty <= 0) continue;

@@ -110,6 +110,9 @@ public class LegacyPackingTests
 
         boxes = (await p.Service.PackAllOrderLinesAsync(new() { DeviceId = p.Device.Id, ShippingBoxId = close.ShippingBoxes[1].Id, OrderLines = [new() { OrderLineId = b }] })).Value;
         Assert.Equal(1, boxes[1].ShippingBoxItems.Single().Quantity);
+        // Line a is already packed in the first box, so packing all of it into the second adds nothing.
+        boxes = (await p.Service.PackAllOrderLinesAsync(new() { DeviceId = p.Device.Id, ShippingBoxId = close.ShippingBoxes[1].Id, OrderLines = [new() { OrderLineId = a }] })).Value;
+        Assert.Equal(1, boxes[1].ShippingBoxItems.Single().Quantity);
 
         var all = (await p.Service.CloseAllShippingBoxesAsync(new() { OrderId = order.Id, DeviceId = p.Device.Id }, closed.Add, added.Add, packed.Add)).Value;
         Assert.True(all.IsPackedComplete);
