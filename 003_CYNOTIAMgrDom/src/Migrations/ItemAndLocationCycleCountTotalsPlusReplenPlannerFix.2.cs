@@ -164,9 +164,9 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                             PARTITION BY
                                 i.ItemMasterId, z.EnableReplenishment
                             ORDER BY
-                                CASE WHEN @locationSelectType = 0 THEN 1 ELSE 0 END, i.Quantity ASC,
-                                CASE WHEN @locationSelectType = 1 THEN 1 ELSE 0 END, i.CreateDateTime ASC,
-                                CASE WHEN @locationSelectType = 2 THEN 1 ELSE 0 END, lot.LotNumber ASC
+                                CASE WHEN @locationSelectType = 0 THEN i.Quantity ELSE NULL END ASC,
+                                CASE WHEN @locationSelectType = 1 THEN i.CreateDateTime ELSE NULL END ASC,
+                                CASE WHEN @locationSelectType = 2 THEN lot.LotNumber ELSE NULL END ASC
                         ) AS locRow
                     FROM
                         dbo.ItemMasters im
@@ -284,7 +284,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                 END AS NeededQty,
                 CASE
                     WHEN MinQty <= 1 THEN LEAST(OpenOrderQty - PickfaceQty, BackstockQty)
-                    WHEN MaxQty <= 1 THEN LEAST(MinQty + OpenOrderQty, BackstockQty)
+                    WHEN MaxQty <= 1 THEN LEAST(MinQty - PickfaceQty + OpenOrderQty, BackstockQty)
                     ELSE LEAST(MaxQty - PickfaceQty, BackstockQty) 
                 END AS SuggestedReplenQty,
                 BackstockLocations AS SuggestedLocations,
@@ -339,7 +339,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                 AND
                 (CASE
                     WHEN MinQty <= 1 THEN LEAST(OpenOrderQty - PickfaceQty, BackstockQty)
-                    WHEN MaxQty <= 1 THEN LEAST(MinQty + OpenOrderQty, BackstockQty)
+                    WHEN MaxQty <= 1 THEN LEAST(MinQty - PickfaceQty + OpenOrderQty, BackstockQty)
                     ELSE LEAST(MaxQty - PickfaceQty, BackstockQty) 
                 END - QueuedQty) > 0
             )

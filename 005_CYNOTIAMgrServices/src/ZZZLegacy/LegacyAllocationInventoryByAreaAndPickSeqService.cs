@@ -168,6 +168,7 @@ public class LegacyAllocationInventoryByAreaAndPickSeqService : LegacyAllocation
                             catch (Exception ex)
                             {
                                 _logger.LogError(ex, "Allocation Error");
+                                throw;
                             }
                         }
 
@@ -334,6 +335,7 @@ public class LegacyAllocationInventoryByAreaAndPickSeqService : LegacyAllocation
                             catch (Exception ex)
                             {
                                 _logger.LogError(ex, "Allocation Error");
+                                throw;
                             }
                         }
 
@@ -400,6 +402,8 @@ public class LegacyAllocationInventoryByAreaAndPickSeqService : LegacyAllocation
         int dummyLocId = await _locationService.GetUnknownLocationIdAsync().ConfigureAwait(false);
 
         List<int> unknowns = [];
+
+        List<int> allocatedLines = [];
 
         // AsNoTracking is used because this query only reads ids. Status 0 additionally limits the
         // pass to lines in that status.
@@ -531,6 +535,7 @@ public class LegacyAllocationInventoryByAreaAndPickSeqService : LegacyAllocation
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Allocation Error");
+                        throw;
                     }
                 }
 
@@ -548,6 +553,9 @@ public class LegacyAllocationInventoryByAreaAndPickSeqService : LegacyAllocation
                 {
                     unknowns.Add(orderLine.Id);
                 }
+
+                // Add line to allocated lines
+                allocatedLines.Add(orderLineId);
             }
         }
 
@@ -566,12 +574,12 @@ public class LegacyAllocationInventoryByAreaAndPickSeqService : LegacyAllocation
         {
             var outstanding = remainingLines.Select(od => od.Id).ToList();
 
-            // The recursive result is thrown away. This overload always returns an empty sequence
-            // whatever it allocated.
-            await DoAllocateOrderLinesAsync(outstanding, locIds);
+            // The ids returned by the nested pass are appended to this pass's result.
+            var moreLines = await DoAllocateOrderLinesAsync(outstanding, locIds);
+            allocatedLines.AddRange(moreLines);
         }
 
-        return [];
+        return allocatedLines;
     }
 
 }

@@ -92,8 +92,8 @@ public class LegacyAllocationInventoryByShipDateService(
                     //We go until the line quantity become zero, at which time we update the order line?
                     foreach (var currInv in invRecs)
                     {
-                        // A failure on one inventory record is logged and the loop moves on to the
-                        // next record for the same line.
+                        // A failure on one inventory record is logged and ends the whole call, so a
+                        // split is never left half done.
                         try
                         {
                             if (currInv.Quantity <= 0)
@@ -166,6 +166,7 @@ public class LegacyAllocationInventoryByShipDateService(
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Allocation Error");
+                            throw;
                         }
                     }
                     // Saves the location and quantity changes for this line before the next line
@@ -344,6 +345,7 @@ public class LegacyAllocationInventoryByShipDateService(
                         catch (Exception ex)
                         {
                             _logger.LogError(ex, "Allocation Error");
+                            throw;
                         }
                     }
 
@@ -429,6 +431,7 @@ public class LegacyAllocationInventoryByShipDateService(
 
         var newOrderLines = new List<OrderDetail>();
         var unknowns = new List<int>();
+        var allocatedIds = new List<int>();
 
         // Inventory is read once per item, not once per line, and then refreshed after each line.
         for (int i = 0; i < allOrderLines.Length; i++)
@@ -549,6 +552,7 @@ public class LegacyAllocationInventoryByShipDateService(
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Allocation Error");
+                        throw;
                     }
                 }
 
@@ -564,6 +568,10 @@ public class LegacyAllocationInventoryByShipDateService(
                 if (orderLine.PickLocationId == null || orderLine.PickLocationId == dummyLocId)
                 {
                     unknowns.Add(orderLine.Id);
+                }
+                else
+                {
+                    allocatedIds.Add(orderLine.Id);
                 }
             }
         }
@@ -590,13 +598,12 @@ public class LegacyAllocationInventoryByShipDateService(
                 .ToList();
 
             // The split-off lines are allocated against the same location list. The ids it returns
-            // are not used.
-            await DoAllocateOrderLinesAsync(newLineIds, locIds);
+            // are added to this call's result.
+            allocatedIds.AddRange(await DoAllocateOrderLinesAsync(newLineIds, locIds));
         }
 
-        // Every path of this method returns an empty sequence, so callers receive no allocated ids
-        // from it.
-        return Array.Empty<int>();
+        // Returns the ids of lines that were given stock from these locations.
+        return allocatedIds;
     }
 
 }

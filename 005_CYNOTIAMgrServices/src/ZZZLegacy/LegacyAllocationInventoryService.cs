@@ -121,6 +121,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             catch (Exception err)
                             {
                                 _logger.LogError(err, "Allocation Error");
+                                throw;
                             }
                         }
 
@@ -257,6 +258,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             catch (Exception err)
                             {
                                 _logger.LogError(err, "Error processing order line modificaitons."); // this is unlikely to occur - likely means invalid product or otherwise bad code
+                                throw;
                             }
                         }
 
@@ -311,8 +313,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
         }
 
         /// <summary>
-        /// Unlike the other variants, this only takes lines with Status 0 and it always returns an
-        /// empty list, so callers never learn which lines ran.
+        /// Unlike the other variants, this only takes lines with Status 0.
         /// </summary>
         private async Task<IEnumerable<int>> DoAllocateOrderLinesAsync(IEnumerable<int> lineIds, List<int> locIds)
         {
@@ -335,6 +336,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
 
             var newLines = new List<OrderDetail>();
             var unknowns = new List<int>();
+            var ret = new List<int>(); // return lines ran
 
             foreach (var kvp in groupedLines)
             {
@@ -428,6 +430,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         catch (Exception err)
                         {
                             _logger.LogError(err, "Allocation Error");
+                            throw;
                         }
                     }
 
@@ -441,6 +444,8 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                     {
                         unknowns.Add(line.Id);
                     }
+
+                    ret.Add(orderLineId);
                 }
             }
 
@@ -458,11 +463,11 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
             {
                 var newlineIds = newLines.Select(od => od.Id).ToList();
                 // Split lines go through this method again with the same locations, and its result
-                // is ignored.
-                await DoAllocateOrderLinesAsync(newlineIds, locIds);
+                // is appended.
+                ret.AddRange(await DoAllocateOrderLinesAsync(newlineIds, locIds));
             }
 
-            return [];
+            return ret;
         }
     }
 }

@@ -195,20 +195,20 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             }
                             catch (Exception ex)
                             {
-                                // A failure on one location is logged and the loop moves on to the
-                                // next location, so a line can end this loop with partial
-                                // in-memory changes.
+                                // A failure on one location is logged and ends the whole call, so a
+                                // split is never left half done.
                                 _logger.LogError(ex, "Allocation Error");
+                                throw;
                             }
                         }
 
                         // Try allocating only the remaining quantity in the best-fit location, skip lines that are allocatable
                         if (!fullyAllocated)
                         {
-                            // Re-read from the database, which drops the in-memory reservations
-                            // made for earlier lines.
-                            inventories = GetAllAvailableInventories([orderLine.ItemMasterId], null).Where(i => i.Quantity > 0).ToList();
-                            var bestFitAllocation = inventories.Where(i => !i.PickLast)
+                            // Reads a separate list from the database for this line, so the list
+                            // holding the in-memory reservations is kept for the next line.
+                            var lineInventories = GetAllAvailableInventories([orderLine.ItemMasterId], null).Where(i => i.Quantity > 0).ToList();
+                            var bestFitAllocation = lineInventories.Where(i => !i.PickLast)
                                 .OrderBy(i => i.AllocationSequence)
                                 .ThenByDescending(i => i.Quantity).ToList();
                             // Deferred query that lists locations able to cover the whole
@@ -221,7 +221,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                                 continue;
 
                             // Allocate multiple locations
-                            var allocations = inventories.OrderBy(i => i.AllocationSequence)
+                            var allocations = lineInventories.OrderBy(i => i.AllocationSequence)
                                                                .ThenByDescending(i => i.Quantity).ToList();
                             // Unlike the first pass, pick-last stock is included here.
                             foreach (var inv in allocations)
@@ -285,15 +285,16 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                                 catch (Exception ex)
                                 {
                                     _logger.LogError(ex, "Allocation Error");
+                                    throw;
                                 }
                             }
 
                             // Try allocating only the remaining quantity in the best-fit location, skip lines that are allocatable
-                            inventories = GetAllAvailableInventories([orderLine.ItemMasterId], null).Where(i => i.Quantity > 0).ToList();
+                            lineInventories = GetAllAvailableInventories([orderLine.ItemMasterId], null).Where(i => i.Quantity > 0).ToList();
 
                             // If any stock remains for the item, the line is skipped without being
                             // marked or returned.
-                            if (inventories.OrderBy(i => i.AllocationSequence)
+                            if (lineInventories.OrderBy(i => i.AllocationSequence)
                                                                .ThenByDescending(i => i.Quantity).ToList().Any())
                                 continue;
                         }
@@ -306,6 +307,9 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         rtn.Add(orderLineId);
                     }
                 }
+
+                // Save Allocations
+                _db.SaveChanges();
 
                 // Lines that got no real location are written back to the unknown location. This
                 // makes them match the pending filter on a later run.
@@ -473,9 +477,9 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             }
                             catch (Exception ex)
                             {
-                                // One failing location is logged, and the loop tries the next
-                                // location.
+                                // One failing location is logged and ends the whole call.
                                 _logger.LogError(ex, "Allocation Error");
+                                throw;
                             }
                         }
 
@@ -483,8 +487,8 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         if (!fullyAllocated)
                         {
                             // Fresh read without the in-memory reservations.
-                            inventories = (await GetAllAvailableInventoriesAsync([l.ItemMasterId], null).ConfigureAwait(false)).Where(i => i.Quantity > 0).ToList();
-                            allocationSequence = inventories.Where(i => !i.PickLast)
+                            var lineInventories = (await GetAllAvailableInventoriesAsync([l.ItemMasterId], null).ConfigureAwait(false)).Where(i => i.Quantity > 0).ToList();
+                            allocationSequence = lineInventories.Where(i => !i.PickLast)
                                 .OrderBy(i => i.AllocationSequence)
                                 .ThenByDescending(i => i.Quantity).ToList();
 
@@ -498,7 +502,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                             }
 
                             // Allocate multiple locations
-                            var allocations = inventories.OrderBy(i => i.AllocationSequence)
+                            var allocations = lineInventories.OrderBy(i => i.AllocationSequence)
                                                                .ThenByDescending(i => i.Quantity).ToList();
                             // Pick-last stock is allowed in this second pass.
                             foreach (var inv in allocations)
@@ -561,15 +565,16 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                                 catch (Exception ex)
                                 {
                                     _logger.LogError(ex, "Allocation Error");
+                                    throw;
                                 }
                             }
 
                             // Fresh read to decide whether the line is left as it is.
-                            inventories = (await GetAllAvailableInventoriesAsync([l.ItemMasterId], null).ConfigureAwait(false)).Where(i => i.Quantity > 0).ToList();
+                            lineInventories = (await GetAllAvailableInventoriesAsync([l.ItemMasterId], null).ConfigureAwait(false)).Where(i => i.Quantity > 0).ToList();
 
                             // With any stock left the line is skipped, and is reported only if it
                             // has a real location.
-                            if (inventories.OrderBy(i => i.AllocationSequence)
+                            if (lineInventories.OrderBy(i => i.AllocationSequence)
                                                                .ThenByDescending(i => i.Quantity).ToList().Any())
                             {
                                 if (l.PickLocationId != null && l.PickLocationId != unknownId)
@@ -586,6 +591,9 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         rtn.Add(orderLineId);
                     }
                 }
+
+                // Save Allocations
+                await _db.SaveChangesAsync().ConfigureAwait(false);
 
                 // Unplaced lines are stored with the unknown location so later runs pick them up
                 // again.
@@ -615,8 +623,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
         }
 
         /// <summary>
-        /// Allocation limited to the given locations. It returns an empty result in every case, so
-        /// callers cannot read the allocated IDs from it.
+        /// Allocation limited to the given locations.
         /// </summary>
         public override async Task<IEnumerable<int>> AllocateOrderLinesAsync(IEnumerable<int> lineIds, List<int> locIds)
         {
@@ -650,6 +657,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                 .GroupBy(od => od.ItemMasterId).Select(g => new { ItemMasterId = g.Key, LineIds = g.Select(od => od.Id) })
                 .ToListAsync();
             var unknowns = new List<int>();
+            var rtn = new List<int>();
 
             foreach(var kvp in itemInventoriesMap)
             {
@@ -759,8 +767,9 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         }
                         catch (Exception ex)
                         {
-                            // A failing location is logged, and the next location is tried.
+                            // A failing location is logged and ends the whole call.
                             _logger.LogError(ex, "Allocation Error");
+                            throw;
                         }
                     }
 
@@ -775,6 +784,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                     // Mark the line as unknown
                     if (l.PickLocationId == null || l.PickLocationId == dummyLocId)
                         unknowns.Add(l.Id);
+                    rtn.Add(l.Id);
                 }
             }
 
@@ -793,10 +803,9 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                 var newLineIds = newOrderLines.Select(od => od.Id).ToList();
                 // Remainders are allocated against the same locIds. Recursion stops when a pass
                 // makes no split.
-                await DoAllocateOrderLinesAsync(newLineIds, locIds);
+                rtn.AddRange(await DoAllocateOrderLinesAsync(newLineIds, locIds));
             }
-            // Always empty, whatever was allocated.
-            return Array.Empty<int>();
+            return rtn;
         }
     }
 }
