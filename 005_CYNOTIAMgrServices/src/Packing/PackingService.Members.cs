@@ -210,7 +210,7 @@ public partial class PackingService : IPackingService
         return packages.IsError ? [] : packages.Value;
     }
 
-    /// <summary>The open fulfillment the next package goes to (EnsureOpenFulfillmentAsync in PackingService.7.cs).</summary>
+    /// <summary>The open fulfillment the next package goes to (EnsureOpenFulfillmentAsync in PackingService.PackingBatch.cs).</summary>
     private Task<ErrorOr<Guid>> ResolveFulfillmentForNewPackageAsync(Guid consolidationId, bool singlePackagePerFulfillment)
         => EnsureOpenFulfillmentAsync(consolidationId, singlePackagePerFulfillment);
 

@@ -1,7 +1,7 @@
 namespace CYNOTIA.Mgr.Services.Picking;
 
 /// <summary>
-/// The error codes and messages PickingService.4.cs names through Resources; the codes are the
+/// The error codes and messages PickingService.GetNextPickTicketToPick.cs names through Resources; the codes are the
 /// ones the picking pieces write out ("General.NotFound" ...).
 /// </summary>
 internal static class Resources

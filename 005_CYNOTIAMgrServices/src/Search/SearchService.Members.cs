@@ -7,7 +7,7 @@ namespace CYNOTIA.Mgr.Services.Search;
 
 /// <summary>
 /// The constructor, the ISearchService entry point over PerformGeneralSearchAsync
-/// (SearchService.2.cs), and the cart-label helper it calls.
+/// (SearchService.PerformGeneralSearch.cs), and the cart-label helper it calls.
 /// </summary>
 public partial class SearchService
 {

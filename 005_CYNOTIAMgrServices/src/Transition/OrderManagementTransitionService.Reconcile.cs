@@ -13,7 +13,7 @@ using CYNOTIA.Mgr.Services.SalesOrders.Create.Models;
 namespace CYNOTIA.Mgr.Services.Transition;
 
 /// <summary>
-/// Helpers the legacy-order reconcile pieces (.2 to .5, .21, .23) call and no piece holds, written
+/// Helpers the legacy-order reconcile pieces (ProcessSingleOrderHeader, CoalesceOrderDetails, PickTicketReconcile, FulfillmentReconcile, BuildPickTicketDeepGraph, SyncShippingPackagesAndRelocations) call and no piece holds, written
 /// from their names, their call sites and the models.
 /// </summary>
 public partial class OrderManagementTransitionService
@@ -23,7 +23,7 @@ public partial class OrderManagementTransitionService
     private IFulfillableConsolidationService _consolidationCommandService => fulfillableConsolidationService;
     private IOrderFulfillmentService _orderFulfillmentCommandService => orderFulfillmentService;
 
-    // The reconcile pieces call the pick, package and deep-graph reconciles of .22, .23 and .21 by
+    // The reconcile pieces call the pick, package and deep-graph reconciles of SyncPickTicketLines, SyncShippingPackagesAndRelocations and BuildPickTicketDeepGraph by
     // these names.
     private Task<bool> ReconcilePicksAsync(IReadOnlyList<OrderDetail> coalescedDetails, IReadOnlyDictionary<Guid, int> orderLineNumberById, PickTicket pickTicket,
         string updatedBy, LotSerialCache lotSerialCache, CancellationToken cancellationToken)

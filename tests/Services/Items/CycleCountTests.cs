@@ -26,7 +26,7 @@ namespace CYNOTIA.Tests.Services.Items;
 /// stand-in, through EF for real (the CycleCountService pieces import Dapper but run no SQL text).
 /// Needs SQL Server: GetAssignedTasksAsync and GetAvailableTasksAsync, whose task projection (item
 /// aliases with their metadata quantity) translates to SQL APPLY, which SQLite refuses.
-/// CycleCountService.2.cs (task creation through the work queue services) stays out (README).</summary>
+/// CycleCountService.ApplyAndCreateCycleCounts.cs (task creation through the work queue services) stays out (README).</summary>
 public class CycleCountTests
 {
     /// <summary>A user in a user group, a device, and item CC1 with 10 on hand at L1.</summary>

@@ -27,7 +27,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
         }
 
         // AttachPickTicketAsync, ProjectFromPickTicketAsync and EnsureOpenFulfillmentAsync: the fuller copies
-        // are built, in FulfillableConsolidationService.3.cs and FulfillableConsolidationService.5.cs.
+        // are built, in FulfillableConsolidationService.PickTicketsAndFulfillments.cs and FulfillableConsolidationService.MergeConsolidations.cs.
 
         public async Task<ErrorOr<Success>> SetPackingProcessAsync(Guid consolidationId, Guid packingProcessId, string updatedBy, CancellationToken cancellationToken = default)
         {
@@ -87,7 +87,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
             return Result.Success;
         }
 
-        // ResetPacksAsync: the fuller copy is built, in FulfillableConsolidationService.6.cs.
+        // ResetPacksAsync: the fuller copy is built, in FulfillableConsolidationService.ProjectFromPickTicket.cs.
 
 
 
@@ -187,7 +187,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
         /// </summary>
         public async Task<ErrorOr<Success>> MergeAsync(MergeFulfillableConsolidationsWithIds data, string updatedBy, CancellationToken cancellationToken = default)
         {
-            // The fuller copy of this merge is MergeConsolidationsAsync (FulfillableConsolidationService.5.cs).
+            // The fuller copy of this merge is MergeConsolidationsAsync (FulfillableConsolidationService.MergeConsolidations.cs).
             return await MergeConsolidationsAsync(data, updatedBy, cancellationToken).ConfigureAwait(false);
         }
 

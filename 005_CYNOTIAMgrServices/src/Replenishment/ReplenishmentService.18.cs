@@ -1,6 +1,0 @@
-
-namespace CYNOTIA.Mgr.Services.Replenishment;
-
-public partial class ReplenishmentService : IReplenishmentService
-{
-}
