@@ -25,7 +25,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         Dictionary<int, string> legacyIdToName = new();
 
         // 1) collect distinct legacy batch ids referenced in scope
-        List<int> distinctLegacyBatchIds = await (headerScope ?? this.fku.OrderHeaders)
+        List<int> distinctLegacyBatchIds = await (headerScope ?? this._db.OrderHeaders)
             .Where(oh => oh.BatchId != null)
             .Select(oh => oh.BatchId!.Value)
             .Distinct()
@@ -39,7 +39,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         }
 
         // 2) read legacy batch rows
-        var rawBatches = await this.fku.Batches
+        var rawBatches = await this._db.Batches
             .AsNoTracking()
             .Where(b => distinctLegacyBatchIds.Contains(b.Id))
             .Select(b => new
@@ -69,7 +69,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
                 .ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
 
         List<string> legacyNames = distinctLegacyByName.Keys.ToList();
-        List<PickTicketBatch> existingCynotiaBatches = await this.fku.PickTicketBatches
+        List<PickTicketBatch> existingCynotiaBatches = await this._db.PickTicketBatches
             .Where(b => legacyNames.Contains(b.Name!))
             .ToListAsync(cancellationToken)
             .ConfigureAwait(false);
@@ -103,7 +103,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
                     DeviceId = legacy.DeviceId
                 };
                 created.UpdatedBy = updatedBy;
-                fku.PickTicketBatches.Add(created);
+                _db.PickTicketBatches.Add(created);
                 createdThisRun.Add(created);
                 continue;
             }
@@ -142,9 +142,9 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         }
 
         // Nothing is written when no batch was added or modified.
-        if (createdThisRun.Count > 0 || this.fku.ChangeTracker.HasChanges())
+        if (createdThisRun.Count > 0 || this._db.ChangeTracker.HasChanges())
         {
-            await this.fku.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+            await this._db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
         }
 
         // refresh cynotiaByName with newly created rows so the caller has them

@@ -20,8 +20,8 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
     {
         // Runs as one database delete without loading batches, keeping any batch that a pick
         // ticket still references.
-        await fku.PickTicketBatches
-            .Where(b => !fku.PickTickets.Any(pt => pt.BatchId == b.Id))
+        await _db.PickTicketBatches
+            .Where(b => !_db.PickTickets.Any(pt => pt.BatchId == b.Id))
             .ExecuteDeleteAsync(cancellationToken)
             .ConfigureAwait(false);
     }

@@ -30,7 +30,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         // Without shipping info there is nothing to reconcile, and no details record is created.
         if (!header.ShippingInfoId.HasValue) { return false; }
 
-        ShippingInfo? info = await fku.ShippingInfos
+        ShippingInfo? info = await _db.ShippingInfos
             .FirstOrDefaultAsync(si => si.Id == header.ShippingInfoId!.Value, cancellationToken)
             .ConfigureAwait(false);
         if (info is null) { return false; }
@@ -41,10 +41,10 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         if (!salesOrder.ShipmentDetailsId.HasValue)
         {
             details = new ShipmentDetails { UpdatedBy = updatedBy };
-            fku.ShipmentDetails.Add(details);
+            _db.ShipmentDetails.Add(details);
             // Saved at once so the new record's Id can be read back and linked. SaveChanges also
             // commits every other change the context is tracking at this point.
-            await fku.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+            await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
             salesOrder.ShipmentDetailsId = details.Id;
             salesOrder.UpdatedBy = updatedBy;
             salesOrder.UpdatedDateTime = DateTime.UtcNow;
@@ -54,7 +54,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         else
         {
             // FirstAsync throws if the linked record no longer exists.
-            details = await fku.ShipmentDetails
+            details = await _db.ShipmentDetails
                 .FirstAsync(sd => sd.Id == salesOrder.ShipmentDetailsId!.Value, cancellationToken)
                 .ConfigureAwait(false);
         }
@@ -80,7 +80,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         // Without shipping info there is nothing to reconcile, and no details record is created.
         if (!header.ShippingInfoId.HasValue) { return false; }
 
-        ShippingInfo? info = await fku.ShippingInfos
+        ShippingInfo? info = await _db.ShippingInfos
             .FirstOrDefaultAsync(si => si.Id == header.ShippingInfoId!.Value, cancellationToken)
             .ConfigureAwait(false);
         if (info is null) { return false; }
@@ -91,10 +91,10 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         if (!of.ShipmentDetailsId.HasValue)
         {
             details = new ShipmentDetails { UpdatedBy = updatedBy };
-            fku.ShipmentDetails.Add(details);
+            _db.ShipmentDetails.Add(details);
             // Saved at once so the new record's Id can be read back and linked. SaveChanges also
             // commits every other change the context is tracking at this point.
-            await fku.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+            await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
             of.ShipmentDetailsId = details.Id;
             of.UpdatedBy = updatedBy;
             of.UpdatedDateTime = DateTime.UtcNow;
@@ -103,7 +103,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         else
         {
             // FirstAsync throws if the linked record no longer exists.
-            details = await fku.ShipmentDetails
+            details = await _db.ShipmentDetails
                 .FirstAsync(sd => sd.Id == of.ShipmentDetailsId!.Value, cancellationToken)
                 .ConfigureAwait(false);
         }
@@ -185,16 +185,16 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
                 ValidationMessage = info.AddressValidationMessage,
                 UpdatedBy = updatedBy
             };
-            fku.ShippingAddresses.Add(address);
+            _db.ShippingAddresses.Add(address);
             // Saved at once so the address Id can be linked. This also commits any field changes
             // already made on the details and on its owner.
-            await fku.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+            await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
             details.ToAddressId = address.Id;
             return true;
         }
 
         // FirstAsync throws if the linked address row no longer exists.
-        ShippingAddress existing = await fku.ShippingAddresses
+        ShippingAddress existing = await _db.ShippingAddresses
             .FirstAsync(a => a.Id == details.ToAddressId!.Value, cancellationToken)
             .ConfigureAwait(false);
 
@@ -281,7 +281,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         // line are removed.
         List<Guid> consolidationLineIds = consolidation.Lines.OfType<FulfillableConsolidationLine>().Select(l => l.Id).ToList();
         Dictionary<Guid, List<Pack>> existingPacksByConsolidationLine =
-            (await fku.Packs.Where(p => consolidationLineIds.Contains(p.FulfillableConsolidationLineId)).ToListAsync(cancellationToken).ConfigureAwait(false))
+            (await _db.Packs.Where(p => consolidationLineIds.Contains(p.FulfillableConsolidationLineId)).ToListAsync(cancellationToken).ConfigureAwait(false))
                 .GroupBy(p => p.FulfillableConsolidationLineId)
                 .ToDictionary(g => g.Key, g => g.ToList());
 
@@ -323,7 +323,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
                 }
 
                 // The new pack is only tracked here; it is written when the caller saves.
-                fku.Packs.Add(new Pack
+                _db.Packs.Add(new Pack
                 {
                     FulfillableConsolidationLineId = cLineId,
                     Quantity = item.Quantity,
@@ -342,7 +342,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
             // added.
             foreach (Pack stalePack in existing.Where(p => !matchedPackIds.Contains(p.Id)))
             {
-                fku.Packs.Remove(stalePack);
+                _db.Packs.Remove(stalePack);
                 drift = true;
             }
         }
@@ -370,7 +370,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
 
         // Only unstamped messages are loaded; stamping below keeps later runs from handling a
         // message twice.
-        List<PrintMessage> unviewable = await fku.PrintMessages
+        List<PrintMessage> unviewable = await _db.PrintMessages
             .Where(pm => pm.ShippingInfoId == header.ShippingInfoId
                       && pm.SourcePrintJobId == null)
             .ToListAsync(cancellationToken).ConfigureAwait(false);
@@ -450,7 +450,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
             }
             string ext = LegacyPrintMessagePrintJobTranslator.GetFileExtension(LegacyPrintMessagePrintJobTranslator.MapDocumentType(pm.DocumentType));
             // The blob is keyed by the document Id and uploaded before any row is saved.
-            resolvedDataUrl = await fle.UploadAsync(document.Id, bytes, ext).ConfigureAwait(false);
+            resolvedDataUrl = await documentBlobStore.UploadAsync(document.Id, bytes, ext).ConfigureAwait(false);
         }
 
         Guid? resolvedStationId = await ResolveBackfillPrintStationIdAsync(pm.Queue, cancellationToken).ConfigureAwait(false);
@@ -461,8 +461,8 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         // state.
         LegacyPrintMessagePrintJobTranslator.ApplyToPrintJob(pm, printJob, document, resolvedStationId, resolvedPurposeId, resolvedDataUrl);
 
-        fku.Documents.Add(document);
-        fku.PrintJobs.Add(printJob);
+        _db.Documents.Add(document);
+        _db.PrintJobs.Add(printJob);
         // Stamping the message is what makes the backfill idempotent; it is persisted by the
         // caller's save.
         pm.SourcePrintJobId = printJob.Id;

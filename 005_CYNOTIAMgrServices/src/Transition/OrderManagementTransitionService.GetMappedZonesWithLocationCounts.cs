@@ -22,7 +22,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
     public async Task<ErrorOr<List<ZoneMappingItem>>> GetMappedZonesWithLocationCountsAsync(CancellationToken cancellationToken)
     {
         // Step 1: Load MGR zones
-        List<Zone> zones = await fku.Zones
+        List<Zone> zones = await _db.Zones
             .AsNoTracking()
             .Include(z => z.Facility)
             .OrderBy(z => z.Sequence)
@@ -31,7 +31,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
             .ConfigureAwait(false);
 
         // Step 2: Load location counts grouped by (ZoneId, FacilityId) from MGR
-        var locCounts = await fku.Locations
+        var locCounts = await _db.Locations
             .AsNoTracking()
             .Where(l => l.ZoneId != null)
             .GroupBy(l => new { l.ZoneId, l.FacilityId })
@@ -40,7 +40,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
             .ConfigureAwait(false);
 
         // Step 3: Load putaway zone location counts grouped by (PutawayZoneId, FacilityId)
-        var putawayCounts = await fku.Locations
+        var putawayCounts = await _db.Locations
             .AsNoTracking()
             .Where(l => l.PutawayZoneId != null)
             .GroupBy(l => new { l.PutawayZoneId, l.FacilityId })

@@ -46,7 +46,7 @@ namespace CYNOTIA.Mgr.Services.Transition
             // Load existing short records for this consolidation's lines, keyed by PickTicketLineId
             var pickTicketLineIds = cLines.Select(l => l.PickTicketLineId).Distinct().ToList();
             // ToDictionary throws if two short records share a PickTicketLineId.
-            var existingShorts = (await fku.PickTicketConsolidationLineShorts
+            var existingShorts = (await _db.PickTicketConsolidationLineShorts
                                     .Include(s => s.ShortsPerformed)
                                     .Include(s => s.ConsolidationLines)
                                     .Where(s => pickTicketLineIds.Contains(s.PickTicketLineId))
@@ -81,7 +81,7 @@ namespace CYNOTIA.Mgr.Services.Transition
                         UpdatedBy = updatedBy,
                     };
                     legacyShortRecord.ConsolidationLines.Add(cLine);
-                    fku.PickTicketConsolidationLineShorts.Add(legacyShortRecord);
+                    _db.PickTicketConsolidationLineShorts.Add(legacyShortRecord);
                     // Storing the new record back means a second detail on the same pick-ticket
                     // line updates it instead of adding a second short row.
                     existingShorts[cLine.PickTicketLineId] = legacyShortRecord;
@@ -132,7 +132,7 @@ namespace CYNOTIA.Mgr.Services.Transition
         {
             // Tags are loaded untracked, so edits to cached tags are not saved by
             // SaveChangesAsync.
-            var tags = await fku.Tags.AsNoTracking()
+            var tags = await _db.Tags.AsNoTracking()
                 .Where(t =>
                     t.Value.StartsWith(_vendorNameTagPrefix) ||
                     t.Value.StartsWith(_eCommerceShopTagPrefix) ||
@@ -192,7 +192,7 @@ namespace CYNOTIA.Mgr.Services.Transition
         {
             // Components come from the active versions of every BOM on the item, not only the
             // facility-independent BOM that qualified it.
-            var rows = await fku.ItemMasters.AsNoTracking()
+            var rows = await _db.ItemMasters.AsNoTracking()
                 .Where(i => !i.RequireSerialNumber)
                 .Where(i => i.ItemBoms.Any(b => b.FacilityId == null && b.IsActive && b.Versions.Any(v => v.Status == ItemBomVersionStatus.Active)))
                 .Select(i => new
@@ -260,7 +260,7 @@ namespace CYNOTIA.Mgr.Services.Transition
             IQueryable<OrderHeader>? headerScope = null,
             CancellationToken cancellationToken = default)
         {
-            var detailRows = await (headerScope ?? fku.OrderHeaders)
+            var detailRows = await (headerScope ?? _db.OrderHeaders)
                 .SelectMany(h => h.OrderDetails)
                 .Select(d => new { d.OrderHeaderId, d.ItemMasterId, d.Quantity })
                 .Where(r => r.Quantity > 0)
@@ -392,7 +392,7 @@ namespace CYNOTIA.Mgr.Services.Transition
 
                 var kit = BuildAutoBundleItem(bundleName, unit.ToDictionary(kv => kv.Key, kv => (decimal)kv.Value));
                 kit.UpdatedBy = "OPERATIONS";
-                fku.ItemMasters.Add(kit);
+                _db.ItemMasters.Add(kit);
 
                 kits.Add(kit);
             }
@@ -405,11 +405,11 @@ namespace CYNOTIA.Mgr.Services.Transition
                 : CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, saveTtl.Token).Token;
             // One save covers all new bundles. Their Ids exist only after it, which is why
             // indexing runs afterwards.
-            await fku.SaveChangesAsync(token).ConfigureAwait(false);
+            await _db.SaveChangesAsync(token).ConfigureAwait(false);
 
             // The component items' numbers and descriptions for the report.
             var componentIds = kits.SelectMany(k => k.ItemBoms).SelectMany(b => b.Versions).SelectMany(v => v.Components).Select(c => c.ItemMasterId).Distinct().ToList();
-            var componentItems = await fku.ItemMasters.AsNoTracking().Where(i => componentIds.Contains(i.Id))
+            var componentItems = await _db.ItemMasters.AsNoTracking().Where(i => componentIds.Contains(i.Id))
                 .ToDictionaryAsync(i => i.Id, cancellationToken).ConfigureAwait(false);
             foreach (var kit in kits)
             {
@@ -499,7 +499,7 @@ namespace CYNOTIA.Mgr.Services.Transition
         // no cached counter survives to collide with auto-bundles committed earlier.
         private async Task<int> NextAutoBundleNumberAsync(CancellationToken cancellationToken)
         {
-            var existing = await fku.ItemMasters.AsNoTracking()
+            var existing = await _db.ItemMasters.AsNoTracking()
                 .Where(i => i.ItemNumber.StartsWith("BUND-AUTO-"))
                 .Select(i => i.ItemNumber)
                 .ToListAsync(cancellationToken)

@@ -131,7 +131,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
             lookup[group.Key] = canonical;
             if (ordered.Count > 1)
             {
-                fkt.LogWarning(
+                _logger.LogWarning(
                     "Transition reconcile: {EntityName} has {Count} duplicate rows for (LineNumber={LineNumber}, ItemMasterId={ItemMasterId}) under parent {ParentId}. Reconciling against the lowest-Id row only ({CanonicalId}); other rows (Ids=[{ResidueIds}]) are residue from a pre-fix allocation-split sync and need a one-time dedup migration.",
                     entityName,
                     ordered.Count,
@@ -251,7 +251,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         // Loads every short for the ticket's order lines in one query, with the performed entries
         // and linked lines the loop reads and edits. ToDictionary throws on a repeated
         // OrderLineId, so this expects at most one short row per order line.
-        var shortsByOrderLineId = (await fku.PickTicketLineShorts
+        var shortsByOrderLineId = (await _db.PickTicketLineShorts
                 .Include(s => s.ShortsPerformed)
                 .Include(s => s.PickTicketLines)
                 .Where(s => orderLineIds.Contains(s.OrderLineId))
@@ -289,7 +289,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
                     UpdatedBy = updatedBy,
                 };
                 lineShort.PickTicketLines.Add(ptLine);
-                fku.PickTicketLineShorts.Add(lineShort);
+                _db.PickTicketLineShorts.Add(lineShort);
                 // Caches the new short so that a later detail on the same order line reuses it
                 // instead of adding a second row.
                 shortsByOrderLineId[ptLine.OrderLineId] = lineShort;

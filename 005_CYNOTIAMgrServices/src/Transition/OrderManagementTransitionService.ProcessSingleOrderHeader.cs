@@ -40,7 +40,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         bool createdAny = false;
 
         // Matches on OrderNumber. If several orders share it, only the first returned is used.
-        var salesOrderId = await fku.SalesOrders
+        var salesOrderId = await _db.SalesOrders
             .Where(so => so.OrderNumber == header.OrderNumber)
             .Select(so => (Guid?)so.Id)
             .FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
@@ -59,7 +59,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
 
         // Reloaded with lines, tags and tickets so both new and existing orders go through the
         // same path. A missing order here is treated as a broken invariant, not an ErrorOr result.
-        var salesOrder = await fku.SalesOrders
+        var salesOrder = await _db.SalesOrders
             .AsSplitQuery()
             .Where(so => so.Id == salesOrderId.Value)
             .Include(so => so.OrderLines)
@@ -92,7 +92,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
             pickTicket.FacilityId = defaultFacilityId.Value;
         }
 
-        var consolidation = await fku.PickTicketConsolidations
+        var consolidation = await _db.PickTicketConsolidations
             .OfType<FulfillableConsolidation>()
             .Include(c => c.Lines)
             .Include(c => c.OrderFulfillments)
@@ -175,7 +175,7 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
         // One save per header, skipped entirely when nothing changed or was created.
         if (drift || createdAny)
         {
-            await fku.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+            await _db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
         }
 
         // Queued only after the save succeeds. A throwing save queues no event. Creating anything
@@ -252,17 +252,17 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
             // Reuse a tracked or cached Tag with this value before allocating a new one,
             // so no duplicate-value row is inserted.
             var tagValue = value;
-            var trackerTag = fku.Tags.Local.FirstOrDefault(t => t.Value == tagValue);
+            var trackerTag = _db.Tags.Local.FirstOrDefault(t => t.Value == tagValue);
             if (trackerTag is null && tagCache.TryGet(tagValue, out var cachedTag))
             {
-                fku.Tags.Attach(cachedTag);
+                _db.Tags.Attach(cachedTag);
                 trackerTag = cachedTag;
             }
 
             if (trackerTag is null)
             {
                 trackerTag = new Tag { Value = tagValue, UpdatedBy = updatedBy };
-                fku.Tags.Add(trackerTag);
+                _db.Tags.Add(trackerTag);
                 // Cached so later headers in the same batch reuse this instance instead of
                 // inserting a second row with the same value.
                 tagCache.Add(trackerTag);

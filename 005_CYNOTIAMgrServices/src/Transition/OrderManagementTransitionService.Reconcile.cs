@@ -18,8 +18,6 @@ namespace CYNOTIA.Mgr.Services.Transition;
 /// </summary>
 public partial class OrderManagementTransitionService
 {
-    // The reconcile pieces name the logger and the document blob store differently.
-    private ILogger fkt => logger; private IDocumentBlobStore fle => documentBlobStore;
     private IFulfillableConsolidationService _consolidationCommandService => fulfillableConsolidationService;
     private IOrderFulfillmentService _orderFulfillmentCommandService => orderFulfillmentService;
 

@@ -84,7 +84,7 @@ public partial class OrderManagementTransitionService(ILogger<OrderManagementTra
     private const int _printMessageBackfillCutoffDays = 30;
 
     // The pieces name the context differently; all are the one ManagerContext.
-    private ManagerContext fku => db; private ManagerContext _dbContext => db; private ManagerContext _context => db; private ManagerContext _db => db; private ManagerContext manCon => db;
+    private ManagerContext _dbContext => db; private ManagerContext _context => db; private ManagerContext _db => db; private ManagerContext manCon => db;
     private ManagerContext dbContext => db; private ManagerContext transDb => db; private ManagerContext dataContext => db; private ManagerContext umDb => db; private ManagerContext context => db;
     private ILogger _logger => logger; private ISalesOrderService _salesOrderSvc => salesOrderService; private ILocationService _locationSvc => locationService; private IItemBomService _itemBomService => itemBomService;
     private ManagerContext DbContext => db; private ILogger Logger => logger; private IUserGroupService UserGroupService => userGroupService; private ILocationService _locationNameProvider => locationService;
