@@ -46,9 +46,9 @@ public class ItemBomComponent : UniqueKeyedBaseEntity
     /// <summary>When true, this component is consumed by any downstream build chain rather than stocked. Used for "ambient" categories that can't be practically stocked (air-fill, fill-and-seal liquid, heat, electrical). Skips required-qty contribution in the AFS rollup, excludes the line from BOM Editor component autocomplete, and hides it from the Item Wizard sidebar at workstations.</summary>
     public bool IsPhantom { get; set; }
 
-    /// <summary>Optional integer that orders multi-step sequential builds. Null = direct (no operation); same value = concurrent. Phase 3 prep.</summary>
+    /// <summary>Optional integer that orders multi-step sequential builds. Null = direct (no operation); same value = concurrent.</summary>
     public int? OperationSequence { get; set; }
 
-    /// <summary>Phase 1.5 substitutes attached to this line, ordered by <see cref="ItemBomComponentSubstitute.Priority"/>.</summary>
+    /// <summary>Substitutes attached to this line, ordered by <see cref="ItemBomComponentSubstitute.Priority"/>.</summary>
     public List<ItemBomComponentSubstitute> Substitutes { get; set; }
 }

@@ -4,7 +4,7 @@ using CYNOTIA.Mgr.Dom.Entities;
 namespace CYNOTIA.Mgr.Dom.Entities.ItemBoms;
 
 /// <summary>
-/// Phase 1.5 explicit-substitutes scaffold. Attached to a specific BOM
+/// An explicit substitute, attached to a specific BOM
 /// component line; the substitute is pooled alongside the primary component
 /// item when computing that component's available, with a converted quantity
 /// scaled by <see cref="SubstitutionRatio"/>.
