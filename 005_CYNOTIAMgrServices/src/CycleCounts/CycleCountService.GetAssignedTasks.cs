@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using ErrorOr;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using LinqKit;
 using CYNOTIA.Mgr.Services.CycleCounts.Models;
 using CYNOTIA.Mgr.Services.Shared.Models;
@@ -27,9 +28,8 @@ namespace CYNOTIA.Mgr.Services.CycleCounts
             if (user.UserGroup is null)
                 return Error.NotFound("General.NotFound", "User not assigned to a user group.");
 
-            // Status is compared as an integer, so only tasks whose status value is 1 are
-            // returned.
-            var query = _db.CycleCountTasks.Where(c => c.DeviceId == deviceId && (int)c.Status == 1)
+            // Only Assigned tasks are returned.
+            var query = _db.CycleCountTasks.Where(c => c.DeviceId == deviceId && c.Status == WorkQueueTaskStatus.Assigned)
                 .Select(c => new AssignedCycleCountTask
                 {
                     Id = c.Id,

@@ -111,13 +111,13 @@ public partial class CycleCountService : ICycleCountService
             if (loDist > hiDist)
             {
                 // Confg to the right
-                var tasks = rawTaskData.InRowTaskData.OrderByDescending(t => t.PickSequence).Select(t => t.Id).Take(5);
+                var tasks = rawTaskData.InRowTaskData.OrderByDescending(t => t.PickSequence).Select(t => t.Id).Take(QuickAssignTaskCount);
                 toAssignTaskIds.AddRange(tasks);
             }
             else
             {
                 // Confg to the left
-                var tasks = rawTaskData.InRowTaskData.OrderBy(t => t.PickSequence).Select(t => t.Id).Take(5);
+                var tasks = rawTaskData.InRowTaskData.OrderBy(t => t.PickSequence).Select(t => t.Id).Take(QuickAssignTaskCount);
                 toAssignTaskIds.AddRange(tasks);
             }
         }
@@ -148,7 +148,7 @@ public partial class CycleCountService : ICycleCountService
             else if (maxData != null && maxData.Count() > 0)
             {
                 // There should always be one if we have data but just in case
-                var tasks = maxData.Select(t => t.Id).Take(5);
+                var tasks = maxData.Select(t => t.Id).Take(QuickAssignTaskCount);
                 toAssignTaskIds.AddRange(tasks);
             }
 
@@ -161,7 +161,7 @@ public partial class CycleCountService : ICycleCountService
             else if (minData.Count() > 0)
             {
                 // There should always be one if we have data but just in case
-                var tasks = minData.Select(t => t.Id).Take(5);
+                var tasks = minData.Select(t => t.Id).Take(QuickAssignTaskCount);
                 toAssignTaskIds.AddRange(tasks);
             }
 
@@ -169,12 +169,12 @@ public partial class CycleCountService : ICycleCountService
             // 44, so up to five tasks below are taken. On equal distances the tasks below are taken.
             if (closestMinDist <= closestMaxDist)
             {
-                var tasks = minData.Select(t => t.Id).Take(5);
+                var tasks = minData.Select(t => t.Id).Take(QuickAssignTaskCount);
                 toAssignTaskIds.AddRange(tasks);
             }
             else if (closestMaxDist < closestMinDist && maxData is not null)
             {
-                var tasks = maxData.Select(t => t.Id).Take(5);
+                var tasks = maxData.Select(t => t.Id).Take(QuickAssignTaskCount);
                 toAssignTaskIds.AddRange(tasks);
             }
         }

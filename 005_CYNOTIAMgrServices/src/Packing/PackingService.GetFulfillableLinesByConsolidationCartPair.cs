@@ -82,7 +82,7 @@ public partial class PackingService : IPackingService
                 c.PickTicketConsolidationNumber,
                 ShipmentDetailsId = c.OrderFulfillments
                     .Where(of => of.ShipmentDetailsId != null)
-                    .OrderBy(of => (int)of.Status == 2)
+                    .OrderBy(of => of.Status == OrderFulfillmentStatus.Complete)
                     .ThenBy(of => of.FulfillmentNumber)
                     .Select(of => of.ShipmentDetailsId)
                     .FirstOrDefault(),

@@ -28,11 +28,11 @@ public partial class PickingService : IPickingService
         Dictionary<Guid, (Guid pickTicketId, Guid lineId, int? deviceId)> orderAndPickTicketIdsPartialLines = [];
         foreach (var exceptionLine in pickExceptionLines)
         {
-            // Statuses 2 and 3 are excluded by raw value, so only lines not in those states are
+            // Picked and PickedWithShortPicks lines are excluded, so only lines not in those states are
             // moved.
             var lineQuery = _db.PickTicketLines.AsNoTracking()
                 .Include(pt => pt.PickTicket)
-                .Where(l => (int)l.PickStatus != 3 && (int)l.PickStatus != 2);
+                .Where(l => l.PickStatus != PickStatus.Picked && l.PickStatus != PickStatus.PickedWithShortPicks);
 
             // Without a line id, all open lines of that item at that location on the ticket match,
             // so one exception line can pull several lines.

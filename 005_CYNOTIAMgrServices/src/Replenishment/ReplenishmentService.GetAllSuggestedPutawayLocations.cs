@@ -1,6 +1,7 @@
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Replenishment;
 using CYNOTIA.Mgr.Services.Replenishment.Enums;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
@@ -51,9 +52,9 @@ namespace CYNOTIA.Mgr.Services.Replenishment
             var query = dbContext.Inventories.AsNoTracking()
                                                 .Where(i => i.ItemMasterId == item.Id
                                                             && i.Location != null
-                                                            && (int)i.Location.LocType == 0);
+                                                            && i.Location.LocType == LocationType.Pick);
 
-            // Only locations of LocType 0 that hold this item are gathered; home, preferred and
+            // Only Pick locations that hold this item are gathered; home, preferred and
             // dedicated ids are appended below whatever their type.
             List<int?> locationIds = await query.Select(i =>  i.LocationId)
                                                 .Distinct()

@@ -98,8 +98,8 @@ public partial class ReplenishmentService : IReplenishmentService
         var invQuery = dbContext.Inventories
             .Where(i => backstockIdMap.Keys.Contains(i.ItemMasterId)
                 && i.Location != null
-                && (((int)i.Location.LocType == 6)
-                 || ((int)i.Location.LocType == 4)))
+                && ((i.Location.LocType == LocationType.BackStock)
+                 || (i.Location.LocType == LocationType.Reserve)))
             .GroupBy(i => i.ItemMasterId)
             .Select(g => new
             {
@@ -107,7 +107,7 @@ public partial class ReplenishmentService : IReplenishmentService
                 TotalQuantity = g.Sum(i => i.Quantity)
             });
 
-        // These are per-item totals over locations of type 6 or 4. An item with no such inventory
+        // These are per-item totals over BackStock or Reserve locations. An item with no such inventory
         // has no entry.
         var invSumDict = await invQuery.ToDictionaryAsync(x => x.Key, x => x.TotalQuantity).ConfigureAwait(false);
 
@@ -117,8 +117,8 @@ public partial class ReplenishmentService : IReplenishmentService
                 && i.LocationId.HasValue
                 && backstockIdMap.Values.Contains(i.LocationId.Value)
                 && i.Location != null
-                && (((int)i.Location.LocType == 6)
-                 || ((int)i.Location.LocType == 4)))
+                && ((i.Location.LocType == LocationType.BackStock)
+                 || (i.Location.LocType == LocationType.Reserve)))
             .GroupBy(i => i.ItemMasterId)
             .Select(g => new
             {

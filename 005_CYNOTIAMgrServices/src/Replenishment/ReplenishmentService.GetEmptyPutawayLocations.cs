@@ -4,6 +4,7 @@ using CYNOTIA.Cmn.Dom.Entities;
 using CYNOTIA.Cmn.Services;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Replenishment.Enums;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
 
@@ -88,12 +89,12 @@ public partial class ReplenishmentService : IReplenishmentService
         var unknownId = await locationService.GetUnknownLocationIdAsync()
             .ConfigureAwait(false);
 
-        // Only empty locations of type 0 qualify, and the unknown location is never offered even
+        // Only empty Pick locations qualify, and the unknown location is never offered even
         // when empty.
         var query = dbContext.Locations.Where(l =>
                 (l.Inventories == null ||
                 l.Inventories.Count == 0) &&
-                l.LocType == 0 &&
+                l.LocType == LocationType.Pick &&
                 l.Id != unknownId);
 
         IEnumerable<int> restrictedZoneIds = Array.Empty<int>();

@@ -35,7 +35,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                 .Where(inv =>
                     inv.ItemMaster.ItemNumber == data.ItemNumber &&
                     inv.Location != null &&
-                    ((int)inv.Location.LocType == 6 || (int)inv.Location.LocType == 4));
+                    (inv.Location.LocType == LocationType.BackStock || inv.Location.LocType == LocationType.Reserve));
 
             // The zone restriction comes from the user's group settings, which is why a missing
             // group is rejected above.

@@ -29,13 +29,13 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         if (user.UserGroup == null)
             return Error.Conflict("General.Conflict", "User not assigned to a group.");
 
-        // Read-only query, so tracking is off. Only locations of type 6 or 4 are considered.
+        // Read-only query, so tracking is off. Only BackStock or Reserve locations are considered.
         var query = _db.Inventories.AsNoTracking()
             .Include(l => l.Lot)
             .Include(l => l.Location)
             .ThenInclude(l => l.Area)
             .Where(i => i.ItemMaster.ItemNumber == data.ItemNumber &&
-                    ((int)i.Location.LocType == 6 || (int)i.Location.LocType == 4));
+                    (i.Location.LocType == LocationType.BackStock || i.Location.LocType == LocationType.Reserve));
 
         if (user.UserGroup.ReplenPickSettings.RestrictReplenPickByArea)
         {

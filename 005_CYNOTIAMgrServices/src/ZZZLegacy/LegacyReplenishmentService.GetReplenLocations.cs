@@ -2,6 +2,7 @@ using ErrorOr;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Abst;
 using CYNOTIA.Mgr.Services.Replenishment.Models;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
@@ -28,7 +29,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
             return Error.Conflict(description: "User not assigned to a user group.");
 
         // The query is only built here; nothing runs against the database until ToListAsync.
-        var query = _db.Locations.Where(l => (int)l.LocType == 7 && l.Inventories != null & l.Inventories.Count > 0);
+        var query = _db.Locations.Where(l => l.LocType == LocationType.Replenish && l.Inventories != null & l.Inventories.Count > 0);
 
         IEnumerable<int> restrictedAreaIds = Array.Empty<int>();
 

@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Cmn.Dom.Entities;
 using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Enums;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 
@@ -59,9 +60,9 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         }
 
         int unknownId = await _locationService.GetUnknownLocationIdAsync();
-        // A location counts as empty when it holds no inventory rows and has type 0; the unknown
+        // A location counts as empty when it holds no inventory rows and is a Pick location; the unknown
         // location is always left out.
-        IQueryable<Location> query = _db.Locations.Where(l => (l.Inventories == null || l.Inventories.Count == 0) && (int)l.LocType == 0 && l.Id != unknownId);
+        IQueryable<Location> query = _db.Locations.Where(l => (l.Inventories == null || l.Inventories.Count == 0) && l.LocType == LocationType.Pick && l.Id != unknownId);
 
         IEnumerable<int> restrictedAreaIds = Array.Empty<int>();
         // With area restriction on, only locations in one of the user's areas qualify; locations

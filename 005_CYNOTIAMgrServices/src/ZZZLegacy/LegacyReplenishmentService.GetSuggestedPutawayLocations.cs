@@ -3,6 +3,7 @@ using ErrorOr;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 using CYNOTIA.Mgr.Dom.Entities;
+using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 
 
@@ -50,11 +51,11 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
         var unknownLocationId = await _locationService.GetUnknownLocationIdAsync();
 
         IEnumerable<LegacyReplenPutawaySuggestedLocation> result = new List<LegacyReplenPutawaySuggestedLocation>();
-        // Only locations of the numeric kinds 4, 5 and 6 that currently hold this item are
+        // Only Reserve, Hold and BackStock locations that currently hold this item are
         // candidates; Distinct keeps one entry per location even when it holds several inventory
         // rows.
-        var lpnLocTypeIds = await _db.Inventories.AsNoTracking().Where(i => i.ItemMasterId == item.Id && ((int)i.Location.LocType == 6 ||
-             (int)i.Location.LocType == 4 || (int)i.Location.LocType == 5)).Select(i => i.LocationId).Distinct().ToListAsync();
+        var lpnLocTypeIds = await _db.Inventories.AsNoTracking().Where(i => i.ItemMasterId == item.Id && (i.Location.LocType == LocationType.BackStock ||
+             i.Location.LocType == LocationType.Reserve || i.Location.LocType == LocationType.Hold)).Select(i => i.LocationId).Distinct().ToListAsync();
 
         var locQ = _db.Locations.Include(l => l.Zone).Include(l => l.Inventories).ThenInclude(i => i.Lot)
             .Where(l => lpnLocTypeIds.Contains(l.Id));
