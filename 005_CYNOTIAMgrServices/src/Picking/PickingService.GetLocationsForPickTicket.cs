@@ -113,12 +113,12 @@ namespace CYNOTIA.Mgr.Services.Picking
             {
                 // Replenishment pickers may use picking and replenishment locations; everyone else
                 // is limited to picking locations below.
-                token = token.Where(i => (int)i.Location.LocType == (int)LocationType.Pick ||
-                          (int)i.Location.LocType == (int)LocationType.Replenish);
+                token = token.Where(i => i.Location.LocType == LocationType.Pick ||
+                          i.Location.LocType == LocationType.Replenish);
             }
             else
             {
-                token = token.Where(i => (int)i.Location.LocType == (int)LocationType.Pick);
+                token = token.Where(i => i.Location.LocType == LocationType.Pick);
             }
 
             // Exclude the specified location if provided

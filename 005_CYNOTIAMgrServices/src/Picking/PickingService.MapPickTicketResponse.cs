@@ -146,8 +146,8 @@ public partial class PickingService : IPickingService
             await _db.PickTicketLines
                 .Where(od => pickTicketLineIds.Contains(od.Id) &&
                             od.DeviceId == deviceId &&
-                            (int)od.PickStatus != (int)Dom.Entities.Enums.PickStatus.Picked &&  // Don't overwrite completed
-                            (int)od.PickStatus != (int)Dom.Entities.Enums.PickStatus.PickedWithShortPicks)      // Don't overwrite shorted
+                            od.PickStatus != Dom.Entities.Enums.PickStatus.Picked &&  // Don't overwrite completed
+                            od.PickStatus != Dom.Entities.Enums.PickStatus.PickedWithShortPicks)      // Don't overwrite shorted
                 .ExecuteUpdateAsync(x => x
                     .SetProperty(od => od.PickActive, true))
                 .ConfigureAwait(false);
@@ -263,8 +263,8 @@ public partial class PickingService : IPickingService
                 await _db.PickTicketLines
                     .Where(od => lineIds.Contains(od.Id) &&
                                 (od.DeviceId == deviceId || od.DeviceId == null) &&
-                                (int)od.PickStatus != (int)Dom.Entities.Enums.PickStatus.Picked &&
-                                (int)od.PickStatus != (int)Dom.Entities.Enums.PickStatus.PickedWithShortPicks)
+                                od.PickStatus != Dom.Entities.Enums.PickStatus.Picked &&
+                                od.PickStatus != Dom.Entities.Enums.PickStatus.PickedWithShortPicks)
                     .ExecuteUpdateAsync(x => x
                         .SetProperty(od => od.PickActive, true))
                     .ConfigureAwait(false);

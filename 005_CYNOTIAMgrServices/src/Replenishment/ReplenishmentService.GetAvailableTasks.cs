@@ -92,8 +92,8 @@ public partial class ReplenishmentService : IReplenishmentService
         var inventoryIdsInBackstockLocations = await dbContext.Inventories
             .Where(i => backstockIdMap.Keys.Contains(i.ItemMasterId)
                         && i.Location != null
-                        && ((int)i.Location.LocType == (int)LocationType.BackStock
-                            || (int)i.Location.LocType == (int)LocationType.Pick))
+                        && (i.Location.LocType == LocationType.BackStock
+                            || i.Location.LocType == LocationType.Pick))
             .GroupBy(i => i.ItemMasterId)
             .Select(g => new
             {

@@ -138,7 +138,7 @@ public partial class ReplenishmentService(
                         Id = inv.Lot?.Id ?? 0,
                         LotNumber = inv.Lot?.LotNumber ?? string.Empty,
                         LotExpirationDateTime = inv.Lot?.ExpirationDate?.ToString("MM/dd/yyyy") ?? string.Empty,
-                        ItemQuantity = (int)inv.Quantity,
+                        ItemQuantity = inv.Quantity,
                     }) ?? []]
                 });
             }

@@ -51,7 +51,7 @@ public partial class OldOrderMgmtPackingService : IOldOrderMgmtPackingService
       // --> Build the query for all applicable order details
       var orderDetailsQuery = _db.OrderDetails
         .AsNoTracking()
-        .Where(od => (int)od.OrderHeader!.OrderStatus == (int)LegacyOrderStatus.InProcess);
+        .Where(od => od.OrderHeader!.OrderStatus == LegacyOrderStatus.InProcess);
 
       // --> When a cart is given, only consider the details on that cart
       if (data.CartId != null)
