@@ -292,9 +292,8 @@ public partial class CycleCountService : ICycleCountService
         }
 
         var sortDeviceTaskCount = sortDeviceTaskCountRes.Value;
-        foreach (var key in sortDeviceTaskCount.Keys)
+        foreach (var workQueueId in sortDeviceTaskCount.Keys)
         {
-            var workQueueId = key;
             // The keys -1 and 0 are not real work queues. Tasks for them are left to the general
             // pass below.
             if (workQueueId == -1 || workQueueId == 0)

@@ -32,8 +32,7 @@ namespace CYNOTIA.Mgr.Services.CycleCounts
             if (!ids.Any())
                 return Error.Validation("General.Validation", "At least one cycle count record must be provided.");
 
-            var appSettingsService = _appSettingsService;
-            var legacySettings = await appSettingsService.GetSettingsAsync().ConfigureAwait(false);
+            var legacySettings = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
             // Missing settings count as not being a tablet setup.
             var isTablet = legacySettings != null && legacySettings.PerformOrderOperationsFrom == TabletAppType.CynotiaFulfillment;
             var ccc = new CycleCountApplyContext(isTablet, updatedBy, legacyHostTrigger, newHostTrigger);

@@ -115,10 +115,9 @@ public partial class PickingService : IPickingService
         Cart? cart = null;
         if (data.CartId is { } cartId)
         {
-            var cartIdVal = cartId;
             cart = await _db.Carts
                 .AsNoTracking()
-                .FirstOrDefaultAsync(c => c.Id == cartIdVal);
+                .FirstOrDefaultAsync(c => c.Id == cartId);
         }
 
         foreach (var line in lines)

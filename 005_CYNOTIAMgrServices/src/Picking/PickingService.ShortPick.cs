@@ -200,11 +200,10 @@ public partial class PickingService : IPickingService
 
             if (newShort != null)
             {
-                var shorted = newShort;
                 _db.PickTicketLineShortsPerformed.Add(new()
                 {
                     ShortedQuantity = qtyOfItemShorted,
-                    ShortId = shorted.Id,
+                    ShortId = newShort.Id,
                     PickTicketLineId = ptLine.Id,
                     UserId = user?.Id,
                     PickTicketNumber = ptLine.PickTicket.PickTicketNumber,

@@ -530,13 +530,12 @@ public class ItemCreateService : ItemServiceBase, IItemCreateService
         dbSet.Where(c => distinctNames.Contains(c.ClientName)),
         c => c.ClientName).ConfigureAwait(false);
 
-      var resultsByName = nameLookup;
       var result = new Client[parsed.Count];
       for (var i = 0; i < parsed.Count; i++)
       {
         var nameKey = parsed.WithNames[i].Client;
         // A name that matches no client is not an error; that row simply has no client.
-        if (!string.IsNullOrWhiteSpace(nameKey) && resultsByName.TryGetValue(nameKey, out var c))
+        if (!string.IsNullOrWhiteSpace(nameKey) && nameLookup.TryGetValue(nameKey, out var c))
           result[i] = c;
       }
       return result;
@@ -556,12 +555,11 @@ public class ItemCreateService : ItemServiceBase, IItemCreateService
         dbSet.Where(c => distinctIds.Contains(c.Id)),
         c => c.Id).ConfigureAwait(false);
 
-      var resultsById = idLookup;
       var result = new Client[parsed.Count];
       for (var i = 0; i < parsed.Count; i++)
       {
         // An Id that matches no client leaves the row's client null without an error.
-        if (parsed.WithIds[i].ClientId is { } cid && resultsById.TryGetValue(cid, out var c))
+        if (parsed.WithIds[i].ClientId is { } cid && idLookup.TryGetValue(cid, out var c))
           result[i] = c;
       }
       return result;
