@@ -163,16 +163,14 @@ namespace CYNOTIA.Mgr.Services.Receiving
                         receiptsByItem.Remove(detail.ItemMasterId);
                         poDetails[detail] = receiptsByItemNew[detail.ItemMasterId];
                     }
+                    // Every line adds its earlier received and putaway quantities to the
+                    // order totals used for the status.
+                    foreach (var detailReceipt in detail.PoDetailReceipts)
                     {
-                        // Every line adds its earlier received and putaway quantities to the
-                        // order totals used for the status.
-                        foreach (var detailReceipt in detail.PoDetailReceipts)
+                        receivedPoQty += detailReceipt.ReceivedQuantity;
+                        foreach (var putaway in detailReceipt.Putaways)
                         {
-                            receivedPoQty += detailReceipt.ReceivedQuantity;
-                            foreach (var putaway in detailReceipt.Putaways)
-                            {
-                                putawayPoQty += putaway.Quantity;
-                            }
+                            putawayPoQty += putaway.Quantity;
                         }
                     }
 
