@@ -27,7 +27,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
         }
 
         // AttachPickTicketAsync, ProjectFromPickTicketAsync and EnsureOpenFulfillmentAsync: the fuller copies
-        // are built, in FulfillableConsolidationService.PickTicketsAndFulfillments.cs and FulfillableConsolidationService.MergeConsolidations.cs.
+        // are built, in FulfillableConsolidationService.PickTicketsAndFulfillments.cs and FulfillableConsolidationService.ProjectFromPickTicket.cs.
 
         public async Task<ErrorOr<Success>> SetPackingProcessAsync(Guid consolidationId, Guid packingProcessId, string updatedBy, CancellationToken cancellationToken = default)
         {
@@ -87,7 +87,7 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
             return Result.Success;
         }
 
-        // ResetPacksAsync: the fuller copy is built, in FulfillableConsolidationService.ProjectFromPickTicket.cs.
+        // ResetPacksAsync: the fuller copy is built, in FulfillableConsolidationService.ResetPacks.cs.
 
 
 
