@@ -235,8 +235,8 @@ namespace CYNOTIA.Mgr.Dom.Migrations
             // Restores the previous OrderFulfillmentsView, which has no PickTicketNumbers column
             // and whose pickTickets CTE does not select PickTicketNumber. It uses the same
             // drop-then-create pair of GO batches as Up. PickTicketCount counts distinct tickets, as
-            // in Up. All other CTEs and output columns match Up, so only the pick ticket columns
-            // change on rollback. Code that reads PickTicketNumbers will fail against the view
+            // in Up. All other CTEs and output columns match Up, so only the PickTicketNumbers column
+            // changes on rollback. Code that reads PickTicketNumbers will fail against the view
             // once this has run.
             migrationBuilder.Sql(@"
             DROP VIEW IF EXISTS [dbo].[OrderFulfillmentsView]

@@ -71,7 +71,7 @@ public partial class PackingService : IPackingService
             };
         }
 
-        // ShipmentDetailsId puts fulfillments with status 2 last, then takes the lowest
+        // ShipmentDetailsId puts Complete fulfillments last, then takes the lowest
         // FulfillmentNumber. PrintJobCount counts only print jobs that have at least one
         // PrintMessage, across order documents and shipping package documents, and is the same for
         // every line.

@@ -25,7 +25,7 @@ public partial class PickingService : IPickingService
         List<Error> errors = [];
         var pickTicketsToPotentiallyDeleteIds = new HashSet<Guid>();
         Dictionary<Guid, List<Guid>> orderLineIds = [];
-        Dictionary<Guid, (Guid pickTicketId, Guid lineId, int? deviceId)> orderAndPickTicketIdsPartialLines = [];
+        Dictionary<Guid, (Guid pickTicketId, Guid lineId, int? deviceId)> partialLinesByLineId = [];
         foreach (var exceptionLine in pickExceptionLines)
         {
             // Picked and PickedWithShortPicks lines are excluded, so only lines not in those states are
@@ -66,7 +66,7 @@ public partial class PickingService : IPickingService
                     if (pickTicket.PickStatus == PickStatus.PartiallyPicked && splitPartialPicks)
                     {
                         // Keyed by line, so every in-process line of the same order is split.
-                        orderAndPickTicketIdsPartialLines[pickTicket.LineId] =
+                        partialLinesByLineId[pickTicket.LineId] =
                             (pickTicket.PickTicketId, pickTicket.LineId, pickTicket.DeviceId);
                     }
                     else
@@ -87,9 +87,9 @@ public partial class PickingService : IPickingService
         Dictionary<Guid, List<Guid>> newOrderPickTicketIds = [];
         // The split result's ticket id is used as a target key, so its line is moved onto that
         // ticket in the same update pass as the stub moves.
-        if (orderAndPickTicketIdsPartialLines.Count != 0 && splitPartialPicks)
+        if (partialLinesByLineId.Count != 0 && splitPartialPicks)
         {
-            foreach (var kvp in orderAndPickTicketIdsPartialLines)
+            foreach (var kvp in partialLinesByLineId)
             {
                 var result = await CompleteSplitPickAsync(new CompletePick
                 {

@@ -281,8 +281,7 @@ public class LegacyAllocationHomeService : LegacyAllocationServiceBase, ILegacyA
                     // the inventory location modifications were in-memory, so we should re-query the inventory and re-save (as the pick location may have been modified above too).
                     inventories = (await GetAvailableInventoriesAsync(item.ItemMasterId, locIds)).Where(i => i.Quantity > 0).ToList();
                     // A line that still has no real location after the loop goes to the unknown
-                    // location. This covers a loop that never assigned one or an error caught
-                    // inside it.
+                    // location. This covers a loop that never assigned one.
                     if (orderDetail.PickLocationId == null || orderDetail.PickLocationId == dummyLocId)
                     {
                         unknowns.Add(orderDetail.Id);

@@ -166,7 +166,7 @@ public  class LegacyAllocationInventoryByAreaService : LegacyAllocationServiceBa
         catch (Exception ex)
         {
             _logger.LogError(ex, "Allocation Error");
-            // Any failure outside the per-row handler returns an empty list. Changes already saved
+            // Any failure returns an empty list. Changes already saved
             // before the failure stay in place.
             return Array.Empty<int>();
         }

@@ -208,7 +208,7 @@ public class LegacyAllocationInventoryByShipDateService(
         }
         catch (Exception ex)
         {
-            // Any failure outside the per-record catch abandons the whole call and reports no ids.
+            // Any failure abandons the whole call and reports no ids.
             // Saves already made stay in place.
             _logger.LogError(ex, "Allocation Error");
             return Array.Empty<int>();

@@ -124,13 +124,13 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 
         // Bays are used only when the context has any Bay location; otherwise BFR and LPN
         // locations below "ZZZZ" and not named XFER are used.
-        var emptyListAsync = hasBays
+        var emptyLocationIds = hasBays
             ? await locationWithBaysList.ToListAsync().ConfigureAwait(false)
             : await locationWithoutBaysList.ToListAsync().ConfigureAwait(false);
 
         // The id list is loaded first, and the ids are then matched back against
         // Locations.
-        var emptyListLocations = to.Where(l => emptyListAsync.Contains(l.Id));
+        var emptyListLocations = to.Where(l => emptyLocationIds.Contains(l.Id));
         _logger.LogInformation("{LogPrefix} -- bypassing {Count} busy locations.", logPrefix, to.Where(l => !emptyTo.Contains(l)).Count());
 
         var (itemNumber, expirationDateStr) = (data.ItemNumber ?? "(null)", expirationDate?.ToString("yyyy-MM-dd") ?? "(null)");

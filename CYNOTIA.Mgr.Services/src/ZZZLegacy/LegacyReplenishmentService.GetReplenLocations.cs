@@ -12,7 +12,7 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 {
     /// <summary>
-    /// Returns locations of type 7 that hold at least one inventory row, or an error when settings,
+    /// Returns Replenish locations that hold at least one inventory row, or an error when settings,
     /// the user or the user's group is missing.
     /// </summary>
     public async Task<ErrorOr<IEnumerable<ReplenLocation>>> GetReplenLocations(LegacyGetReplenLocations data)

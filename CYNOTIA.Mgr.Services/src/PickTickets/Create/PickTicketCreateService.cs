@@ -279,7 +279,8 @@ public class PickTicketCreateService : PickTicketServiceBase, IPickTicketCreateS
 
         _db.PickTickets.Add(pickTicket);
         // The ticket is saved before its lines exist, inside a transaction that is committed only
-        // once the lines are created, so a failure while creating lines keeps no ticket.
+        // once the lines are created, so a failure while creating lines keeps no ticket; inside a
+        // caller's transaction the rollback is left to the caller.
         await _db.SaveChangesAsync().ConfigureAwait(false);
 
         // tags don't go through the tag service: the order's tag assignments are copied
