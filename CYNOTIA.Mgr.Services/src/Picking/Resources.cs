@@ -1,8 +1,8 @@
 namespace CYNOTIA.Mgr.Services.Picking;
 
 /// <summary>
-/// The error codes and messages PickingService.GetNextPickTicketToPick.cs names through Resources; the codes are the
-/// ones the picking pieces write out ("General.NotFound" ...).
+/// The error codes and messages PickingService.GetNextPickTicketToPick.cs names through Resources;
+/// the codes are the ones the picking pieces write out ("General.NotFound" ...).
 /// </summary>
 internal static class Resources
 {

@@ -59,9 +59,9 @@ namespace CYNOTIA.Mgr.Services.Replenishment
             }
 
             // Keeps active locations in replenishable zones that hold active stock owned by the
-            // replenishment user. A null ZoneId and WarehouseId admit every zone; a ZoneId given with or without
-            // a WarehouseId narrows to that one zone; a WarehouseId without a ZoneId narrows to
-            // that warehouse's zones.
+            // replenishment user. A null ZoneId and WarehouseId admit every zone; a ZoneId given
+            // with or without a WarehouseId narrows to that one zone; a WarehouseId without a
+            // ZoneId narrows to that warehouse's zones.
             var query = _uow.Locations
                 .GetQueryable()
                 .Where(l =>

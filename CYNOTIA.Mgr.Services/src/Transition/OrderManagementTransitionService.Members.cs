@@ -608,7 +608,8 @@ public partial class OrderManagementTransitionService
 
     #region Cancellation cleanup
 
-    // The cancellation cleanup (.cs) calls the batch cleanup of OrderManagementTransitionService.ClearPickTicketBatches.cs by this name.
+    // The cancellation cleanup (.cs) calls the batch cleanup of
+    // OrderManagementTransitionService.ClearPickTicketBatches.cs by this name.
     private Task DeleteOrphanPickTicketBatchesAsync(CancellationToken cancellationToken) => ClearPickTicketBatchesAsync(cancellationToken);
 
     /// <summary>Removes the bundle items the transition generated (BUND-AUTO-###) and their BOMs.</summary>
@@ -694,7 +695,9 @@ public partial class OrderManagementTransitionService
     // The save timeout of the auto-bundle pass (.Methods); no piece gives its value.
     private const int _DB_SAVE_CHANGES_TIMEOUT_SECONDS = 300;
 
-    // BuildLotSerialCacheAsync (OrderManagementTransitionService.BuildLotSerialCache.cs) calls the lot/serial get-or-create of OrderManagementTransitionService.GetOrCreateLotsAndSerials.cs by these names.
+    // BuildLotSerialCacheAsync (OrderManagementTransitionService.BuildLotSerialCache.cs) calls the
+    // lot/serial get-or-create of OrderManagementTransitionService.GetOrCreateLotsAndSerials.cs by
+    // these names.
     private Task<IReadOnlyDictionary<string, int>> EnsureLotsAsync(List<string> lotNumbers, string updatedBy, CancellationToken cancellationToken) => GetOrCreateLotsAsync(lotNumbers, updatedBy, cancellationToken);
     private Task<IReadOnlyDictionary<string, int>> EnsureSerialsAsync(List<string> serialNumbers, string updatedBy, CancellationToken cancellationToken) => GetOrCreateSerialsAsync(serialNumbers, updatedBy, cancellationToken);
 

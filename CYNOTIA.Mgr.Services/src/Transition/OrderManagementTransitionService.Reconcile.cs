@@ -13,16 +13,18 @@ using CYNOTIA.Mgr.Services.SalesOrders.Create.Models;
 namespace CYNOTIA.Mgr.Services.Transition;
 
 /// <summary>
-/// Helpers the legacy-order reconcile pieces (ProcessSingleOrderHeader, CoalesceOrderDetails, PickTicketReconcile, FulfillmentReconcile, BuildPickTicketDeepGraph, SyncShippingPackagesAndRelocations) call and no piece holds, written
-/// from their names, their call sites and the models.
+/// Helpers the legacy-order reconcile pieces (ProcessSingleOrderHeader, CoalesceOrderDetails,
+/// PickTicketReconcile, FulfillmentReconcile, BuildPickTicketDeepGraph,
+/// SyncShippingPackagesAndRelocations) call and no piece holds, written from their names, their
+/// call sites and the models.
 /// </summary>
 public partial class OrderManagementTransitionService
 {
     private IFulfillableConsolidationService _consolidationCommandService => fulfillableConsolidationService;
     private IOrderFulfillmentService _orderFulfillmentCommandService => orderFulfillmentService;
 
-    // The reconcile pieces call the pick, package and deep-graph reconciles of SyncPickTicketLines, SyncShippingPackagesAndRelocations and BuildPickTicketDeepGraph by
-    // these names.
+    // The reconcile pieces call the pick, package and deep-graph reconciles of SyncPickTicketLines,
+    // SyncShippingPackagesAndRelocations and BuildPickTicketDeepGraph by these names.
     private Task<bool> ReconcilePicksAsync(IReadOnlyList<OrderDetail> coalescedDetails, IReadOnlyDictionary<Guid, int> orderLineNumberById, PickTicket pickTicket,
         string updatedBy, LotSerialCache lotSerialCache, CancellationToken cancellationToken)
         => SyncPickTicketLinesAsync(pickTicket, coalescedDetails, orderLineNumberById, lotSerialCache, updatedBy, cancellationToken);

@@ -10,9 +10,11 @@ using CYNOTIA.Mgr.Services.ZZZLegacy.Models;
 namespace CYNOTIA.Mgr.Services.ZZZLegacy;
 
 /// <summary>
-/// Members of ILegacyReplenishmentService whose only written copies (in LegacyReplenishmentService.Tasks.cs,
-/// LegacyReplenishmentService.Putaway.cs) are taken out or left out of the build, the edit distance the
-/// nearby quick assign in LegacyReplenishmentService.Tasks.cs calls, and the interface names joined to the pieces that implement them under another name.
+/// Members of ILegacyReplenishmentService whose only written copies (in
+/// LegacyReplenishmentService.Tasks.cs, LegacyReplenishmentService.Putaway.cs) are taken out or
+/// left out of the build, the edit distance the nearby quick assign in
+/// LegacyReplenishmentService.Tasks.cs calls, and the interface names joined to the pieces that
+/// implement them under another name.
 /// </summary>
 public partial class LegacyReplenishmentService
 {

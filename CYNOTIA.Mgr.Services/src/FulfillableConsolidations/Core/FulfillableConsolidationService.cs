@@ -26,8 +26,9 @@ namespace CYNOTIA.Mgr.Services.FulfillableConsolidations.Core
             _logger = logger;
         }
 
-        // AttachPickTicketAsync, ProjectFromPickTicketAsync and EnsureOpenFulfillmentAsync: the fuller copies
-        // are built, in FulfillableConsolidationService.PickTicketsAndFulfillments.cs and FulfillableConsolidationService.ProjectFromPickTicket.cs.
+        // AttachPickTicketAsync, ProjectFromPickTicketAsync and EnsureOpenFulfillmentAsync: the
+        // fuller copies are built, in FulfillableConsolidationService.PickTicketsAndFulfillments.cs
+        // and FulfillableConsolidationService.ProjectFromPickTicket.cs.
 
         public async Task<ErrorOr<Success>> SetPackingProcessAsync(Guid consolidationId, Guid packingProcessId, string updatedBy, CancellationToken cancellationToken = default)
         {
