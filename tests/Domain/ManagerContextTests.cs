@@ -2,8 +2,10 @@ using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
+using CYNOTIA.Mgr.Dom.Migrations;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Migrations.Operations;
 
 namespace CYNOTIA.Tests.Domain;
 
@@ -100,5 +102,15 @@ public class ManagerContextTests
     {
         using var ctx = new ManagerContextDesignTimeFactory().CreateDbContext(args);
         Assert.Equal(database, new SqlConnectionStringBuilder(ctx.Database.GetConnectionString()).InitialCatalog);
+    }
+
+    // A migration's Sql text is SQL Server's and does not run here; the order of its statements is read from the operations.
+    // CREATE VIEW checks that the functions it calls exist, so Down must re-create the function Up dropped before the view.
+    [Fact]
+    public void BatchBuildViewUpdate_down_creates_the_function_before_the_view_that_calls_it()
+    {
+        var sql = string.Join("\n", new BatchBuildViewUpdate().DownOperations.OfType<SqlOperation>().Select(o => o.Sql));
+        var function = sql.IndexOf("CREATE FUNCTION [dbo].[fn_OrderDetailsSummary_batch]", StringComparison.Ordinal);
+        Assert.InRange(function, 0, sql.IndexOf("CREATE VIEW [dbo].[BatchBuildView]", StringComparison.Ordinal));
     }
 }

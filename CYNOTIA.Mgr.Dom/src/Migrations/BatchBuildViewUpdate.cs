@@ -302,78 +302,10 @@ namespace CYNOTIA.Mgr.Dom.Migrations
             // the Up view, with the same eligibility rule: the count of matching status-0 lines
             // must equal the order's total line count. It is restricted to one order through
             // @orderId rather than through the orderHeaders CTE. The script also runs inside the
-            // migration transaction, so a failing batch rolls back the earlier drops.
+            // migration transaction, so a failing batch rolls back the earlier drops. The function
+            // is created before the view, since CREATE VIEW fails on a function that does not exist.
             migrationBuilder.Sql(@"
                 DROP VIEW IF EXISTS dbo.BatchBuildView
-                GO
-
-                CREATE VIEW [dbo].[BatchBuildView]
-                AS
-                SELECT
-                    ROW_NUMBER() OVER (ORDER BY oh.ShipByDateTime ASC, oh.DateTimeRecordEntered ASC) AS RowNumber,
-                    oh.Id,
-                    oh.OrderNumber,
-                    od.AllocatedZones,
-                    oh.Sequence,
-                    oh.OrderStatus,
-                    CAST(CASE WHEN od.ItemCount = 1 THEN 1 ELSE 0 END AS BIT) AS PackOneEligibility,
-                    CAST(CASE WHEN od.CellGroups IS NOT NULL THEN 1 ELSE 0 END AS BIT) AS CellPickEligibility,
-                    od.CellGroups AS CellGroups,
-                    od.ZoneNames AS FullOrderZones,
-                    oh.ShipByDateTime,
-                    oh.CreateDateTime,
-                    COALESCE(od.Lines, 0) AS TotalLines,
-                    COALESCE(od.Quantity, 0) AS TotalQuantity,
-                    COALESCE(od.ItemCube, 0) AS TotalCube,
-                    COALESCE(od.ItemWeight, 0) AS TotalWeight,
-                    a.Name AS Area,
-                    oh.Notes,
-                    oh.InternalNotes,
-                    oh.SalesChannel,
-                    oh.ECommerceShop,
-                    od.BundleNumbers,
-                    od.ItemCategories,
-                    od.ItemNumbers,
-                    od.ItemDescriptions,
-                    od.PickLocations,
-                    od.PickSequence,
-                    od.PickSequenceMagnitude,
-                    oh.CustomField1,
-                    oh.CustomField2,
-                    oh.CustomField3,
-                    oh.CustomField4,
-                    oh.CustomField5,
-                    intstat.Id AS IntegrationStatusId,
-                    intstat.Name AS IntegrationStatus,
-                    oh.CustomerName,
-                    oh.CustomerNumber,
-                    shp.ShipmentType,
-                    shp.AddressValidationStatus,
-                    shp.ShipMethod,
-                    shp.ShippingService,
-                    shp.BOLNumber,
-                    shp.Street1 AS CustomerAddress,
-                    shp.City AS CustomerCity,
-                    shp.Country AS CustomerCountry,
-                    shp.State AS CustomerState,
-                    shp.PostalCode AS CustomerZip,
-                    shp.ProNumber,
-                    shp.ShippingCarrier,
-                    cl.Id AS ClientId,
-                    cl.ClientName AS Client,
-                    COALESCE(cg.Name, ct.Name) AS AssignedTo
-                FROM dbo.OrderHeaders oh
-                    OUTER APPLY dbo.fn_OrderDetailsSummary_batch(oh.Id) od
-                    LEFT OUTER JOIN dbo.Areas a ON a.Id = oh.AreaId
-                    LEFT OUTER JOIN dbo.Zones z ON z.Id = oh.ZoneId
-                    LEFT OUTER JOIN dbo.ShippingInfos shp ON shp.Id = oh.ShippingInfoId
-                    LEFT OUTER JOIN dbo.IntegrationStatuses AS intstat ON intstat.Id = shp.IntegrationStatusId
-                    LEFT OUTER JOIN dbo.CartTypes ct ON ct.Id = oh.CartTypeId
-                    LEFT OUTER JOIN dbo.CellPickGroups cg ON oh.CellGroupId = cg.Id
-                    LEFT OUTER JOIN dbo.Clients cl ON cl.Id = oh.ClientId
-                WHERE oh.OrderStatus IN (0)
-                    AND oh.OrderPickMethod IN (0, 2)
-                    AND oh.BatchId IS NULL
                 GO
 
                 DROP FUNCTION IF EXISTS dbo.fn_OrderDetailsSummary_batch
@@ -569,6 +501,75 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                         LEFT JOIN cellEligibility c ON s.OrderHeaderId = c.OrderHeaderId
                         LEFT JOIN zoneEligibility z ON s.OrderHeaderId = z.OrderHeaderId
                 )
+                GO
+
+                CREATE VIEW [dbo].[BatchBuildView]
+                AS
+                SELECT
+                    ROW_NUMBER() OVER (ORDER BY oh.ShipByDateTime ASC, oh.DateTimeRecordEntered ASC) AS RowNumber,
+                    oh.Id,
+                    oh.OrderNumber,
+                    od.AllocatedZones,
+                    oh.Sequence,
+                    oh.OrderStatus,
+                    CAST(CASE WHEN od.ItemCount = 1 THEN 1 ELSE 0 END AS BIT) AS PackOneEligibility,
+                    CAST(CASE WHEN od.CellGroups IS NOT NULL THEN 1 ELSE 0 END AS BIT) AS CellPickEligibility,
+                    od.CellGroups AS CellGroups,
+                    od.ZoneNames AS FullOrderZones,
+                    oh.ShipByDateTime,
+                    oh.CreateDateTime,
+                    COALESCE(od.Lines, 0) AS TotalLines,
+                    COALESCE(od.Quantity, 0) AS TotalQuantity,
+                    COALESCE(od.ItemCube, 0) AS TotalCube,
+                    COALESCE(od.ItemWeight, 0) AS TotalWeight,
+                    a.Name AS Area,
+                    oh.Notes,
+                    oh.InternalNotes,
+                    oh.SalesChannel,
+                    oh.ECommerceShop,
+                    od.BundleNumbers,
+                    od.ItemCategories,
+                    od.ItemNumbers,
+                    od.ItemDescriptions,
+                    od.PickLocations,
+                    od.PickSequence,
+                    od.PickSequenceMagnitude,
+                    oh.CustomField1,
+                    oh.CustomField2,
+                    oh.CustomField3,
+                    oh.CustomField4,
+                    oh.CustomField5,
+                    intstat.Id AS IntegrationStatusId,
+                    intstat.Name AS IntegrationStatus,
+                    oh.CustomerName,
+                    oh.CustomerNumber,
+                    shp.ShipmentType,
+                    shp.AddressValidationStatus,
+                    shp.ShipMethod,
+                    shp.ShippingService,
+                    shp.BOLNumber,
+                    shp.Street1 AS CustomerAddress,
+                    shp.City AS CustomerCity,
+                    shp.Country AS CustomerCountry,
+                    shp.State AS CustomerState,
+                    shp.PostalCode AS CustomerZip,
+                    shp.ProNumber,
+                    shp.ShippingCarrier,
+                    cl.Id AS ClientId,
+                    cl.ClientName AS Client,
+                    COALESCE(cg.Name, ct.Name) AS AssignedTo
+                FROM dbo.OrderHeaders oh
+                    OUTER APPLY dbo.fn_OrderDetailsSummary_batch(oh.Id) od
+                    LEFT OUTER JOIN dbo.Areas a ON a.Id = oh.AreaId
+                    LEFT OUTER JOIN dbo.Zones z ON z.Id = oh.ZoneId
+                    LEFT OUTER JOIN dbo.ShippingInfos shp ON shp.Id = oh.ShippingInfoId
+                    LEFT OUTER JOIN dbo.IntegrationStatuses AS intstat ON intstat.Id = shp.IntegrationStatusId
+                    LEFT OUTER JOIN dbo.CartTypes ct ON ct.Id = oh.CartTypeId
+                    LEFT OUTER JOIN dbo.CellPickGroups cg ON oh.CellGroupId = cg.Id
+                    LEFT OUTER JOIN dbo.Clients cl ON cl.Id = oh.ClientId
+                WHERE oh.OrderStatus IN (0)
+                    AND oh.OrderPickMethod IN (0, 2)
+                    AND oh.BatchId IS NULL
                 GO
             ", suppressTransaction: false);
         }
