@@ -4,8 +4,10 @@ using CYNOTIA.Mgr.Dom.Entities.Abstract;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Dom.Migrations;
 using Microsoft.Data.SqlClient;
+using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Migrations.Operations;
+using System.Text.RegularExpressions;
 
 namespace CYNOTIA.Tests.Domain;
 
@@ -112,5 +114,25 @@ public class ManagerContextTests
         var sql = string.Join("\n", new BatchBuildViewUpdate().DownOperations.OfType<SqlOperation>().Select(o => o.Sql));
         var function = sql.IndexOf("CREATE FUNCTION [dbo].[fn_OrderDetailsSummary_batch]", StringComparison.Ordinal);
         Assert.InRange(function, 0, sql.IndexOf("CREATE VIEW [dbo].[BatchBuildView]", StringComparison.Ordinal));
+    }
+
+    // BatchView's PackedVerified: IsPackedOrVerified is the order header's flag, repeated on each line of the order. The
+    // expression is taken from Up's text and run on SQLite over a batch whose first order has two lines.
+    [Theory]
+    [InlineData(1, 1L)]
+    [InlineData(0, 0L)]
+    public void BatchGrids_migration_marks_a_batch_packed_only_when_every_order_is(int secondOrderPacked, long expected)
+    {
+        var migration = new BatchGridsPickProgressAndBooleanFilterFields();
+        foreach (var operations in new[] { migration.UpOperations })
+        {
+            var sql = string.Join("\n", operations.OfType<SqlOperation>().Select(o => o.Sql));
+            var packed = Regex.Match(sql, @",(CASE WHEN .*IsPackedOrVerified.*) as PackedVerified").Groups[1].Value;
+            using var conn = new SqliteConnection("DataSource=:memory:");
+            conn.Open();
+            using var cmd = conn.CreateCommand();
+            cmd.CommandText = $"SELECT {packed} FROM (SELECT 1 AS OrderHeaderId, 1 AS IsPackedOrVerified UNION ALL SELECT 1, 1 UNION ALL SELECT 2, {secondOrderPacked})";
+            Assert.Equal(expected, cmd.ExecuteScalar());
+        }
     }
 }
