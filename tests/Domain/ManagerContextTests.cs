@@ -117,14 +117,14 @@ public class ManagerContextTests
     }
 
     // BatchView's PackedVerified: IsPackedOrVerified is the order header's flag, repeated on each line of the order. The
-    // expression is taken from Up's text and run on SQLite over a batch whose first order has two lines.
+    // expression is taken from Up's and Down's text and run on SQLite over a batch whose first order has two lines.
     [Theory]
     [InlineData(1, 1L)]
     [InlineData(0, 0L)]
     public void BatchGrids_migration_marks_a_batch_packed_only_when_every_order_is(int secondOrderPacked, long expected)
     {
         var migration = new BatchGridsPickProgressAndBooleanFilterFields();
-        foreach (var operations in new[] { migration.UpOperations })
+        foreach (var operations in new[] { migration.UpOperations, migration.DownOperations })
         {
             var sql = string.Join("\n", operations.OfType<SqlOperation>().Select(o => o.Sql));
             var packed = Regex.Match(sql, @",(CASE WHEN .*IsPackedOrVerified.*) as PackedVerified").Groups[1].Value;

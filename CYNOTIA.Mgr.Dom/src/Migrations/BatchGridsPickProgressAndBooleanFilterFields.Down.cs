@@ -240,7 +240,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations
                     ,STRING_AGG(CASE WHEN seq_Device = 1 THEN DeviceName END,', ') as DeviceName
                     ,STRING_AGG(CASE WHEN seq_Zone = 1 THEN ZoneName END,', ') WITHIN GROUP (ORDER BY ZoneNameSort) as Zones
                     ,CASE WHEN Sum(PickActive) > 0 THEN 1 ELSE 0 END as Active
-                    ,CASE WHEN Sum(IsPackedOrVerified) = Count(DISTINCT orderHeaderId) THEN 1 ELSE 0 END as PackedVerified
+                    ,CASE WHEN Min(IsPackedOrVerified) = 1 THEN 1 ELSE 0 END as PackedVerified
                 FROM rowDetails
                 GROUP BY BatchId, CartType
             )
