@@ -42,8 +42,12 @@ public class IntegrationProvisioningService : IIntegrationProvisioningService
             .FirstOrDefaultAsync(i => i.Key == integrationKey)
             .ConfigureAwait(false);
 
-        // A rerun on an existing key puts it back into Provisioning and clears any earlier error,
-        // whatever its status was, Live, Failed or Deprovisioned included.
+        // A rerun on a Live key changes nothing and returns its id; on any other existing key it
+        // puts the row back into Provisioning and clears any earlier error, Failed or
+        // Deprovisioned included.
+        if (existing?.ProvisioningStatus == IntegrationProvisioningStatus.Live)
+            return existing.Id;
+
         if (existing is not null)
         {
             existing.DisplayName = displayName;

@@ -47,6 +47,19 @@ public class IntegrationServiceTests
     }
 
     [Fact]
+    public async Task Pre_insert_again_on_a_live_key_leaves_it_live()
+    {
+        using var host = new CallerHost();
+        var provisioning = host.Get<IIntegrationProvisioningService>();
+        var id = (await provisioning.PreInsertStandardAsync("shop", "Shopify", null, "ann")).Value;
+        Assert.False((await provisioning.SetLiveAsync("shop", "ann")).IsError);
+
+        Assert.Equal(id, (await provisioning.PreInsertStandardAsync("shop", "Shop 2", null, "bob")).Value);
+        var row = await host.Db.IntegrationDefinitions.AsNoTracking().SingleAsync();
+        Assert.Equal((IntegrationProvisioningStatus.Live, "Shopify"), (row.ProvisioningStatus, row.DisplayName));
+    }
+
+    [Fact]
     public async Task Created_app_connection_keeps_its_base_url()
     {
         using var host = new CallerHost();
