@@ -1,3 +1,4 @@
+using CYNOTIA.Mgr.Dom;
 using CYNOTIA.Mgr.Dom.Entities;
 using CYNOTIA.Mgr.Dom.Entities.Enums;
 using CYNOTIA.Mgr.Services.Bundles;
@@ -18,6 +19,7 @@ using CYNOTIA.Mgr.Services.Lots;
 using CYNOTIA.Mgr.Services.Lots.Models;
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Diagnostics;
 
 using static CYNOTIA.Tests.Services.Items.ItemsHost;
 
@@ -185,6 +187,32 @@ public class ItemServicesTests
         Assert.Equal(FulfillmentType.Bundle, (await host.Db.ItemMasters.FindAsync(items[0].Id))!.FulfillmentType);
         var bom = (await host.Get<IItemBomService>().GetActiveAsync(items[0].Id, null, DateTime.UtcNow)).Value;
         Assert.Equal(3m, Assert.Single(bom.Components).Quantity);
+    }
+
+    /// <summary>Cancels the request as the bill is being saved.</summary>
+    private sealed class CancelOnSave(CancellationTokenSource request) : SaveChangesInterceptor
+    {
+        public override ValueTask<InterceptionResult<int>> SavingChangesAsync(DbContextEventData eventData, InterceptionResult<int> result, CancellationToken cancellationToken = default)
+        {
+            request.Cancel();
+            cancellationToken.ThrowIfCancellationRequested();
+            return base.SavingChangesAsync(eventData, result, cancellationToken);
+        }
+    }
+
+    [Fact]
+    public async Task Convert_item_to_bundle_restores_the_item_when_the_bill_save_is_cancelled()
+    {
+        using var host = new ItemsHost();
+        var items = host.Items("PACK", "PART");
+        using var request = new CancellationTokenSource();
+        using var db = new ManagerContext(new DbContextOptionsBuilder<ManagerContext>()
+            .UseSqlite(host.Db.Database.GetDbConnection()).AddInterceptors(new CancelOnSave(request)).Options);
+        var conversion = new ItemBundleConversionService(db, new ItemBomService(db));
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => conversion.ConvertToBundleAsync(
+            new ConvertItemToBundle { ItemMasterId = items[0].Id, Components = [new() { ItemNumber = "PART", Quantity = 1 }] }, "ann", request.Token));
+        Assert.Equal(FulfillmentType.Item, (await host.Db.ItemMasters.AsNoTracking().SingleAsync(i => i.Id == items[0].Id)).FulfillmentType);
     }
 
     [Fact]

@@ -102,7 +102,7 @@ public partial class ItemBundleConversionService : IItemBundleConversionService
             return result;
         }
 
-        // The item is switched to a bundle before the bill is saved; if saving fails,
+        // The item is switched to a bundle before the bill is saved; if saving fails or throws,
         // RestoreItemShapeAsync writes back the values read at the start. ExecuteUpdateAsync runs
         // immediately, outside any change tracking, so this is a compensating update rather than a
         // rollback.
@@ -116,17 +116,35 @@ public partial class ItemBundleConversionService : IItemBundleConversionService
                 cancellationToken)
             .ConfigureAwait(false);
 
-        var bomResult = await _itemBomService.SetActiveAsync(
-            new SetActiveItemBom
-            {
-                ItemMasterId = item.Id,
-                FacilityId = null,
-                OutputQuantity = 1,
-                Yield = 1.0m,
-                Notes = data.Notes,
-                Components = resolved.Value
-            },
-            cancellationToken).ConfigureAwait(false);
+        ErrorOr<Guid> bomResult;
+        try
+        {
+            bomResult = await _itemBomService.SetActiveAsync(
+                new SetActiveItemBom
+                {
+                    ItemMasterId = item.Id,
+                    FacilityId = null,
+                    OutputQuantity = 1,
+                    Yield = 1.0m,
+                    Notes = data.Notes,
+                    Components = resolved.Value
+                },
+                cancellationToken).ConfigureAwait(false);
+        }
+        catch
+        {
+            // A save that throws (a cancelled request included) is restored too, without the
+            // request's token so that a cancellation does not stop the restore.
+            await RestoreItemShapeAsync(
+                    item.Id,
+                    item.FulfillmentType,
+                    item.MakeBuyPolicy,
+                    updatedBy,
+                    CancellationToken.None)
+                .ConfigureAwait(false);
+
+            throw;
+        }
 
         if (bomResult.IsError)
         {
