@@ -535,7 +535,7 @@ public partial class OrderManagementTransitionService
     /// error when the item or its components are missing.
     /// </summary>
     private static ErrorOr<bool> MigrateKitHeader(KitHeader kit, IReadOnlyDictionary<string, ItemMaster> itemMasterByNumber,
-        IReadOnlyDictionary<int, bool> phantomByItemId, IReadOnlySet<int> activeBomComponentIds)
+        IReadOnlyDictionary<int, bool> phantomByItemId, IReadOnlySet<int> activeBomComponentIds, string updatedBy)
     {
         var kitNumber = kit.KitNumber?.Trim() ?? string.Empty;
         var parent = itemMasterByNumber.GetValueOrDefault(kitNumber + _bundleParentSuffix) ?? itemMasterByNumber.GetValueOrDefault(kitNumber);
@@ -548,10 +548,11 @@ public partial class OrderManagementTransitionService
         var sequence = 1;
         foreach (var g in items)
             version.Components.Add(new ItemBomComponent { Sequence = sequence++, ItemMasterId = g.Key, Quantity = g.Sum(i => i.Quantity), IsPhantom = phantomByItemId.GetValueOrDefault(g.Key) });
-        var bom = new ItemBom { IsActive = true };
+        var bom = new ItemBom { IsActive = true, UpdatedBy = updatedBy };
         bom.Versions.Add(version);
         parent.ItemBoms.Add(bom);
         parent.FulfillmentType = parent.ItemNumber.EndsWith(_bundleParentSuffix, StringComparison.OrdinalIgnoreCase) ? FulfillmentType.Bundle : FulfillmentType.Kit;
+        parent.UpdatedBy = updatedBy;
         return true;
     }
 

@@ -104,7 +104,8 @@ public partial class OrderManagementTransitionService : IOrderManagementTransiti
                     kit,
                     itemMasterByNumber,
                     phantomByItemId,
-                    activeBomComponentIds
+                    activeBomComponentIds,
+                    updatedBy
                 );
                 if (outcome.IsError)
                 {

@@ -195,6 +195,18 @@ public class TransitionTests
     }
 
     [Fact]
+    public async Task J36_migrated_kit_carries_the_acting_user()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        await SeedTransitionAsync(ctx);
+
+        Assert.Equal(1, (await sp.GetRequiredService<IOrderManagementTransitionService>().SyncItemBundlesAsync("tester")).Value.Created);
+        Assert.Equal(("tester", "tester"), (ctx.ItemBoms.AsNoTracking().Single().UpdatedBy,
+            ctx.ItemMasters.AsNoTracking().Single(i => i.ItemNumber == "KIT-1").UpdatedBy));
+    }
+
+    [Fact]
     public async Task J36_attempt_rules_second_attempt_step_order_cancel_cleanup_and_finalize()
     {
         using var ctx = TestDb.Create();
