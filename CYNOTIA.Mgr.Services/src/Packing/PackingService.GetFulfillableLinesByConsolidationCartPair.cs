@@ -156,7 +156,7 @@ public partial class PackingService : IPackingService
                 HasOverflow = line.HasOverflow,
                 TotalWeight = line.Quantity * line.ItemMaster.ItemWeight,
                 TotalCube = line.Quantity * line.ItemMaster.ItemCube,
-                ShipmentDetailsId = consolidationId,
+                ShipmentDetailsId = consolidationInfo.ShipmentDetailsId,
 
                 PrintDocsCount = consolidationInfo.PrintJobCount,
                 ShippingPackageCount = consolidationInfo.ShippingPackageCount,

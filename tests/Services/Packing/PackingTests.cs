@@ -284,4 +284,19 @@ public class PackingTests
         Assert.Equal(job.Id, sent.Single());
         Assert.Empty((await packing.ReprintPackingPrintJobsAsync(deviceId, [], _ => Assert.Fail("no trigger"))).Value);
     }
+
+    [Fact]
+    public async Task J44_the_packing_lines_carry_the_shipment_details_of_the_consolidations_fulfillment()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (userId, deviceId, line) = SeedPickedOrder(ctx);
+        var details = new ShipmentDetails();
+        Seed(ctx, new OrderFulfillment { OrderId = ctx.Orders.Single().Id, FulfillableConsolidationId = line.ConsolidationId, FulfillmentNumber = 1, OrderFulfillmentNumber = "SO-1-OF-1", ShipmentDetails = details });
+
+        var lines = (await sp.GetRequiredService<IPackingService>().GetPackingConsolidationLinesAsync(new GetPackingConsolidationLinesRequest
+            { UserId = userId, DeviceId = deviceId, ConsolidationId = line.ConsolidationId })).Value;
+
+        Assert.Equal(details.Id, lines.Lines.Single().ShipmentDetailsId);
+    }
 }
