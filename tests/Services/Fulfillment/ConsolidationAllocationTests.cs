@@ -200,7 +200,7 @@ public class ConsolidationAllocationTests
         var id = (await sp.GetRequiredService<IFulfillableConsolidationCreateService>().CreateAsync(new CreateFulfillableConsolidationWithIds { PickTicketIds = [ticket.Id] }, new(), "tester")).Value;
         var update = sp.GetRequiredService<IFulfillableConsolidationUpdateService>();
 
-        // the id form resolves no facility, so a process requiring one refuses it; the named form with a facility passes
+        // the id form without a facility id resolves none, so a process requiring one refuses it; the named form with a facility passes
         process.RequireFacilityForFulfillableConsolidation = true;
         ticket.Status = PickTicketStatus.InProgress;
         await ctx.SaveChangesAsync();
@@ -210,6 +210,29 @@ public class ConsolidationAllocationTests
         // picking has started, so the ticket was not reordered onto the facility
         ctx.ChangeTracker.Clear();
         Assert.Equal((id, null), (ctx.PickTickets.Single().PickTicketConsolidationId, ctx.PickTickets.Single().FacilityId));
+    }
+
+    [Fact]
+    public async Task J33_an_id_based_update_takes_the_facility_from_its_id()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (order, ticket) = await SeedPickedOrderAsync(ctx);
+        var process = NewFulfillableProcess();
+        order.OrderProcess = process;
+        var facility = new Facility { Name = "Main", IsActive = true };
+        ctx.Facilities.Add(facility);
+        await ctx.SaveChangesAsync();
+        var id = (await sp.GetRequiredService<IFulfillableConsolidationCreateService>().CreateAsync(new CreateFulfillableConsolidationWithIds { PickTicketIds = [ticket.Id] }, new(), "tester")).Value;
+        process.RequireFacilityForFulfillableConsolidation = true;
+        await ctx.SaveChangesAsync();
+
+        var updated = await sp.GetRequiredService<IFulfillableConsolidationUpdateService>().UpdateAsync(id,
+            new UpdateFulfillableConsolidationWithIds { PickTicketIds = [ticket.Id], FacilityId = facility.Id }, new(), "tester");
+
+        Assert.False(updated.IsError, updated.IsError ? updated.FirstError.Description : null);
+        ctx.ChangeTracker.Clear();
+        Assert.Equal(facility.Id, ctx.PickTickets.Single().FacilityId);
     }
 
     [Fact]

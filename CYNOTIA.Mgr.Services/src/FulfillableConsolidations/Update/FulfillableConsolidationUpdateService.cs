@@ -64,8 +64,8 @@ public partial class FulfillableConsolidationUpdateService : FulfillableConsolid
 
     Facility? facility = null;
     PackingProcess? packingProcess = null;
-    // Facility and packing process are resolved only for the ticket-number form; the id form
-    // leaves both null, so a process that requires a facility rejects every id-based update.
+    // The facility is resolved from the form's name or id; the packing process only for the
+    // ticket-number form, the id form leaves it null.
     if (parsedData.IsNamedData) {
       var factilityResult = await GetFacilityAsync(parsedData.DataWithNames.Facility, cancellationToken).ConfigureAwait(false);
       if (factilityResult.IsError)
@@ -76,6 +76,11 @@ public partial class FulfillableConsolidationUpdateService : FulfillableConsolid
       if (packingProcResult.IsError)
         return packingProcResult.FirstError;
       packingProcess = packingProcResult.Value;
+    } else {
+      var factilityResult = await ResolveFacilityAsync(new(parsedData.DataWithIds.FacilityId), cancellationToken).ConfigureAwait(false);
+      if (factilityResult.IsError)
+        return factilityResult.FirstError;
+      facility = factilityResult.Value;
     }
 
     if (orderProcess.RequireFacilityForFulfillableConsolidation && facility is null) {
