@@ -73,8 +73,7 @@ public partial class PickingService : IPickingService
             if (!newPickTicketId.HasValue)
             {
                 // If the stub cannot be created, its errors are collected and the line is left
-                // untouched. The errors list is never returned, so the call can still report
-                // success.
+                // untouched. The errors are returned once the other lines are done.
                 var stubResult = await _pickTicketCreateService.CreateStubAsync(line.PickTicket.OrderId, user.UserName!, true).ConfigureAwait(false);
                 if (stubResult.IsError)
                 {
@@ -312,6 +311,11 @@ public partial class PickingService : IPickingService
         // Statuses are recalculated after the deletions, so removed lines and tickets do not
         // count.
         await _salesOrderService.RecalculateAllStatusesForOrdersAsync(pickTicketLines.Select(l => l.PickTicket.OrderId).Distinct()).ConfigureAwait(false);
+
+        if (errors.Count != 0)
+        {
+            return errors;
+        }
 
         // With more than one line, the response reports ShortsFound even if no line had any picked
         // quantity.

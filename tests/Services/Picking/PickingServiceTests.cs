@@ -283,4 +283,17 @@ public class PickingServiceTests
         Assert.Empty(w.Db.Picks.AsNoTracking());
         Assert.Equal(10, w.Stock());
     }
+
+    [Fact]
+    public async Task J41_splitting_shorts_reports_the_follow_up_ticket_that_could_not_be_created()
+    {
+        var w = await SeedAsync();
+        Assert.False((await w.Picking.CompletePickAsync(w.Pick(1))).IsError);
+        w.Db.Users.ExecuteUpdate(s => s.SetProperty(u => u.UserName, ""));
+
+        var split = await w.Picking.SplitShortedQuantitiesToNewPickTicketAsync(new SplitShortedLinesToPickTicket { LineIds = [w.LineId], UserId = w.UserId, DeviceId = w.DeviceId });
+
+        Assert.Equal("General.Validation", split.IsError ? split.FirstError.Code : "success");
+        Assert.Equal((3, 1), (w.Db.PickTicketLines.AsNoTracking().Single().Quantity, w.Db.PickTickets.AsNoTracking().Count()));
+    }
 }
