@@ -29,7 +29,7 @@ public partial class FulfillableConsolidationService : FulfillableConsolidationS
                 ConsolidationId = l.ConsolidationId,
                 LineId = l.Id,
                 ExpectedQuantity = l.Quantity,
-                PackedQuantity = l.PackActive ? l.Packs.Sum(p => p.Quantity) : 0,
+                PackedQuantity = l.Packs.Sum(p => p.Quantity),
                 ShortId = l.ShortId,
                 ShortedQuantity = l.ShortId == null ? 0 : l.Short!.ShortedQuantity,
                 PackStatus = l.PackStatus,
