@@ -53,7 +53,8 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                 .Where(od => od.ItemMasterId == itemId
                     && od.Status != OrderDetailStatus.Packed
                     && od.Status != OrderDetailStatus.Complete
-                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete);
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Error);
 
             if (excludeHeldFulfillments)
             {
@@ -90,7 +91,8 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                     && areaIds.Contains((int)od.OrderHeader.AreaId)
                     && od.Status != OrderDetailStatus.Packed
                     && od.Status != OrderDetailStatus.Complete
-                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete);
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Error);
 
             if (excludeHeldFulfillments)
             {
@@ -124,7 +126,8 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                     itemIds.Contains(od.ItemMasterId)
                     && od.Status != OrderDetailStatus.Packed
                     && od.Status != OrderDetailStatus.Complete
-                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete);
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Error);
 
             if (excludeHeldFulfillments)
             {
@@ -169,7 +172,8 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                     && areaIds.Contains((int)od.OrderHeader.AreaId)
                     && od.Status != OrderDetailStatus.Packed
                     && od.Status != OrderDetailStatus.Complete
-                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete);
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Error);
 
             if (excludeHeldFulfillments)
             {
@@ -273,7 +277,8 @@ namespace CYNOTIA.Mgr.Services.ZZZLegacy
                         || (includeNullArea && od.OrderHeader.AreaId == null))
                     && od.Status != OrderDetailStatus.Packed
                     && od.Status != OrderDetailStatus.Complete
-                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete);
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Complete
+                    && od.OrderHeader.OrderStatus != LegacyOrderStatus.Error);
 
             if (excludeHeldFulfillments)
             {

@@ -39,6 +39,22 @@ public class LegacyOrderTests
     }
 
     [Fact]
+    public async Task Lines_of_a_cancelled_order_are_not_open()
+    {
+        using var host = new LegacyHost();
+        var item = host.Items("A")[0];
+        var ids = await host.OrdersAsync("A", "SO-1", "SO-2");
+        // Error is the legacy header status of a cancelled order.
+        host.Db.OrderHeaders.Single(o => o.Id == ids[1]).OrderStatus = LegacyOrderStatus.Error;
+        host.Db.SaveChanges();
+
+        var details = host.Get<ILegacyOrderDetailService>();
+        Assert.Equal(1, (await details.GetTotalOpenOrderLineQtyForItemAsync(item.Id, false)).Value);
+        Assert.Equal(1, (await details.GetTotalOpenOrderLineQtyForItemsAsync([item.Id], false)).Value[item.Id]);
+        Assert.Equal(1, (await details.GetTotalOpenOrderLineQtyForItemsByBreakdownAsync([item.Id], true, false)).Value[item.Id].Single().Quantity);
+    }
+
+    [Fact]
     public async Task Import_rules_and_pick_reset()
     {
         using var host = new LegacyHost();
