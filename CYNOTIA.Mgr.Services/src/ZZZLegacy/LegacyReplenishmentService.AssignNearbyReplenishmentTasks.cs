@@ -159,18 +159,18 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                 var firstGreaterLocationPickSequence = 0;
                 var firstGreaterLocationDist = 0;
                 var firstGreaterLocation = grouped.AllTaskData.Where(t => t.PickSequence > originLocation.PickSequence)
-                    .OrderByDescending(t => t.PickSequence).ToList();
+                    .OrderBy(t => t.PickSequence).ToList();
                 var firstLesserLocationDist = 0;
                 var firstLesserLocation = grouped.AllTaskData.Where(t => t.PickSequence < originLocation.PickSequence)
-                    .OrderBy(t => t.PickSequence).ToList();
+                    .OrderByDescending(t => t.PickSequence).ToList();
 
-                // Ids can be added here and again by the later comparison, so the list may hold
-                // the same id twice.
+                // Ids are added here only when one side has no tasks; the later comparison then
+                // adds nothing, because the empty side keeps distance 0 and counts as nearer.
                 if (firstGreaterLocation.Count > 0 && firstGreaterLocation.First() != null)
                 {
                     firstGreaterLocationPickSequence = firstGreaterLocation.First().PickSequence;
                     firstGreaterLocationDist =
-                        originLocation.PickSequence - firstGreaterLocationPickSequence;
+                        firstGreaterLocationPickSequence - originLocation.PickSequence;
                 }
                 else if (firstLesserLocation != null && firstLesserLocation.Count > 0)
                 {
@@ -183,7 +183,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                 if (firstLesserLocation != null && firstLesserLocation.Count > 0 &&
                     firstLesserLocation.First() != null)
                 {
-                    firstLesserLocationDist = firstLesserLocation.First().PickSequence - originLocation.PickSequence;
+                    firstLesserLocationDist = originLocation.PickSequence - firstLesserLocation.First().PickSequence;
                 }
                 else if (firstGreaterLocation.Count > 0)
                 {

@@ -191,4 +191,30 @@ public class LegacyReplenishmentTests
         Assert.Equal((int?)h.DeviceId, (await h.Host.Db.ReplenishmentTasks.AsNoTracking().SingleAsync(t => t.Id == taskId)).DeviceId);
         Assert.Equal(ErrorType.NotFound, (await svc.AssignNearbyReplenishmentTasksAsync(h.DeviceId, h.UserId, "NOPE")).FirstError.Type);
     }
+
+    [Fact]
+    public async Task J54_nearby_tasks_outside_the_scanned_row_are_the_nearest_ones()
+    {
+        using var h = new Replen();
+        var svc = (LegacyReplenishmentService)h.Svc;
+        var db = h.Host.Db;
+        // The scan is at pick sequence 50 in row 1; the tasks wait in row 2, six behind it and six ahead.
+        int[] seqs = [44, 45, 46, 47, 48, 49, 52, 53, 54, 55, 56, 57];
+        var locs = seqs.Select(s => new Location { Name = $"T-{s}", DisplayName = $"T-{s}", Row = 2, PickSequence = s }).ToList();
+        db.AddRange([.. locs, new Location { Name = "O-50", DisplayName = "O-50", Row = 1, PickSequence = 50 }]);
+        foreach (var p in db.ChangeTracker.Entries().SelectMany(e => e.Properties))
+            if (p.Metadata.ClrType == typeof(string) && !p.Metadata.IsNullable && p.CurrentValue == null)
+                p.CurrentValue = string.Empty;
+        db.SaveChanges();
+        var items = h.Host.Items(seqs.Select(s => $"I{s}").ToArray());
+        for (var i = 0; i < seqs.Length; i++)
+            await svc.CreateTaskAsync(new LegacyReplenCreateTask { ItemId = items[i].Id, TaskType = ReplenInventoryNeedCalculationType.Zone, LocationId = locs[i].Id, UpdatedBy = "mgr" });
+        int[] Assigned() => db.ReplenishmentTasks.AsNoTracking().Where(t => t.DeviceId != null).Select(t => t.Location!.PickSequence).OrderBy(s => s).ToArray();
+
+        // 49 is one step behind and 52 two ahead: the five nearest behind go first, then the five nearest ahead.
+        Assert.Equal(5, (await svc.AssignNearbyReplenishmentTasksAsync(h.DeviceId, h.UserId, "O-50")).Value);
+        Assert.Equal([45, 46, 47, 48, 49], Assigned());
+        Assert.Equal(5, (await svc.AssignNearbyReplenishmentTasksAsync(h.DeviceId, h.UserId, "O-50")).Value);
+        Assert.Equal([45, 46, 47, 48, 49, 52, 53, 54, 55, 56], Assigned());
+    }
 }
