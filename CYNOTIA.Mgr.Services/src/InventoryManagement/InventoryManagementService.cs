@@ -1006,11 +1006,12 @@ public partial class InventoryManagementService : IInventoryManagementService
         if (destinationLocation == null)
             return Error.NotFound("General.NotFound", "Could not find destination location.");
 
-        // Bulk move checks only the single SourceLocationId against the zone restriction. Sources
-        // listed in LocationIds or Items are not checked here.
+        // Every source the move takes from (LocationIds, else Items) is checked against the zone
+        // restriction along with SourceLocationId and the destination.
         var restricted = await EnsureLocationsAllowedAsync(data.UserId, data.OperatorName,
             InventoryOperationType.BulkMove, isNewOrderManagement,
-            [sourceLocation.Id, destinationLocation.Id]).ConfigureAwait(false);
+            [sourceLocation.Id, destinationLocation.Id,
+                ..data.LocationIds ?? data.Items?.Select(i => i.SourceLocationId) ?? []]).ConfigureAwait(false);
         if (restricted.IsError) return restricted;
 
         var userNameResult = await ResolveOperatorNameAsync(data.UserId, data.OperatorName)

@@ -7,6 +7,10 @@ using CYNOTIA.Mgr.Services.Inventories.Reporting;
 using CYNOTIA.Mgr.Services.Inventories.Reporting.Models;
 using CYNOTIA.Mgr.Services.InventoryManagement;
 using CYNOTIA.Mgr.Services.InventoryManagement.Models;
+using CYNOTIA.Mgr.Services.UserGroups;
+using CYNOTIA.Mgr.Services.UserGroups.Models;
+using CYNOTIA.Mgr.Services.Users;
+using CYNOTIA.Mgr.Services.Users.Models;
 using ErrorOr;
 using Microsoft.EntityFrameworkCore;
 
@@ -99,6 +103,28 @@ public class InventoryServicesTests
         Assert.Equal(new[] { 2, 6 }, await host.Db.Inventories.Where(i => i.LocationId == host.L2.Id).Select(i => i.Quantity).OrderBy(q => q).ToArrayAsync());
         await Fails(ErrorType.NotFound, management.GetInventoriesLocationDataForUserAsync(new GetInventoriesByLocationRequest { LocationName = "NOPE" }));
         Assert.Equal(3, await host.Db.HistoryLogs.CountAsync(h => h.Type == HistoryLogRecordType.MoveComplete));
+    }
+
+    [Fact]
+    public async Task J23_bulk_move_refuses_a_listed_source_outside_the_operators_zones()
+    {
+        using var host = new ItemsHost();
+        var item = host.Items("Z1")[0].Id;
+        var (inZone, outside) = (new Zone { Name = "IN" }, new Zone { Name = "OUT" });
+        var l3 = new Location { Name = "L3", DisplayName = "L3", Zone = outside };
+        host.Db.AddRange(inZone, l3);
+        host.L1.Zone = host.L2.Zone = inZone;
+        host.Db.AppSettings.Single().PerformOrderOperationsFrom = TabletAppType.CynotiaFulfillment;
+        await host.Db.SaveChangesAsync();
+        var groupId = (await new UserGroupService(host.Db).CreateUserGroupAsync(new AddOrUpdateUserGroup { Name = "Movers" })).Value;
+        var userId = (await new UserService(host.Db).CreateAsync(new AddOrUpdateUser { UserName = "ann", Passkey = "an01", UserGroupId = groupId })).Value;
+        await new UserService(host.Db).AddZonesAsync(userId, [inZone.Id]);
+        host.Db.UserGroups.Single().InventoryBulkMoveSettings.RestrictBulkMoveByZone = true;
+        await host.Db.SaveChangesAsync();
+        Assert.False((await host.Get<IInventoryService>().AddInventoryAsync(Add(item, l3.Id, 5))).IsError);
+
+        await Fails(ErrorType.Conflict, host.Get<IInventoryManagementService>().CommitInventoryBulkMoveAsync(new() { UserId = userId, SourceLocationId = host.L1.Id, DestinationLocationId = host.L2.Id, LocationIds = [l3.Id], QuantityPerLocation = [0], OperatorName = "ann" }, _ => { }, _ => { }));
+        Assert.Equal(5, await host.Db.Inventories.AsNoTracking().Where(i => i.LocationId == l3.Id).SumAsync(i => i.Quantity));
     }
 
     [Fact]
