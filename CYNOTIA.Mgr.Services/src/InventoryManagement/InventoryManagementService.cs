@@ -1514,9 +1514,8 @@ public partial class InventoryManagementService : IInventoryManagementService
     private static int QuantityForDestination(Inventory inventory, IReadOnlyList<InvMoveComplete> moveResults)
     {
         // A null result list or an inventory that has no matching entry gives 0. When several
-        // results share an inventory, only the first result's quantity is used.
-        var match = moveResults?.FirstOrDefault(mr => mr.DestInventoryId == inventory.Id);
-        return match?.MovedQty ?? 0;
+        // results share an inventory, their quantities are added up.
+        return moveResults?.Where(mr => mr.DestInventoryId == inventory.Id).Sum(mr => mr.MovedQty) ?? 0;
     }
 
     /// <summary>

@@ -128,6 +128,23 @@ public class InventoryServicesTests
     }
 
     [Fact]
+    public async Task J23_bulk_move_of_several_sources_into_one_row_reports_the_total_to_the_host()
+    {
+        using var host = new ItemsHost();
+        var item = host.Items("SUM")[0].Id;
+        var l3 = new Location { Name = "L3", DisplayName = "L3" };
+        host.Db.Locations.Add(l3);
+        await host.Db.SaveChangesAsync();
+        var inventory = host.Get<IInventoryService>();
+        Assert.False((await inventory.AddInventoryAsync(Add(item, host.L1.Id, 5))).IsError);
+        Assert.False((await inventory.AddInventoryAsync(Add(item, l3.Id, 5))).IsError);
+        var moves = new List<MoveComplete>();
+
+        Assert.False((await host.Get<IInventoryManagementService>().CommitInventoryBulkMoveAsync(new() { SourceLocationId = host.L1.Id, DestinationLocationId = host.L2.Id, LocationIds = [host.L1.Id, l3.Id], QuantityPerLocation = [3, 4], OperatorName = "ann" }, moves.Add, _ => { })).IsError);
+        Assert.Equal(7, Assert.Single(moves).Quantity);
+    }
+
+    [Fact]
     public async Task J24_movement_report_counts_an_import_by_the_units_it_added()
     {
         using var host = new ItemsHost();
