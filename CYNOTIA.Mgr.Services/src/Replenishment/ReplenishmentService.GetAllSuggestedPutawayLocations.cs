@@ -44,7 +44,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                 return ReplenishmentErrors.ItemNotFound;
 
             // e. Get the "unknown" locationId
-            await locationService.GetUnknownLocationIdAsync().ConfigureAwait(false);
+            var unknownLocationId = await locationService.GetUnknownLocationIdAsync().ConfigureAwait(false);
 
             var resultErrors = new List<ReplenPutawaySuggestedLocation>();
 
@@ -87,7 +87,7 @@ namespace CYNOTIA.Mgr.Services.Replenishment
             var candidateLocations = dbContext.Locations.Include(l => l.Zone)
                                                          .Include(l => l.Inventories)
                                                              .ThenInclude(i => i.Lot)
-                                                         .Where(l => locationIds.Contains(l.Id));
+                                                         .Where(l => locationIds.Contains(l.Id) && l.Id != unknownLocationId);
 
             IEnumerable<int> restrictedZoneIds = [];
             // Reads ReplenPutSettings from the user group, which is checked for null above.

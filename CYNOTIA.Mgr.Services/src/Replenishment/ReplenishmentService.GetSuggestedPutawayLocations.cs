@@ -59,7 +59,7 @@ public partial class ReplenishmentService(
             if (itemMaster == null)
                 return ReplenishmentErrors.ItemNotFound;
 
-            await locationService.GetUnknownLocationIdAsync().ConfigureAwait(false);
+            var unknownLocationId = await locationService.GetUnknownLocationIdAsync().ConfigureAwait(false);
             var suggestedLocations = new List<ReplenPutawaySuggestedLocation>();
 
             // Get inventory locations with same item
@@ -80,7 +80,7 @@ public partial class ReplenishmentService(
             .Include(l => l.Zone)
             .Include(l => l.Inventories)!
                 .ThenInclude(inv => inv.Lot)
-            .Where(l => inventoryLocations.Contains(l.Id));
+            .Where(l => inventoryLocations.Contains(l.Id) && l.Id != unknownLocationId);
 
             // IF ZONE RESTRICTIONS SET for WORK ZONE SOME
             // QUERY NEEDS TO BE WHERE USER IS ASSIGNED

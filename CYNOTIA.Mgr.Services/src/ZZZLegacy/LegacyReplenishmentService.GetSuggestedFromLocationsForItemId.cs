@@ -53,7 +53,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 
 
 		// make sure we have the unknown location setup in the app settings
-		await _locationService.GetUnknownLocationIdAsync();
+		var unknownLocationId = await _locationService.GetUnknownLocationIdAsync();
 
 
 
@@ -107,7 +107,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 			.Include(l => l.Inventories)
 			.Include(l => l.Inventories)
 				.ThenInclude(i => i.Lot)
-			.Where(l => lInvLocIds.Contains(l.Id));
+			.Where(l => lInvLocIds.Contains(l.Id) && l.Id != unknownLocationId);
 
 
 

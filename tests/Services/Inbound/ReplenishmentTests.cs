@@ -217,4 +217,18 @@ public class ReplenishmentTests
         await h.Db.SaveChangesAsync();
         Assert.Empty((await svc.GetEmptyPutawayLocationsAsync(new GetEmptyPutawayLocations { UserId = h.UserId, ItemId = h.Item.Id, SelectionType = CYNOTIA.Mgr.Services.Replenishment.Enums.ReplenPutawayEmptyLocationSelectionType.Zone })).Value);
     }
+
+    [Fact]
+    public async Task J28_putaway_suggestions_leave_out_the_unknown_location()
+    {
+        using var h = new Host();
+        var svc = h.Replen;
+        var unknownId = await h.Sp.GetRequiredService<ILocationService>().GetUnknownLocationIdAsync();
+        h.Db.Inventories.Add(new Inventory { ItemMasterId = h.Item.Id, LocationId = unknownId, Quantity = 3 });
+        await h.Db.SaveChangesAsync();
+
+        var request = new GetSuggestedPutawayLocations { UserId = h.UserId, ItemId = h.Item.Id };
+        Assert.DoesNotContain((await svc.GetAllSuggestedPutawayLocationsAsync(request)).Value, l => l.Id == unknownId);
+        Assert.DoesNotContain((await svc.GetSuggestedPutawayLocationsAsync(request)).Value, l => l.Id == unknownId);
+    }
 }

@@ -217,4 +217,17 @@ public class LegacyReplenishmentTests
         Assert.Equal(5, (await svc.AssignNearbyReplenishmentTasksAsync(h.DeviceId, h.UserId, "O-50")).Value);
         Assert.Equal([45, 46, 47, 48, 49, 52, 53, 54, 55, 56], Assigned());
     }
+
+    [Fact]
+    public async Task J54_suggested_locations_for_an_item_leave_out_the_unknown_location()
+    {
+        using var h = new Replen();
+        var unknownId = await h.Host.Provider.GetRequiredService<ILegacyLocationService>().GetUnknownLocationIdAsync();
+        h.Host.Db.Inventories.Add(new Inventory { ItemMasterId = h.Item.Id, LocationId = unknownId, Quantity = 3 });
+        await h.Host.Db.SaveChangesAsync();
+
+        var suggested = (await ((LegacyReplenishmentService)h.Svc).GetSuggestedFromLocationsForItemId(new LegacyGetSuggestedPutawayLocations { UserId = h.UserId, ItemId = h.Item.Id })).Value;
+        Assert.Contains(suggested, l => l.Id == h.Pick.Id);
+        Assert.DoesNotContain(suggested, l => l.Id == unknownId);
+    }
 }
