@@ -284,12 +284,15 @@ public partial class CycleCountService : ICycleCountService
                             if (lot == null)
                             {
                                 // When DefaultLotExpirationToCreatedDate is off, the expiration
-                                // comes from parsing the submitted text. DateTime.Parse throws if
-                                // that text is null or not a date.
+                                // comes from parsing the submitted text; blank text gives the
+                                // count time and text that is not a date is refused.
+                                var expiration = countedDateTime;
+                                if (!appSettings.DefaultLotExpirationToCreatedDate && !string.IsNullOrEmpty(c.LotExpirationDate) && !DateTime.TryParse(c.LotExpirationDate, out expiration))
+                                    return Error.Validation("General.Validation", "Lot expiration date is not valid.");
                                 var l = new Lot 
                                 { 
                                     LotNumber = c.LotNumber, 
-                                    ExpirationDate = appSettings.DefaultLotExpirationToCreatedDate ? countedDateTime : DateTime.Parse(c.LotExpirationDate).ToUniversalTime(), 
+                                    ExpirationDate = appSettings.DefaultLotExpirationToCreatedDate ? countedDateTime : expiration.ToUniversalTime(), 
                                     CreatedDateTime = countedDateTime, 
                                     UpdatedBy = user.UserName, 
                                     UpdatedDateTime = countedDateTime 

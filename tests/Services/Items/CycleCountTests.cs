@@ -135,6 +135,19 @@ public class CycleCountTests
     }
 
     [Fact]
+    public async Task J25_count_for_review_of_a_new_lot_without_an_expiration_date_is_recorded()
+    {
+        using var host = new ItemsHost();
+        var (counts, userId, deviceId, item) = await SetUp(host);
+        item.RequireLotNumber = true;
+        await host.Db.SaveChangesAsync();
+        var count = new PerformCycleCountModel { LocationId = host.L1.Id, Counts = [new CycleCountItemCount { ItemId = item.Id, LotNumber = "NEW1", QtyCounted = 4 }] };
+
+        Assert.False((await counts.CompleteCycleCountAsync(userId, deviceId, count, _ => { }, _ => { })).IsError);
+        Assert.Contains(await counts.GetAllFirstCountsAsync(), c => c.LotId == host.Db.Lots.Single(l => l.LotNumber == "NEW1").Id && c.Quantity == 4);
+    }
+
+    [Fact]
     public async Task J25_picker_count_of_all_on_hand_records_one_count_and_keeps_the_stock()
     {
         using var host = new ItemsHost();
