@@ -134,6 +134,8 @@ namespace CYNOTIA.Mgr.Services.Replenishment
                         if (bins.Any(s => s.BinLocation == picklocationBin) || bins.Count >= maxSlots) {
                             continue;
                         }
+
+                        bins.Add(new BinLocationAisle<int, int> { BinLocation = picklocationBin });
                     }
 
                     // This holds only bin numbers, and the final query matches on bin number
