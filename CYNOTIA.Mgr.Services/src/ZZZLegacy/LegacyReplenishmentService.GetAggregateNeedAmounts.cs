@@ -89,15 +89,9 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 								.Select(t => t.ItemMasterId)
 								.OfType<Int32>();
 
-		// Tasks whose item has no home location add nothing here, so their available quantity is
-		// zero while buffered stock still counts.
-		var homeLocIds = tasks.Where(t => t.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.HomeLocation)
-							.Select(i => i.ItemMaster.HomeLocationId)
-							.OfType<Int32>();
-
-		// Available counts only presentation stock sitting in a home location of some ItemHome
-		// task, not necessarily this item's own home, so one item's stock in another item's home
-		// location is still counted.
+		// Available counts only presentation stock sitting in the item's own home location; stock
+		// in another item's home is not counted. Tasks whose item has no home location add nothing
+		// here, so their available quantity is zero while buffered stock still counts.
 		var homeLocResults = await inventoryBaseQuery.Where(i => homeLocItemIds.Contains(i.ItemMasterId)).GroupBy(i => i.ItemMasterId)
 												.Select(g => new
 												{
@@ -105,7 +99,7 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
 													AvailableQty = g.Where(i => i.Location != null &&
 																				i.Location.LocType == LocationType.Pick &&
 																				i.LocationId.HasValue &&
-																				homeLocIds.Contains(i.LocationId.Value)).Sum(od => od.Quantity),
+																				i.LocationId == i.ItemMaster.HomeLocationId).Sum(od => od.Quantity),
 													BufferedQty = g.Where(i => i.Location != null && i.Location.LocType == LocationType.Replenish).Sum(od => od.Quantity)
 												})
 												.ToDictionaryAsync(g => g.Key, g => new InventoryQuantity { AvailableQuantity = g.AvailableQty, BufferedQuantity = g.BufferedQty }).ConfigureAwait(false);

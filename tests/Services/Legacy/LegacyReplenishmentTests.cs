@@ -219,6 +219,25 @@ public class LegacyReplenishmentTests
     }
 
     [Fact]
+    public async Task J54_home_location_need_counts_only_stock_in_the_items_own_home()
+    {
+        using var h = new Replen();
+        var db = h.Host.Db;
+        // SKU2's home P-02 holds 30 of SKU1: SKU1 still has only the 4 in its own home P-01.
+        var pick2 = new Location { Name = "P-02", DisplayName = "P-02", LocType = LocationType.Pick, PickSequence = 4 };
+        db.AddRange(pick2, new ItemMaster { ItemNumber = "SKU2", ItemDescription = "", IsActive = true, PickfaceMinQuantity = 10, PickfaceMaxQuantity = 50, HomeLocation = pick2 },
+            new Inventory { ItemMasterId = h.Item.Id, Location = pick2, Quantity = 30 });
+        foreach (var p in db.ChangeTracker.Entries().SelectMany(e => e.Properties))
+            if (p.Metadata.ClrType == typeof(string) && !p.Metadata.IsNullable && p.CurrentValue == null)
+                p.CurrentValue = string.Empty;
+        db.SaveChanges();
+
+        var proposed = (await h.Svc.GenerateTasksForPlannerAsync(new LegacyGetPlannerTaskOptions { NeedCalc = ReplenInventoryNeedCalculationType.HomeLocation })).Value;
+        var sku1 = Assert.Single(proposed, p => p.Id == h.Item.Id);
+        Assert.Equal((4, 46), (sku1.AvailableQty, sku1.NeededQty));
+    }
+
+    [Fact]
     public async Task J54_suggested_locations_for_an_item_leave_out_the_unknown_location()
     {
         using var h = new Replen();
