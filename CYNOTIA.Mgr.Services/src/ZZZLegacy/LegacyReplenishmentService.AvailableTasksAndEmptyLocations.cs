@@ -338,9 +338,10 @@ public partial class LegacyReplenishmentService : ILegacyReplenishmentService
                     {
                         _logger.LogInformation("{LogPrefix} -- auto-submitting putaway request: {ReplenRequest}", logPrefix, replenRequest);
 
-                        // The send is not awaited and the result is not stored, so the location
-                        // gets no ProposalId on this path.
-                        var promise = _mediator.Send(replenRequest);
+                        // The send is awaited, so a failed submit ends the call instead of being
+                        // lost; the result is not stored, so the location gets no ProposalId on
+                        // this path.
+                        await _mediator.Send(replenRequest).ConfigureAwait(false);
 
                         _logger.LogInformation("{LogPrefix} -- request '{Key}', now '{Count}' queued.",
                             logPrefix, replenRequest?.ToStringNullSafe(), RequestCache.Count);
