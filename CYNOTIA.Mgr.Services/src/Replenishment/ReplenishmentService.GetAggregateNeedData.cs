@@ -81,9 +81,8 @@ public partial class ReplenishmentService : IReplenishmentService
 
         var homeLocationTasks = tasks.Where(t => t.InventoryNeedCalculationType == ReplenInventoryNeedCalculationType.HomeLocation);
         var homeLocationItemIds = homeLocationTasks.Select(t => t.ItemMasterId).OfType<int>();
-        // Tasks whose item has no home location contribute no id here. Such items then get an
-        // entry with AvailableQuantity 0 but still show their rework quantity.
-        var homeLocationIds = homeLocationTasks.Select(i => i.ItemMaster.HomeLocationId).OfType<int>();
+        // Only stock in the item's own home location is available; an item with no home location
+        // gets an entry with AvailableQuantity 0 but still shows its rework quantity.
 
         var homeLocationInventorySums =
             await inventoriesQry.Where(i => homeLocationItemIds.Contains(i.ItemMasterId))
@@ -94,7 +93,7 @@ public partial class ReplenishmentService : IReplenishmentService
                                                  AvailableQuantity = g.Where(i => i.Location != null &&
                                                                                   i.Location.LocType == LocationType.Pick &&
                                                                                   i.LocationId.HasValue &&
-                                                                                  homeLocationIds.Contains(i.LocationId.Value))
+                                                                                  i.LocationId == i.ItemMaster.HomeLocationId)
                                                                       .Sum(od => od.Quantity),
                                                  BufferedQuantity = g.Where(i => i.Location != null && 
                                                                                  i.Location.LocType == LocationType.Replenish)

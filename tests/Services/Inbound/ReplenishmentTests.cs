@@ -231,4 +231,24 @@ public class ReplenishmentTests
         Assert.DoesNotContain((await svc.GetAllSuggestedPutawayLocationsAsync(request)).Value, l => l.Id == unknownId);
         Assert.DoesNotContain((await svc.GetSuggestedPutawayLocationsAsync(request)).Value, l => l.Id == unknownId);
     }
+
+    [Fact]
+    public async Task J28_home_location_need_counts_only_stock_in_the_items_own_home()
+    {
+        using var h = new Host();
+        var svc = h.Replen;
+        // SKU2's home P-02 holds 30 of SKU1: SKU1 still has only the 4 in its own home P-01.
+        var pick2 = new Location { Name = "P-02", DisplayName = "P-02", LocType = LocationType.Pick, PickSequence = 4 };
+        var item2 = new ItemMaster { ItemNumber = "SKU2", ItemDescription = "", IsActive = true, PickfaceMinQuantity = 10, PickfaceMaxQuantity = 50, HomeLocation = pick2 };
+        h.Db.AddRange(pick2, item2, new Inventory { ItemMasterId = h.Item.Id, Location = pick2, Quantity = 30 });
+        foreach (var p in h.Db.ChangeTracker.Entries().SelectMany(e => e.Properties))
+            if (p.Metadata.ClrType == typeof(string) && !p.Metadata.IsNullable && p.CurrentValue == null)
+                p.CurrentValue = string.Empty;
+        await h.Db.SaveChangesAsync();
+
+        var taskId = (await svc.CreateTaskAsync(new ReplenCreateTask { ItemId = h.Item.Id, TaskType = ReplenInventoryNeedCalculationType.HomeLocation, LocationId = h.Back.Id, UpdatedBy = "mgr" })).Value;
+        await svc.CreateTaskAsync(new ReplenCreateTask { ItemId = item2.Id, TaskType = ReplenInventoryNeedCalculationType.HomeLocation, LocationId = h.Back.Id, UpdatedBy = "mgr" });
+        var sku1 = Assert.Single((await svc.GetAvailableTasksAsync(h.UserId)).Value, t => t.Id == taskId);
+        Assert.Equal(46, sku1.NeededQuantity);
+    }
 }
