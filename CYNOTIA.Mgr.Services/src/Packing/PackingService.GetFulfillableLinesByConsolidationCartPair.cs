@@ -178,6 +178,7 @@ public partial class PackingService : IPackingService
         var settingsResult = await GetPackingSettingsAsync(data.UserId).ConfigureAwait(false);
         if (settingsResult.IsError)
         {
+            await ReleaseDevicePackActiveAsync(consolidationId, data.DeviceId).ConfigureAwait(false);
             return settingsResult.Errors;
         }
 
@@ -208,6 +209,7 @@ public partial class PackingService : IPackingService
             var processSetting = await _appSettingsService.GetSettingsAsync().ConfigureAwait(false);
             if (processSetting == null)
             {
+                await ReleaseDevicePackActiveAsync(consolidationId, data.DeviceId).ConfigureAwait(false);
                 return Error.Failure("General.Failure", "Failed to retrieve App Settings.");
             }
             if (processSetting.CreateShippingLPN)
@@ -223,6 +225,7 @@ public partial class PackingService : IPackingService
                         consolidationId, data.DeviceId, null).ConfigureAwait(false);
                     if (result.IsError)
                     {
+                        await ReleaseDevicePackActiveAsync(consolidationId, data.DeviceId).ConfigureAwait(false);
                         return result.Errors;
                     }
 

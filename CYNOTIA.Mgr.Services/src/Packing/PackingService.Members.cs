@@ -198,6 +198,13 @@ public partial class PackingService : IPackingService
             .ExecuteUpdateAsync(x => x.SetProperty(l => l.PickActive, false))
             .ConfigureAwait(false);
 
+    /// <summary>Clears the pack lock this device holds on the consolidation's lines.</summary>
+    private async Task ReleaseDevicePackActiveAsync(Guid consolidationId, int deviceId)
+        => await _db.FulfillableConsolidationLines
+            .Where(l => l.ConsolidationId == consolidationId && l.DeviceId == deviceId && l.PackActive)
+            .ExecuteUpdateAsync(x => x.SetProperty(l => l.PackActive, false))
+            .ConfigureAwait(false);
+
     private Task TriggerPrintAtStationForConsolidationAsync(Guid consolidationId, int deviceId, Action<int, Guid> printToStationTrigger)
     {
         printToStationTrigger(deviceId, consolidationId);

@@ -186,6 +186,24 @@ public class PackingTests
     }
 
     [Fact]
+    public async Task J44_an_entry_into_packing_that_fails_leaves_the_lines_free_for_another_device()
+    {
+        using var ctx = TestDb.Create();
+        using var sp = Build(ctx);
+        var (userId, deviceId, line) = SeedPickedOrder(ctx);
+        var newcomer = new User { UserName = "newcomer" };
+        var other = new Device { Name = "Bench 2" };
+        Seed(ctx, newcomer, other);
+        var packing = sp.GetRequiredService<IPackingService>();
+
+        Assert.Equal("User not assigned to a user group.", (await packing.GetPackingConsolidationLinesAsync(new GetPackingConsolidationLinesRequest
+            { UserId = newcomer.Id, DeviceId = other.Id, ConsolidationId = line.ConsolidationId })).FirstError.Description);
+
+        Assert.False((await packing.GetPackingConsolidationLinesAsync(new GetPackingConsolidationLinesRequest
+            { UserId = userId, DeviceId = deviceId, ConsolidationId = line.ConsolidationId })).IsError);
+    }
+
+    [Fact]
     public async Task J44_packing_a_package_interactively_moves_the_fulfillment_to_in_progress()
     {
         using var ctx = TestDb.Create();
