@@ -1063,6 +1063,7 @@ public partial class InventoryManagementService : IInventoryManagementService
                 .Include(i => i.Location).ThenInclude(l => l.Zone)
                 .Include(i => i.Location).ThenInclude(l => l.Facility)
                 .Include(i => i.ItemMaster).ThenInclude(i => i.Client)
+                .Include(i => i.Lot)
                 .Where(i => affectedInvIds.Contains(i.Id))
                 .ToListAsync().ConfigureAwait(false);
         }
@@ -1479,8 +1480,7 @@ public partial class InventoryManagementService : IInventoryManagementService
         Inventory inventory,
         Location sourceLocation, int quantity, User? user, Device? device)
     {
-        // The lot comes from the destination inventory. The Lot navigation is not included in the
-        // reload, so it reads as empty unless it is otherwise loaded.
+        // The lot comes from the destination inventory, whose Lot navigation the reload includes.
         return new MoveComplete
         {
             ItemNumber = inventory.ItemMaster.ItemNumber,

@@ -145,6 +145,22 @@ public class InventoryServicesTests
     }
 
     [Fact]
+    public async Task J23_bulk_move_of_lotted_stock_gives_the_host_the_lot()
+    {
+        using var host = new ItemsHost();
+        var lotted = host.Items("LOTMOVE")[0];
+        lotted.RequireLotNumber = true;
+        await host.Db.SaveChangesAsync();
+        var item = lotted.Id;
+        Assert.False((await host.Get<IInventoryService>().AddInventoryAsync(Add(item, host.L1.Id, 5, "L7"))).IsError);
+        var moves = new List<MoveComplete>();
+
+        Assert.False((await host.Get<IInventoryManagementService>().CommitInventoryBulkMoveAsync(new() { SourceLocationId = host.L1.Id, DestinationLocationId = host.L2.Id, LocationIds = [host.L1.Id], QuantityPerLocation = [0], OperatorName = "ann" }, moves.Add, _ => { })).IsError);
+        Assert.Equal("L7", Assert.Single(moves).Lot);
+        Assert.Equal("L7", (await host.Db.HistoryLogs.AsNoTracking().SingleAsync(h => h.Type == HistoryLogRecordType.MoveComplete)).Lot);
+    }
+
+    [Fact]
     public async Task J24_movement_report_counts_an_import_by_the_units_it_added()
     {
         using var host = new ItemsHost();
