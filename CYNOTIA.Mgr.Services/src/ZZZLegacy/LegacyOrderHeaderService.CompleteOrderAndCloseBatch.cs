@@ -93,14 +93,16 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
 					.Include(b => b.OrderHeaders).ThenInclude(oh => oh.OrderDetails).ThenInclude(od => od.CurrentCart!)
 					.FirstOrDefaultAsync(b => b.Id == orderBatchId);
 
+				// The order is completed and saved by now, so a batch that is gone or stays open
+				// still reports success.
 				if (cbatch == null)
 				{
-					return false;
+					return true;
 				}
 
 				if (cbatch.OrderHeaders.Any(h => h.OrderDetails.Any(d => d.PickActive)))
 				{
-					return false;
+					return true;
 				}
 
 				// Every order in the batch must be Complete, and this order has just been
@@ -108,7 +110,7 @@ public partial class LegacyOrderHeaderService : ILegacyOrderHeaderService
 				// done.
 				if (cbatch.OrderHeaders.Any(o => o.OrderStatus != LegacyOrderStatus.Complete))
 				{
-					return false;
+					return true;
 				}
 
 				// A batch with no orders is still marked Complete, but gets no history entry and

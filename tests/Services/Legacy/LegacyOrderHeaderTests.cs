@@ -152,6 +152,26 @@ public class LegacyOrderHeaderTests
     }
 
     [Fact]
+    public async Task Completing_an_order_off_its_batch_reports_success_while_another_order_keeps_the_batch_open()
+    {
+        using var host = new LegacyHost();
+        host.Items("A");
+        var batch = new Batch { Name = "B1", Notes = "", CreateDateTime = DateTime.UtcNow };
+        host.Db.Batches.Add(batch);
+        host.Db.SaveChanges();
+        var ids = await host.OrdersAsync("A", "SO-1", "SO-2");
+        foreach (var o in host.Db.OrderHeaders) o.BatchId = batch.Id;
+        host.Db.SaveChanges();
+        var batchCompletes = new List<BatchComplete>();
+
+        Assert.True(await ActivatorUtilities.CreateInstance<LegacyOrderHeaderService>(host.Provider).CompleteOrderAsync(ids[0], _ => { }, batchCompletes.Add));
+
+        Assert.Empty(batchCompletes);
+        Assert.Equal(BatchStatus.Available, host.Db.Batches.AsNoTracking().Single().Status);
+        Assert.Null(host.Db.OrderHeaders.AsNoTracking().Single(o => o.Id == ids[0]).BatchId);
+    }
+
+    [Fact]
     public async Task Removing_an_order_from_its_batch_without_a_user_writes_no_completion()
     {
         using var host = new LegacyHost();
