@@ -20,8 +20,9 @@ public partial class ReceivingService : IReceivingService
 {
     /// <summary>
     /// Validates each commit, splits its quantity over the matching approved receipts, then stores
-    /// stock, history and host notifications per receipt. remainingPutaways is overwritten per
-    /// commit, so the response reflects only the PO of the last commit processed.
+    /// stock and history per receipt, all in one transaction; the host notifications are sent once
+    /// it is committed. remainingPutaways is overwritten per commit, so the response reflects only
+    /// the PO of the last commit processed.
     /// </summary>
     public async Task<ErrorOr<PutawayCommitResponse>> CommitPutawayAsync(List<PutawayCommit> commits, int userId,
         int? deviceId, Action<PurchaseOrderPutaway>? newHostTrigger, Action<PoPutaway>? legacyHostTrigger)
@@ -48,11 +49,13 @@ public partial class ReceivingService : IReceivingService
         var device = await _db.Devices.FirstOrDefaultAsync(d => d.Id == deviceId).ConfigureAwait(false);
 
         var remainingPutaways = 0;
+        await using var transaction = await _db.Database.BeginTransactionAsync().ConfigureAwait(false);
+        var hostMessages = new List<Action>();
 
         foreach (var commit in commits)
         {
-            // The whole call is rejected at the first bad commit, but earlier commits in the list
-            // have already been saved.
+            // The whole call is rejected at the first bad commit; the transaction is then rolled
+            // back and no host message is sent, so earlier commits in the list are not kept.
             if (commit.PoIds.Any() is false)
                 return Error.Conflict("General.Conflict", "No PO(s) received.");
 
@@ -212,7 +215,7 @@ public partial class ReceivingService : IReceivingService
                     var inventoryPosition =
                         await BuildInventoryPositionAsync(commit.LocationId).ConfigureAwait(false);
 
-                    newHostTrigger(new PurchaseOrderPutaway
+                    hostMessages.Add(() => newHostTrigger(new PurchaseOrderPutaway
                     {
                         ItemNumber = itemNumber,
                         ItemId = poReceipt.PoDetail.ItemMaster.Uid,
@@ -227,14 +230,14 @@ public partial class ReceivingService : IReceivingService
                         FacilityId = inventoryPosition.FacilityId,
                         PoNumber = poReceipt.PoDetail.PoHeader.PoNumber,
                         PoLineNumber = poReceipt.PoDetail.LineNumber
-                    });
+                    }));
 
                     continue;
                 }
 
                 if (legacyHostTrigger is not null)
                 {
-                    legacyHostTrigger(new PoPutaway
+                    hostMessages.Add(() => legacyHostTrigger(new PoPutaway
                     {
                         PoNumber = poReceipt.PoDetail.PoHeader.PoNumber ?? string.Empty,
                         BolNumber = bolNumber,
@@ -264,7 +267,7 @@ public partial class ReceivingService : IReceivingService
                         ItemCustomField4 = poReceipt.PoDetail.ItemMaster.CustomField4 ?? string.Empty,
                         ItemHostId = poReceipt.PoDetail.ItemMaster.ExternalId ?? string.Empty,
                         ClientCode = poReceipt.PoDetail.PoHeader.Client?.Prefix ?? string.Empty
-                    });
+                    }));
                 }
             }
 
@@ -290,6 +293,9 @@ public partial class ReceivingService : IReceivingService
                 remainingPutaways = openPoDetailReceipts.Count;
             }
         }
+
+        await transaction.CommitAsync().ConfigureAwait(false);
+        hostMessages.ForEach(send => send());
 
         return new PutawayCommitResponse
         {

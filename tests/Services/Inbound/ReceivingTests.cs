@@ -159,6 +159,28 @@ public class ReceivingTests
     }
 
     [Fact]
+    public async Task J27_putaway_commits_refused_at_a_later_commit_keep_none_of_the_earlier_ones()
+    {
+        using var h = new Host();
+        Assert.False((await h.Receive(3, null, h.Cart.Id)).IsError);
+        var lot = Assert.Single((await h.Svc.GetPutawaysAsync(h.UserId, 0, "cart-1")).Value).LotNumber;
+        var triggers = new List<PoPutaway>();
+
+        var done = await h.Svc.CommitPutawayAsync(h.UserId, 0,
+        [
+            new PutawayCommit { PoIds = [h.PoId], ItemId = h.Item.Id, LocationId = h.Other.Id, CartId = h.Cart.Id, LotNumber = lot, Qty = 3 },
+            new PutawayCommit { PoIds = [h.PoId], ItemId = h.Item.Id, LocationId = 999, CartId = h.Cart.Id, LotNumber = lot, Qty = 1 },
+        ], triggers.Add, null);
+
+        Assert.Equal(ErrorType.NotFound, done.FirstError.Type);
+        Assert.Equal(0, h.OnHand(h.Other.Id));
+        Assert.Empty(triggers);
+        using var check = TestDb.Second(h.Db);
+        Assert.Empty(check.Putaways);
+        Assert.Equal(h.Cart.Id, check.PoDetailReceipts.Single().ReceivedCartId);
+    }
+
+    [Fact]
     public async Task J27_blind_receipt_creates_the_po_and_stores_the_stock()
     {
         using var h = new Host();
