@@ -9,7 +9,7 @@ namespace CYNOTIA.Mgr.Dom.Migrations;
 /// <summary>
 /// Phase 0a, Wave 1: Pattern B pilot. Adds an immutable alpha GUID
 /// (<c>uniqueidentifier NOT NULL</c>, backfilled with NEWID() and guarded by a unique constraint)
-/// to <c>EquipClasses</c>, <c>FurnaceClasses</c>, and <c>Options</c>.
+/// to each table in <c>_tables</c>.
 /// </summary>
 [DbContext(typeof(ManagerContext))]
 [Migration("20260513005325_Phase0aAlphaGuidPatternB")]
